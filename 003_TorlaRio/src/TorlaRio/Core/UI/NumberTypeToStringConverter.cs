@@ -1,0 +1,61 @@
+using System;
+using System.Windows;
+using System.Windows.Data;
+using TorlaRio.FSPro.Store;
+
+namespace TorlaRio.Core.UI
+{
+    /// <summary>
+    /// Converts a numbering type into a sample sequence for display.
+    /// </summary>
+    public class NumberTypeToStringConverter : IValueConverter
+    {
+        public object Convert(object value, Type targetType, object parameter, System.Globalization.CultureInfo culture)
+        {
+            try
+            {
+                FontSet.NumberType numberType = (FontSet.NumberType)value;
+                switch (numberType)
+                {
+                    case (FontSet.NumberType.Decimal):
+                        {
+                            return "1,2,3,...";
+                        }
+                    case (FontSet.NumberType.UpperRoman):
+                        {
+                            return "I,II,III,...";
+                        }
+                    case (FontSet.NumberType.LowerRoman):
+                        {
+                            return "i,ii,iii,...";
+                        }
+                    case (FontSet.NumberType.UpperLatin):
+                        {
+                            return "A,B,C,...";
+                        }
+                    case (FontSet.NumberType.LowerLatin):
+                        {
+                            return "a,b,c,...";
+                        }
+                    default:
+                        {
+                            // Unknown values leave the target unchanged.
+                            return Binding.DoNothing;
+                        }
+                }
+            }
+            catch
+            {
+                return Binding.DoNothing;
+            }
+        }
+
+        /// <summary>
+        /// Always returns Decimal, whatever the displayed text is.
+        /// </summary>
+        public object ConvertBack(object value, Type targetType, object parameter, System.Globalization.CultureInfo culture)
+        {
+            return FontSet.NumberType.Decimal;
+        }
+    }
+}

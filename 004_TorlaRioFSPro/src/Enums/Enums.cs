@@ -1,0 +1,106 @@
+namespace TorlaRio.FSPro.Enums
+{
+	public enum ElementType
+	{
+		Part,
+		Chapter,
+		Section,
+		Map,
+		Block,
+		Undefined
+	}
+
+	public enum HAlignment
+	{
+		Left,
+		Center,
+		Right
+	}
+
+	public enum Headings
+	{
+		PublicationTitle,
+		PartTitle,
+		ChapterTitle,
+		SectionTitle,
+		MapTitle,
+		BlockLabel,
+		MapTitleContinued
+	}
+
+	/// <summary>
+	/// Undefined is first, so a default value of this enum is Undefined; CategoryAll covers every
+	/// category.
+	/// </summary>
+	public enum InfoType
+	{
+		Undefined,
+		Procedure,
+		Process,
+		Principle,
+		Concept,
+		Structure,
+		Fact,
+		CategoryA,
+		CategoryB,
+		CategoryC,
+		CategoryD,
+		CategoryAll
+	}
+
+	public enum MeasureUnit
+	{
+		Inches,
+		Centimeters,
+		Points
+	}
+
+	public enum ReusableItemType
+	{
+		Map,
+		Block,
+		Section,
+		Chapter,
+		Part
+	}
+
+	public enum SettingName
+	{
+		ApplicationSettings,
+		CustomTables,
+		CustomStylesets,
+		CustomTemplates,
+		CustomStylesheets,
+		ReusableMaps,
+		ReusableBlocks,
+		ReusableSections,
+		ReusableChapters,
+		ReusableParts
+	}
+
+	/// <summary>
+	/// Undefined is first, so a default value of this enum is Undefined.
+	/// </summary>
+	public enum TableType
+	{
+		Undefined,
+		IfThen,
+		PartDescription,
+		PartFunction,
+		StageDescription,
+		StepAction,
+		TopicSeePage,
+		WhenThen,
+		Embedded,
+		Blank,
+		Oversized,
+		Custom
+	}
+
+	public enum VAlignment
+	{
+		Top,
+		Middle,
+		Bottom
+	}
+}

@@ -1,0 +1,21 @@
+using System;
+
+namespace TorlaRio.FSPro.TargetManagerOutline
+{
+    [Flags]
+    public enum ImplicitUseKindFlags
+    {
+        /// <summary>
+        /// Default is 1 | 2 | 4 = 7, which leaves out InstantiatedNoFixedConstructorSignature (8).
+        /// </summary>
+        Default = Access | Assign | InstantiatedWithFixedConstructorSignature,
+
+        Access = 1,
+
+        Assign = 2,
+
+        InstantiatedWithFixedConstructorSignature = 4,
+
+        InstantiatedNoFixedConstructorSignature = 8
+    }
+}

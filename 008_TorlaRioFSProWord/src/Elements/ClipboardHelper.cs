@@ -1,0 +1,89 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using DocumentFormat.OpenXml;
+using DocumentFormat.OpenXml.Packaging;
+using DocumentFormat.OpenXml.Wordprocessing;
+using TorlaRio.Core.Store;
+using TorlaRio.FSPro.Domain;
+using TorlaRio.FSPro.Enums.UserInput;
+using TorlaRio.FSPro.Word.Domain;
+using Word = Microsoft.Office.Interop.Word;
+
+namespace TorlaRio.FSPro.Word.Elements
+{
+    public static partial class ClipboardHelper
+    {
+        private const string ClipboardName = "Clipboard.docx";
+        static Dictionary<string, TitleLevel> _styleMap = new Dictionary<string, TitleLevel>() {
+            { "Title",TitleLevel.Title },
+            { "Heading1",TitleLevel.Level1 },
+            { "Heading2",TitleLevel.Level2 },
+            { "Heading3",TitleLevel.Level3 }
+        };
+
+        public static void CopyElementToClipboard()
+        {
+            CopyElementToClipboard(FSTools.GetCurrentSelectionsRange());
+        }
+
+        /// <summary>
+        /// Reads the saved clipboard document and returns the first recognised element: a table
+        /// gives (null, false), Heading4 gives (null, true), a mapped heading gives (level, true),
+        /// and a Block Line paragraph gives (level, false). The result is null when nothing
+        /// matches.
+        /// </summary>
+        private static Tuple<TitleLevel?, bool> GetElementType(string path)
+        {
+            Tuple<TitleLevel?, bool> titleLevel = null;
+            using (WordprocessingDocument wordDocument = WordprocessingDocument.Open(path, false))
+            {
+                foreach (OpenXmlElement openXmlElement in wordDocument.MainDocumentPart.Document.Body)
+                {
+                    // Only the first table or styled paragraph in body order counts. Later
+                    // elements are never looked at.
+                    if (openXmlElement is Table)
+                    {
+                        titleLevel = new Tuple<TitleLevel?, bool>(null, false);
+                        break;
+                    }
+                    Paragraph p = openXmlElement as Paragraph;
+                    if (p == null)
+                        continue;
+
+                    var paragraphStyleId = p.ParagraphProperties?.ParagraphStyleId?.Val;
+                    if (paragraphStyleId == null)
+                        continue;
+                    if (paragraphStyleId == "Heading4")
+                    {
+                        titleLevel = new Tuple<TitleLevel?, bool>(null, true);
+                        break;
+                    }
+                    if (_styleMap.ContainsKey(paragraphStyleId))
+                    {
+                        titleLevel = new Tuple<TitleLevel?, bool>(_styleMap[paragraphStyleId], true);
+                        break;
+                    }
+                    // The block style is found by its display name, not its id. SingleOrDefault
+                    // throws if more than one style has that name, and a missing style makes the
+                    // next line throw.
+                    Style mapBlock = wordDocument.MainDocumentPart.StyleDefinitionsPart.Styles.OfType<Style>().SingleOrDefault(s => s.StyleName.Val == "Block Line");
+                    if (paragraphStyleId == mapBlock.StyleId)
+                    {
+                        // The lookup only succeeds when the Block Line style id is also a
+                        // _styleMap key, so an unmapped id throws KeyNotFoundException.
+                        titleLevel = new Tuple<TitleLevel?, bool>(_styleMap[paragraphStyleId], false);
+                        break;
+                    }
+                }
+            }
+            return titleLevel;
+        }
+
+        private static string GetClipboardPath()
+        {
+            return Path.Combine(StoreRegistry.LocationOf(StoreLocation.Suite), "Data", ClipboardName);
+        }
+    }
+}
