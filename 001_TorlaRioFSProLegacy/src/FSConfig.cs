@@ -177,6 +177,10 @@ namespace TorlaRio.FSPro.Legacy {
 
         }
 
+        public string LanguageFilePath {
+            get { return Path.Combine(FSCore4.Config.FindXMLConfigFile(true), "Languages.xml"); }
+        }
+
         public string TranslationFilePath {
             get {
                 string functionReturnValue = null;

@@ -58,6 +58,13 @@ namespace TorlaRio.FSPro.Legacy
             }
         }
 
+        private void TranslateFormControl(ref Control ctrl)
+        {
+            // A control whose name has no phrase keeps its text.
+            string r = this[ctrl.Name, LanguageCode()];
+            if (!string.IsNullOrEmpty(r)) ctrl.Text = r;
+        }
+
         public string Languagetext(string ItemName, string LangShortName = "US")
         {
             return this[ItemName, LangShortName];

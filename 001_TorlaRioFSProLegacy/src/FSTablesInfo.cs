@@ -1,7 +1,6 @@
 namespace TorlaRio.FSPro.Legacy
 {
     using FSCore4;
-    using TorlaRio.FSPro.Legacy.My;
     using Microsoft.VisualBasic;
     using Microsoft.VisualBasic.CompilerServices;
     using System;
@@ -1234,7 +1233,7 @@ namespace TorlaRio.FSPro.Legacy
         [MethodImpl(MethodImplOptions.NoInlining | MethodImplOptions.NoOptimization)]
         public string AssyVerData()
         {
-            return MyProject.Application.Info.Version.ToString();
+            return new Microsoft.VisualBasic.ApplicationServices.AssemblyInfo(typeof(FSTablesInfo).Assembly).Version.ToString();
         }
     }
 }
