@@ -1,4 +1,3 @@
-using TorlaRio.Core.Dialogs;
 using TorlaRio.Core.Helpers;
 using System;
 using System.Collections.Generic;

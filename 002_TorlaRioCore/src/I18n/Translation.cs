@@ -20,6 +20,12 @@ namespace TorlaRio.Core.I18n
         {
             this.Text = text;
         }
+        /// <summary>
+        /// For classes that only hold Translation fields, such as CoreTranslations.
+        /// </summary>
+        protected Translation()
+        {
+        }
 
         public string Text { get; private set; }
 

@@ -1,5 +1,4 @@
 using System;
-using TorlaRio.Core.Security;
 namespace TorlaRio.Core.License
 {
 	/// <summary>

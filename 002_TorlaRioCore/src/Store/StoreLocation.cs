@@ -21,5 +21,30 @@ namespace TorlaRio.Core.Store
 		RoamingData,
 		Local,
 		LocalData,
+
+		/// <summary>
+		/// Names the other parts use; StoreRegistry.LocationOf maps each to a folder above or to a
+		/// known Windows folder.
+		/// </summary>
+		ProgramFilesFS,
+		Program,
+		PluginFolder,
+		System,
+		Builtin,
+		CatalogData,
+		DataAppUserRoaming,
+		CurrentUserApplicationData,
+		AppData,
+		Application,
+		User,
+		UserData,
+		UserDocs,
+		Logs,
+		CurrentUser,
+		Suite,
+		Temporary,
+		WorkgroupOrUser,
+		MyDocuments,
+		NormalTemplate,
 	}
 }
