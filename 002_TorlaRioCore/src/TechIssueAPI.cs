@@ -11,12 +11,13 @@ namespace TorlaRio.Core
     public class TechIssueAPI
     {
         /// <summary>
-        /// Host always returns this production address, and every request below is built from it.
+        /// Host returns this production address unless the system setting HelpdeskServerUrl names
+        /// another one; every request below is built from it.
         /// </summary>
         const string ProductionHost = "https://shop-broker.example";
         string Host {
             get {
-                return ProductionHost;
+                return SystemSettings.Instance.GetSetting("HelpdeskServerUrl") ?? ProductionHost;
             }
         }
 

@@ -1,0 +1,90 @@
+using System;
+using System.IO;
+using System.Net;
+using System.Threading;
+using TorlaRio.Core;
+using TorlaRio.Core.Helpers;
+using TorlaRio.Core.License;
+using Xunit;
+
+namespace TorlaRio.Tests.Core
+{
+    [Collection("Core")]
+    public class SmallJobsTests
+    {
+        readonly CoreInstall _install;
+
+        public SmallJobsTests(CoreInstall install)
+        {
+            _install = install;
+        }
+
+        [Fact]
+        public void ReadsSystemSettingsAndFlags()
+        {
+            var settings = SystemSettings.Instance;
+            settings.AddSetting("TestFlagOn", "TRUE");
+            settings.AddSetting("TestFlagOdd", "1");
+            settings.AddSetting("TestFlagOdd", "yes");
+
+            Assert.Equal("yes", settings.GetSetting("TestFlagOdd"));
+            Assert.Null(settings.GetSetting("TestNoSuchSetting"));
+            Assert.True(settings.GetSettingFlag("TestFlagOn"));
+            Assert.False(settings.GetSettingFlag("TestFlagOdd"));
+            Assert.False(settings.GetSettingFlag("TestNoSuchSetting"));
+        }
+
+        [Fact]
+        public void LicenceFacadeWithoutProviderNeverPasses()
+        {
+            LicenseHelper.Provider = null;
+
+            Assert.Equal("TestKey13081", LicenseHelper.GetLicenseSessionKey());
+            Assert.NotNull(LicenseHelper.Config);
+            Assert.Throws<NullReferenceException>(() => LicenseHelper.CheckLicense());
+            Assert.False(LicenseHelper.IsValid);
+        }
+
+        [Fact]
+        public void VideoHelpersAndUrlCheckOnALocalServer()
+        {
+            Assert.Equal("http://img.youtube.com/vi/abc-12_X/0.jpg", YoutubeHelper.GetUrlForFirstFrame("https://www.youtube.com/watch?v=abc-12_X"));
+            Assert.Contains("youtube.com/embed/abc-12_X\"", YoutubeHelper.UrlToEmbedCode("https://youtu.be/abc-12_X"));
+            Assert.Equal("https://vumbnail.com/76979871.jpg", VimeoHelper.GetUrlForFirstFrame("https://vimeo.com/channels/staff/76979871"));
+            Assert.Contains("player.vimeo.com/video/76979871\"", VimeoHelper.UrlToEmbedCode("https://vimeo.com/76979871"));
+            Assert.Equal(string.Empty, VimeoHelper.GetUrlForFirstFrame("https://example.invalid/video"));
+
+            // A local server answers /frame.jpg with four bytes and everything else with 404.
+            var listener = new HttpListener();
+            var prefix = "http://127.0.0.1:" + new Random().Next(20000, 60000) + "/";
+            listener.Prefixes.Add(prefix);
+            listener.Start();
+            new Thread(() =>
+            {
+                while (listener.IsListening)
+                {
+                    HttpListenerContext ctx;
+                    try { ctx = listener.GetContext(); } catch (Exception) { return; }
+                    ctx.Response.StatusCode = ctx.Request.Url.AbsolutePath == "/frame.jpg" ? 200 : 404;
+                    ctx.Response.OutputStream.Write(new byte[] { 1, 2, 3, 4 }, 0, ctx.Request.HttpMethod == "HEAD" ? 0 : 4);
+                    ctx.Response.Close();
+                }
+            }) { IsBackground = true }.Start();
+            try
+            {
+                Assert.True(UrlHelper.CheckUrl(prefix + "frame.jpg"));
+                Assert.False(UrlHelper.CheckUrl(prefix + "missing.jpg"));
+                Assert.False(UrlHelper.CheckUrl("not a url"));
+                var folder = Directory.CreateDirectory(Path.Combine(_install.Root, "frames")).FullName;
+                var youtube = YoutubeHelper.DownloadImageFromUrl(prefix + "frame.jpg", folder);
+                var vimeo = VimeoHelper.DownloadImageFromUrl(prefix + "frame.jpg", folder);
+                Assert.NotEqual(youtube, vimeo);
+                Assert.Equal(new byte[] { 1, 2, 3, 4 }, File.ReadAllBytes(vimeo));
+            }
+            finally
+            {
+                listener.Close();
+            }
+        }
+    }
+}
