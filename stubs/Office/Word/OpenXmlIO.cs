@@ -72,7 +72,7 @@ namespace Microsoft.Office.Interop.Word
             var s = r.Story;
             var b = new Builder(s, ImportStyles(s.Doc, f.Styles, false));
             b.Blocks(f.Blocks, null);
-            bool hadMark = r._end > r._start && s.Text[r._end - 1] == '\r';
+            bool hadMark = r._end > r._start && r._end < s.Length && s.Text[r._end - 1] == '\r';
             int p = s.Clamp(r._start);
             s.Delete(r._start, r._end);
             p = s.Clamp(p);

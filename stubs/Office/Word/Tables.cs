@@ -127,7 +127,7 @@ namespace Microsoft.Office.Interop.Word
 
     public class Cell
     {
-        internal Row Row;
+        public Row Row { get; internal set; }
         internal Cell(Row r) { Row = r; }
         private Story S => Row.Table.S;
         public Range Range { get { var sp = S.CellSpan(this); return new Range(S, sp[0], sp[1]); } }
@@ -235,6 +235,7 @@ namespace Microsoft.Office.Interop.Word
         public Table Add(Range Range, int NumRows, int NumColumns, object DefaultTableBehavior = null, object AutoFitBehavior = null)
         {
             var s = Range.Story;
+            s.Delete(Range._start, Range._end);
             int p = s.Clamp(Range._start);
             if (p != s.ParaStart(p)) { new Range(s, p, p).InsertBefore("\r"); p++; }
             var items = new List<KeyValuePair<char, Ch>>();
