@@ -81,7 +81,6 @@ namespace Microsoft.Office.Core
     {
         private readonly List<string> _parts;
         internal CustomXMLParts(List<string> parts) { _parts = parts; }
-        public int Count => _parts.Count;
         public IEnumerator GetEnumerator() => _parts.Select(x => new CustomXMLPart(x)).ToList().GetEnumerator();
     }
 

@@ -22,11 +22,10 @@ namespace Microsoft.Office.Core
     public interface IRibbonControl
     {
         string Id { get; }
-        object Context { get; }
         string Tag { get; }
     }
 
-    public enum MsoCTPDockPosition { msoCTPDockPositionLeft = 0, msoCTPDockPositionTop = 1, msoCTPDockPositionRight = 2, msoCTPDockPositionBottom = 3, msoCTPDockPositionFloating = 4 }
-    public enum MsoTriState { msoTrue = -1, msoFalse = 0, msoCTrue = 1 }
+    public enum MsoCTPDockPosition { msoCTPDockPositionLeft = 0, msoCTPDockPositionRight = 2 }
+    public enum MsoTriState { msoCTrue = 1 }
     public enum MsoLanguageID { msoLanguageIDEnglishUS = 1033 }
 }

@@ -72,9 +72,9 @@ namespace Microsoft.Office.Tools
     public class CustomTaskPane
     {
         internal CustomTaskPane(UserControl control, string title, object window) { Control = control; Title = title; Window = window; }
-        public UserControl Control { get; }
-        public string Title { get; }
-        public object Window { get; }
+        internal UserControl Control { get; }
+        internal string Title { get; }
+        internal object Window { get; }
         public MsoCTPDockPosition DockPosition { get; set; } = MsoCTPDockPosition.msoCTPDockPositionRight;
         public int Width { get; set; } = 300;
         private bool _visible;
@@ -85,7 +85,6 @@ namespace Microsoft.Office.Tools
     public class CustomTaskPaneCollection
     {
         private readonly List<CustomTaskPane> _panes = new List<CustomTaskPane>();
-        public int Count => _panes.Count;
         public CustomTaskPane Add(UserControl control, string title, object window)
         {
             var p = new CustomTaskPane(control, title, window);

@@ -94,7 +94,6 @@ namespace Microsoft.Office.Interop.Word
     {
         private readonly Application _app;
         internal Documents(Application app) : base(() => app.Docs.ToList()) { _app = app; }
-        public Document this[object Index] => Index is int i ? Item(i) : _app.Docs.First(d => d.Name == Convert.ToString(Index) || d.FullName == Convert.ToString(Index));
 
         public Document Add(object Template = null, object NewTemplate = null, object DocumentType = null, object Visible = null)
         {
@@ -129,7 +128,6 @@ namespace Microsoft.Office.Interop.Word
         public Pane ActivePane => new Pane(View);
         public string Caption => Document.Name;
         public object RangeFromPoint(int x, int y) => Document.Range(0, 0);
-        public void Activate() => Document.Activate();
     }
 
     public class Windows : WordCollection<Window> { internal Windows(Func<IList<Window>> items) : base(items) { } }
@@ -190,8 +188,8 @@ namespace Microsoft.Office.Interop.Word
     {
         private readonly KeyBindings _owner;
         internal KeyBinding(KeyBindings owner, string command, int keyCode) { _owner = owner; Command = command; KeyCode = keyCode; }
-        public string Command { get; }
-        public int KeyCode { get; }
+        internal string Command { get; }
+        internal int KeyCode { get; }
         public void Clear() => _owner.List.Remove(this);
     }
 
@@ -210,9 +208,8 @@ namespace Microsoft.Office.Interop.Word
 
     public class UndoRecord
     {
-        public bool IsRecordingCustomRecord { get; private set; }
-        public void StartCustomRecord(string Name = "") => IsRecordingCustomRecord = true;
-        public void EndCustomRecord() => IsRecordingCustomRecord = false;
+        public void StartCustomRecord(string Name = "") { }
+        public void EndCustomRecord() { }
     }
 
     public class FontNames : WordCollection<string>

@@ -145,7 +145,6 @@ namespace Microsoft.Office.Interop.Word
             Saved = true;
         }
 
-        public void Activate() => App.Activate(this);
     }
 
     public class Template

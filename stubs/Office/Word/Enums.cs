@@ -1,7 +1,7 @@
 // Stand-in for Word's object model (Microsoft.Office.Interop.Word): the enums the add-in uses, with Word's numbers.
 namespace Microsoft.Office.Interop.Word
 {
-    public enum WdUnits { wdCharacter = 1, wdWord = 2, wdSentence = 3, wdParagraph = 4, wdLine = 5, wdStory = 6, wdCell = 12 }
+    public enum WdUnits { wdCharacter = 1, wdWord = 2, wdSentence = 3, wdParagraph = 4, wdLine = 5, wdCell = 12 }
     public enum WdInformation { wdActiveEndSectionNumber = 2, wdActiveEndPageNumber = 3, wdWithInTable = 12, wdStartOfRangeRowNumber = 13, wdStartOfRangeColumnNumber = 16, wdAtEndOfRowMarker = 31 }
     public enum WdCollapseDirection { wdCollapseEnd = 0, wdCollapseStart = 1 }
     public enum WdLanguageID { wdDanish = 1030, wdGerman = 1031, wdEnglishUS = 1033, wdSpanish = 1034, wdFrench = 1036, wdItalian = 1040, wdJapanese = 1041, wdDutch = 1043, wdTurkish = 1055, wdEnglishUK = 2057, wdFrenchCanadian = 3084 }
@@ -39,7 +39,7 @@ namespace Microsoft.Office.Interop.Word
     public enum WdCursorType { wdCursorWait = 0, wdCursorNormal = 2 }
     public enum WdAutoFitBehavior { wdAutoFitFixed = 0, wdAutoFitWindow = 2 }
     public enum WdMeasurementUnits { wdInches = 0, wdCentimeters = 1, wdMillimeters = 2, wdPoints = 3, wdPicas = 4 }
-    public enum WdPageNumberStyle { wdPageNumberStyleArabic = 0, wdPageNumberStyleUppercaseRoman = 1, wdPageNumberStyleLowercaseRoman = 2, wdPageNumberStyleUppercaseLetter = 3, wdPageNumberStyleLowercaseLetter = 4 }
+    public enum WdPageNumberStyle { wdPageNumberStyleUppercaseRoman = 1, wdPageNumberStyleLowercaseRoman = 2, wdPageNumberStyleUppercaseLetter = 3, wdPageNumberStyleLowercaseLetter = 4 }
     public enum WdSelectionType { wdSelectionIP = 1, wdSelectionNormal = 2, wdSelectionShape = 8 }
     public enum WdStatistic { wdStatisticLines = 1, wdStatisticPages = 2 }
     public enum WdLineSpacing { wdLineSpaceSingle = 0, wdLineSpace1pt5 = 1, wdLineSpaceDouble = 2, wdLineSpaceExactly = 4 }
@@ -52,9 +52,9 @@ namespace Microsoft.Office.Interop.Word
     public enum WdRevisionsMarkup { wdRevisionsMarkupSimple = 1, wdRevisionsMarkupAll = 2 }
     public enum WdViewType { wdNormalView = 1, wdPrintView = 3 }
     public enum WdConstants { wdUndefined = 9999999 }
-    public enum WdSeekView { wdSeekMainDocument = 0, wdSeekCurrentPageHeader = 9, wdSeekCurrentPageFooter = 10 }
+    public enum WdSeekView { wdSeekCurrentPageHeader = 9, wdSeekCurrentPageFooter = 10 }
     public enum WdBreakType { wdPageBreak = 7 }
-    public enum WdListType { wdListNoNumbering = 0, wdListBullet = 2, wdListSimpleNumbering = 3, wdListOutlineNumbering = 4 }
+    public enum WdListType { wdListNoNumbering = 0, wdListSimpleNumbering = 3, wdListOutlineNumbering = 4 }
     public enum WdRowHeightRule { wdRowHeightAuto = 0 }
     public enum WdRulerStyle { wdAdjustNone = 0 }
     public enum WdTrailingCharacter { wdTrailingNone = 2 }

@@ -84,10 +84,8 @@ namespace Microsoft.Office.Interop.Word
 
     public class Hyperlink
     {
-        public string Address { get; internal set; }
-        public string SubAddress { get; internal set; }
-        public string TextToDisplay { get; internal set; }
-        public Range Range { get; internal set; }
+        internal string Address, SubAddress, TextToDisplay;
+        internal Range Range;
     }
 
     public class Hyperlinks
@@ -112,7 +110,7 @@ namespace Microsoft.Office.Interop.Word
         internal readonly Range Anchor;
         internal TableOfContents(Range anchor) { Anchor = anchor; }
         public Range Range => Anchor.Duplicate;
-        public int UpperHeadingLevel { get; set; } = 1;
+        internal int UpperHeadingLevel { get; set; } = 1;
         public int LowerHeadingLevel { get; set; } = 3;
 
         /// <summary>Rewrites the entries: one "TOC n" paragraph per heading of a level in range, with its page.</summary>
@@ -163,7 +161,7 @@ namespace Microsoft.Office.Interop.Word
         internal InlineShape(Range anchor) { Anchor = anchor; }
         public Range Range => Anchor.Duplicate;
         public float Width { get; set; } = 100f;
-        public float Height { get; set; } = 100f;
+        internal float Height { get; set; } = 100f;
         public float ScaleWidth { get; set; } = 100f;
         public float ScaleHeight { get; set; } = 100f;
         public Microsoft.Office.Core.MsoTriState LockAspectRatio { get; set; }

@@ -29,7 +29,7 @@ namespace Microsoft.Office.Interop.Word
         public WdParagraphAlignment Alignment { get => Props.Alignment; set => Props.Alignment = value; }
         public float LeftIndent { get => Props.LeftIndent; set => Props.LeftIndent = value; }
         public int PageBreakBefore { get => Props.PageBreakBefore; set => Props.PageBreakBefore = value; }
-        public ParagraphFormat Format { get => new ParagraphFormat(() => new[] { Props }); set => Format.CopyFrom(value); }
+        public ParagraphFormat Format => new ParagraphFormat(() => new[] { Props });
         public void Reset() { var p = Props; var st = p.Style; var fresh = st?.Para.Clone() ?? new ParaProps(); fresh.Style = st; S.Chars[Mark].Para = fresh; }
     }
 
@@ -52,9 +52,9 @@ namespace Microsoft.Office.Interop.Word
     }
 
     /// <summary>Characters, Sentences and Words: the units of a range as ranges.</summary>
-    public class Units : WordCollection<Range>
+    public class RangeUnits : WordCollection<Range>
     {
-        internal Units(Range r, WdUnits u) : base(() =>
+        internal RangeUnits(Range r, WdUnits u) : base(() =>
         {
             var list = new List<Range>();
             int p = r._start;
@@ -68,13 +68,12 @@ namespace Microsoft.Office.Interop.Word
             return list;
         }) { }
         public Range this[int Index] => Item(Index);
-        public Range First => Item(1);
         public Range Last => Item(Count);
     }
 
-    public class Characters : Units { internal Characters(Range r, WdUnits u) : base(r, u) { } }
-    public class Sentences : Units { internal Sentences(Range r, WdUnits u) : base(r, u) { } }
-    public class Words : Units { internal Words(Range r, WdUnits u) : base(r, u) { } }
+    public class Characters : RangeUnits { internal Characters(Range r, WdUnits u) : base(r, u) { } }
+    public class Sentences : RangeUnits { internal Sentences(Range r, WdUnits u) : base(r, u) { } }
+    public class Words : RangeUnits { internal Words(Range r, WdUnits u) : base(r, u) { } }
 
     public class ParagraphFormat
     {

@@ -95,7 +95,6 @@ namespace Microsoft.Office.Interop.Word
             switch (u)
             {
                 case WdUnits.wdCharacter: return new[] { x, x + 1 };
-                case WdUnits.wdStory: return new[] { 0, S.Length };
                 case WdUnits.wdCell:
                     var c = S.CellAt(x);
                     return c == null ? null : S.CellSpan(c);
@@ -207,7 +206,7 @@ namespace Microsoft.Office.Interop.Word
         public Paragraphs Paragraphs => new Paragraphs(this);
         public Characters Characters => new Characters(this, WdUnits.wdCharacter);
         public Sentences Sentences => new Sentences(this, WdUnits.wdSentence);
-        public Words Words => new Words(this, WdUnits.wdWord);
+        internal Words Words => new Words(this, WdUnits.wdWord);
         public Bookmarks Bookmarks => new Bookmarks(S, this);
         public Fields Fields => new Fields(this);
         public InlineShapes InlineShapes => new InlineShapes(this);

@@ -99,7 +99,6 @@ namespace Microsoft.Office.Interop.Word
             : t.RowList.Where(r => { var sp = t.S.RowSpan(r); return sp[0] < Math.Max(within._end, within._start + 1) && sp[1] > within._start; }).ToList()) { _t = t; }
         public Row this[int Index] => Item(Index);
         public Row First => Item(1);
-        public Row Last => Item(Count);
 
         public Row Add(object BeforeRow = null)
         {
