@@ -239,7 +239,8 @@ namespace Microsoft.Office.Interop.Word
             if (p != s.ParaStart(p)) { new Range(s, p, p).InsertBefore("\r"); p++; }
             var items = new List<KeyValuePair<char, Ch>>();
             var t = Table.Build(s, NumRows, NumColumns, s.ParaAt(p), items);
-            s.InsertChars(p, items, null, new[] { t });
+            s.InsertChars(p, items, Range, new[] { t });
+            Range._start = Range._end = p;
             return t;
         }
     }
