@@ -33,7 +33,7 @@ namespace Microsoft.Office.Interop.Word
         }
 
         public bool ShowHidden { get => _s.Doc.ShowHiddenBookmarks; set => _s.Doc.ShowHiddenBookmarks = value; }
-        public Bookmark this[int Index] => Item(Index);
+        public Bookmark this[int Index] => At(Index);
 
         public Bookmark Add(string Name, ref object Range) => Add(Name, Range);
         public Bookmark Add(string Name, object Range = null)

@@ -12,14 +12,15 @@ namespace Microsoft.Office.Interop.Word
         private readonly Func<IList<T>> _items;
         internal WordCollection(Func<IList<T>> items) { _items = items; }
         internal IList<T> Items => _items();
-        public int Count => Items.Count;
+        public virtual int Count => Items.Count;
         public IEnumerator GetEnumerator() => Items.ToList().GetEnumerator();
 
-        internal T Item(int index)
+        internal virtual T At(int index) => Check(index, Count) ? Items[index - 1] : null;
+
+        internal static bool Check(int index, int count)
         {
-            var list = Items;
-            if (index < 1 || index > list.Count) throw new COMException("The requested member of the collection does not exist.");
-            return list[index - 1];
+            if (index < 1 || index > count) throw new COMException("The requested member of the collection does not exist.");
+            return true;
         }
     }
 }

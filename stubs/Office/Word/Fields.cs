@@ -64,7 +64,7 @@ namespace Microsoft.Office.Interop.Word
         private readonly Range _r;
         internal Fields(Range r) : base(() => r.Story.Fields.Where(f => f.Result0.Start >= r._start && f.Result0.Start <= r._end && (f.Result0.Start < r._end || r._start == r._end || f.Result0.End == f.Result0.Start))
             .OrderBy(f => f.Result0.Start).ToList()) { _r = r; }
-        public Field this[int Index] => Item(Index);
+        public Field this[int Index] => At(Index);
         public int Update() { foreach (var f in Items.ToList()) f.Update(); return 0; }
 
         public Field Add(Range Range, ref object Type, object Text = null, object PreserveFormatting = null) => Add(Range, Type, Text, PreserveFormatting);
@@ -137,7 +137,7 @@ namespace Microsoft.Office.Interop.Word
     public class TablesOfContents : WordCollection<TableOfContents>
     {
         internal TablesOfContents(Story s) : base(() => s.Tocs.OrderBy(t => t.Anchor.Start).ToList()) { }
-        public TableOfContents this[int Index] => Item(Index);
+        public TableOfContents this[int Index] => At(Index);
 
         public TableOfContents Add(Range Range, ref object UseHeadingStyles, ref object UpperHeadingLevel, ref object LowerHeadingLevel, ref object UseFields, ref object TableID,
             ref object RightAlignPageNumbers, ref object IncludePageNumbers, ref object AddedStyles, ref object UseHyperlinks, ref object HidePageNumbersInWeb, ref object UseOutlineLevels)
@@ -172,7 +172,7 @@ namespace Microsoft.Office.Interop.Word
     {
         private readonly Range _r;
         internal InlineShapes(Range r) : base(() => r.Story.Shapes.Where(x => x.Anchor.Start >= r._start && x.Anchor.End <= Math.Max(r._end, r._start + 1)).OrderBy(x => x.Anchor.Start).ToList()) { _r = r; }
-        public InlineShape this[int Index] => Item(Index);
+        public InlineShape this[int Index] => At(Index);
 
         public InlineShape AddPicture(string FileName, object LinkToFile = null, object SaveWithDocument = null, object Range = null) => Add(Range as Range, FileName);
 

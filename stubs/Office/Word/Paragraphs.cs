@@ -37,9 +37,11 @@ namespace Microsoft.Office.Interop.Word
     {
         private readonly Range _r;
         internal Paragraphs(Range r) : base(() => r.Story.Paras(r._start, r._end).Select(p => new Paragraph(r.Story, p[1] - 1)).ToList()) { _r = r; }
-        public Paragraph this[int Index] => Item(Index);
-        public Paragraph First => Item(1);
-        public Paragraph Last => Item(Count);
+        public override int Count => _r.Story.Paras(_r._start, _r._end).Count;
+        internal override Paragraph At(int index) { var l = _r.Story.Paras(_r._start, _r._end); Check(index, l.Count); return new Paragraph(_r.Story, l[index - 1][1] - 1); }
+        public Paragraph this[int Index] => At(Index);
+        public Paragraph First => At(1);
+        public Paragraph Last => At(Count);
         public WdParagraphAlignment Alignment { get => Items[0].Alignment; set { foreach (var p in Items) p.Alignment = value; } }
 
         public Paragraph Add(object Range = null)
@@ -54,21 +56,28 @@ namespace Microsoft.Office.Interop.Word
     /// <summary>Characters, Sentences and Words: the units of a range as ranges.</summary>
     public class RangeUnits : WordCollection<Range>
     {
-        internal RangeUnits(Range r, WdUnits u) : base(() =>
+        private readonly Range _r;
+        private readonly WdUnits _u;
+        internal RangeUnits(Range r, WdUnits u) : base(() => Spans(r, u).Select(s => new Range(r.Story, s[0], s[1])).ToList()) { _r = r; _u = u; }
+
+        private static List<int[]> Spans(Range r, WdUnits u)
         {
-            var list = new List<Range>();
+            var list = new List<int[]>();
             int p = r._start;
             do
             {
                 var span = r.UnitAt(u, p);
                 if (span == null) break;
-                list.Add(new Range(r.Story, span[0], span[1]));
+                list.Add(span);
                 p = span[1];
             } while (p < r._end);
             return list;
-        }) { }
-        public Range this[int Index] => Item(Index);
-        public Range Last => Item(Count);
+        }
+
+        public override int Count => Spans(_r, _u).Count;
+        internal override Range At(int index) { var l = Spans(_r, _u); Check(index, l.Count); return new Range(_r.Story, l[index - 1][0], l[index - 1][1]); }
+        public Range this[int Index] => At(Index);
+        public Range Last => At(Count);
     }
 
     public class Characters : RangeUnits { internal Characters(Range r, WdUnits u) : base(r, u) { } }

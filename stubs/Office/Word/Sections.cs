@@ -22,8 +22,8 @@ namespace Microsoft.Office.Interop.Word
     public class Sections : WordCollection<Section>
     {
         internal Sections(Section only) : base(() => new List<Section> { only }) { }
-        public Section this[int Index] => Item(Index);
-        public Section First => Item(1);
+        public Section this[int Index] => At(Index);
+        public Section First => At(1);
     }
 
     public class HeadersFooters : WordCollection<HeaderFooter>

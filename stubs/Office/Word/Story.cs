@@ -64,9 +64,11 @@ namespace Microsoft.Office.Interop.Word
 
         public int Length => Text.Length;
 
+        private int _limit = 256;
+
         public void Track(Range r)
         {
-            if (_live.Count > 256) _live.RemoveAll(w => !w.IsAlive);
+            if (_live.Count >= _limit) { _live.RemoveAll(w => !w.IsAlive); _limit = Math.Max(256, _live.Count * 2); }
             _live.Add(new WeakReference(r));
         }
 

@@ -92,7 +92,7 @@ namespace Microsoft.Office.Interop.Word
     public class ListLevels : WordCollection<ListLevel>
     {
         internal ListLevels(ListTemplate t) : base(() => t.Levels) { }
-        public ListLevel this[int Index] => Item(Index);
+        public ListLevel this[int Index] => At(Index);
     }
 
     public class ListLevel

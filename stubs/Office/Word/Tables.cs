@@ -97,8 +97,8 @@ namespace Microsoft.Office.Interop.Word
         private readonly Table _t;
         internal Rows(Table t, Range within) : base(() => t == null ? new List<Row>() : within == null ? t.RowList.ToList()
             : t.RowList.Where(r => { var sp = t.S.RowSpan(r); return sp[0] < Math.Max(within._end, within._start + 1) && sp[1] > within._start; }).ToList()) { _t = t; }
-        public Row this[int Index] => Item(Index);
-        public Row First => Item(1);
+        public Row this[int Index] => At(Index);
+        public Row First => At(1);
 
         public Row Add(object BeforeRow = null)
         {
@@ -192,7 +192,7 @@ namespace Microsoft.Office.Interop.Word
     public class Cells : WordCollection<Cell>
     {
         internal Cells(Func<IList<Cell>> items) : base(items) { }
-        public Cell this[int Index] => Item(Index);
+        public Cell this[int Index] => At(Index);
         public void Merge() { var l = Items; if (l.Count > 1) l[0].Merge(l[l.Count - 1]); }
 
         public Cell Add(object BeforeCell = null)
@@ -221,14 +221,14 @@ namespace Microsoft.Office.Interop.Word
     public class Columns : WordCollection<Column>
     {
         internal Columns(Table t) : base(() => Enumerable.Range(0, t.RowList.Count == 0 ? 0 : t.RowList.Max(r => r.CellList.Count)).Select(i => new Column(t, i)).ToList()) { }
-        public Column this[int Index] => Item(Index);
+        public Column this[int Index] => At(Index);
     }
 
     public class Tables : WordCollection<Table>
     {
         private readonly Range _r;
         internal Tables(Func<IList<Table>> items, Range r) : base(items) { _r = r; }
-        public Table this[int Index] => Item(Index);
+        public Table this[int Index] => At(Index);
         public int NestingLevel => Count > 0 ? Items[0].NestingLevel : (_r?.Story.CellAt(_r._start)?.Row.Table.NestingLevel + 1 ?? 1);
 
         public Table Add(Range Range, int NumRows, int NumColumns, object DefaultTableBehavior = null, object AutoFitBehavior = null)
