@@ -253,16 +253,13 @@ namespace Microsoft.Office.Interop.Word
                         if (bs.Name?.Value != null && bs.Name.Value != "_GoBack") { _open[bs.Id?.Value ?? ""] = Marks.Count; Marks.Add(Tuple.Create(bs.Name.Value, Items.Count, -1)); }
                         return;
                     case W.BookmarkEnd be:
-                        if (_open.TryGetValue(be.Id?.Value ?? "", out int i)) { Marks[i] = Tuple.Create(Marks[i].Item1, Marks[i].Item2, EndOf(Items.Count)); _open.Remove(be.Id.Value); }
+                        if (_open.TryGetValue(be.Id?.Value ?? "", out int i)) { Marks[i] = Tuple.Create(Marks[i].Item1, Marks[i].Item2, Items.Count); _open.Remove(be.Id.Value); }
                         return;
                     default:
                         foreach (var c in e.ChildElements) Inline(c, cell, font ?? new CharProps());
                         return;
                 }
             }
-
-            /// <summary>A bookmark that ends where its paragraph's runs end holds the paragraph mark too.</summary>
-            private int EndOf(int n) => n;
 
             private void Table(W.Table wt, Cell parent)
             {
@@ -401,10 +398,10 @@ namespace Microsoft.Office.Interop.Word
             public Cell Context(int a, int b)
             {
                 if (a >= _s.Length) return null;
-                for (var c = _s.Chars[a].RowEnd != null ? _s.Chars[a].Cell : _s.Chars[a].Cell; c != null; c = c.Row.Table.ParentCell)
+                for (var c = _s.Chars[a].Cell; c != null; c = c.Row.Table.ParentCell)
                 {
                     var sp = _s.CellSpan(c);
-                    if (sp[0] <= a && Math.Max(a + 1, b) <= sp[1] - (b == sp[1] ? 0 : 0) && b < sp[1]) return c;
+                    if (sp[0] <= a && b < sp[1]) return c;
                 }
                 return null;
             }
@@ -557,9 +554,9 @@ namespace Microsoft.Office.Interop.Word
                     if (mar?.Top != null) ps.TopMargin = mar.Top.Value / 20f;
                     if (mar?.Bottom != null) ps.BottomMargin = mar.Bottom.Value / 20f;
                     foreach (var hr in sect.Elements<W.HeaderReference>())
-                        if (main.GetPartById(hr.Id) is HeaderPart hp) LoadStory(d.Section.Headers.All[Hf(hr.Type)].Story, hp.Header.ChildElements, pkg);
+                        if (main.GetPartById(hr.Id) is HeaderPart hp) LoadStory(d.Section.Headers.All[Hf(hr.Type)].Story, hp.Header.ChildElements);
                     foreach (var fr in sect.Elements<W.FooterReference>())
-                        if (main.GetPartById(fr.Id) is FooterPart fp) LoadStory(d.Section.Footers.All[Hf(fr.Type)].Story, fp.Footer.ChildElements, pkg);
+                        if (main.GetPartById(fr.Id) is FooterPart fp) LoadStory(d.Section.Footers.All[Hf(fr.Type)].Story, fp.Footer.ChildElements);
                 }
                 var vars = main?.DocumentSettingsPart?.Settings?.GetFirstChild<W.DocumentVariables>();
                 if (vars != null) foreach (var v in vars.Elements<W.DocumentVariable>()) d.Variables.Add(v.Name?.Value, v.Val?.Value);
@@ -573,7 +570,7 @@ namespace Microsoft.Office.Interop.Word
         private static WdHeaderFooterIndex Hf(EnumValue<W.HeaderFooterValues> t)
             => t?.Value == W.HeaderFooterValues.First ? WdHeaderFooterIndex.wdHeaderFooterFirstPage : t?.Value == W.HeaderFooterValues.Even ? WdHeaderFooterIndex.wdHeaderFooterEvenPages : WdHeaderFooterIndex.wdHeaderFooterPrimary;
 
-        private static void LoadStory(Story s, IEnumerable<OpenXmlElement> blocks, WordprocessingDocument pkg)
+        private static void LoadStory(Story s, IEnumerable<OpenXmlElement> blocks)
         {
             var f = new Fragment();
             f.Blocks.AddRange(blocks.Select(b => b.CloneNode(true)));
@@ -582,8 +579,6 @@ namespace Microsoft.Office.Interop.Word
 
         internal static void CopyStyles(Document d, string path)
             => WithPackage(path, pkg => ImportStyles(d, pkg.MainDocumentPart?.StyleDefinitionsPart?.Styles?.Elements<W.Style>() ?? Enumerable.Empty<W.Style>(), true));
-
-        private static readonly string[][] Core = { new[] { "Title" }, new[] { "Subject" }, new[] { "Author" }, new[] { "Keywords" }, new[] { "Comments" }, new[] { "Category" } };
 
         private static void ReadProperties(WordprocessingDocument pkg, Document d)
         {
