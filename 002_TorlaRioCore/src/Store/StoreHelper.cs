@@ -49,7 +49,7 @@ namespace TorlaRio.Core.Store
 		/// </summary>
 		/// <typeparam name="Tkey"></typeparam>
 		/// <param name="value"></param>
-		public static void RegisterExtraTypes<Tkey>(Type[] value)
+		public static void RegisterExtraTypes<Tkey>(params Type[] value)
 		{
 			var conType = typeof(Tkey);
 

@@ -200,7 +200,7 @@ namespace TorlaRio.Core.Store
         /// </summary>
         /// <typeparam name="T"></typeparam>
         /// <returns></returns>
-        public static string GetPath<T>(string splName)
+        public static string GetPath<T>(string splName = null)
         {
             var name = GetName<T>(splName);
             name = Path.Combine(LocationOf<T>(), name);

@@ -3,7 +3,8 @@ using System.Collections.Generic;
 using DocumentFormat.OpenXml;
 using DocumentFormat.OpenXml.Wordprocessing;
 using TorlaRio.FSPro.Enums;
-using TorlaRio.FSPro.Store.FontSet;
+using TorlaRio.FSPro.Store;
+using static TorlaRio.FSPro.Store.FontSet;
 
 using StyleNames = TorlaRio.FSPro.Domain.StyleNames;
 using Style = DocumentFormat.OpenXml.Wordprocessing.Style;

@@ -148,7 +148,7 @@ namespace TorlaRio.FSPro.Converters
                     var alignment = info.get_ColumnAlignment(col, tbl.Name);
                     column.Alignment = Helper.GetHAlignment(alignment);
 
-                    column.Caption = info.get_ColumnHeader(col, tbl.Name, false, false);
+                    column.Caption = info[col, tbl.Name, false, false];
                     var width = info.get_ColumnWidthPct(col, tbl.Name, false, false);
                     column.Width = string.IsNullOrEmpty(width) ? 1 : decimal.Parse(width);
 

@@ -6,8 +6,6 @@ using TorlaRio.Core.Helpers;
 using TorlaRio.Core.Store;
 using TorlaRio.FSPro.Converters;
 using TorlaRio.FSPro.Store;
-using TorlaRio.Core.Extensions;
-using TorlaRio.Extensions;
 
 namespace TorlaRio.FSPro.Domain
 {

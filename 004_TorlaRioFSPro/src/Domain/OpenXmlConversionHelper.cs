@@ -1,13 +1,10 @@
 using System.Drawing;
 using System.Linq;
-using TorlaRio.Core.Helpers.Office;
 using DocumentFormat.OpenXml;
 using DocumentFormat.OpenXml.Wordprocessing;
 using TorlaRio.FSPro.Converters;
-using TorlaRio.FSPro.Data;
-using TorlaRio.FSPro.Document;
 using TorlaRio.FSPro.Enums;
-using HAlignment = DocumentFormat.OpenXml.Wordprocessing.LeftRightCenterJustifyType;
+using Color = System.Drawing.Color;
 using TorlaRio.FSPro.Store;
 
 namespace TorlaRio.FSPro.Domain

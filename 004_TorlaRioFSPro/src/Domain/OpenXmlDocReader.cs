@@ -13,6 +13,8 @@ using Picture = DocumentFormat.OpenXml.Drawing.Pictures.Picture;
 
 namespace TorlaRio.FSPro.Domain
 {
+    using Messages = TorlaRio.FSPro.Validations.Messages;
+
     public class OpenXmlDocReader
     {
         /// <summary>

@@ -2,11 +2,8 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using TorlaRio.FSPro.Enums;
-using Word = TorlaRio.Core.Helpers.CRFORWord;
 using TorlaRio.Core.Helpers;
-using TorlaRio.Core.Services;
-using TorlaRio.Core.Resources;
-using TorlaRio.FSPro.Store.FontSet;
+using static TorlaRio.FSPro.Store.FontSet;
 using System.Globalization;
 
 namespace TorlaRio.FSPro.Domain

@@ -1,7 +1,4 @@
 using TorlaRio.FSPro.Enums;
-using TorlaRio.FSPro.Domain.Procedure;
-using TorlaRio.FSPro.Domain.Process;
-using TorlaRio.FSPro.Domain.Structural;
 
 namespace TorlaRio.FSPro.Domain
 {

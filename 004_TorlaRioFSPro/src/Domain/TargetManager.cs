@@ -7,7 +7,6 @@ using TorlaRio.Core.Store;
 using TorlaRio.FSPro.Store;
 using TorlaRio.Core.Helpers;
 using System.Xml.Serialization;
-using TorlaRio.FSPro.Controls.Tabs;
 using Bookmark = Microsoft.Office.Interop.Word.Bookmark;
 
 namespace TorlaRio.FSPro.Domain

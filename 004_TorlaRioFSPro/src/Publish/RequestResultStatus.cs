@@ -9,5 +9,6 @@ namespace TorlaRio.FSPro.Publish
 		NoCloudSession,
 		TimeOut,
 		ServerError,
+		Ok = OK,
 	}
 }

@@ -1,8 +1,7 @@
-using TorlaRio.Core.Constants;
+using static TorlaRio.Core.Constants;
 using TorlaRio.Core.Helpers;
 using TorlaRio.FSPro.Domain;
 using TorlaRio.FSPro.Enums;
-using TorlaRio.FSPro.Numbering;
 using System.Collections.ObjectModel;
 using System;
 using System.Collections.Generic;

@@ -1,5 +1,4 @@
 using TorlaRio.Core;
-using TorlaRio.Core.Exceptions;
 using TorlaRio.Core.I18n;
 using TorlaRio.Core.Store;
 using TorlaRio.FSPro.Enums;

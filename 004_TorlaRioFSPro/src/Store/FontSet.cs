@@ -762,7 +762,9 @@ namespace TorlaRio.FSPro.Store
             TOC,
             Custom,
             TableStyles,
-            Invisible
+            Invisible,
+            // Names the newer code uses for the groups above
+            Others = Custom,
         }
 
         public enum StyleType

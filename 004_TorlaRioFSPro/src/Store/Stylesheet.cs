@@ -23,7 +23,14 @@ namespace TorlaRio.FSPro.Store
         {
             CSS,
             Mobile, 
-            XSL
+            XSL,
+            // Names the newer code uses for the categories above
+            Css = CSS,
+            Screen = CSS,
+            Document = CSS,
+            Html = XSL,
+            Publish = XSL,
+            External = Mobile,
         }
 
         /// <summary>

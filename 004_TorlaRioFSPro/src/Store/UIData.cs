@@ -126,6 +126,7 @@ namespace TorlaRio.FSPro.Store
             int? PageNumber { get; }
             bool AddPublicationTitle { get; }
             bool IncludeBlockLabels { get; }
+            DocLocation Location { get; }
         }
 
         public interface IWindowWithInputParam

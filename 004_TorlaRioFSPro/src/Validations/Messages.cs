@@ -23,6 +23,10 @@ namespace TorlaRio.FSPro.Validations
 		public static readonly AppMessage ImproperlyPlacedStyle = Create("ImproperlyPlacedStyle", "Style '{0}' is not valid in {1}.");
 		public static readonly AppMessage MapShouldHaveAtLeastOneBlock = Create("MapShouldHaveAtLeastOneBlock", "Map should have at least one block.");
 		public static readonly AppMessage BlockLineAfterMapTitleNotPresent = Create("BlockLineAfterMapTitleNotPresent", "A Map Title must always be followed by a Block Line");
+		/// <summary>
+		/// {0} is the style name and {1} the element where it was found.
+		/// </summary>
+		public static readonly AppMessage AftStyleMisplaced = Create("AftStyleMisplaced", "Style '{0}' is misplaced at {1}.");
 		public static readonly AppMessage NoMultipleBlockLines = Create("NoMultipleBlockLines", "A Block should not have multiple block lines");
 	}
 }
