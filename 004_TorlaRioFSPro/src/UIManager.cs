@@ -17,7 +17,16 @@ namespace TorlaRio.FSPro
 		TitleNumbering,
 		NewStyles,
 		SharePointAuth,
-		SharePointNetworkSettings
+		SharePointNetworkSettings,
+		NetworkSettings,
+		// Names the newer code uses for the dialogs above
+		ImportExport = ImportSettings,
+		Export = Publish,
+		StyleManager = Styles,
+		FontManager = Styles,
+		TableEditor = Table,
+		TemplateManager = Templates,
+		ElementManager = Templates
 	}
 
     public interface IUIManager
@@ -53,7 +62,15 @@ namespace TorlaRio.FSPro
         UpdateFeatures,
         TSPOptions,
         XmlOptions,
-        LanguagePicker
+        LanguagePicker,
+        NumberingTile,
+        // Names the newer code uses for the popups above
+        LicenseStatus = License,
+        Picture = InsertPicture,
+        OverviewMap = NewOverviewMap,
+        TOC = InsertTOC,
+        UpdateTSP = TSPOptions,
+        TSPUpdate = TSPOptions
 	}
 
 	public interface IStyleProvider

@@ -7,7 +7,8 @@ namespace TorlaRio.FSPro.Enums
 		Section,
 		Map,
 		Block,
-		Undefined
+		Undefined,
+		Table
 	}
 
 	public enum HAlignment
@@ -25,7 +26,24 @@ namespace TorlaRio.FSPro.Enums
 		SectionTitle,
 		MapTitle,
 		BlockLabel,
-		MapTitleContinued
+		MapTitleContinued,
+		None,
+		Document,
+		Element,
+		Topic,
+		Toc,
+		Toc1,
+		Toc2,
+		Toc3,
+		ContentTable,
+		MapAndBlockPM,
+		ungov,
+		// Names the newer code uses for the headings above
+		Part = PartTitle,
+		Chapter = ChapterTitle,
+		Section = SectionTitle,
+		Map = MapTitle,
+		Block = BlockLabel
 	}
 
 	/// <summary>
@@ -45,14 +63,25 @@ namespace TorlaRio.FSPro.Enums
 		CategoryB,
 		CategoryC,
 		CategoryD,
-		CategoryAll
+		CategoryAll,
+		Below,
+		Tce,
+		CaseTopic,
+		// Names the newer code uses for the types above
+		None = Undefined,
+		Unknown = Undefined,
+		Body = Undefined,
+		Unstructured = Undefined,
+		InformationType_None = Undefined,
+		Important = Fact
 	}
 
 	public enum MeasureUnit
 	{
 		Inches,
 		Centimeters,
-		Points
+		Points,
+		Inch = Inches
 	}
 
 	public enum ReusableItemType
@@ -61,7 +90,12 @@ namespace TorlaRio.FSPro.Enums
 		Block,
 		Section,
 		Chapter,
-		Part
+		Part,
+		// Names the newer code uses for the types above
+		MapSection = Section,
+		MapChapter = Chapter,
+		MapPart = Part,
+		Module = Block
 	}
 
 	public enum SettingName
@@ -75,7 +109,13 @@ namespace TorlaRio.FSPro.Enums
 		ReusableBlocks,
 		ReusableSections,
 		ReusableChapters,
-		ReusableParts
+		ReusableParts,
+		// Names the newer code uses for the settings above
+		Maps = ReusableMaps,
+		Blocks = ReusableBlocks,
+		Tables = CustomTables,
+		StyleSets = CustomStylesets,
+		FontManager = CustomStylesets
 	}
 
 	/// <summary>
@@ -94,7 +134,19 @@ namespace TorlaRio.FSPro.Enums
 		Embedded,
 		Blank,
 		Oversized,
-		Custom
+		Custom,
+		Block,
+		CaseTopic,
+		Comparison,
+		Definition,
+		TableStackableComponent,
+		TimingSequenceTableItem,
+		// Names the newer code uses for the types above
+		None = Undefined,
+		Normal = Undefined,
+		TopicSeepage = TopicSeePage,
+		TSPTable = TopicSeePage,
+		CustomTable = Custom
 	}
 
 	public enum VAlignment

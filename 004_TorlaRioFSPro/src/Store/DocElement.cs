@@ -109,6 +109,11 @@ namespace TorlaRio.FSPro.Store
             }
         }
 
+        public void OnPropertyChanged(string propertyName)
+        {
+            ((INPCExternal)this).OnPropertyChanged(propertyName);
+        }
+
         public void SetContent(string content)
         {
             Content = content;

@@ -486,7 +486,17 @@ namespace TorlaRio.FSPro.Store
             [Description("4\u00BD pt")]
             Pt4_1_2,
             [Description("6 pt")]
-            Pt6
+            Pt6,
+            Point_2,
+            Point_2_5,
+            Point_9,
+            Point_12,
+            // Names the newer code uses for the widths above
+            Point_1 = Pt1,
+            Point_1_5 = Pt1_1_2,
+            Point_3 = Pt3,
+            Point_4_5 = Pt4_1_2,
+            Point_6 = Pt6
         }
 
         [Serializable]
@@ -588,7 +598,30 @@ namespace TorlaRio.FSPro.Store
             RomanLowercase,
             NumberAsWord,
             Ordinal,
-            OrdinalAbbreviated
+            OrdinalAbbreviated,
+            ChineseLegal,
+            // Names the newer code uses for the types above
+            None = NotSet,
+            Arabic = Number,
+            Decimal = Number,
+            Numeric = Number,
+            UpperLetter = Letter,
+            UppercaseLetter = Letter,
+            UpperAlpha = Letter,
+            UpperCaseAlpha = Letter,
+            UpperLatin = Letter,
+            LowerLetter = LetterLowercase,
+            LowercaseLetter = LetterLowercase,
+            LowerAlpha = LetterLowercase,
+            LowerCaseAlpha = LetterLowercase,
+            LowerLatin = LetterLowercase,
+            UpperRoman = Roman,
+            UpperCaseRoman = Roman,
+            UPPERCASEROMAN = Roman,
+            LowerRoman = RomanLowercase,
+            LowerCaseRoman = RomanLowercase,
+            LOWERCASEROMAN = RomanLowercase,
+            Worded = NumberAsWord
         }
 
         [Serializable]
@@ -763,8 +796,32 @@ namespace TorlaRio.FSPro.Store
             Custom,
             TableStyles,
             Invisible,
+            AdditionalFormatting,
+            Boilerplate,
+            Contents,
+            FrontMatter,
+            Miscellaneous,
+            Note,
+            Paragraph,
+            SidebarBackground,
+            Specialty,
+            TableContents,
+            TableParagraph,
             // Names the newer code uses for the groups above
             Others = Custom,
+            CustomStyles = Custom,
+            NotDefined = NotSet,
+            None = NotSet,
+            Headers = Heading,
+            Maptitle = Heading,
+            Text = Body,
+            Bullets = List,
+            Layoutz = Lines,
+            Blockline = Lines,
+            Toc = TOC,
+            Header = HeaderAndFooter,
+            Footer = HeaderAndFooter,
+            TableShading = TableStyles,
         }
 
         public enum StyleType
@@ -773,7 +830,8 @@ namespace TorlaRio.FSPro.Store
             Character,
             Table,
             List,
-            Linked
+            Linked,
+            NumberList = List
         }
     }
 }

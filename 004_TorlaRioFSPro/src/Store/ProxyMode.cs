@@ -10,6 +10,7 @@ namespace TorlaRio.FSPro.Store
 		/// </summary>
 		Default,
 		NoProxy,
-		Custom
+		Custom,
+		System = Default
 	}
 }
