@@ -590,19 +590,18 @@ namespace TorlaRio.FSPro.Domain
                             StyleName = styleName
                         };
 
-                        // Marks a block line as found for any style except a block line, a map
-                        // title outside a real map, or a table-of-contents title or memo line
-                        // under a publication. A block-line-continued style also sets the mark.
-                        if (!((styleName == StyleNames.BlockLine.InvariantName) ||
+                        // Marks a block line as found for a block line, a map title outside a
+                        // real map, or a table-of-contents title or memo line under a
+                        // publication. A block-line-continued style also sets the mark.
+                        if (((styleName == StyleNames.BlockLine.InvariantName) ||
                             (!(map is FSProDocument.Map) && styleName == StyleNames.MapTitle.InvariantName) ||
                             ((map is FSProDocument.Publication) && (styleName == StyleNames.TOCTitle.InvariantName ||
                                 styleName == StyleNames.MemoLine.InvariantName))) ||
                             styleName == StyleNames.BlockLineContinued.InvariantName)
                         {
                             foundBlockLineAfterMapTitle = true;
-                            // A table-of-contents title or memo line never reaches this branch,
-                            // because it is excluded by the condition above, so this assignment is
-                            // never reached from those styles.
+                            // Under a publication a table-of-contents title or memo line also
+                            // stands for a block.
                             if (styleName == StyleNames.TOCTitle.InvariantName ||
                                 styleName == StyleNames.MemoLine.InvariantName)
                                 mapHasAtLeastOneBlock = true;
