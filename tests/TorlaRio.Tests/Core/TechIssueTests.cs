@@ -48,8 +48,11 @@ namespace TorlaRio.Tests.Core
             var report = reporter.MakeReport(settings);
 
             Assert.Equal("FSPro_IssueReport_" + DateTime.Now.ToString("ddMMyyyy") + ".zip", Path.GetFileName(report.ZipPath));
-            // Issue Report.txt, the user file, SystemSettings.dat, the document and the log.
-            Assert.Equal(5, report.FilesCount);
+            // Issue Report.txt, the user files, SystemSettings.dat, the document and the log; other
+            // tests of the shared install may have added user files and the built-in FontSet.dat.
+            var userFiles = Directory.GetFiles(StoreRegistry.FolderOf(StoreLocation.LocalData), "*", SearchOption.AllDirectories).Length;
+            var fontSet = File.Exists(Path.Combine(_install.Data, "FontSet.dat")) ? 1 : 0;
+            Assert.Equal(4 + userFiles + fontSet, report.FilesCount);
             Assert.Equal(estimate.FilesCount, report.FilesCount);
             Assert.True(estimate.TotalBytes > 0);
             using (var zip = ZipFile.Read(report.ZipPath))
