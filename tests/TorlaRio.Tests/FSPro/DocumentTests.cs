@@ -3,6 +3,9 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using DocumentFormat.OpenXml.Packaging;
+using DocumentFormat.OpenXml.Wordprocessing;
+using TorlaRio.Core.Store;
+using TorlaRio.FSPro.Converters;
 using TorlaRio.FSPro.Domain;
 using TorlaRio.FSPro.Store;
 using TorlaRio.FSPro.Validations;
@@ -24,6 +27,62 @@ namespace TorlaRio.Tests.FSPro
         }
 
         public void Dispose() => Directory.Delete(_folder, true);
+
+        /// <summary>Set up as the add-in sets it up.</summary>
+        private static OpenXmlConvertor Convertor() => new OpenXmlConvertor
+        {
+            TableTypeMapList = TableConversionHelper.GetTableTypeMapList(),
+            TableTypeMap = TableConversionHelper.GetSimpleTableTypeMapList(),
+            TagProvider = new TagProvider("_fs_"),
+            ContinuedTokens = new List<string> { "continued" },
+        };
+
+        private static Dictionary<string, string> Properties(WordprocessingDocument word) =>
+            word.CustomFilePropertiesPart.Properties.Elements<DocumentFormat.OpenXml.CustomProperties.CustomDocumentProperty>()
+                .ToDictionary(p => p.Name.Value, p => p.VTLPWSTR.Text);
+
+        [Fact]
+        public void ConvertsADocumentAndWritesItsProperties()
+        {
+            var path = Create(Path.Combine(_folder, "old.docx"), "FSPro.dotm",
+                P("Heading4", "Overview"), P("BlockLine", ""), Block("Intro", P("BlockText", "Some text")), P("BlockLine", ""),
+                P("Heading4", "No line"), Block("Lonely", P("BlockText", "x")));
+            using (var word = WordprocessingDocument.Open(path, true))
+            {
+                var result = Convertor().Convert(word, true);
+
+                Assert.Equal(new[] { "//No line->A Map Title must always be followed by a Block Line" }, result.ValidationErrors);
+                Assert.Equal("1 Validation Errors", result.Error);
+                var props = Properties(word);
+                Assert.Equal("FS Pro 5.0", props["FSProVersion"]);
+                Assert.Equal("Complete", props["FSProConversion"]);
+                Assert.StartsWith("<ds ", props["FSProSettings"]);
+                Assert.Equal("Normal", word.ExtendedFilePropertiesPart.Properties.Template.Text);
+                Assert.Equal("Arial", word.MainDocumentPart.StyleDefinitionsPart.Styles.Elements<Style>()
+                    .Single(x => x.StyleId == "BlockText").StyleRunProperties.RunFonts.Ascii.Value);
+            }
+            using (var word = WordprocessingDocument.Open(path, true))
+                Assert.Equal("Document is already in FS Pro 2013", Convertor().Convert(word, true).Error);
+        }
+
+        [Fact]
+        public void AppliesAStyleSetToADocument()
+        {
+            StoreHelper.SaveTo(FSProInstall.StyleSet("Office", false, "Verdana"), StoreRegistry.GetPath<FontSet>("Office", StoreLocation.LocalData));
+            var path = Create(Path.Combine(_folder, "apply.docx"), "Normal.dotm", P("Heading4", "Overview"), P("BlockText", "x"));
+            using (var word = WordprocessingDocument.Open(path, true))
+            {
+                // False: no paragraph needed changes, the styles are changed in place
+                Assert.False(Convertor().ApplyFullStylesToDocument(word, "Office"));
+
+                var styles = word.MainDocumentPart.StyleDefinitionsPart.Styles.Elements<Style>().ToList();
+                Assert.Equal("Verdana", styles.Single(x => x.StyleId == "BlockText").StyleRunProperties.RunFonts.Ascii.Value);
+                Assert.Equal("22", styles.Single(x => x.StyleId == "Heading4").StyleRunProperties.FontSize.Val.Value);
+                var props = Properties(word);
+                Assert.Equal("FS Pro 6.2", props["FSProVersion"]);
+                Assert.Contains("font=\"Office\"", props["FSProSettings"]);
+            }
+        }
 
         [Fact]
         public void ReadsABodyIntoTheModelAndCollectsItsErrors()

@@ -14,7 +14,7 @@ namespace TorlaRio.Tests.FSPro
 {
     /// <summary>
     /// Adds to the shared Core install, once per process, what 004 reads from an install: the store
-    /// registrations, the built-in style set "Default", the application settings, the user's
+    /// registrations, the table captions in the Dutch translations, the built-in style set "Default", the application settings, the user's
     /// document settings, the CSS folder with positional.css and the wizard documents folder.
     /// </summary>
     internal static class FSProInstall
@@ -28,6 +28,11 @@ namespace TorlaRio.Tests.FSPro
             if (_done) return;
             _done = true;
             StoreInfo.RegisterFSProInfo();
+            // The table captions that the convertor recognises table headers by
+            var nl = Path.Combine(install.Data, "Languages", "Translations.nl.dat");
+            var captions = new[] { "Topic", "SeePage", "Step", "Action", "Stage", "Description", "Part", "Function", "If", "Then", "When" };
+            File.WriteAllText(nl, File.ReadAllText(nl).Replace("</Translations>",
+                string.Concat(captions.Select(c => "<Item key=\"TableCaptions." + c + "\">" + c + "</Item>")) + "</Translations>"));
             Directory.CreateDirectory(Path.Combine(install.Data, "CSS"));
             File.WriteAllText(Path.Combine(install.Data, "CSS", "positional.css"), ".block { float: left; }\n");
             Directory.CreateDirectory(Path.Combine(install.Data, "Wizard Docs", "US"));
@@ -44,7 +49,7 @@ namespace TorlaRio.Tests.FSPro
             foreach (var style in new[] { "Map Title", "Block Label", "Block Line", "Block Text" })
                 set.Styles.Add(new FontSet.Style
                 {
-                    Name = style == "Map Title" ? "h4 Map Title" : style,
+                    Name = style,
                     Font = new FontSet.FontData { Name = font, Size = 11, Bold = style != "Block Text" },
                     Paragraph = new FontSet.ParaInfo
                     {
