@@ -18,7 +18,21 @@ namespace TorlaRio.FSPro.Legacy
     public class FSIMIStyles
     {
         public static bool IMIStyleDebugMode = false;
-        public string ImportFromFile;
+        private string _importFromFile;
+
+        /// <summary>
+        /// Setting it loads the styles again, from the given file.
+        /// </summary>
+        public string ImportFromFile
+        {
+            get { return _importFromFile; }
+            set
+            {
+                _importFromFile = value;
+                RemoteSF = LoadIMIStylesXMLInfoFile();
+            }
+        }
+
         private XmlDocument LocalSF;
 
         private XmlDocument RemoteSF;
@@ -68,8 +82,8 @@ namespace TorlaRio.FSPro.Legacy
                 Interaction.MsgBox("Error initializing FSLanguage.\r\n\r\n" + exception.Message, MsgBoxStyle.OkOnly, null);
                 ProjectData.ClearProjectError();
             }
-            // This runs inside the constructor, before any caller can set ImportFromFile. The
-            // first load therefore always uses the per-user path or the installed path.
+            // ImportFromFile is not set yet, so this first load uses the per-user path or the
+            // installed path.
             RemoteSF = LoadIMIStylesXMLInfoFile();
         }
 
