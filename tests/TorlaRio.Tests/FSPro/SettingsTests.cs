@@ -1,6 +1,8 @@
 using System;
+using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using TorlaRio.Core.I18n;
 using TorlaRio.Core.Store;
 using TorlaRio.FSPro;
 using TorlaRio.FSPro.Converters;
@@ -55,6 +57,69 @@ namespace TorlaRio.Tests.FSPro
             manager.Delete(created);
             Assert.False(File.Exists(path));
             File.Delete(oldPath);
+        }
+    
+        [Fact]
+        public void ListsImportsAndLocatesStylesheets()
+        {
+            Directory.CreateDirectory(Path.Combine(_install.Data, "Stylesheets"));
+            StoreHelper.SaveToDefault(new List<Stylesheet> { new Stylesheet("default.xsl"), new Stylesheet("screen.css") });
+            var source = Path.Combine(_install.Root, "Print.CSS");
+            File.WriteAllText(source, "p { }");
+
+            var list = StylesheetManager.GetList();
+            Assert.Equal("default", StylesheetManager.DefaultOf(Stylesheet.CategoryType.Publish).Name);
+            Assert.Equal("screen", StylesheetManager.DefaultOf(Stylesheet.CategoryType.Document).Name);
+            Assert.Equal(Path.Combine(_install.Data, "Stylesheets", "default.xsl"), StylesheetManager.GetPath(list[0]));
+
+            var print = StylesheetManager.Create(source);
+            Assert.Equal(Stylesheet.CategoryType.CSS, print.Category);
+            Assert.Equal("p { }", File.ReadAllText(Path.Combine(_install.LocalData(), "Css", "Print.CSS")));
+            list.Add(print);
+            StylesheetManager.Save(list);
+
+            var reread = StylesheetManager.GetList();
+            Assert.Equal(new[] { "default", "screen", "Print" }, reread.Select(x => x.Name));
+            Assert.Equal(SettingsManager.Local, reread[2].Location);
+            Assert.Equal(Path.Combine(_install.LocalData(), "Css", "Print.CSS"), StylesheetManager.GetPath(reread[2]));
+            Assert.Single(StoreHelper.ReadFrom<List<Stylesheet>>(StoreLocation.LocalData, null));
+        }
+
+        [Fact]
+        public void FindsTheWizardDocumentsAndTheirFiles()
+        {
+            TranslationHelper.SetLanguage(Languages.EnglishUS);
+            var builtin = Path.Combine(_install.Data, "Wizard Docs", "US");
+            File.WriteAllText(Path.Combine(builtin, "proc.docx"), "procedure");
+            File.WriteAllText(Path.Combine(builtin, "proc.png"), "preview");
+            StoreHelper.SaveToDefault(new List<WizardDoc>
+            {
+                new WizardDoc { Name = "proc", FileName = "proc.doc", IsBuiltin = true, Translations = new List<WizardDoc.Translation>
+                    { new WizardDoc.Translation { LanguageCode = "US", Name = "Procedure" } } },
+                new WizardDoc { Name = "nl only", FileName = "nl.doc", IsBuiltin = true, Translations = new List<WizardDoc.Translation>
+                    { new WizardDoc.Translation { LanguageCode = "NL", Name = "Alleen NL" } } },
+            });
+            var source = Path.Combine(_install.Root, "My memo.dotx");
+            File.WriteAllText(source, "memo");
+            var custom = WizardManager.AddNewDoc(source);
+            WizardManager.CopyFileToCustomWizardDocsPath(source, "My memo");
+            try
+            {
+                SettingsManager.SaveTemplates(new List<WizardDoc> { custom });
+
+                var docs = WizardManager.GetCurrentDocs();
+                Assert.Equal(new[] { "proc", "My memo" }, docs.Select(d => d.Name));
+                // "proc.doc" is looked for as "proc.docx" first
+                Assert.Equal("procedure", File.ReadAllText(WizardManager.GetDocPathOf(docs[0])));
+                Assert.Equal("preview", File.ReadAllText(WizardManager.GetPreviewPathOf(docs[0])));
+                Assert.Equal("memo", File.ReadAllText(WizardManager.GetDocPathOf(docs[1])));
+                Assert.Equal("My memo", docs[1].CurrentTranslation.Name);
+            }
+            finally
+            {
+                File.Delete(Path.Combine(_install.Data, "WizardDocs.dat"));
+                File.Delete(Path.Combine(_install.LocalData(), "WizardDocs.dat"));
+            }
         }
     }
 }
