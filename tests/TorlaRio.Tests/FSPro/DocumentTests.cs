@@ -121,5 +121,20 @@ namespace TorlaRio.Tests.FSPro
             Assert.False(ValidationEngine.ValidateStyle(new Context { InMap = true, StyleName = "Block Text" }));
             Assert.True(ValidationEngine.ValidateStyle(new Context { InMap = true, StyleName = "TOC 2" }));
         }
+    
+        [Fact]
+        public void AcceptsTheTrackedChangesOfABody()
+        {
+            var body = new Body(
+                new Paragraph(new Run(new Text("Kept ")), new InsertedRun(new Run(new Text("added"))), new DeletedRun(new Run(new DeletedText("gone")))),
+                new Paragraph(new ParagraphProperties(new ParagraphMarkRunProperties(new Deleted())), new Run(new Text("Joined "))),
+                new Paragraph(new Run(new Text("to the next"))));
+
+            var accepted = RevisionProcessor.AcceptRevisionsForPart(body);
+
+            Assert.Equal(new[] { "Kept added", "Joined to the next" }, accepted.Elements<Paragraph>().Select(p => p.InnerText));
+            Assert.Equal(3, body.Elements<Paragraph>().Count());
+            Assert.Same(accepted, RevisionProcessor.AcceptRevisionsForPart(accepted));
+        }
     }
 }
