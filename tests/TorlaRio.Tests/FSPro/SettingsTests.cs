@@ -7,6 +7,7 @@ using TorlaRio.Core.Store;
 using TorlaRio.FSPro;
 using TorlaRio.FSPro.Converters;
 using TorlaRio.FSPro.Domain;
+using TorlaRio.FSPro.Enums;
 using TorlaRio.FSPro.Store;
 using TorlaRio.Tests.Core;
 using Xunit;
@@ -120,6 +121,41 @@ namespace TorlaRio.Tests.FSPro
                 File.Delete(Path.Combine(_install.Data, "WizardDocs.dat"));
                 File.Delete(Path.Combine(_install.LocalData(), "WizardDocs.dat"));
             }
+        }
+    
+        /// <summary>The choices of the import/export window.</summary>
+        private class ImportExportInput : UIData.Settings
+        {
+            public string FileName { get; set; }
+            public List<SettingName> Names { get; set; }
+            public bool ImportNotExport { get; set; }
+        }
+
+        [Fact]
+        public void KeepsReusableUnitsAndExportsAndImportsUserSettings()
+        {
+            var path = SettingsManager.GetReusablePath(ReusableItemType.MapSection, "Intro");
+            Assert.Equal(Path.Combine(_install.Local, "Section", "Intro.xml"), path);
+            Assert.Null(SettingsManager.GetPathIfFileExists(ReusableItemType.Section, "Intro"));
+            File.WriteAllText(path, "<section/>");
+            Assert.Equal(path, SettingsManager.GetPathIfFileExists(ReusableItemType.Section, "Intro"));
+            var unit = SettingsManager.GetReusable(ReusableItemType.Section).Single();
+            Assert.Equal("Intro", unit.Name);
+            SettingsManager.SaveTables(new List<FSProTable> { new FSProTable { Name = "Mine", Type = FSProTable.TableType.Custom, NumberOfColumns = 3 } });
+
+            var zip = Path.Combine(_install.Root, "settings.zip");
+            SettingsManager.ImportExport(new ImportExportInput { FileName = zip, Names = new List<SettingName> { SettingName.Tables, SettingName.ReusableSections } });
+            SettingsManager.DeleteReusable(new List<ReusableItem> { unit });
+            File.Delete(Path.Combine(_install.LocalData(), "Tables.dat"));
+            Assert.Empty(SettingsManager.GetReusable(ReusableItemType.Section));
+
+            SettingsManager.ImportExport(new ImportExportInput { FileName = zip, Names = new List<SettingName> { SettingName.ReusableSections }, ImportNotExport = true });
+            Assert.Equal("<section/>", File.ReadAllText(path));
+            Assert.DoesNotContain(SettingsManager.GetTables(), t => t.Name == "Mine");
+            SettingsManager.ImportExport(new ImportExportInput { FileName = zip, Names = new List<SettingName> { SettingName.CustomTables }, ImportNotExport = true });
+            Assert.True(SettingsManager.GetTables().Single(t => t.Name == "Mine").IsUserDefined);
+            File.Delete(path);
+            File.Delete(Path.Combine(_install.LocalData(), "Tables.dat"));
         }
     }
 }
