@@ -1,5 +1,4 @@
 using TorlaRio.Core;
-using TorlaRio.Core.Exceptions;
 using TorlaRio.Core.I18n;
 using TorlaRio.Core.Store;
 using TorlaRio.FSPro.Enums;
@@ -33,7 +32,39 @@ namespace TorlaRio.FSPro.Store
             TwoColumn,
             ThreeColumn,
             FourColumn,
-            FourColumnOversized
+            FourColumnOversized,
+            Decision,
+            Question,
+            OneColumnStandard,
+            OneColumnFirstRowStandard,
+            OneColumnFirstRowTop,
+            OneColumnFirstRowOnlyTop,
+            OneColumnFirstRowBottom,
+            OneColumnFirstRowTopBottom,
+            ThreeColumnFirstRowTop,
+            ThreeColumnFirstRowBottom,
+            SixColumnParagraph,
+            SevenColumnFirstRowTop,
+            // Names the newer code uses for the types above
+            Custom = UserDefined,
+            NotStandard = UserDefined,
+            Normal = UserDefined,
+            A = UserDefined,
+            Ifthen = IfThen,
+            MapTitleOrPartTable = PartFunction,
+            Stage = StageDescription,
+            TSP = TopicSeePage,
+            Plain_2 = TwoColumn,
+            TwoCol = TwoColumn,
+            TwoColumnTable = TwoColumn,
+            Plain_3 = ThreeColumn,
+            ThreeCol = ThreeColumn,
+            ThreeColumnTable = ThreeColumn,
+            Plain_4 = FourColumn,
+            FourCol = FourColumn,
+            FourColumnTable = FourColumn,
+            Plain_OverSized = FourColumnOversized,
+            OversizeCol = FourColumnOversized
         }
 
         public enum TypeGroup
