@@ -13,10 +13,8 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Net;
-using System.Net.Sockets;
 using System.Text;
-using System.Threading;
-using Newtonsoft.Json;
+using LocalHttp;
 
 namespace CloudPublishApi
 {
@@ -29,41 +27,11 @@ namespace CloudPublishApi
         public byte[] Content;
     }
 
-    public sealed class CloudPublishServer : IDisposable
+    public sealed class CloudPublishServer : LocalHttpServer
     {
-        readonly HttpListener _listener = new HttpListener();
-        readonly Thread _thread;
-
         public Dictionary<string, Publication> Publications { get; } = new Dictionary<string, Publication>();
 
-        public string BaseUrl { get; }
-
-        public CloudPublishServer()
-        {
-            var probe = new TcpListener(IPAddress.Loopback, 0);
-            probe.Start();
-            var port = ((IPEndPoint)probe.LocalEndpoint).Port;
-            probe.Stop();
-            BaseUrl = "http://127.0.0.1:" + port + "/";
-            _listener.Prefixes.Add(BaseUrl);
-            _listener.Start();
-            _thread = new Thread(Serve) { IsBackground = true };
-            _thread.Start();
-        }
-
-        void Serve()
-        {
-            while (_listener.IsListening)
-            {
-                HttpListenerContext ctx;
-                try { ctx = _listener.GetContext(); }
-                catch (Exception) { return; }
-                try { Handle(ctx.Request, ctx.Response); }
-                catch (Exception ex) { Reply(ctx.Response, 500, new { error = ex.Message }); }
-            }
-        }
-
-        void Handle(HttpListenerRequest req, HttpListenerResponse resp)
+        protected override void Handle(HttpListenerRequest req, HttpListenerResponse resp)
         {
             var path = req.Url.AbsolutePath.Trim('/');
             var token = req.QueryString["access_token"];
@@ -117,26 +85,6 @@ namespace CloudPublishApi
                     Reply(resp, 404, new { error = "not found" });
                 }
             }
-        }
-
-        static void Reply(HttpListenerResponse resp, int status, object body)
-        {
-            Write(resp, status, "application/json", Encoding.UTF8.GetBytes(JsonConvert.SerializeObject(body)));
-        }
-
-        static void Write(HttpListenerResponse resp, int status, string contentType, byte[] data)
-        {
-            resp.StatusCode = status;
-            resp.ContentType = contentType;
-            resp.ContentLength64 = data.Length;
-            resp.OutputStream.Write(data, 0, data.Length);
-            resp.Close();
-        }
-
-        public void Dispose()
-        {
-            _listener.Stop();
-            _listener.Close();
         }
     }
 }

@@ -12,10 +12,8 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Net;
-using System.Net.Sockets;
 using System.Text;
-using System.Threading;
-using Newtonsoft.Json;
+using LocalHttp;
 using Newtonsoft.Json.Linq;
 
 namespace HelpdeskApi
@@ -39,42 +37,13 @@ namespace HelpdeskApi
         public byte[] Content;
     }
 
-    public sealed class HelpdeskServer : IDisposable
+    public sealed class HelpdeskServer : LocalHttpServer
     {
-        readonly HttpListener _listener = new HttpListener();
-        readonly Thread _thread;
         long _nextId = 1000;
 
         public Dictionary<long, Ticket> Tickets { get; } = new Dictionary<long, Ticket>();
 
-        public string BaseUrl { get; }
-
-        public HelpdeskServer()
-        {
-            var probe = new TcpListener(IPAddress.Loopback, 0);
-            probe.Start();
-            var port = ((IPEndPoint)probe.LocalEndpoint).Port;
-            probe.Stop();
-            BaseUrl = "http://127.0.0.1:" + port;
-            _listener.Prefixes.Add(BaseUrl + "/");
-            _listener.Start();
-            _thread = new Thread(Serve) { IsBackground = true };
-            _thread.Start();
-        }
-
-        void Serve()
-        {
-            while (_listener.IsListening)
-            {
-                HttpListenerContext ctx;
-                try { ctx = _listener.GetContext(); }
-                catch (Exception) { return; }
-                try { Handle(ctx.Request, ctx.Response); }
-                catch (Exception ex) { Reply(ctx.Response, 500, new { error = ex.Message }); }
-            }
-        }
-
-        void Handle(HttpListenerRequest req, HttpListenerResponse resp)
+        protected override void Handle(HttpListenerRequest req, HttpListenerResponse resp)
         {
             var parts = req.Url.AbsolutePath.Trim('/').Split('/');
             byte[] body;
@@ -188,23 +157,7 @@ namespace HelpdeskApi
 
         string TicketUrl(long id)
         {
-            return BaseUrl + "/tickets/" + id;
-        }
-
-        static void Reply(HttpListenerResponse resp, int status, object body)
-        {
-            var data = Encoding.UTF8.GetBytes(JsonConvert.SerializeObject(body));
-            resp.StatusCode = status;
-            resp.ContentType = "application/json";
-            resp.ContentLength64 = data.Length;
-            resp.OutputStream.Write(data, 0, data.Length);
-            resp.Close();
-        }
-
-        public void Dispose()
-        {
-            _listener.Stop();
-            _listener.Close();
+            return BaseUrl + "tickets/" + id;
         }
     }
 }

@@ -80,7 +80,7 @@ namespace TorlaRio.Tests.Core
             File.WriteAllBytes(zipPath, bytes);
             using (var server = new HelpdeskServer())
             {
-                SystemSettings.Instance.AddSetting("HelpdeskServerUrl", server.BaseUrl);
+                SystemSettings.Instance.AddSetting("HelpdeskServerUrl", server.BaseUrl.TrimEnd('/'));
                 try
                 {
                     var api = new TechIssueAPI();
