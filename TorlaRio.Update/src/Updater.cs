@@ -22,7 +22,7 @@ namespace TorlaRio.Update
 
 		public static bool UpdatesEnabled
 		{
-			get { var settings = Settings; return settings.Enabled && !string.IsNullOrEmpty(settings.UpdateUrl); }
+			get { return IsActive(Settings); }
 		}
 
 		/// <summary>
@@ -44,7 +44,7 @@ namespace TorlaRio.Update
 		/// </summary>
 		public static void CheckForUpdates()
 		{
-			var offered = GetNewerVersion();
+			var offered = GetNewerVersion(Settings);
 			if (offered != null && _ui != null)
 				_ui.SetMessage(string.Format(TranslationHelper.GetTranslation("Update.NewVersion", "Update {0} of {1:d} available"), offered.Version, offered.Date));
 		}
@@ -54,21 +54,27 @@ namespace TorlaRio.Update
 		/// </summary>
 		public static void LaunchUI(bool silent)
 		{
-			if (GetNewerVersion() != null)
-				Process.Start(Settings.UpdateUrl);
+			var settings = Settings;
+			if (GetNewerVersion(settings) != null)
+				Process.Start(settings.UpdateUrl);
 			else if (!silent && _ui != null)
 				_ui.SetMessage(TranslationHelper.GetTranslation("Update.NoUpdate", "No update available"));
 		}
 
-		private static UpdateVersion GetNewerVersion()
+		private static bool IsActive(UpdateSettings settings)
 		{
-			if (!UpdatesEnabled)
+			return settings.Enabled && !string.IsNullOrEmpty(settings.UpdateUrl);
+		}
+
+		private static UpdateVersion GetNewerVersion(UpdateSettings settings)
+		{
+			if (!IsActive(settings))
 				return null;
 			try
 			{
 				string xml;
 				using (var client = new WebClient())
-					xml = client.DownloadString(new Uri(new Uri(Settings.UpdateUrl), "UpdateVersion.dat"));
+					xml = client.DownloadString(new Uri(new Uri(settings.UpdateUrl), "UpdateVersion.dat"));
 				var offered = StoreHelper.FromXml<UpdateVersion>(xml);
 				return offered.Version > StoreHelper.ReadOrDefault<UpdateVersion>().Version ? offered : null;
 			}
