@@ -4,6 +4,7 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Runtime.InteropServices;
+using System.Windows.Forms;
 using Microsoft.Office.Core;
 
 namespace Microsoft.Office.Interop.Word
@@ -20,7 +21,7 @@ namespace Microsoft.Office.Interop.Word
         internal readonly List<Document> Docs = new List<Document>();
         private Document _active;
         private int _count;
-        internal string Clipboard;
+        private string _clipboard;
 
         public Application()
         {
@@ -88,6 +89,22 @@ namespace Microsoft.Office.Interop.Word
         }
 
         internal void RaiseSelectionChange(Selection s) => WindowSelectionChange?.Invoke(s);
+
+        /// <summary>Puts a copy on the system clipboard, as text and as flat OPC; where there is none (no display), Word keeps it itself.</summary>
+        internal void Copy(string text, string xml)
+        {
+            _clipboard = xml;
+            try { var d = new DataObject(DataFormats.Text, text); d.SetData(FlatOpc, xml); Clipboard.SetDataObject(d, true); }
+            catch (Exception) { }
+        }
+
+        internal string Pasted()
+        {
+            try { return Clipboard.GetDataObject()?.GetData(FlatOpc) as string; }
+            catch (Exception) { return _clipboard; }
+        }
+
+        private const string FlatOpc = "Flat OPC";
     }
 
     public class Documents : WordCollection<Document>

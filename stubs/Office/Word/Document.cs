@@ -64,15 +64,25 @@ namespace Microsoft.Office.Interop.Word
         internal void Changed() => Saved = false;
         internal void Select(Range r) { if (r.Story == Main) { Win.Selection.SetRange(r.Start, r.End); App.RaiseSelectionChange(Win.Selection); } }
 
+        /// <summary>
+        /// Where pages start, by a plain rule instead of a renderer: a line is 12 points high and holds one character per
+        /// 6 points of the text width, each paragraph starts a line, a page holds as many lines as its text height allows,
+        /// and page breaks and "page break before" paragraphs start a new page.
+        /// </summary>
         internal List<int> PageStarts()
         {
+            var ps = PageSetup;
+            int perPage = Math.Max(1, (int)((ps.PageHeight - ps.TopMargin - ps.BottomMargin) / 12f)), perLine = Math.Max(1, (int)((ps.PageWidth - ps.LeftMargin - ps.RightMargin) / 6f));
             var starts = new List<int> { 0 };
+            int lines = 0, col = 0;
             for (int i = 0; i < Main.Length; i++)
             {
-                if (Main.Text[i] == '\f' && i + 1 < Main.Length) starts.Add(i + 1);
-                if (Main.IsMark(i) && i + 1 < Main.Length && Main.Chars[Main.MarkAtOrAfter(i + 1)].Para.PageBreakBefore != 0 && Main.Chars[i].Cell == null) starts.Add(i + 1);
+                bool paraStart = i == 0 || Main.IsMark(i - 1);
+                bool brk = i > 0 && (Main.Text[i - 1] == '\f' || paraStart && Main.Chars[i - 1].Cell == null && Main.Chars[Main.MarkAtOrAfter(i)].Para.PageBreakBefore != 0);
+                if (brk || col == 0 && lines >= perPage) { if (starts[starts.Count - 1] < i) starts.Add(i); lines = col = 0; }
+                if (Main.IsMark(i) ? Main.Chars[i].RowEnd == null : ++col >= perLine) { lines++; col = 0; }
             }
-            return starts.Distinct().OrderBy(x => x).ToList();
+            return starts;
         }
 
         internal int PageOf(Story s, int pos) => s != Main ? 1 : PageStarts().Count(x => x <= pos);
@@ -124,8 +134,8 @@ namespace Microsoft.Office.Interop.Word
         public PageSetup PageSetup { get; } = new PageSetup();
         public Window ActiveWindow => Win;
         public Windows Windows => new Windows(() => new List<Window> { Win });
-        public StoryRanges StoryRanges => new StoryRanges(() => new[] { Main }.Concat(new[] { Section.Headers, Section.Footers }.SelectMany(h => h.All.Values).Select(h => h.Story).Where(s => s.Length > 1))
-            .Select(s => new Range(s, 0, s.Length)).ToList());
+        internal IEnumerable<Story> Stories => new[] { Main }.Concat(new[] { Section.Headers, Section.Footers }.SelectMany(h => h.All.Values).Select(h => h.Story));
+        public StoryRanges StoryRanges => new StoryRanges(() => Stories.Where(s => s == Main || s.Length > 1).Select(s => new Range(s, 0, s.Length)).ToList());
         public dynamic BuiltInDocumentProperties => BuiltIn;
         public dynamic CustomDocumentProperties => Custom;
         public CustomXMLParts CustomXMLParts => new CustomXMLParts(CustomXml);

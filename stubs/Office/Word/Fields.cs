@@ -1,6 +1,7 @@
 // Stand-in for Word's object model (Microsoft.Office.Interop.Word): fields, hyperlinks, tables of contents and inline shapes.
 using System;
 using System.Collections.Generic;
+using System.IO;
 using System.Linq;
 using System.Text.RegularExpressions;
 
@@ -40,7 +41,8 @@ namespace Microsoft.Office.Interop.Word
                     value = para == null ? "Error! No text of specified style in document." : s.Read(para[0], para[1] - 1);
                     break;
             }
-            if (value != null) Result0.Text = value;
+            // Rewriting the result removes the text the field stands on; the field itself stays.
+            if (value != null && Result0.Story.Fields.Contains(this)) { Result0.Text = value; if (!Result0.Story.Fields.Contains(this)) Result0.Story.Fields.Add(this); }
             return true;
         }
 
@@ -101,7 +103,9 @@ namespace Microsoft.Office.Interop.Word
             if (text != null) at.Text = text;
             var st = at.Story.Doc.StyleOrNull("Hyperlink");
             if (st != null) at.CharSet(f => f.Style = st);
-            return new Hyperlink { Address = Convert.ToString(Address), SubAddress = Convert.ToString(SubAddress), TextToDisplay = at.Text, Range = at };
+            var h = new Hyperlink { Address = Opt.Given(Address) ? Convert.ToString(Address) : "", SubAddress = SubAddress is Bookmark b ? b.Name : Opt.Given(SubAddress) ? Convert.ToString(SubAddress) : "", TextToDisplay = at.Text, Range = at };
+            at.Story.Links.Add(h);
+            return h;
         }
     }
 
@@ -128,6 +132,7 @@ namespace Microsoft.Office.Interop.Word
             }
             if (entries.Count == 0) entries.Add(new KeyValuePair<int, string>(0, "No table of contents entries found."));
             Anchor.Text = string.Join("\r", entries.Select(e => e.Value)) + "\r";
+            if (!s.Tocs.Contains(this)) s.Tocs.Add(this);
             var paras = s.Paras(Anchor.Start, Anchor.End);
             for (int i = 0; i < paras.Count && i < entries.Count; i++)
                 s.Chars[paras[i][1] - 1].Para.Style = doc.StyleOrNull("TOC " + Math.Max(1, entries[i].Key)) ?? s.Chars[paras[i][1] - 1].Para.Style;
@@ -165,7 +170,7 @@ namespace Microsoft.Office.Interop.Word
         public float ScaleWidth { get; set; } = 100f;
         public float ScaleHeight { get; set; } = 100f;
         public Microsoft.Office.Core.MsoTriState LockAspectRatio { get; set; }
-        internal string Source;
+        internal byte[] Image;
     }
 
     public class InlineShapes : WordCollection<InlineShape>
@@ -174,21 +179,26 @@ namespace Microsoft.Office.Interop.Word
         internal InlineShapes(Range r) : base(() => r.Story.Shapes.Where(x => x.Anchor.Start >= r._start && x.Anchor.End <= Math.Max(r._end, r._start + 1)).OrderBy(x => x.Anchor.Start).ToList()) { _r = r; }
         public InlineShape this[int Index] => At(Index);
 
-        public InlineShape AddPicture(string FileName, object LinkToFile = null, object SaveWithDocument = null, object Range = null) => Add(Range as Range, FileName);
+        public InlineShape AddPicture(string FileName, object LinkToFile = null, object SaveWithDocument = null, object Range = null)
+        {
+            var x = Add(Range as Range);
+            if (File.Exists(FileName)) x.Image = File.ReadAllBytes(FileName);
+            return x;
+        }
 
         public InlineShape AddWebVideo(string EmbedCode, ref object VideoWidth, ref object VideoHeight, ref object PosterFrameImage, object Url = null, object Range = null)
         {
-            var x = Add(Range as Range, Convert.ToString(Url));
+            var x = Add(Range as Range);
             if (Opt.Given(VideoWidth)) x.Width = Convert.ToSingle(VideoWidth);
             if (Opt.Given(VideoHeight)) x.Height = Convert.ToSingle(VideoHeight);
             return x;
         }
 
-        private InlineShape Add(Range at, string source)
+        private InlineShape Add(Range at)
         {
             at = (at ?? _r).Duplicate;
             at.Text = "/";
-            var x = new InlineShape(at) { Source = source };
+            var x = new InlineShape(at);
             at.Story.Shapes.Add(x);
             return x;
         }

@@ -12,6 +12,9 @@ using CP = DocumentFormat.OpenXml.CustomProperties;
 using EP = DocumentFormat.OpenXml.ExtendedProperties;
 using VT = DocumentFormat.OpenXml.VariantTypes;
 using W = DocumentFormat.OpenXml.Wordprocessing;
+using A = DocumentFormat.OpenXml.Drawing;
+using DW = DocumentFormat.OpenXml.Drawing.Wordprocessing;
+using PIC = DocumentFormat.OpenXml.Drawing.Pictures;
 
 namespace Microsoft.Office.Interop.Word
 {
@@ -21,6 +24,54 @@ namespace Microsoft.Office.Interop.Word
         {
             public readonly List<OpenXmlElement> Blocks = new List<OpenXmlElement>();
             public readonly List<W.Style> Styles = new List<W.Style>();
+            public W.Numbering Numbering;
+            /// <summary>The main part's relationships by id: an image's bytes or a hyperlink's address.</summary>
+            public readonly Dictionary<string, object> Rels = new Dictionary<string, object>();
+        }
+
+        private static readonly Tuple<WdListNumberStyle, W.NumberFormatValues>[] NumFmts =
+        {
+            Tuple.Create(WdListNumberStyle.wdListNumberStyleArabic, W.NumberFormatValues.Decimal), Tuple.Create(WdListNumberStyle.wdListNumberStyleUppercaseRoman, W.NumberFormatValues.UpperRoman),
+            Tuple.Create(WdListNumberStyle.wdListNumberStyleLowercaseRoman, W.NumberFormatValues.LowerRoman), Tuple.Create(WdListNumberStyle.wdListNumberStyleUppercaseLetter, W.NumberFormatValues.UpperLetter),
+            Tuple.Create(WdListNumberStyle.wdListNumberStyleLowercaseLetter, W.NumberFormatValues.LowerLetter), Tuple.Create(WdListNumberStyle.wdListNumberStyleOrdinal, W.NumberFormatValues.Ordinal),
+            Tuple.Create(WdListNumberStyle.wdListNumberStyleOrdinalText, W.NumberFormatValues.OrdinalText), Tuple.Create(WdListNumberStyle.wdListNumberStyleNone, W.NumberFormatValues.None)
+        };
+
+        // A paragraph border element by WdBorderType (-1 to -4), a border line by WdLineStyle.
+        private static readonly Type[] BorderEls = { typeof(W.TopBorder), typeof(W.LeftBorder), typeof(W.BottomBorder), typeof(W.RightBorder) };
+        private static readonly W.BorderValues[] LineStyles = { W.BorderValues.Nil, W.BorderValues.Single, W.BorderValues.Dotted, W.BorderValues.DashSmallGap };
+
+        /// <summary>The list templates of a numbering part, one per numId, made when first asked for.</summary>
+        private sealed class Lists
+        {
+            private readonly W.Numbering _n;
+            private readonly Document _doc;
+            private readonly Dictionary<int, ListTemplate> _made = new Dictionary<int, ListTemplate>();
+            public Lists(W.Numbering n, Document doc) { _n = n; _doc = doc; }
+
+            public ListTemplate Get(int numId, Func<ListTemplate> orElse)
+            {
+                if (numId == 0) return null;
+                if (_made.TryGetValue(numId, out var t)) return t;
+                var num = _n?.Elements<W.NumberingInstance>().FirstOrDefault(x => x.NumberID?.Value == numId);
+                var abs = _n?.Elements<W.AbstractNum>().FirstOrDefault(x => x.AbstractNumberId?.Value == num?.AbstractNumId?.Val?.Value);
+                _made[numId] = t = abs == null ? orElse() : new ListTemplate(abs.MultiLevelType?.Val?.Value == W.MultiLevelValues.Multilevel);
+                foreach (var x in abs?.Elements<W.Level>() ?? Enumerable.Empty<W.Level>())
+                {
+                    var l = t.Levels[Math.Max(0, Math.Min(8, x.LevelIndex?.Value ?? 0))];
+                    l.StartAt = x.StartNumberingValue?.Val?.Value ?? 1;
+                    l.NumberStyle = NumFmts.FirstOrDefault(f => f.Item2 == x.NumberingFormat?.Val?.Value)?.Item1 ?? WdListNumberStyle.wdListNumberStyleArabic;
+                    l.NumberFormat = x.LevelText?.Val?.Value ?? "";
+                    string sid = x.ParagraphStyleIdInLevel?.Val?.Value;
+                    l.LinkedStyle = sid == null ? "" : _doc.StyleList.FirstOrDefault(z => z.Id == sid)?.NameLocal ?? sid;
+                    l.Alignment = x.LevelJustification?.Val?.Value == W.LevelJustificationValues.Right ? WdListLevelAlignment.wdListLevelAlignRight : WdListLevelAlignment.wdListLevelAlignLeft;
+                    var ind = x.PreviousParagraphProperties?.Indentation;
+                    l.TextPosition = Tw(ind?.Left ?? ind?.Start);
+                    l.NumberPosition = l.TextPosition - Tw(ind?.Hanging);
+                    if (x.LevelSuffix?.Val?.Value == W.LevelSuffixValues.Nothing) l.TrailingCharacter = WdTrailingCharacter.wdTrailingNone;
+                }
+                return t;
+            }
         }
 
         // ---------------- reading ----------------
@@ -32,6 +83,12 @@ namespace Microsoft.Office.Interop.Word
             if (body != null) f.Blocks.AddRange(body.ChildElements.Where(e => !(e is W.SectionProperties)).Select(e => e.CloneNode(true)));
             var styles = pkg.MainDocumentPart?.StyleDefinitionsPart?.Styles;
             if (styles != null) f.Styles.AddRange(styles.Elements<W.Style>().Select(s => (W.Style)s.CloneNode(true)));
+            var main = pkg.MainDocumentPart;
+            if (main == null) return f;
+            f.Numbering = (W.Numbering)main.NumberingDefinitionsPart?.Numbering?.CloneNode(true);
+            foreach (var h in main.HyperlinkRelationships) f.Rels[h.Id] = h.Uri.OriginalString;
+            foreach (var ip in main.ImageParts)
+                using (var ms = new MemoryStream()) { using (var st = ip.GetStream()) st.CopyTo(ms); f.Rels[main.GetIdOfPart(ip)] = ms.ToArray(); }
             return f;
         }
 
@@ -66,18 +123,22 @@ namespace Microsoft.Office.Interop.Word
             return ReadXml(Encoding.UTF8.GetString(bytes));
         }
 
-        /// <summary>Replaces the range with the fragment. As in Word, a fragment inserted where no paragraph ends gives its last paragraph to the one it lands in.</summary>
+        /// <summary>
+        /// Replaces the range with the fragment. At a collapsed point, or over a range ending with a paragraph mark, its paragraphs go in
+        /// whole before what follows; as in Word, over any other range its last paragraph gives its formatting to the one it lands in.
+        /// </summary>
         internal static void Insert(Range r, Fragment f)
         {
             var s = r.Story;
-            var b = new Builder(s, ImportStyles(s.Doc, f.Styles, false));
+            var lists = new Lists(f.Numbering, s.Doc);
+            var b = new Builder(s, ImportStyles(s.Doc, f.Styles, false, lists), lists, f.Rels);
             b.Blocks(f.Blocks, null);
-            bool hadMark = r._end > r._start && r._end < s.Length && s.Text[r._end - 1] == '\r';
+            bool whole = r._end == r._start || r._end < s.Length && s.Text[r._end - 1] == '\r';
             int p = s.Clamp(r._start);
             s.Delete(r._start, r._end);
             p = s.Clamp(p);
             var items = b.Items;
-            if (!hadMark && items.Count > 0 && items[items.Count - 1].Key == '\r' && items[items.Count - 1].Value.Cell == null)
+            if (!whole && items.Count > 0 && items[items.Count - 1].Key == '\r' && items[items.Count - 1].Value.Cell == null)
             {
                 var last = items[items.Count - 1].Value.Para;
                 items.RemoveAt(items.Count - 1);
@@ -93,12 +154,14 @@ namespace Microsoft.Office.Interop.Word
                 s.Marks.Add(new Bookmark(m.Item1, new Range(s, p + Math.Min(m.Item2, items.Count), p + Math.Min(m.Item3, items.Count))));
             }
             foreach (var fl in b.Fields) s.Fields.Add(new Field(new Range(s, p + fl.Item1, p + fl.Item2), Field.TypeOf(fl.Item3), fl.Item3));
-            foreach (int x in b.Pictures) s.Shapes.Add(new InlineShape(new Range(s, p + x, p + x + 1)));
+            foreach (var x in b.Pictures) s.Shapes.Add(new InlineShape(new Range(s, p + x.Item1, p + x.Item1 + 1)) { Width = x.Item2, Height = x.Item3, Image = x.Item4 });
+            foreach (var h in b.Links) { h.Item3.Range = new Range(s, p + h.Item1, p + h.Item2); h.Item3.TextToDisplay = h.Item3.Range.Text; s.Links.Add(h.Item3); }
         }
 
-        private static Dictionary<string, Style> ImportStyles(Document doc, IEnumerable<W.Style> styles, bool overwrite)
+        private static Dictionary<string, Style> ImportStyles(Document doc, IEnumerable<W.Style> styles, bool overwrite, Lists lists)
         {
             var map = new Dictionary<string, Style>();
+            var linked = new List<Tuple<Style, W.NumberingProperties>>();
             foreach (var ws in styles)
             {
                 string id = ws.StyleId?.Value ?? "", name = ws.StyleName?.Val?.Value ?? id;
@@ -110,13 +173,32 @@ namespace Microsoft.Office.Interop.Word
                 if (fresh || overwrite)
                 {
                     var pp = ParaOf(ws.StyleParagraphProperties?.OuterXml, null, null);
-                    if (pp != null) { st.Para.Alignment = pp.Alignment; st.Para.LeftIndent = pp.LeftIndent; st.Para.SpaceBefore = pp.SpaceBefore; st.Para.SpaceAfter = pp.SpaceAfter; st.Para.PageBreakBefore = pp.PageBreakBefore; }
+                    if (pp != null) ParagraphFormat.Copy(pp, st.Para);
                     var lvl = ws.StyleParagraphProperties?.OutlineLevel?.Val;
                     if (lvl != null) st.Outline = lvl.Value + 1;
+                    foreach (var bx in ws.StyleParagraphProperties?.ParagraphBorders?.Elements<W.BorderType>() ?? Enumerable.Empty<W.BorderType>())
+                    {
+                        int i = Array.IndexOf(BorderEls, bx.GetType());
+                        if (i < 0) continue;
+                        var bo = st.Borders[(WdBorderType)(-1 - i)];
+                        bo.LineStyle = (WdLineStyle)Math.Max(0, Array.IndexOf(LineStyles, bx.Val?.Value ?? W.BorderValues.Nil));
+                        bo.LineWidth = (WdLineWidth)(bx.Size?.Value ?? 4);
+                        bo.Color = Rgb(bx.Color?.Value, WdColor.wdColorAutomatic);
+                    }
                     var rp = ws.StyleRunProperties;
-                    if (rp != null) { var c = CharOf(new W.RunProperties(rp.OuterXml), null); st.CharFmt.Bold = c.Bold; st.CharFmt.Italic = c.Italic; st.CharFmt.Size = c.Size; st.CharFmt.Name = c.Name; st.CharFmt.Color = c.Color; }
+                    if (rp != null) { var c = CharOf(new W.RunProperties(rp.OuterXml), null); st.CharFmt.Bold = c.Bold; st.CharFmt.Italic = c.Italic; st.CharFmt.Size = c.Size; st.CharFmt.Name = c.Name; st.CharFmt.Color = c.Color; st.CharFmt.Underline = c.Underline; st.CharFmt.Hidden = c.Hidden; }
+                    var np = ws.StyleParagraphProperties?.NumberingProperties;
+                    if (np?.NumberingId?.Val != null) linked.Add(Tuple.Create(st, np));
                 }
                 map[id] = st;
+            }
+            // Linked once all styles are in, so that each list level can name its style.
+            foreach (var x in linked)
+            {
+                var lt = lists.Get(x.Item2.NumberingId.Val.Value, () => new ListTemplate(true));
+                if (lt == null) continue;
+                int? level = x.Item2.NumberingLevelReference?.Val?.Value + 1 ?? lt.Levels.FirstOrDefault(l => l.LinkedStyle == x.Item1.NameLocal)?.Index;
+                x.Item1.LinkToListTemplate(lt, level ?? 1);
             }
             return map;
         }
@@ -142,14 +224,22 @@ namespace Microsoft.Office.Interop.Word
                 : jc == W.JustificationValues.Right || jc == W.JustificationValues.End ? WdParagraphAlignment.wdAlignParagraphRight
                 : jc == W.JustificationValues.Both ? WdParagraphAlignment.wdAlignParagraphJustify : WdParagraphAlignment.wdAlignParagraphLeft;
             var ind = pPr.Indentation;
-            if (ind != null) { pp.LeftIndent = Tw(ind.Left); pp.RightIndent = Tw(ind.Right); pp.FirstLineIndent = ind.Hanging != null ? -Tw(ind.Hanging) : Tw(ind.FirstLine); }
+            if (ind != null) { pp.LeftIndent = Tw(ind.Left ?? ind.Start); pp.RightIndent = Tw(ind.Right ?? ind.End); pp.FirstLineIndent = ind.Hanging != null ? -Tw(ind.Hanging) : Tw(ind.FirstLine); }
             var sp = pPr.SpacingBetweenLines;
             if (sp != null) { pp.SpaceBefore = Tw(sp.Before); pp.SpaceAfter = Tw(sp.After); }
+            if (sp?.Line != null)
+            {
+                pp.LineSpacing = Tw(sp.Line);
+                pp.LineSpacingRule = sp.LineRule?.Value == W.LineSpacingRuleValues.Exact ? WdLineSpacing.wdLineSpaceExactly
+                    : pp.LineSpacing == 18f ? WdLineSpacing.wdLineSpace1pt5 : pp.LineSpacing == 24f ? WdLineSpacing.wdLineSpaceDouble : WdLineSpacing.wdLineSpaceSingle;
+            }
             if (pPr.PageBreakBefore != null) pp.PageBreakBefore = pPr.PageBreakBefore.Val == null || pPr.PageBreakBefore.Val.Value ? -1 : 0;
             return pp;
         }
 
         private static float Tw(StringValue v) => v?.Value != null && float.TryParse(v.Value, NumberStyles.Float, CultureInfo.InvariantCulture, out float f) ? f / 20f : 0f;
+        private static string Twips(float points) => ((int)(points * 20)).ToString(CultureInfo.InvariantCulture);
+        private static WdColor Rgb(string hex, WdColor def) => hex != null && hex.Length == 6 && int.TryParse(hex, NumberStyles.HexNumber, null, out int rgb) ? (WdColor)(((rgb & 0xFF) << 16) | (rgb & 0xFF00) | ((rgb >> 16) & 0xFF)) : def;
         private static bool On(W.OnOffType t) => t != null && (t.Val == null || t.Val.Value);
 
         private static CharProps CharOf(W.RunProperties rPr, Dictionary<string, Style> styles)
@@ -174,16 +264,18 @@ namespace Microsoft.Office.Interop.Word
         {
             private readonly Story _s;
             private readonly Dictionary<string, Style> _styles;
-            private readonly Dictionary<string, ListTemplate> _lists = new Dictionary<string, ListTemplate>();
+            private readonly Lists _lists;
+            private readonly Dictionary<string, object> _rels;
             private readonly Dictionary<string, int> _open = new Dictionary<string, int>();
             private readonly Stack<Tuple<int, StringBuilder>> _complex = new Stack<Tuple<int, StringBuilder>>();
             public readonly List<KeyValuePair<char, Ch>> Items = new List<KeyValuePair<char, Ch>>();
             public readonly List<Table> Tables = new List<Table>();
             public readonly List<Tuple<string, int, int>> Marks = new List<Tuple<string, int, int>>();
             public readonly List<Tuple<int, int, string>> Fields = new List<Tuple<int, int, string>>();
-            public readonly List<int> Pictures = new List<int>();
+            public readonly List<Tuple<int, float, float, byte[]>> Pictures = new List<Tuple<int, float, float, byte[]>>();
+            public readonly List<Tuple<int, int, Hyperlink>> Links = new List<Tuple<int, int, Hyperlink>>();
 
-            public Builder(Story s, Dictionary<string, Style> styles) { _s = s; _styles = styles; }
+            public Builder(Story s, Dictionary<string, Style> styles, Lists lists, Dictionary<string, object> rels) { _s = s; _styles = styles; _lists = lists; _rels = rels; }
 
             private void Add(char c, Ch ch) => Items.Add(new KeyValuePair<char, Ch>(c, ch));
 
@@ -203,13 +295,8 @@ namespace Microsoft.Office.Interop.Word
             {
                 var pp = ParaOf(p.ParagraphProperties, _styles, _s.Doc);
                 var num = p.ParagraphProperties?.NumberingProperties;
-                if (num != null)
-                {
-                    string numId = num.NumberingId?.Val?.Value.ToString() ?? "0";
-                    if (!_lists.TryGetValue(numId, out var lt)) _lists[numId] = lt = pp.Style?.ListTemplate ?? new ListTemplate(false);
-                    pp.List = lt;
-                    pp.ListLevel = (num.NumberingLevelReference?.Val?.Value ?? 0) + 1;
-                }
+                if (num?.NumberingId?.Val != null) pp.List = _lists.Get(num.NumberingId.Val.Value, () => pp.Style?.ListTemplate ?? new ListTemplate(false));
+                if (num?.NumberingLevelReference?.Val != null) pp.ListLevel = num.NumberingLevelReference.Val.Value + 1;
                 foreach (var c in p.ChildElements) Inline(c, cell, null);
                 Add('\r', new Ch { Cell = cell, Para = pp, Font = CharOf(p.ParagraphProperties?.ParagraphMarkRunProperties == null ? null : new W.RunProperties(p.ParagraphProperties.ParagraphMarkRunProperties.OuterXml), _styles) });
             }
@@ -232,8 +319,16 @@ namespace Microsoft.Office.Interop.Word
                     case W.Break br: Add(br.Type?.Value == W.BreakValues.Page ? '\f' : '\v', new Ch { Cell = cell, Font = font.Clone() }); return;
                     case W.Drawing _:
                     case W.Picture _:
-                        Pictures.Add(Items.Count);
+                        var ext = e.Descendants<DW.Extent>().FirstOrDefault();
+                        string rid = e.Descendants<A.Blip>().FirstOrDefault()?.Embed?.Value;
+                        Pictures.Add(Tuple.Create(Items.Count, ext?.Cx == null ? 100f : ext.Cx.Value / 12700f, ext?.Cy == null ? 100f : ext.Cy.Value / 12700f, rid != null && _rels.TryGetValue(rid, out var img) ? img as byte[] : null));
                         Add('/', new Ch { Cell = cell, Font = font.Clone() });
+                        return;
+                    case W.Hyperlink hl:
+                        int ha = Items.Count;
+                        foreach (var c in hl.ChildElements) Inline(c, cell, font);
+                        string uri = hl.Id?.Value != null && _rels.TryGetValue(hl.Id.Value, out var u) ? u as string : null;
+                        Links.Add(Tuple.Create(ha, Items.Count, new Hyperlink { Address = uri ?? "", SubAddress = hl.Anchor?.Value ?? "" }));
                         return;
                     case W.SimpleField sf:
                         int a = Items.Count;
@@ -329,7 +424,8 @@ namespace Microsoft.Office.Interop.Word
             var doc = r.Story.Doc;
             var main = pkg.AddMainDocumentPart();
             var body = new W.Body();
-            var w = new Writer(r.Story);
+            var lists = new List<ListTemplate>();
+            var w = new Writer(r.Story, main, lists);
             w.Blocks(r.Start, Math.Max(r.End, r.Start), w.Context(r.Start, r.End), body);
             var sect = new W.SectionProperties();
             if (whole)
@@ -338,14 +434,14 @@ namespace Microsoft.Office.Interop.Word
                 {
                     var hp = main.AddNewPart<HeaderPart>();
                     hp.Header = new W.Header();
-                    new Writer(kv.Value.Story).Blocks(0, kv.Value.Story.Length, null, hp.Header);
+                    new Writer(kv.Value.Story, hp, lists).Blocks(0, kv.Value.Story.Length, null, hp.Header);
                     sect.Append(new W.HeaderReference { Type = HfType(kv.Key), Id = main.GetIdOfPart(hp) });
                 }
                 foreach (var kv in doc.Section.Footers.All.Where(h => h.Value.Story.Length > 1))
                 {
                     var fp = main.AddNewPart<FooterPart>();
                     fp.Footer = new W.Footer();
-                    new Writer(kv.Value.Story).Blocks(0, kv.Value.Story.Length, null, fp.Footer);
+                    new Writer(kv.Value.Story, fp, lists).Blocks(0, kv.Value.Story.Length, null, fp.Footer);
                     sect.Append(new W.FooterReference { Type = HfType(kv.Key), Id = main.GetIdOfPart(fp) });
                 }
                 WriteProperties(pkg, doc);
@@ -356,13 +452,41 @@ namespace Microsoft.Office.Interop.Word
             body.Append(sect);
             main.Document = new W.Document(body);
             var sp = main.AddNewPart<StyleDefinitionsPart>();
-            sp.Styles = new W.Styles(doc.StyleList.Select(StyleXml));
+            sp.Styles = new W.Styles(doc.StyleList.Select(s => StyleXml(s, lists)));
+            if (lists.Count > 0) main.AddNewPart<NumberingDefinitionsPart>().Numbering = NumberingXml(lists, doc);
+        }
+
+        private static int NumId(List<ListTemplate> lists, ListTemplate t)
+        {
+            if (!lists.Contains(t)) lists.Add(t);
+            return lists.IndexOf(t) + 1;
+        }
+
+        private static W.Numbering NumberingXml(List<ListTemplate> lists, Document doc)
+        {
+            var n = new W.Numbering();
+            for (int i = 0; i < lists.Count; i++)
+            {
+                var a = new W.AbstractNum(new W.MultiLevelType { Val = lists[i].OutlineNumbered ? W.MultiLevelValues.Multilevel : W.MultiLevelValues.SingleLevel }) { AbstractNumberId = i + 1 };
+                foreach (var l in lists[i].Levels)
+                {
+                    var x = new W.Level(new W.StartNumberingValue { Val = l.StartAt }, new W.NumberingFormat { Val = NumFmts.FirstOrDefault(f => f.Item1 == l.NumberStyle)?.Item2 ?? W.NumberFormatValues.Decimal }) { LevelIndex = l.Index - 1 };
+                    if (!string.IsNullOrEmpty(l.LinkedStyle)) x.Append(new W.ParagraphStyleIdInLevel { Val = doc.StyleOrNull(l.LinkedStyle)?.Id ?? l.LinkedStyle });
+                    if (l.TrailingCharacter == WdTrailingCharacter.wdTrailingNone) x.Append(new W.LevelSuffix { Val = W.LevelSuffixValues.Nothing });
+                    x.Append(new W.LevelText { Val = l.NumberFormat ?? "" }, new W.LevelJustification { Val = l.Alignment == WdListLevelAlignment.wdListLevelAlignRight ? W.LevelJustificationValues.Right : W.LevelJustificationValues.Left },
+                        new W.PreviousParagraphProperties(new W.Indentation { Left = Twips(l.TextPosition), Hanging = Twips(Math.Max(0, l.TextPosition - l.NumberPosition)) }));
+                    a.Append(x);
+                }
+                n.Append(a);
+            }
+            for (int i = 0; i < lists.Count; i++) n.Append(new W.NumberingInstance(new W.AbstractNumId { Val = i + 1 }) { NumberID = i + 1 });
+            return n;
         }
 
         private static W.HeaderFooterValues HfType(WdHeaderFooterIndex i)
             => i == WdHeaderFooterIndex.wdHeaderFooterFirstPage ? W.HeaderFooterValues.First : i == WdHeaderFooterIndex.wdHeaderFooterEvenPages ? W.HeaderFooterValues.Even : W.HeaderFooterValues.Default;
 
-        private static W.Style StyleXml(Style s)
+        private static W.Style StyleXml(Style s, List<ListTemplate> lists)
         {
             var type = s.Type == WdStyleType.wdStyleTypeCharacter ? W.StyleValues.Character : s.Type == WdStyleType.wdStyleTypeTable ? W.StyleValues.Table
                 : s.Type == WdStyleType.wdStyleTypeList ? W.StyleValues.Numbering : W.StyleValues.Paragraph;
@@ -370,14 +494,23 @@ namespace Microsoft.Office.Interop.Word
             if (!s.BuiltIn) x.CustomStyle = true;
             if (type == W.StyleValues.Paragraph)
             {
-                var ppr = new W.StyleParagraphProperties();
-                if (s.Para.Alignment != WdParagraphAlignment.wdAlignParagraphLeft) ppr.Append(new W.Justification { Val = Jc(s.Para.Alignment) });
-                if (s.Outline > 0) ppr.Append(new W.OutlineLevel { Val = s.Outline - 1 });
+                var pp = s.Para.Clone();
+                pp.Style = null;
+                pp.List = s.ListTemplate;
+                var ppr = new W.StyleParagraphProperties(Writer.PPr(pp, lists).ChildElements.Select(e => e.CloneNode(true)));
+                if (s.Outline > 0) ppr.OutlineLevel = new W.OutlineLevel { Val = s.Outline - 1 };
+                var borders = s.Borders.All.Where(b => b.Value.LineStyle != WdLineStyle.wdLineStyleNone).OrderByDescending(b => b.Key).Select(b =>
+                {
+                    var e = (W.BorderType)Activator.CreateInstance(BorderEls[-1 - (int)b.Key]);
+                    e.Val = LineStyles[(int)b.Value.LineStyle];
+                    e.Size = (uint)b.Value.LineWidth;
+                    e.Color = b.Value.Color == WdColor.wdColorAutomatic ? "auto" : Hex(b.Value.Color);
+                    return e;
+                }).ToList();
+                if (borders.Count > 0) ppr.ParagraphBorders = new W.ParagraphBorders(borders);
                 if (ppr.HasChildren) x.Append(ppr);
             }
-            var rpr = new W.StyleRunProperties();
-            if (s.CharFmt.Bold != 0) rpr.Append(new W.Bold());
-            if (s.CharFmt.Italic != 0) rpr.Append(new W.Italic());
+            var rpr = new W.StyleRunProperties(Writer.RPr(s.CharFmt).ChildElements.Select(e => e.CloneNode(true)));
             if (rpr.HasChildren) x.Append(rpr);
             return x;
         }
@@ -392,8 +525,10 @@ namespace Microsoft.Office.Interop.Word
         private sealed class Writer
         {
             private readonly Story _s;
+            private readonly OpenXmlPart _part;
+            private readonly List<ListTemplate> _lists;
             private int _ids;
-            public Writer(Story s) { _s = s; }
+            public Writer(Story s, OpenXmlPart part, List<ListTemplate> lists) { _s = s; _part = part; _lists = lists; }
 
             public Cell Context(int a, int b)
             {
@@ -455,7 +590,7 @@ namespace Microsoft.Office.Interop.Word
             private W.Paragraph Para(int a, int e, int mark)
             {
                 var pp = mark >= 0 ? _s.Chars[mark].Para : _s.ParaAt(a);
-                var p = new W.Paragraph(PPr(pp));
+                var p = new W.Paragraph(PPr(pp, _lists));
                 int limit = mark >= 0 ? mark + 1 : e;
                 var marks = _s.Marks.Where(m => m.Start >= a && m.End <= limit).ToList();
                 for (int j = a; j <= e; j++)
@@ -464,21 +599,54 @@ namespace Microsoft.Office.Interop.Word
                     foreach (var m in marks.Where(m => m.Start == j)) { p.Append(new W.BookmarkStart { Name = m.Name, Id = Id(m) }); if (m.End == j) p.Append(new W.BookmarkEnd { Id = Id(m) }); }
                     if (j == e) break;
                     var f = _s.Fields.FirstOrDefault(x => x.Result0.Start == j && x.Result0.End <= e);
-                    if (f != null)
+                    var h = f == null ? _s.Links.FirstOrDefault(x => x.Range.Start == j && x.Range.End <= e && x.Range.End > j) : null;
+                    if (f != null || h != null)
                     {
-                        var sf = new W.SimpleField { Instruction = f.Code.Text };
-                        Runs(j, f.Result0.End, sf);
+                        var sf = f != null ? new W.SimpleField { Instruction = f.Code.Text } : (OpenXmlElement)Link(h);
+                        int end = f?.Result0.End ?? h.Range.End;
+                        Runs(j, end, sf);
                         p.Append(sf);
-                        j = Math.Max(j, f.Result0.End - 1);
+                        j = Math.Max(j, end - 1);
                         continue;
                     }
+                    var shape = _s.Shapes.FirstOrDefault(x => x.Anchor.Start == j);
+                    if (shape != null) { p.Append(new W.Run(RPr(_s.Chars[j].Font), Drawing(shape))); continue; }
                     int k = j + 1;
-                    while (k < e && Same(_s.Chars[k].Font, _s.Chars[j].Font) && !marks.Any(m => m.Start == k || m.End == k) && !_s.Fields.Any(x => x.Result0.Start == k)) k++;
+                    while (k < e && Same(_s.Chars[k].Font, _s.Chars[j].Font) && !marks.Any(m => m.Start == k || m.End == k) && !_s.Fields.Any(x => x.Result0.Start == k)
+                        && !_s.Links.Any(x => x.Range.Start == k) && !_s.Shapes.Any(x => x.Anchor.Start == k)) k++;
                     Runs(j, k, p);
                     j = k - 1;
                 }
                 if (mark >= 0) foreach (var m in marks.Where(m => m.End > e && m.Start < m.End)) p.Append(new W.BookmarkEnd { Id = Id(m) });
                 return p;
+            }
+
+            private W.Hyperlink Link(Hyperlink h)
+            {
+                var x = new W.Hyperlink { History = true };
+                if (h.SubAddress != "") x.Anchor = h.SubAddress;
+                if (h.Address != "" && _part != null) x.Id = _part.AddHyperlinkRelationship(new Uri(h.Address, UriKind.RelativeOrAbsolute), true).Id;
+                return x;
+            }
+
+            /// <summary>An inline picture of the shape's size, its image in a part of its own when it has one.</summary>
+            private W.Drawing Drawing(InlineShape x)
+            {
+                long cx = (long)(x.Width * 12700), cy = (long)(x.Height * 12700);
+                var blip = new A.Blip();
+                if (x.Image != null && _part != null)
+                {
+                    var ip = _part.AddNewPart<ImagePart>(x.Image[0] == 0xFF ? "image/jpeg" : x.Image[0] == 'G' ? "image/gif" : "image/png", null);
+                    using (var st = ip.GetStream(FileMode.Create)) st.Write(x.Image, 0, x.Image.Length);
+                    blip.Embed = _part.GetIdOfPart(ip);
+                }
+                uint id = (uint)++_ids;
+                return new W.Drawing(new DW.Inline(new DW.Extent { Cx = cx, Cy = cy }, new DW.DocProperties { Id = id, Name = "Picture " + id },
+                    new A.Graphic(new A.GraphicData(new PIC.Picture(
+                        new PIC.NonVisualPictureProperties(new PIC.NonVisualDrawingProperties { Id = id, Name = "Picture " + id }, new PIC.NonVisualPictureDrawingProperties()),
+                        new PIC.BlipFill(blip, new A.Stretch(new A.FillRectangle())),
+                        new PIC.ShapeProperties(new A.Transform2D(new A.Offset { X = 0, Y = 0 }, new A.Extents { Cx = cx, Cy = cy }), new A.PresetGeometry(new A.AdjustValueList()) { Preset = A.ShapeTypeValues.Rectangle })))
+                    { Uri = "http://schemas.openxmlformats.org/drawingml/2006/picture" })));
             }
 
             private readonly Dictionary<Bookmark, string> _bm = new Dictionary<Bookmark, string>();
@@ -505,7 +673,7 @@ namespace Microsoft.Office.Interop.Word
             private static bool Same(CharProps x, CharProps y)
                 => x.Style == y.Style && x.Bold == y.Bold && x.Italic == y.Italic && x.Hidden == y.Hidden && x.Underline == y.Underline && x.Size == y.Size && x.Name == y.Name && x.Color == y.Color;
 
-            private static W.RunProperties RPr(CharProps c)
+            public static W.RunProperties RPr(CharProps c)
             {
                 var r = new W.RunProperties();
                 if (c.Style != null) r.Append(new W.RunStyle { Val = c.Style.Id });
@@ -519,15 +687,22 @@ namespace Microsoft.Office.Interop.Word
                 return r;
             }
 
-            private static W.ParagraphProperties PPr(ParaProps pp)
+            public static W.ParagraphProperties PPr(ParaProps pp, List<ListTemplate> lists)
             {
                 var x = new W.ParagraphProperties();
                 if (pp.Style != null) x.Append(new W.ParagraphStyleId { Val = pp.Style.Id });
                 if (pp.PageBreakBefore != 0) x.Append(new W.PageBreakBefore());
-                if (pp.List != null) x.Append(new W.NumberingProperties(new W.NumberingLevelReference { Val = pp.ListLevel - 1 }, new W.NumberingId { Val = 1 }));
-                if (pp.SpaceBefore != 0 || pp.SpaceAfter != 0) x.Append(new W.SpacingBetweenLines { Before = ((int)(pp.SpaceBefore * 20)).ToString(), After = ((int)(pp.SpaceAfter * 20)).ToString() });
+                if (pp.List != null) x.Append(new W.NumberingProperties(new W.NumberingLevelReference { Val = pp.ListLevel - 1 }, new W.NumberingId { Val = NumId(lists, pp.List) }));
+                var rule = pp.LineSpacingRule;
+                if (pp.SpaceBefore != 0 || pp.SpaceAfter != 0 || pp.LineSpacing != 12f || rule != WdLineSpacing.wdLineSpaceSingle)
+                    x.Append(new W.SpacingBetweenLines { Before = ((int)(pp.SpaceBefore * 20)).ToString(), After = ((int)(pp.SpaceAfter * 20)).ToString(),
+                        Line = Twips(rule == WdLineSpacing.wdLineSpace1pt5 ? 18f : rule == WdLineSpacing.wdLineSpaceDouble ? 24f : pp.LineSpacing), LineRule = rule == WdLineSpacing.wdLineSpaceExactly ? W.LineSpacingRuleValues.Exact : W.LineSpacingRuleValues.Auto });
                 if (pp.LeftIndent != 0 || pp.RightIndent != 0 || pp.FirstLineIndent != 0)
-                    x.Append(new W.Indentation { Left = ((int)(pp.LeftIndent * 20)).ToString(), Right = ((int)(pp.RightIndent * 20)).ToString(), FirstLine = ((int)(Math.Max(0, pp.FirstLineIndent) * 20)).ToString() });
+                {
+                    var ind = new W.Indentation { Left = ((int)(pp.LeftIndent * 20)).ToString(), Right = ((int)(pp.RightIndent * 20)).ToString() };
+                    if (pp.FirstLineIndent < 0) ind.Hanging = Twips(-pp.FirstLineIndent); else ind.FirstLine = Twips(pp.FirstLineIndent);
+                    x.Append(ind);
+                }
                 if (pp.Alignment != WdParagraphAlignment.wdAlignParagraphLeft) x.Append(new W.Justification { Val = Jc(pp.Alignment) });
                 return x;
             }
@@ -539,7 +714,7 @@ namespace Microsoft.Office.Interop.Word
         {
             WithPackage(path, pkg =>
             {
-                Insert(new Range(d.Main, 0, 0), From(pkg));
+                Insert(d.Content, From(pkg));
                 var main = pkg.MainDocumentPart;
                 var sect = main?.Document?.Body?.Elements<W.SectionProperties>().LastOrDefault();
                 if (sect != null)
@@ -574,11 +749,11 @@ namespace Microsoft.Office.Interop.Word
         {
             var f = new Fragment();
             f.Blocks.AddRange(blocks.Select(b => b.CloneNode(true)));
-            Insert(new Range(s, 0, 0), f);
+            Insert(new Range(s, 0, s.Length), f);
         }
 
         internal static void CopyStyles(Document d, string path)
-            => WithPackage(path, pkg => ImportStyles(d, pkg.MainDocumentPart?.StyleDefinitionsPart?.Styles?.Elements<W.Style>() ?? Enumerable.Empty<W.Style>(), true));
+            => WithPackage(path, pkg => ImportStyles(d, pkg.MainDocumentPart?.StyleDefinitionsPart?.Styles?.Elements<W.Style>() ?? Enumerable.Empty<W.Style>(), true, new Lists(pkg.MainDocumentPart?.NumberingDefinitionsPart?.Numbering, d)));
 
         private static void ReadProperties(WordprocessingDocument pkg, Document d)
         {

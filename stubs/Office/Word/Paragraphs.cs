@@ -93,7 +93,7 @@ namespace Microsoft.Office.Interop.Word
         private void Set(Action<ParaProps> a) { foreach (var p in _targets().ToList()) a(p); }
 
         internal void CopyFrom(ParagraphFormat other) { var o = other.First; Set(p => { var st = p.Style; var l = p.List; var lv = p.ListLevel; var c = o.Clone(); c.Style = st; c.List = l; c.ListLevel = lv; Copy(c, p); }); }
-        private static void Copy(ParaProps from, ParaProps to)
+        internal static void Copy(ParaProps from, ParaProps to)
         {
             to.Alignment = from.Alignment; to.LeftIndent = from.LeftIndent; to.RightIndent = from.RightIndent; to.FirstLineIndent = from.FirstLineIndent;
             to.SpaceBefore = from.SpaceBefore; to.SpaceAfter = from.SpaceAfter; to.LineSpacing = from.LineSpacing; to.LineSpacingRule = from.LineSpacingRule; to.PageBreakBefore = from.PageBreakBefore;
@@ -134,6 +134,7 @@ namespace Microsoft.Office.Interop.Word
     {
         private readonly Dictionary<WdBorderType, Border> _all = new Dictionary<WdBorderType, Border>();
         public Border this[WdBorderType Index] => _all.TryGetValue(Index, out var b) ? b : _all[Index] = new Border();
+        internal IEnumerable<KeyValuePair<WdBorderType, Border>> All => _all;
         internal void CopyFrom(Borders other) { foreach (var kv in other._all) { var b = this[kv.Key]; b.LineStyle = kv.Value.LineStyle; b.LineWidth = kv.Value.LineWidth; b.Color = kv.Value.Color; } }
     }
 

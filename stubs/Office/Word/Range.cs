@@ -290,9 +290,9 @@ namespace Microsoft.Office.Interop.Word
         public void ImportFragment(string FileName, bool MatchDestination = false) => OpenXmlIO.Insert(this, OpenXmlIO.ReadFile(FileName));
         public void InsertFile(string FileName, object Range = null, object ConfirmConversions = null, object Link = null, object Attachment = null) => ImportFragment(FileName);
         public Range FormattedText { get => Duplicate; set => InsertXML(value.WordOpenXML); }
-        public void Copy() => S.Doc.Application.Clipboard = WordOpenXML;
+        public void Copy() => S.Doc.Application.Copy(Text, WordOpenXML);
         public void Cut() { Copy(); Delete(); }
-        public void Paste() { if (S.Doc.Application.Clipboard != null) InsertXML(S.Doc.Application.Clipboard); }
+        public void Paste() { if (S.Doc.Application.Pasted() is string xml) InsertXML(xml); }
         public void PasteSpecial(object IconIndex = null, object Link = null, object Placement = null, object DisplayAsIcon = null, object DataType = null, object IconFileName = null, object IconLabel = null) => Paste();
         public void PasteAsNestedTable() => Paste();
     }

@@ -53,6 +53,7 @@ namespace Microsoft.Office.Interop.Word
         public readonly List<InlineShape> Shapes = new List<InlineShape>();
         public readonly List<TableOfContents> Tocs = new List<TableOfContents>();
         public readonly List<Bookmark> Marks = new List<Bookmark>();
+        public readonly List<Hyperlink> Links = new List<Hyperlink>();
         private readonly List<WeakReference> _live = new List<WeakReference>();
 
         public Story(Document doc)
@@ -205,6 +206,7 @@ namespace Microsoft.Office.Interop.Word
             Shapes.RemoveAll(x => Gone(x.Anchor));
             Tocs.RemoveAll(x => Gone(x.Anchor));
             Marks.RemoveAll(b => Gone(b.Anchor));
+            Links.RemoveAll(h => Gone(h.Range));
             Text.Remove(p, n);
             Chars.RemoveRange(p, n);
             foreach (var w in _live)

@@ -29,8 +29,18 @@ namespace Microsoft.Office.Interop.Word
         private Borders _borders = new Borders();
         public Borders Borders { get => _borders; set => _borders.CopyFrom(value); }
         public ListTemplate ListTemplate => _list ?? (Type == WdStyleType.wdStyleTypeList ? _list = new ListTemplate(true) : null);
-        public void LinkToListTemplate(ListTemplate ListTemplate, object ListLevelNumber = null) => _list = ListTemplate;
-        public void Delete() => Doc.StyleList.Remove(this);
+        public void LinkToListTemplate(ListTemplate ListTemplate, object ListLevelNumber = null) { _list = ListTemplate; Para.ListLevel = Opt.Int(ListLevelNumber, Para.ListLevel); }
+
+        /// <summary>As in Word, paragraphs on the deleted style go to Normal and characters on it to the default paragraph font.</summary>
+        public void Delete()
+        {
+            Doc.StyleList.Remove(this);
+            foreach (var c in Doc.Stories.SelectMany(x => x.Chars))
+            {
+                if (c.Para?.Style == this) c.Para.Style = Doc.StyleOrNull("Normal");
+                if (c.Font.Style == this) c.Font.Style = null;
+            }
+        }
     }
 
     public class Styles : WordCollection<Style>
