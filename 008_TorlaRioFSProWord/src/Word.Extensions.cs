@@ -9,10 +9,8 @@ using DocumentFormat.OpenXml.Packaging;
 using TorlaRio.FSPro.Domain;
 using TorlaRio.FSPro.Enums;
 using TorlaRio.FSPro.Store;
-using TorlaRio.FSPro.Validation;
 using TorlaRio.FSPro.Word.Domain;
 using TorlaRio.Core;
-using TorlaRio.Core.ExtensionMethods;
 using TorlaRio.Core.Helpers;
 
 namespace TorlaRio.FSPro.Word

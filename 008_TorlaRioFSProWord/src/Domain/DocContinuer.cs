@@ -9,7 +9,6 @@ using TorlaRio.FSPro.Word.Elements;
 using TorlaRio.FSPro.Validations;
 using TorlaRio.Core;
 using TorlaRio.FSPro.Word.TableManager;
-using TorlaRio.Core.Base;
 using Table = Microsoft.Office.Interop.Word.Table;
 
 namespace TorlaRio.FSPro.Word.Domain {

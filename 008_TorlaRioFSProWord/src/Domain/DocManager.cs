@@ -1,4 +1,3 @@
-using TorlaRio.Core.Extensions;
 using TorlaRio.Core.Helpers;
 using TorlaRio.Core.License;
 using TorlaRio.FSPro.Domain;

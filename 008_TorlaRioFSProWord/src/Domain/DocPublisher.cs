@@ -1,12 +1,10 @@
 using DocumentFormat.OpenXml.Packaging;
 using Ionic.Zip;
-using TorlaRio.Core.Enums;
 using TorlaRio.Core.Helpers;
 using TorlaRio.Core.Store;
 using TorlaRio.FSPro.Domain;
 using TorlaRio.FSPro.Store;
-using TorlaRio.FSPro.Store.Shell;
-using TorlaRio.FSPro.Store.UIData;
+using static TorlaRio.FSPro.Store.UIData;
 using System;
 using System.Collections.Generic;
 using System.IO;

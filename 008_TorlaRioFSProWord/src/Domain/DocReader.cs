@@ -1,14 +1,9 @@
-using TorlaRio.Core.Contracts;
 using TorlaRio.Core.Helpers;
 using TorlaRio.FSPro.Domain;
 using TorlaRio.FSPro.Enums;
-using TorlaRio.FSPro.Src;
 using TorlaRio.FSPro.Store;
-using TorlaRio.FSPro.Store.UIData;
-using TorlaRio.FSPro.SupportObjects;
-using TorlaRio.FSPro.Utils;
+using static TorlaRio.FSPro.Store.UIData;
 using TorlaRio.FSPro.Validations;
-using TorlaRio.FSPro.Word.Domain.Base;
 using IMCoreHelpers = TorlaRio.Core.Helpers;
 using TorlaRio.FSPro.Word.Elements;
 using Microsoft.Office.Core;

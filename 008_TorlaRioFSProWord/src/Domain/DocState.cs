@@ -6,9 +6,7 @@ using TorlaRio.Core.UI;
 using TorlaRio.FSPro.Domain;
 using TorlaRio.FSPro.Enums;
 using TorlaRio.FSPro.Store;
-using TorlaRio.FSPro.TargetManager.Domain;
 using TorlaRio.FSPro.UI;
-using TorlaRio.FSPro.UI.Commands;
 using TorlaRio.FSPro.Word.Elements;
 using TorlaRio.FSPro.Word.Helpers;
 using Microsoft.Office.Interop.Word;
@@ -17,8 +15,7 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using static TorlaRio.FSPro.Store.FSProDocument;
-using static TorlaRio.FSPro.UI.OutlinePane;
-using TorlaRio.Core.Helpers.Word;
+using static TorlaRio.FSPro.Word.Domain.OutlinePane;
 
 namespace TorlaRio.FSPro.Word.Domain
 {

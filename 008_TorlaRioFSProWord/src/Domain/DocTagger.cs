@@ -6,7 +6,7 @@ using Microsoft.Office.Tools.Word;
 using TorlaRio.FSPro.Store;
 using TorlaRio.FSPro.Domain;
 using TorlaRio.FSPro.Enums;
-using TorlaRio.FSPro.Store.FSProDocument;
+using static TorlaRio.FSPro.Store.FSProDocument;
 using Paragraph = Microsoft.Office.Interop.Word.Paragraph;
 using Table = Microsoft.Office.Interop.Word.Table;
 using Application = Microsoft.Office.Interop.Word.Application;

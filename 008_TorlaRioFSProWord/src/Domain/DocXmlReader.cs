@@ -62,7 +62,6 @@ using TorlaRio.FSPro.Domain;
 using TorlaRio.FSPro.Store;
 using TorlaRio.Core.Helpers;
 using TorlaRio.Core;
-using TorlaRio.Core.Interfaces;
 using TorlaRio.Core.Store;
 using TorlaRio.Core.UI;
 

@@ -7,7 +7,6 @@ using Microsoft.Office.Tools;
 using System.Windows.Forms;
 using System.Windows.Forms.Integration;
 using TorlaRio.FSPro.TargetManagerOutline;
-using TorlaRio.Core.Measure;
 using TorlaRio.FSPro.Store;
 using TorlaRio.FSPro.UI;
 using TorlaRio.FSPro.Validations;

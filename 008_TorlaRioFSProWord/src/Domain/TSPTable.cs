@@ -1,12 +1,9 @@
 using TorlaRio.FSPro.Converters;
 using TorlaRio.FSPro.Domain;
-using TorlaRio.FSPro.Domain.OOXML;
 using TorlaRio.FSPro.Enums;
 using TorlaRio.FSPro.Enums.UserInput;
-using TorlaRio.FSPro.InterfaceCommittee.Mapping;
 using TorlaRio.FSPro.Store;
-using TorlaRio.FSPro.Store.UIData;
-using TorlaRio.Entities;
+using static TorlaRio.FSPro.Store.UIData;
 using TorlaRio.Core;
 using TorlaRio.Core.Helpers;
 using Microsoft.Office.Tools.Word;

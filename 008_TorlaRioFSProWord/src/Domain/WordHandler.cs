@@ -3,11 +3,8 @@ using System.Collections.Generic;
 using System.Linq;
 using Microsoft.Office.Interop.Word;
 using TorlaRio.FSPro.Validations;
-using TorlaRio.FSPro.Helpers;
 using TorlaRio.Core.Helpers;
-using TorlaRio.Core.Domain;
 using TorlaRio.FSPro.Store;
-using SharePoint.Integration.Helpers;
 using TorlaRio.FSPro.Domain;
 using TorlaRio.FSPro.Enums;
 

@@ -5,7 +5,6 @@ using TorlaRio.Core.I18n;
 using TorlaRio.FSPro.Domain;
 using TorlaRio.FSPro.Word.Domain;
 using TorlaRio.FSPro.Store;
-using TorlaRio.FSPro.Word.Elements.Tables;
 using Microsoft.Office.Interop.Word;
 
 namespace TorlaRio.FSPro.Word.Elements

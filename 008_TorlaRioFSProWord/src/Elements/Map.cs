@@ -18,7 +18,6 @@ namespace TorlaRio.FSPro.Word.Elements
     using FSPro.Store;
     using FSPro.Word.Domain;
     using FSPro.Word.Helpers;
-    using Cmd = Commands.Content;
 
     public class Map
     {

@@ -5,7 +5,7 @@ using DocumentFormat.OpenXml;
 using DocumentFormat.OpenXml.Wordprocessing;
 using TorlaRio.Core;
 using TorlaRio.FSPro.Domain;
-using TorlaRio.FSPro.Store.FontSet;
+using static TorlaRio.FSPro.Store.FontSet;
 using TorlaRio.FSPro.Store;
 using TorlaRio.FSPro.Word.TableManager;
 

@@ -1,20 +1,11 @@
 using System;
 using System.Linq;
-using TorlaRio.FSPro.Word.EventProviders;
 using Microsoft.Office.Interop.Word;
 using TorlaRio.FSPro.Store;
-using TorlaRio.FSPro.Types.ElementTypes;
-using TorlaRio.FSPro.Word.Managers;
 using Word = Microsoft.Office.Interop.Word;
-using WordConnector = TorlaRio.FSPro.Word.Connector;
-using CoreConnector = TorlaRio.FSPro.Connector;
-using WordExtensions = TorlaRio.FSPro.Word.Extensions;
 using Range = Microsoft.Office.Interop.Word.Range;
-using TorlaRio.FSPro.Word.Connector;
-using TorlaRio.FSPro.Word.Enums;
 using TorlaRio.FSPro.Enums.UserInput;
-using TorlaRio.FSPro.Store.UIData;
-using CreationInfo = TorlaRio.FSPro.Word.Converter.CreationInfo;
+using static TorlaRio.FSPro.Store.UIData;
 using TorlaRio.FSPro.Domain;
 
 namespace TorlaRio.FSPro.Word.Elements
@@ -99,7 +90,7 @@ namespace TorlaRio.FSPro.Word.Elements
             Globals.Application.ScreenRefresh();
             // The screen is refreshed before and after creation so that page numbers read below
             // are current.
-            Converter.Map.CreateNew(new CreationInfo.Map(ip));
+            Map.CreateNew(new CreationInfo.Map(ip));
             Globals.Application.ScreenRefresh();
 
             Range range = curr.Range;

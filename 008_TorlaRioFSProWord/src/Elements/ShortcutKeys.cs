@@ -12,7 +12,7 @@ using System.Linq;
 using System.Linq.Expressions;
 using System.Reflection;
 using System.Text;
-using Ribbon = TorlaRio.FSPro.Word.Elements.RibbonHandler;
+using Ribbon = TorlaRio.FSPro.Word.RibbonHandler;
 using TableType = TorlaRio.FSPro.Store.FSProTable.TableType;
 
 namespace TorlaRio.FSPro.Word.Elements

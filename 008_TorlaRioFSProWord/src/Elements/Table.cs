@@ -16,8 +16,6 @@ using TorlaRio.FSPro.Word.Domain;
 using TorlaRio.FSPro.Domain;
 using TorlaRio.FSPro.Store;
 using TorlaRio.FSPro.Enums;
-using TorlaRio.Update.Domain;
-using TorlaRio.FSPro.UI.Models;
 
 using StyleNames = TorlaRio.FSPro.Domain.StyleNames;
 

@@ -5,7 +5,7 @@ using TorlaRio.Core.I18n;
 using TorlaRio.FSPro.Word.Domain;
 using TorlaRio.FSPro.Enums;
 using TorlaRio.FSPro.Enums.UserInput;
-using TorlaRio.FSPro.Store.UIData;
+using static TorlaRio.FSPro.Store.UIData;
 
 namespace TorlaRio.FSPro.Word.Elements
 {

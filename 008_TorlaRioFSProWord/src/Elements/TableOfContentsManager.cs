@@ -5,7 +5,7 @@ using TorlaRio.FSPro.Word.Domain;
 using TorlaRio.FSPro.Word.Helpers;
 using TorlaRio.FSPro.Word.TableManager;
 using System;
-using TorlaRio.FSPro.Store.UIData;
+using static TorlaRio.FSPro.Store.UIData;
 using Microsoft.Office.Interop.Word;
 using TableOfContents = Microsoft.Office.Interop.Word.TableOfContents;
 using ICore = TorlaRio.Core;

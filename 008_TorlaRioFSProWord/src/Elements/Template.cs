@@ -12,7 +12,6 @@ using System.IO;
 using TorlaRio.FSPro.Word.TableManager;
 using Microsoft.Office.Interop.Word;
 using Range = Microsoft.Office.Interop.Word.Range;
-using Exceptions = TorlaRio.FSPro.Domain.Exceptions;
 using ICore = TorlaRio.Core;
 
 namespace TorlaRio.FSPro.Word.Elements

@@ -1,7 +1,6 @@
 using System;
 using System.Security.Permissions;
 using System.Windows.Forms;
-using TorlaRio.FSPro.Exceptions;
 using TorlaRio.FSPro.Word.Helpers;
 
 

@@ -3,8 +3,6 @@ namespace TorlaRio.FSPro.Word.Properties {
     using System.Drawing;
     using TorlaRio.Core.UI;
     using TorlaRio.FSPro.Enums;
-    using TorlaRio.FSPro.Exceptions;
-    using TorlaRio.FSPro.Properties;
     using TorlaRio.FSPro.Store;
 
 

@@ -6,7 +6,7 @@ using TorlaRio.Core.Store;
 using TorlaRio.Core.License;
 using TorlaRio.Core.I18n;
 using TorlaRio.FSPro.Store;
-using TorlaRio.FSPro.Store.UIData;
+using static TorlaRio.FSPro.Store.UIData;
 using TorlaRio.FSPro.Converters;
 using TorlaRio.FSPro.Enums;
 using TorlaRio.Update.Store;
