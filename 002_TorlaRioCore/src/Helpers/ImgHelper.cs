@@ -3,12 +3,13 @@ using System.Collections.Generic;
 using System.Drawing;
 using System.Drawing.Imaging;
 using System.IO;
+using System.Windows.Media.Imaging;
 
 namespace TorlaRio.Core.Helpers
 {
 	/// <summary>
-	/// Image helpers that need no WPF: pictures as Base64 text for settings files, metafile
-	/// rendering and the open-file filter.
+	/// Image helpers: pictures as Base64 text for settings files, metafile rendering, the
+	/// open-file filter, and pictures loaded as WPF images.
 	/// </summary>
 	public static class ImgHelper
 	{
@@ -72,6 +73,37 @@ namespace TorlaRio.Core.Helpers
 			res.Insert(0, string.Format(tmp, CoreTranslations.AllImages.Text, string.Join(";", files)));
 			res.Add(string.Format(tmp, CoreTranslations.AllFiles.Text, "*.*"));
 			return string.Join("|", res.ToArray());
+		}
+
+		/// <summary>
+		/// The picture as a frozen WPF image, read at once so that the stream or file is free
+		/// afterwards.
+		/// </summary>
+		public static BitmapImage Load(Image image)
+		{
+			using (var ms = new MemoryStream())
+			{
+				image.Save(ms, ImageFormat.Png);
+				ms.Position = 0;
+				return Load(ms);
+			}
+		}
+
+		public static BitmapImage Load(string path)
+		{
+			using (var stream = File.OpenRead(path))
+				return Load(stream);
+		}
+
+		private static BitmapImage Load(Stream stream)
+		{
+			var bitmap = new BitmapImage();
+			bitmap.BeginInit();
+			bitmap.CacheOption = BitmapCacheOption.OnLoad;
+			bitmap.StreamSource = stream;
+			bitmap.EndInit();
+			bitmap.Freeze();
+			return bitmap;
 		}
 	}
 }

@@ -86,6 +86,18 @@ namespace TorlaRio.Core.License
             Provider.Refresh();
         }
 
+        /// <summary>
+        /// Fetches the licence stored under the unique ID: the ID becomes the stored download
+        /// ID, which the provider names when it refreshes the licence from the server.
+        /// </summary>
+        public static void DownLoad(string uniqueId)
+        {
+            Config.Download.UniqueID = uniqueId;
+            StoreHelper.Save(Config);
+            Provider.Refresh();
+            validityChecked = false;
+        }
+
         public static void Deactivate()
         {
             Provider.Deactivate();

@@ -7,7 +7,7 @@ namespace TorlaRio.Core.UI
 {
     public static class WindowsHelper
     {
-        public static void SetWordOwner(Window window)
+        public static void SetWordOwner(this Window window)
         {
             WindowInteropHelper helper = new WindowInteropHelper(window);
             // Uses the host process's main window as owner, so the dialog stays above it; a

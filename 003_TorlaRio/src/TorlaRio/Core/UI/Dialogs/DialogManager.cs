@@ -1,5 +1,4 @@
 using Avalon.Windows.Dialogs;
-using Avalon.Windows.Filters;
 using TorlaRio.Core.Helpers;
 using TorlaRio.Core.I18n;
 using Microsoft.Win32;

@@ -5,13 +5,9 @@ using System.Diagnostics;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Documents;
-using TorlaRio.FS.Pro.Common.Communication.License;
-using TorlaRio.FS.Pro.Common.Communication.Messages.ServiceMessages.License;
 using System.Text.RegularExpressions;
 using System.ComponentModel;
 using TorlaRio.Core.Helpers;
-using TorlaRio.Core.IO;
-using TorlaRio.Core.Network;
 
 namespace TorlaRio.Core.UI.Dialogs
 {

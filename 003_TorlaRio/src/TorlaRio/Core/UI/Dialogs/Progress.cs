@@ -5,10 +5,8 @@ using System.Threading;
 using System.Windows;
 using System.Windows.Interop;
 using TorlaRio.Core.Helpers;
-using TorlaRio.Core.IO;
 using System.Windows.Controls;
 using System.Windows.Threading;
-using TorlaRio.Core.Network;
 
 namespace TorlaRio.Core.UI.Dialogs
 {

@@ -1,5 +1,6 @@
 using System.Drawing;
 using System.Windows.Media;
+using TorlaRio.Core.Helpers;
 
 using Brush = System.Windows.Media.Brush;
 using Brushes = System.Windows.Media.Brushes;
