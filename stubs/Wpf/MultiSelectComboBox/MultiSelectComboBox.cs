@@ -9,18 +9,22 @@ namespace MultiSelectComboBox
 {
     /// <summary>
     /// Choosing an item in the list adds it to SelectedItems, or takes it out when it is there
-    /// already; the box shows the chosen items, comma-separated. SelectedItems is the bound
-    /// collection itself: a list, or a dictionary whose list items are its KeyValuePairs.
+    /// already; the box shows the chosen items (a dictionary's values), comma-separated.
+    /// SelectedItems is the bound collection itself: a list, or a dictionary whose list items
+    /// are its KeyValuePairs.
     /// </summary>
     public class MultiSelectComboBox : ComboBox
     {
         public static readonly DependencyProperty SelectedItemsProperty = DependencyProperty.Register("SelectedItems", typeof(IEnumerable), typeof(MultiSelectComboBox),
             new FrameworkPropertyMetadata(null, FrameworkPropertyMetadataOptions.BindsTwoWayByDefault, (d, e) => ((MultiSelectComboBox)d).ShowSelection()));
 
+        private bool _showing;
+
         public MultiSelectComboBox()
         {
             IsEditable = true;
             IsReadOnly = true;
+            IsTextSearchEnabled = false;
         }
 
         public IEnumerable SelectedItems { get => (IEnumerable)GetValue(SelectedItemsProperty); set => SetValue(SelectedItemsProperty, value); }
@@ -28,7 +32,8 @@ namespace MultiSelectComboBox
         protected override void OnSelectionChanged(SelectionChangedEventArgs e)
         {
             base.OnSelectionChanged(e);
-            if (SelectedItem == null)
+            // Selections made while the chosen items' text is shown are not the user's.
+            if (_showing || SelectedItem == null)
                 return;
             var item = SelectedItem;
             if (SelectedItems is IDictionary dict)
@@ -47,7 +52,10 @@ namespace MultiSelectComboBox
 
         private void ShowSelection()
         {
-            Text = SelectedItems == null ? string.Empty : string.Join(", ", SelectedItems.Cast<object>());
+            _showing = true;
+            var chosen = SelectedItems is IDictionary dict ? dict.Values : SelectedItems;
+            Text = chosen == null ? string.Empty : string.Join(", ", chosen.Cast<object>());
+            _showing = false;
         }
     }
 }
