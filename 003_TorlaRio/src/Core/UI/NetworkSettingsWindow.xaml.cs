@@ -66,8 +66,9 @@ namespace Core.UI
                 }
 
                 // A colon with no usable port means the text did not parse as host and port, e.g.
-                // "proxy:abc", and is rejected.
-                if (proxy.Contains(":") && uri.Port < 0)
+                // "proxy:abc", and is rejected. An address such as "10.0.0.1:8080" parses as a
+                // relative URI, which has no port to ask for.
+                if (proxy.Contains(":") && uri.IsAbsoluteUri && uri.Port < 0)
                 {
                     string message = TranslationHelper.GetTranslation("DialogMessages.NetworkSettings.InvalidProxyUrl", "Invalid proxy URL");
                     LogHelper.Error("NetworkSettings - " + message);
