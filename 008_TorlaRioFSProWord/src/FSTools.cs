@@ -81,7 +81,7 @@ namespace TorlaRio.FSPro.Word
             Globals.Application.Options.Overtype = useOverType;
         }
 
-        public static void InsertParaBelow(Range curselection)
+        public static void InsertParaBelow(this Range curselection)
         {
             curselection.InsertParagraphAfter();
         }
@@ -306,7 +306,7 @@ namespace TorlaRio.FSPro.Word
             return rng.Paragraphs[1].Range.IsOfStyle(StyleNames.BlockLine);
         }
 
-        public static bool IsInContentTable(Range rng)
+        public static bool IsInContentTable(this Range rng)
         {
             if (IsInWordTable(rng) == false) { return false; }
             Table table = rng.Tables[1];
@@ -324,7 +324,7 @@ namespace TorlaRio.FSPro.Word
             }
         }
 
-        internal static bool IsInWordTable(Range rng)
+        internal static bool IsInWordTable(this Range rng)
         {
             // Uses the last paragraph of the range, so a range ending outside a table counts as
             // not in a table.
@@ -338,7 +338,7 @@ namespace TorlaRio.FSPro.Word
             return IsInContentTable( rng);
         }
 
-        public static Table GetOuterTable(Table table)
+        public static Table GetOuterTable(this Table table)
         {
             while (table != null && table.NestingLevel > 1)
             {
@@ -460,7 +460,7 @@ namespace TorlaRio.FSPro.Word
             cursel.MoveDown();
         }
 
-        internal static void Range_MoveDown(Range rng)
+        internal static void Range_MoveDown(this Range rng)
         {
             rng.CollapseToEnd();
 

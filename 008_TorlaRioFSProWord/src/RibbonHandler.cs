@@ -36,6 +36,7 @@ using TorlaRio.FSPro.Word.Elements;
 using TorlaRio.FSPro.Word.Helpers;
 using TorlaRio.FSPro.Word.Properties;
 using TorlaRio.FSPro.Word.TableManager;
+using TorlaRio.FSPro.TableManager;
 using TorlaRio.Update;
 using TorlaRio.Update.UI;
 using Microsoft.Office.Core;

@@ -77,6 +77,49 @@ namespace TorlaRio.FSPro.Word
             sel.set_Style(style);
         }
 
+        /// <summary>
+        /// Adds a paragraph after the range and moves the range to the start of the paragraph
+        /// that follows it.
+        /// </summary>
+        public static Range InsertParaAfterAndMove(this Range rng)
+        {
+            rng.InsertParagraphAfter();
+            return rng.CollapseToEnd();
+        }
+
+        public static void InsertNewPage(this Selection sel)
+        {
+            sel.InsertBreak(WdBreakType.wdPageBreak);
+        }
+
+        /// <summary>
+        /// The body of the range's package as plain XML: element and attribute names without the
+        /// "w:" prefix and no namespace declarations, as WMLReader reads paragraphs and runs.
+        /// </summary>
+        public static string GetBodyXml(this Range rng)
+        {
+            using (var package = WordprocessingDocument.FromFlatOpcString(rng.WordOpenXML))
+            {
+                var body = package.MainDocumentPart.Document.Body.OuterXml;
+                body = System.Text.RegularExpressions.Regex.Replace(body, " xmlns(:\\w+)?=\"[^\"]*\"", string.Empty);
+                return body.Replace("<w:", "<").Replace("</w:", "</").Replace(" w:", " ");
+            }
+        }
+
+        /// <summary>
+        /// The first image of the range's package, or null when it holds none.
+        /// </summary>
+        public static Image GetMediaImage(this Range rng)
+        {
+            using (var package = WordprocessingDocument.FromFlatOpcString(rng.WordOpenXML))
+            {
+                var part = package.MainDocumentPart.ImageParts.FirstOrDefault();
+                if (part == null) return null;
+                using (var stream = part.GetStream())
+                    return new Bitmap(Image.FromStream(stream));
+            }
+        }
+
         public static string GetStyleName(this Paragraph para)
         {
             return para.Range.GetStyleName();
@@ -438,7 +481,7 @@ namespace TorlaRio.FSPro.Word
             rng2.Select();
         }
 
-        public static void FSPaste(Selection sel)
+        public static void FSPaste(this Selection sel)
         {
             var duplicated = sel.Range.Duplicate;
             // MoveEnd returns the number of units it moved; it is 0 at the document end, so the

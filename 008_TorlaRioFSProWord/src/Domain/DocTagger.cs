@@ -59,7 +59,7 @@ namespace TorlaRio.FSPro.Word.Domain
     /// If the paragraph is tagged, the element takes the guid and info type from the tag.
     /// If not tagged, a new tag is set.
     /// </remarks>
-    public static void CheckOrSetTag(Paragraph para, DocElement el, string bmId = null)
+    public static void CheckOrSetTag(this Paragraph para, DocElement el, string bmId = null)
     {
       StepTiming st;
       st.steps = new long[20];
@@ -129,7 +129,7 @@ namespace TorlaRio.FSPro.Word.Domain
       return Id(tbl) ?? string.Empty;
     }
 
-    public static InfoType GetInfoType(Paragraph para)
+    public static InfoType GetInfoType(this Paragraph para)
     {
       if (para == null || IdIsNull(para)) return InfoType.Body;
       return GetInfoType(Id(para));
@@ -143,7 +143,7 @@ namespace TorlaRio.FSPro.Word.Domain
       return t;
     }
 
-    public static InfoType GetInfoType(Table table)
+    public static InfoType GetInfoType(this Table table)
     {
       var bits = IdIsNull(table) ? null : Id(table).Split('_');
       var t = bits != null && bits.Length > 1 ? ParseInfoType(bits[1]) : InfoType.Body;
@@ -157,14 +157,14 @@ namespace TorlaRio.FSPro.Word.Domain
       return bits != null && bits.Length == 4 ? ParseTableType(bits[2]) : TableType.Normal;
     }
 
-    public static void CheckAndSetType(Paragraph para, InfoType type)
+    public static void CheckAndSetType(this Paragraph para, InfoType type)
     {
       // An existing guid is kept and the info type replaced, dropping any further parts.
       var guid = IdIsNull(para) ? GetUniqueId() : Id(para).Split('_')[0];
       Id(para, guid + "_" + IntValue(type));
     }
 
-    public static void CheckAndSetType(Table table, InfoType type, TableType? tableType)
+    public static void CheckAndSetType(this Table table, InfoType type, TableType? tableType = null)
     {
       TagTable(table, null, type, tableType);
     }

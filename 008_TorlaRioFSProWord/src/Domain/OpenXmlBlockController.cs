@@ -13,6 +13,8 @@ using DocumentFormat.OpenXml.Wordprocessing;
 using Table = DocumentFormat.OpenXml.Wordprocessing.Table;
 using Paragraph = DocumentFormat.OpenXml.Wordprocessing.Paragraph;
 using Document = DocumentFormat.OpenXml.Wordprocessing.Document;
+using StyleName = TorlaRio.FSPro.Domain.StyleName;
+using TorlaRio.FSPro.Word.Elements;
 
 namespace TorlaRio.FSPro.Word.Domain
 {

@@ -6,6 +6,7 @@ using DocumentFormat.OpenXml;
 using DocumentFormat.OpenXml.Wordprocessing;
 using OpenXmlElement = DocumentFormat.OpenXml.OpenXmlElement;
 using Word = Microsoft.Office.Interop.Word;
+using TorlaRio.FSPro.Word.Elements;
 
 namespace TorlaRio.FSPro.Word.Domain
 {
@@ -61,7 +62,7 @@ namespace TorlaRio.FSPro.Word.Domain
                 // The heading text comes from the translated Headings enum for the chosen level.
                 AppendParagraph(
                     body,
-                    TorlaRio.Core.I18n.EnumTranslator.GetEnumText<TorlaRio.FSPro.Enums.Headings>(_info.TitleLevel),
+                    TorlaRio.Core.I18n.EnumTranslator.GetEnumText<TorlaRio.FSPro.Enums.Headings>((TorlaRio.FSPro.Enums.Headings)_info.TitleLevel),
                     StyleMap[_headingsMap[_info.TitleLevel].InvariantName]);
             }
             

@@ -8,6 +8,7 @@ using TorlaRio.FSPro.Domain;
 using static TorlaRio.FSPro.Store.FontSet;
 using TorlaRio.FSPro.Store;
 using TorlaRio.FSPro.Word.TableManager;
+using TorlaRio.FSPro.Word.Domain;
 
 namespace TorlaRio.FSPro.Word.Elements
 {
