@@ -636,7 +636,7 @@ namespace TorlaRio.FSPro.Word
             // A hidden helper window owned by Word serves as the owner, so the box stays in front
             // of Word and does not get its own taskbar entry.
             var owner = new System.Windows.Window { ShowInTaskbar = false };
-            WindowsHelper.SetWordOwner(owner);
+            owner.SetWordOwner();
             var result = (DialogMsg.DialogResult)MessageBox.Show(owner, text, caption, (MessageBoxButton)b, image);
 
             // lock window
@@ -663,7 +663,7 @@ namespace TorlaRio.FSPro.Word
         /// </summary>
         private Process ShowProgressBar(string message, int pageCount)
         {
-            if (DocumentHelper.GetPageCount() > pageCount)
+            if (DocContinuer.getPageCount() > pageCount)
                 return ShowProgressBar(message);
             return null;
         }
@@ -869,7 +869,7 @@ namespace TorlaRio.FSPro.Word
                 {
                     var picturePath = dlg.FileName;
                     var rng = FSTools.GetCurrentSelectionsRange();
-                    Picture.Insert(rng, picturePath);
+                    Elements.Picture.Insert(rng, picturePath);
                 });
 
             }

@@ -10,6 +10,7 @@ using TorlaRio.FSPro.Validations;
 using TorlaRio.Core;
 using TorlaRio.FSPro.Word.TableManager;
 using Table = Microsoft.Office.Interop.Word.Table;
+using TableOfContents = Microsoft.Office.Interop.Word.TableOfContents;
 
 namespace TorlaRio.FSPro.Word.Domain {
     public class DocContinuer {

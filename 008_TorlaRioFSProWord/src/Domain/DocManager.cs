@@ -109,7 +109,7 @@ namespace TorlaRio.FSPro.Word.Domain
 
             // The outline is rebuilt after the paste or delete, outside editing mode, so new or
             // removed headings are picked up.
-            Active.UpdateOutline(h, editing: false);
+            Active.UpdateOutline(h, forceUpdate: false);
         }
 
 
@@ -153,7 +153,7 @@ namespace TorlaRio.FSPro.Word.Domain
                 && !EndOfPasteRng.Paragraphs[1].Range.IsOfStyle(TorlaRio.FSPro.Domain.StyleNames.BlockLine))
                 EndOfPasteRng.Paragraphs[1].Range.Delete();
 
-            Active.UpdateOutline(h, editing: false);
+            Active.UpdateOutline(h, forceUpdate: false);
         }
         
 
@@ -162,7 +162,7 @@ namespace TorlaRio.FSPro.Word.Domain
             // workaround to try to fix crashes where delete is causing the textbox to take over the SP (6.5.13)
             rng.Delete();
 
-            Active.UpdateOutline(h, editing: false);
+            Active.UpdateOutline(h, forceUpdate: false);
         }
 
         #endregion
@@ -306,6 +306,23 @@ namespace TorlaRio.FSPro.Word.Domain
             Active.UpdateUI();
             if (_setSelectedContextHandler != null && win != null && win.Selection != null) _setSelectedContextHandler(win.Selection);
 
+        }
+
+        /// <summary>
+        /// Follows Word's documents and windows: an opened or new document gets its state, an
+        /// activated window makes its document the active one, and the selection of the active
+        /// window sets the ribbon's context. The store reads and saves the active document's
+        /// settings through this class.
+        /// </summary>
+        public static void Initialize(Application application)
+        {
+            application.DocumentOpen += Application_DocumentOpen;
+            application.NewDocument += Application_DocumentOpen;
+            application.WindowActivate += Application_WindowActivate;
+            application.WindowDeactivate += Application_WindowDeactivate;
+            RegisterDocSettingsCallbacks();
+            RegisterSelectedContextHandler(WordHandler.SetSelectedContext);
+            WordHandler.Initialize(application);
         }
 
         public static void RegisterSelectedContextHandler(SetSelectedContextHandler setSelectedContextHandler)

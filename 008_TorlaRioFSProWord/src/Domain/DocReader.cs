@@ -8,6 +8,7 @@ using IMCoreHelpers = TorlaRio.Core.Helpers;
 using TorlaRio.FSPro.Word.Elements;
 using Microsoft.Office.Core;
 using Microsoft.Office.Interop.Word;
+using Table = Microsoft.Office.Interop.Word.Table;
 using System;
 using System.Collections.Generic;
 using System.Linq;

@@ -77,6 +77,21 @@ namespace TorlaRio.FSPro.Word.Domain
         public bool ShouldClose { get; private set; } = false;
         public bool IsAttached { get => _isAttached; private set => _isAttached = value; }
 
+        /// <summary>
+        /// The state of an open document: its custom properties hold the FS Pro version and
+        /// settings, the outline pane is created on first use, and closing the document runs
+        /// doc_Shutdown.
+        /// </summary>
+        public DocState(Document doc, ITargetManager targetManager, ITargetFilter targetFilter)
+        {
+            Doc = doc;
+            TargetManager = targetManager;
+            TargetFilter = targetFilter;
+            DocProperties = (Microsoft.Office.Core.DocumentProperties)doc.CustomDocumentProperties;
+            Pane = new OutlinePane(this);
+            ((DocumentEvents2_Event)doc).Close += doc_Shutdown;
+        }
+
         public void Detach()
         {
             // Clears the in-memory state and also deletes the version and settings properties, so
@@ -274,7 +289,7 @@ namespace TorlaRio.FSPro.Word.Domain
             Pane.IsUpdating = false;
             LogHelper.Timing("UpdateOutline end");
 
-            DocumentHelper.CheckHiddenTextOption();
+            CheckTextVisibility();
         }
 
         public static void CheckTextVisibility()
@@ -670,9 +685,9 @@ namespace TorlaRio.FSPro.Word.Domain
 		    {
 			      {typeof (Part).Name, Headings.Part},
 			      {typeof (Chapter).Name, Headings.Chapter},
-			      {typeof (Section).Name, Headings.Section},
-			      {typeof (Map).Name, Headings.Map},
-			      {typeof (Block).Name, Headings.Block}
+			      {typeof (FSProDocument.Section).Name, Headings.Section},
+			      {typeof (FSProDocument.Map).Name, Headings.Map},
+			      {typeof (FSProDocument.Block).Name, Headings.Block}
 		    };
 
         private void AppendUsedHeadings(List<Headings> titleHeadersInUse, IEnumerable<DocElement> items)

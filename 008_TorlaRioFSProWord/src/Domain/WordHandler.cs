@@ -127,6 +127,14 @@ namespace TorlaRio.FSPro.Word.Domain
         }
 
         /// <summary>
+        /// Lets the ribbon follow the cursor: every selection change in Word is scanned.
+        /// </summary>
+        public static void Initialize(Application application)
+        {
+            application.WindowSelectionChange += Application_WindowSelectionChange;
+        }
+
+        /// <summary>
         /// Selection-change entry point. It only forwards to SetSelectedContext, so both handlers
         /// pass through the same guards.
         /// </summary>
@@ -505,7 +513,7 @@ namespace TorlaRio.FSPro.Word.Domain
                 _currentContext.InMap = _currentContext.InBlock;
                 _isInBlockLabel = _currentCell != null && _currentBlockLabelCell != null &&
                     _currentCell.Range.Start == _currentBlockLabelCell.Range.Start;
-                FSProDocumentOutline fsProDoc = DocManager.Active.Outline;
+                FSProDocument fsProDoc = DocManager.Active.Outline;
                 if (fsProDoc != null)
                 {
                     // A temporary Block tagged with the current paragraph acts as the search key.

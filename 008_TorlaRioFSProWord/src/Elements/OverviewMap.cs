@@ -4,6 +4,7 @@ using Microsoft.Office.Interop.Word;
 using TorlaRio.FSPro.Store;
 using Word = Microsoft.Office.Interop.Word;
 using Range = Microsoft.Office.Interop.Word.Range;
+using Style = Microsoft.Office.Interop.Word.Style;
 using TorlaRio.FSPro.Enums.UserInput;
 using static TorlaRio.FSPro.Store.UIData;
 using TorlaRio.FSPro.Domain;

@@ -7,7 +7,6 @@ using TorlaRio.FSPro.Word.TableManager;
 using System;
 using static TorlaRio.FSPro.Store.UIData;
 using Microsoft.Office.Interop.Word;
-using TableOfContents = Microsoft.Office.Interop.Word.TableOfContents;
 using ICore = TorlaRio.Core;
 
 namespace TorlaRio.FSPro.Word.Elements
@@ -41,7 +40,7 @@ namespace TorlaRio.FSPro.Word.Elements
             at.CollapseToEnd();
                 
                 var doc = at.Document;
-                TableOfContents use = null;
+                Microsoft.Office.Interop.Word.TableOfContents use = null;
                 // The search runs from the start of the inserted title block, so the new table is
                 // found rather than one later in the document.
                 object startIndex = titleRange.Start;
@@ -145,11 +144,11 @@ namespace TorlaRio.FSPro.Word.Elements
             return rng;
         }
 
-        private TableOfContents GetTocField(Range rng)
+        private Microsoft.Office.Interop.Word.TableOfContents GetTocField(Range rng)
         {
             // Returns the first table of contents that starts at or after rng, or null when there
             // is none.
-            return DocManager.ActiveDocument.TablesOfContents.Cast<TableOfContents>().FirstOrDefault(x => x.Range.Start >= rng.Start);
+            return DocManager.ActiveDocument.TablesOfContents.Cast<Microsoft.Office.Interop.Word.TableOfContents>().FirstOrDefault(x => x.Range.Start >= rng.Start);
         }
     }
 }

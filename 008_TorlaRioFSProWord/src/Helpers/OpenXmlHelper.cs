@@ -224,7 +224,7 @@ namespace TorlaRio.FSPro.Word.Helpers
             doc.Content.ImportFragment(path, false);
         }
 
-        public static void ReplaceDocumentContent(Microsoft.Office.Interop.Word.Range range, byte[] documentStreamSource, ProcessInBetweenEmptyDoc inbetweenHandler)
+        public static void ReplaceDocumentContent(Microsoft.Office.Interop.Word.Range range, byte[] documentStreamSource, ProcessInBetweenEmptyDoc inbetweenHandler = null)
         {
             Globals.Application.ScreenUpdating = false;
             var path = GetFileName(range.Document);
