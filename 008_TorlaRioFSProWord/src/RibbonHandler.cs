@@ -1951,6 +1951,42 @@ namespace TorlaRio.FSPro.Word
             ExecuteGuardedAction("Title Numbering", ApplyTitleNumbering);
         }
 
+        /// <summary>
+        /// Asks which titles to number and how, then numbers them through the document's title
+        /// numbering list style (added on first use); with no titles chosen, the numbers go.
+        /// </summary>
+        private void ApplyTitleNumbering()
+        {
+            if (!UnlockWindowAndLaunchUI(DialogName.TitleNumbering))
+                return;
+            var input = UI.GetLastUserInput<Store.UIData.TitleNumbering>();
+            var doc = DocManager.ActiveDocument;
+            var listStyle = doc.Styles.Cast<Style>().FirstOrDefault(x => x.NameLocal == TitleNumberingStyleName)
+                ?? doc.Styles.Add(TitleNumberingStyleName, WdStyleType.wdStyleTypeList);
+            var controller = new TitleNumberController(listStyle);
+            if (input.Headings == null || input.Headings.Count == 0)
+                controller.ClearNumbering();
+            else
+                controller.ApplyNumbering(DocManager.Active.Outline, input.Headings, input.NumberType, input.StartAtNumbering, input.AutoNumberFirstMap);
+        }
+
+        private const string TitleNumberingStyleName = "Title Numbering";
+
+        /// <summary>
+        /// The type of each style of the active document, by name.
+        /// </summary>
+        public Dictionary<string, FontSet.StyleType> MapBuiltinStyleTypes()
+        {
+            var map = new Dictionary<string, FontSet.StyleType>();
+            var doc = Globals.GetActiveDocument();
+            if (doc == null)
+                return map;
+            var styles = new FSProStyles();
+            foreach (Style style in doc.Styles)
+                map[style.NameLocal] = styles.GetStyleType(style.Type);
+            return map;
+        }
+
         public void BtnBullets_Click(IRibbonControl ctrl, bool isPressed)
         {
             SetBullet(isBullet: true);
@@ -3769,7 +3805,7 @@ TranslationHelper.GetTranslation("DialogMessages.RetrieveReusableUnit.InsertFail
         /// path. For maps, parts, sections and chapters the cursor then moves past the inserted
         /// unit.
         /// </summary>
-        public void SearchReusableUnitInSharePoint(ReusableItemType? reusableItemType)
+        public void SearchReusableUnitInSharePoint(ReusableItemType? reusableItemType = null)
         {
             var cred = SharePoint.Integration.UI.AuthManager.GetCredentials();
 

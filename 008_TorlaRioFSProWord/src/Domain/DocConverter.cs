@@ -241,6 +241,21 @@ namespace TorlaRio.FSPro.Word.Domain
             }
         }
 
+        /// <summary>
+        /// Deletes the document's style of that name, if there is one (null names none); its
+        /// paragraphs go back to Normal.
+        /// </summary>
+        private static void DeleteStyle (Document doc, StyleName styleName)
+        {
+            if (styleName is null) return;
+            foreach (Style style in doc.Styles) {
+                if (style.NameLocal == styleName) {
+                    style.Delete();
+                    return;
+                }
+            }
+        }
+
         private static void CreateStyleConversionMaps (ConversionInfo conv)
         {
             StyleConversionMaps = new List<StyleConversionMap> ();

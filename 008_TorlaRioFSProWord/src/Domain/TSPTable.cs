@@ -442,6 +442,22 @@ namespace TorlaRio.FSPro.Word.Domain
             return pageIndex;
         }
 
+        /// <summary>
+        /// The level of the titles that the table lists: that of the title its first topic names
+        /// (a topic is the title's list number, if any, and text); null when there is none.
+        /// </summary>
+        public static TitleType? GetTableTitleType(Word.Table table) {
+            if (table.Rows.Count < 2) return null;
+            string topic = Core.Helpers.StringHelper.TrimAndRemoveEndingChars(table.Cell(2, 1).Range.Text, DocReader.EndingChars);
+            if (string.IsNullOrEmpty(topic)) return null;
+            foreach (Word.Paragraph para in table.Range.Document.Content.Paragraphs) {
+                TitleType? type = GetStyleTitle(para.GetStyleName());
+                string title = Core.Helpers.StringHelper.TrimAndRemoveEndingChars(para.Range.Text, DocReader.EndingChars);
+                if (type.HasValue && title.Length > 0 && topic.EndsWith(title)) return type;
+            }
+            return null;
+        }
+
         private static TitleType? GetStyleTitle(string style) {
             if (style == StyleNames.PartTitle) return TitleType.PartTitle;
 
