@@ -283,6 +283,35 @@ namespace TorlaRio.FSPro.Word
             }
         }
 
+        private static Document _tempDoc;
+
+        /// <summary>
+        /// The content of a hidden document in which content is built before it moves into the
+        /// active one; the document is added on first use and kept while it stays open.
+        /// </summary>
+        public static Range GetRangeFromTempDoc()
+        {
+            if (_tempDoc == null || !_tempDoc.IsUndeleted())
+            {
+                // The add-in does not take the helper document for one of the user's.
+                DocManager.ActivatingTempDoc = true;
+                try
+                {
+                    _tempDoc = Globals.Application.Documents.Add(Visible: false);
+                }
+                finally
+                {
+                    DocManager.ActivatingTempDoc = false;
+                }
+            }
+            return _tempDoc.Content;
+        }
+
+        public static Style GetStyleFromStyleName(string name)
+        {
+            return DocManager.ActiveDocument.Styles.Cast<Style>().FirstOrDefault(x => x.NameLocal == name);
+        }
+
         public static void CloseTempDoc(Document doc)
         {
             // The text is cleared before closing without saving so the close raises no save

@@ -1360,7 +1360,7 @@ namespace TorlaRio.FSPro.Word
             // menu was built, so the list must not change order between building the menu and the
             // click. The template is created from the custom list rather than through the
             // registered wizard.
-            _ribbonHandler.CreateNewDocument(_customWizards[Int32.Parse(ctrl.Tag)], useRegisteredWizard: false);
+            _ribbonHandler.CreateNewDocument(_customWizards[Int32.Parse(ctrl.Tag)], builtIn: false);
         }
 
         #region Private methods

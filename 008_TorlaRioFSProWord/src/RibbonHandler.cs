@@ -1845,7 +1845,7 @@ namespace TorlaRio.FSPro.Word
             ExecuteGuardedAction("Set Style", () =>
             {
                 var s = text;
-                var found = StyleNames.AllStyles.Where(sty => sty.Name == s);
+                var found = StyleNames.All.Where(sty => sty.Name == s);
                 if (found.Count() > 0)
                 {
                     var sty = found.First();
@@ -1886,7 +1886,7 @@ namespace TorlaRio.FSPro.Word
         {
             if (!CurrentState.Styles.Contains(s))
             {
-                FSProMessages.StyleNotUsable.Show(s.Name.Literal());
+                FSProMessages.StyleNotUsable.Show(Translation.Literal(s.Name));
                 return;
             }
             cboFSProStyleList_TextChanged(null, s.Name);
@@ -2546,7 +2546,7 @@ namespace TorlaRio.FSPro.Word
         /// the order the file system lists them. "New Document" is left out of the numbering and
         /// returned separately.
         /// </summary>
-        internal (Dictionary<int, TemplateDocument>, TemplateDocument) GetTemplateImages()
+        internal (Dictionary<int, TemplateDocument> imageTypes, TemplateDocument newDocument) GetTemplateImages()
         {
             var templateImages = new Dictionary<int, TemplateDocument>();
             var dirPath = Path.Combine(WizardManager.WizardDocsPath, TranslationHelper.Current.LegacyCode);
@@ -2999,7 +2999,7 @@ namespace TorlaRio.FSPro.Word
         public void RefreshStyleSets()
         {
             CurrentState.CustomFontSets = FontSetManager.GetFontSets();
-            CurrentState.DefaultFontSet = CurrentState.CustomFontSets.GetBuiltIn();
+            CurrentState.DefaultFontSet = FontSetManager.GetBuiltIn(CurrentState.CustomFontSets);
             RefreshActiveFontSet();
             InvalidateSplitButton(false);
         }

@@ -72,6 +72,11 @@ namespace TorlaRio.FSPro.Word
             rng.set_Style(style);
         }
 
+        public static void SetStyle(this Range rng, StyleName style)
+        {
+            rng.set_Style(style.Name);
+        }
+
         public static void SetStyle(this Selection sel, Style style)
         {
             sel.set_Style(style);
@@ -663,6 +668,15 @@ namespace TorlaRio.FSPro.Word
                 }
             }
             return result;
+        }
+
+        /// <summary>
+        /// Whether the name is taken by one of the fixed FS Pro styles, which every attached
+        /// document carries, so no style of the user's may have it.
+        /// </summary>
+        public static bool IsStyleBuiltin(this Document doc, string name)
+        {
+            return StyleNames.IsBuiltin(name);
         }
 
         public static bool IsUndeleted(this Document doc)

@@ -492,7 +492,7 @@ namespace TorlaRio.FSPro.Word.Domain
             sectionRng = IE.Map.GetMapRange(sectionRng, StyleNames.SectionTitle);
 
             // A section ends at the next publication, part, chapter or section title.
-            var endRange = sectionRng.FindNearest(before: false, incl: false, unit: true, null,
+            var endRange = sectionRng.FindNearest(false, false, true, null,
                 StyleNames.PublicationTitle,
                 StyleNames.PartTitle,
                 StyleNames.ChapterTitle,
@@ -509,7 +509,7 @@ namespace TorlaRio.FSPro.Word.Domain
 
             // A chapter ends at the next part, chapter or publication title; sections inside it go
             // with it.
-            var endRange = chapterRng.FindNearest(before: false, incl: false, unit: true,
+            var endRange = chapterRng.FindNearest(false, false, true,
                 StyleNames.PartTitle,
                 StyleNames.ChapterTitle,
                 StyleNames.PublicationTitle);
@@ -524,7 +524,7 @@ namespace TorlaRio.FSPro.Word.Domain
             pubRng = IE.Map.GetMapRange(pubRng, StyleNames.PublicationTitle);
             if (pubRng != null)
             {
-                var endRange = pubRng.FindNearest(before: false, incl: false, unit: true, StyleNames.PublicationTitle);
+                var endRange = pubRng.FindNearest(false, false, true, StyleNames.PublicationTitle);
                 if (endRange != null)
                 {
                     DeleteRange(pubRng, endRange);
@@ -541,7 +541,7 @@ namespace TorlaRio.FSPro.Word.Domain
             partRng = IE.Map.GetMapRange(partRng, StyleNames.PartTitle);
             if (partRng != null)
             {
-                var endRange = partRng.FindNearest(before: false, incl: false, unit: true, StyleNames.PartTitle, StyleNames.PublicationTitle);
+                var endRange = partRng.FindNearest(false, false, true, StyleNames.PartTitle, StyleNames.PublicationTitle);
                 if (endRange != null)
                 {
                     DeleteRange(partRng, endRange);

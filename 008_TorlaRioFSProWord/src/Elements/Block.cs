@@ -69,11 +69,11 @@ namespace TorlaRio.FSPro.Word.Elements
 		/// <summary>
 		/// Create and insert block, not including the block title
 		/// </summary>
-		public static WordTable CreateNew(bool NewMap = false, Range InsRange1 = null, InfoType IT = InfoType.Unknown, string BlockLabelText = "", ReusableItem copyFrom = null)
+		public static WordTable CreateNew(bool NewMap = false, Range InsRange1 = null, InfoType IT = InfoType.Unknown, string BlockLabelText = "", ReusableItem reusableItem = null)
 		{
 			// A reusable item is turned into a file path here. With no item the path is null and
 			// an empty default block is created.
-			var table = CreateNewFromPath(NewMap, InsRange1, IT, BlockLabelText, copyFrom == null ? null : SettingsManager.GetReusablePath(copyFrom));
+			var table = CreateNewFromPath(NewMap, InsRange1, IT, BlockLabelText, reusableItem == null ? null : SettingsManager.GetReusablePath(reusableItem));
 			var docReader = new DocReader();
 			// The new table is registered in the active outline. CreateNewFromPath alone does not
 			// do this.
@@ -113,6 +113,21 @@ namespace TorlaRio.FSPro.Word.Elements
 			var blockCreator = new BlockCreator();
 			var result = blockCreator.CreateContinuationBlock(insertRange, blockLabelText);
 			return result;
+		}
+
+		/// <summary>
+		/// Moves the text of the range into the cell, before the cell's last paragraph; text from
+		/// within a content table goes in as a nested table.
+		/// </summary>
+		public static void AddTextToBlock(Cell cell, Range text, bool isForContent)
+		{
+			text.Cut();
+			Range target = cell.Range.Paragraphs.Last.Range;
+			target.CollapseToStart();
+			if (isForContent)
+				target.PasteAsNestedTable();
+			else
+				target.Paste();
 		}
 
 		public static Range CreateOversizedBlock(Range range)

@@ -29,6 +29,20 @@ namespace TorlaRio.FSPro.Word.Elements
         }
 
         /// <summary>
+        /// Copies the element at the range to the clipboard and keeps it as the clipboard
+        /// document: on a title, the title with all below it up to the next title of its level
+        /// or above; in a block, the block; else the range itself.
+        /// </summary>
+        public static void CopyElementToClipboard(Microsoft.Office.Interop.Word.Range rng)
+        {
+            var title = rng.StyleIfHeading();
+            var element = title != null && !ReferenceEquals(title, StyleNames.BlockLabel) ? Map.GetMapRange(rng, title) : Block.GetBlockRange(rng);
+            element = element ?? rng;
+            element.Copy();
+            element.ExportFragment(GetClipboardPath(), Microsoft.Office.Interop.Word.WdSaveFormat.wdFormatXMLDocument);
+        }
+
+        /// <summary>
         /// Reads the saved clipboard document and returns the first recognised element: a table
         /// gives (null, false), Heading4 gives (null, true), a mapped heading gives (level, true),
         /// and a Block Line paragraph gives (level, false). The result is null when nothing

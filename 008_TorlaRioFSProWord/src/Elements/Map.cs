@@ -18,6 +18,7 @@ namespace TorlaRio.FSPro.Word.Elements
     using FSPro.Store;
     using FSPro.Word.Domain;
     using FSPro.Word.Helpers;
+    using UserInput = FSPro.Enums.UserInput;
 
     public class Map
     {

@@ -220,7 +220,7 @@ namespace TorlaRio.FSPro.Word.Elements
             DataFile = Path.Combine(WizardManager.WizardDocsPath, StoreRegistry.GetName<TranslationStore>(currLang));
             // A missing or unreadable store gives an empty one, so lookups simply find no
             // translations.
-            Data = StoreHelper.ReadFrom<TranslationStore>(DataFile) ?? new TranslationStore();
+            Data = StoreHelper.ReadFrom<TranslationStore>(DataFile, null) ?? new TranslationStore();
 
             // Duplicate keys in the store would make ToDictionary throw.
             TransDict = Data.Translations.ToDictionary(x => x.Key, x => x.Text);
