@@ -26,7 +26,7 @@ namespace TorlaRio.FSPro
 
 		public static readonly DialogMsg BuiltInStyleNameExists = Create("BuiltInStyleNameExists", 
 			"The Style name '{0}' already exists (Builtin). Please delete after word is opened.",
-			"FS Pro", DialogMsg.ButtonType.OK, DialogMsg.IconType.Warning);
+			"FS Pro", DialogMsg.ButtonType.OK, DialogMsg.IconType.Exclamation);
 		
 		/// <summary>
 		/// YesNo button type; callers treat the answer as whether to replace the existing settings
@@ -38,7 +38,7 @@ namespace TorlaRio.FSPro
 
 		public static readonly DialogMsg ImportInvalid = Create("ImportInvalid", 
 			"The file '{0}' is not a valid FS Pro Settings file.",
-			"FS Pro", DialogMsg.ButtonType.OK, DialogMsg.IconType.Warning);
+			"FS Pro", DialogMsg.ButtonType.OK, DialogMsg.IconType.Exclamation);
 
 		/// <summary>
 		/// Takes two format arguments: {0} the current default style set, {1} the one from the
@@ -50,23 +50,23 @@ namespace TorlaRio.FSPro
 		
 		public static readonly DialogMsg ShortcutNotRegistered = Create("ShortcutNotRegistered",
 			"Shortcut key {0} not registered.",
-			"FS Pro", DialogMsg.ButtonType.OK, DialogMsg.IconType.Warning);
+			"FS Pro", DialogMsg.ButtonType.OK, DialogMsg.IconType.Exclamation);
 
 		public static readonly DialogMsg StyleNotUsable = Create("StyleNotUsable",
 			"The style {0} is not allowed at the current cursor position.",
-			"FS Pro", DialogMsg.ButtonType.OK, DialogMsg.IconType.Warning);
+			"FS Pro", DialogMsg.ButtonType.OK, DialogMsg.IconType.Exclamation);
 
 		public static readonly DialogMsg ContinueTableFromThirdRow = Create("ContinueTableFromThirdRow",
 			"Your cursor must be at least in the third row of your table to continue.",
-			"FS Pro", DialogMsg.ButtonType.OK, DialogMsg.IconType.Warning);
+			"FS Pro", DialogMsg.ButtonType.OK, DialogMsg.IconType.Exclamation);
 
 		public static readonly DialogMsg TOCNotContinued = Create("TOCNotContinued",
 			"You cannot continue a Table of Contents automatically in FS Pro.",
-			"FS Pro", DialogMsg.ButtonType.OK, DialogMsg.IconType.Warning);
+			"FS Pro", DialogMsg.ButtonType.OK, DialogMsg.IconType.Exclamation);
 
 		public static readonly DialogMsg LicenseCouldNotBeRefreshed = Create("LicenseCouldNotBeRefreshed",
 			"Your license could not be refreshed. Pleasy retry by re-attaching the document or restarting Word.",
-			"FS Pro", DialogMsg.ButtonType.OK, DialogMsg.IconType.Warning);
+			"FS Pro", DialogMsg.ButtonType.OK, DialogMsg.IconType.Exclamation);
 
 		/// <summary>
 		/// Only this message uses the "FS Pro Cloud" caption; the others use "FS Pro".
@@ -77,23 +77,23 @@ namespace TorlaRio.FSPro
 		
 		public static readonly DialogMsg CloudServerNotAvailable = Create("CloudServerNotAvailable",
 			"The Cloud server is not available. Please retry and contact your support if the problem persists.",
-			"FS Pro", DialogMsg.ButtonType.OK, DialogMsg.IconType.Warning);
+			"FS Pro", DialogMsg.ButtonType.OK, DialogMsg.IconType.Exclamation);
 		
 		public static readonly DialogMsg NoPublicationName = Create("NoPublicationName",
 			"Please specify a publication name, this should be a unique name.",
-			"FS Pro", DialogMsg.ButtonType.OK, DialogMsg.IconType.Warning);
+			"FS Pro", DialogMsg.ButtonType.OK, DialogMsg.IconType.Exclamation);
 
 		public static readonly DialogMsg NoTemplateSelected = Create("NoTemplateSelected",
 			"Please select a template for your publication.",
-			"FS Pro", DialogMsg.ButtonType.OK, DialogMsg.IconType.Warning);
+			"FS Pro", DialogMsg.ButtonType.OK, DialogMsg.IconType.Exclamation);
 
 		public static readonly DialogMsg NoPublishPassword = Create("NoPublishPassword",
 			"Password protection is requested but no password is given.",
-			"FS Pro", DialogMsg.ButtonType.OK, DialogMsg.IconType.Warning);
+			"FS Pro", DialogMsg.ButtonType.OK, DialogMsg.IconType.Exclamation);
 
 		public static readonly DialogMsg PublicationErrorOccurred = Create("PublicationErrorOccurred",
 			"A publication error occurred, please retry later and contact your support if the problem persists.",
-			"FS Pro", DialogMsg.ButtonType.OK, DialogMsg.IconType.Warning);
+			"FS Pro", DialogMsg.ButtonType.OK, DialogMsg.IconType.Exclamation);
 
 		/// <summary>
 		/// {0} receives the characters that are not allowed, so the text reads naturally only when
@@ -101,6 +101,6 @@ namespace TorlaRio.FSPro
 		/// </summary>
 		public static readonly DialogMsg PublicationNameWrongCharacters = Create("PublicationNameWrongCharacters",
 			"Publication name cannot contain characters: {0}",
-			"FS Pro", DialogMsg.ButtonType.OK, DialogMsg.IconType.Warning);
+			"FS Pro", DialogMsg.ButtonType.OK, DialogMsg.IconType.Exclamation);
 	}
 }

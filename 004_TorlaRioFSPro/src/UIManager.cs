@@ -18,15 +18,7 @@ namespace TorlaRio.FSPro
 		NewStyles,
 		SharePointAuth,
 		SharePointNetworkSettings,
-		NetworkSettings,
-		// Names the newer code uses for the dialogs above
-		ImportExport = ImportSettings,
-		Export = Publish,
-		StyleManager = Styles,
-		FontManager = Styles,
-		TableEditor = Table,
-		TemplateManager = Templates,
-		ElementManager = Templates
+		NetworkSettings
 	}
 
     public interface IUIManager
@@ -63,14 +55,7 @@ namespace TorlaRio.FSPro
         TSPOptions,
         XmlOptions,
         LanguagePicker,
-        NumberingTile,
-        // Names the newer code uses for the popups above
-        LicenseStatus = License,
-        Picture = InsertPicture,
-        OverviewMap = NewOverviewMap,
-        TOC = InsertTOC,
-        UpdateTSP = TSPOptions,
-        TSPUpdate = TSPOptions
+        NumberingTile
 	}
 
 	public interface IStyleProvider

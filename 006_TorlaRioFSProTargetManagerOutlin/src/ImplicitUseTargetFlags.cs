@@ -6,10 +6,8 @@ namespace TorlaRio.FSPro.TargetManagerOutline
     public enum ImplicitUseTargetFlags
     {
         /// <summary>
-        /// Default equals Itself (1). WithMembers is 1 | 2 = 3.
+        /// WithMembers is 1 | 2 = 3.
         /// </summary>
-        Default = Itself,
-
         Itself = 1,
 
         Members = 2,

@@ -49,7 +49,7 @@ namespace TorlaRio.FSPro.UI
             else
             {
                 // Any icon not of the infotype family is shown as the "none" type.
-                infotype = InfoType.InformationType_None;
+                infotype = InfoType.Undefined;
             }
 
             return EnumTranslator.GetEnumText(infotype);

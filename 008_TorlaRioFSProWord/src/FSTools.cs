@@ -1187,14 +1187,14 @@ namespace TorlaRio.FSPro.Word
                 currTable.CheckAndSetType(type);
                 // Content table is checked before block, then map; the first match wins and others
                 // fall through without changes.
-                DocManager.Active.UpdateOutline(Enums.Headings.Block, false);
+                DocManager.Active.UpdateOutline(Enums.Headings.BlockLabel, false);
             }
             //Add or remove info type attributes in a Block
             else if (Elements.Block.IsInBlock(currPara.Range))
             {
                 var block = Elements.Block.GetParentBlock(currPara.Range);
                 block.CheckAndSetType(type);
-                DocManager.Active.UpdateOutline(Enums.Headings.Block, false);
+                DocManager.Active.UpdateOutline(Enums.Headings.BlockLabel, false);
             }
             //Add or remove info type attributes in a Map Label
             else if (Elements.Map.IsInMap(currPara.Range))
@@ -1202,7 +1202,7 @@ namespace TorlaRio.FSPro.Word
                 var mapRange = Elements.Map.GetCurrentMapsLabel();
                 if (mapRange == null) return;
                 mapRange.CheckAndSetType(type);
-                DocManager.Active.UpdateOutline(Enums.Headings.Map, false);
+                DocManager.Active.UpdateOutline(Enums.Headings.MapTitle, false);
             }
             else
             {

@@ -194,17 +194,17 @@ namespace TorlaRio.FSPro.Word
         {
             switch (numberType)
             {
-                case FontSet.NumberType.Arabic:
+                case FontSet.NumberType.Number:
                     return '1';
 
-                case FontSet.NumberType.UpperCaseAlpha:
+                case FontSet.NumberType.Letter:
                     return 'A';
-                case FontSet.NumberType.LowerCaseAlpha:
+                case FontSet.NumberType.LetterLowercase:
                     return 'a';
 
-                case FontSet.NumberType.UpperCaseRoman:
+                case FontSet.NumberType.Roman:
                     return 'I';
-                case FontSet.NumberType.LowerCaseRoman:
+                case FontSet.NumberType.RomanLowercase:
                     return 'i';
             }
 

@@ -52,9 +52,9 @@ namespace TorlaRio.FSPro.Word
         /// </summary>
         private readonly List<FSProTable.TableType> _allowedStandardTables = new List<FSProTable.TableType>
                                                                             {
-                                                                                FSProTable.TableType.TwoColumnTable,
-                                                                                FSProTable.TableType.ThreeColumnTable,
-                                                                                FSProTable.TableType.FourColumnTable
+                                                                                FSProTable.TableType.TwoColumn,
+                                                                                FSProTable.TableType.ThreeColumn,
+                                                                                FSProTable.TableType.FourColumn
                                                                             };
 
         /// <summary>
@@ -1432,7 +1432,7 @@ namespace TorlaRio.FSPro.Word
         {
             // Enabled only when at least one table has the NotStandard type. GetCustomTables
             // builds its menu from the same filter.
-            var tables = SettingsManager.GetTables().Where(t => t.Type == FSProTable.TableType.NotStandard).ToList();
+            var tables = SettingsManager.GetTables().Where(t => t.Type == FSProTable.TableType.UserDefined).ToList();
             return tables.Count > 0;
         }
 
@@ -1440,7 +1440,7 @@ namespace TorlaRio.FSPro.Word
         {
             var buttons = new List<ButtonItem>();
 
-            var tables = SettingsManager.GetTables().Where(t => t.Type == FSProTable.TableType.NotStandard).ToList();
+            var tables = SettingsManager.GetTables().Where(t => t.Type == FSProTable.TableType.UserDefined).ToList();
             for (var i = 0; i < tables.Count; i++)
             {
                 var btn = new ButtonItem();

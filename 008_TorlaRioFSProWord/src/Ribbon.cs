@@ -601,7 +601,7 @@ namespace TorlaRio.FSPro.Word
         {
             ExecuteGuardedAction("Template Manager Click", () =>
             {
-                if (!UI.LaunchUI(DialogName.TemplateManager)) return;
+                if (!UI.LaunchUI(DialogName.Templates)) return;
                 Wizard ui = UI.GetLastUserInput<Wizard>();
                 Elements.Template.Insert(ui.SelectedItem);
             });
@@ -645,7 +645,7 @@ namespace TorlaRio.FSPro.Word
         {
             ExecuteGuardedAction("Overview Map", () =>
             {
-                if (!UI.LaunchUI((PopupName)PopupName.OverviewMap)) return;
+                if (!UI.LaunchUI((PopupName)PopupName.NewOverviewMap)) return;
                 NewOverviewMap overUI = UI.GetLastUserInput<NewOverviewMap>();
                 Elements.OverviewMap.InsertOverviewMap(overUI);
             });
@@ -696,7 +696,7 @@ namespace TorlaRio.FSPro.Word
                     var reusBlock = CurrentState.CustomBlocks.ElementAt(Int32.Parse(ctrl.Tag));
                     LogHelper.SetErrorInfo("Custom Block Name", reusBlock.NameAndSuffix);
                     var current = FSTools.GetCurrentSelectionsRange();
-                    Elements.Block.CreateNew(insert: false, atLocation: current, type: InfoType.None, name: string.Empty, reusable: reusBlock);
+                    Elements.Block.CreateNew(insert: false, atLocation: current, type: InfoType.Undefined, name: string.Empty, reusable: reusBlock);
                 });
         }
 
@@ -722,7 +722,7 @@ namespace TorlaRio.FSPro.Word
         {
             ExecuteGuardedAction("Insert Picture: ", () =>
             {
-                if (!UI.LaunchUI((PopupName)PopupName.Picture)) return;
+                if (!UI.LaunchUI((PopupName)PopupName.InsertPicture)) return;
 
                 TorlaRio.FSPro.Store.UIData.Picture pic = UI.GetLastUserInput<TorlaRio.FSPro.Store.UIData.Picture>();
                 Word.Range loc = FSTools.GetCurrentSelectionsRange();
@@ -798,7 +798,7 @@ namespace TorlaRio.FSPro.Word
                 }
                 catch { }
 
-                DocManager.DeleteAndUpdate(mapRange, Headings.Map);
+                DocManager.DeleteAndUpdate(mapRange, Headings.MapTitle);
             });
         }
 
@@ -884,7 +884,7 @@ namespace TorlaRio.FSPro.Word
                     DlgMessages.NotInRange.Show();
                 }
                 else
-                    DocManager.DeleteAndUpdate(block, Headings.Block);
+                    DocManager.DeleteAndUpdate(block, Headings.BlockLabel);
             });
         }
 
@@ -909,7 +909,7 @@ namespace TorlaRio.FSPro.Word
         public void BtnStructureMap_Click(IRibbonControl ctrl)
         { CreateMapForInfoType(InfoType.Structure); }
         public void BtnFactMap_Click(IRibbonControl ctrl)
-        { CreateMapForInfoType(InfoType.Important); }
+        { CreateMapForInfoType(InfoType.Fact); }
 
         public void CreateBlockForInfoType(InfoType it)
         {
@@ -945,7 +945,7 @@ namespace TorlaRio.FSPro.Word
         public void BtnStructureBlock_Click(IRibbonControl ctrl)
         { CreateBlockForInfoType(InfoType.Structure); }
         public void BtnFactBlock_Click(IRibbonControl ctrl)
-        { CreateBlockForInfoType(InfoType.Important); }
+        { CreateBlockForInfoType(InfoType.Fact); }
 
 
         public void btnInfoTypeSelected(IRibbonControl ctrl)
@@ -969,20 +969,20 @@ namespace TorlaRio.FSPro.Word
                 {
                     table = Elements.Table.GetCurrentContentsTable();
                     table.CheckAndSetType(it);
-                    DocManager.Active.UpdateOutline(Headings.Block, false);
+                    DocManager.Active.UpdateOutline(Headings.BlockLabel, false);
                 }
                 else if (Elements.Block.IsInBlock(para.Range))
                 {
                     table = Elements.Block.GetParentBlockIfInContinueBlock(para.Range);
                     table.CheckAndSetType(it);
-                    DocManager.Active.UpdateOutline(Headings.Block, false);
+                    DocManager.Active.UpdateOutline(Headings.BlockLabel, false);
                 }
                 else if (Elements.Map.IsInMap(para.Range))
                 {
                     para = Elements.Map.GetCurrentMapsLabel();
                     if (para == null) { return; }
                     para.CheckAndSetType(it);
-                    DocManager.Active.UpdateOutline(Headings.Map, false);
+                    DocManager.Active.UpdateOutline(Headings.MapTitle, false);
                 }
                 else
                 {
@@ -999,7 +999,7 @@ namespace TorlaRio.FSPro.Word
             // defaults to None. When a map has no label, the image is left unchanged.
             if (it == null)
             {
-                it = InfoType.None;
+                it = InfoType.Undefined;
                 var par = FSTools.GetCurrentSelectionsRange().GetFirstParagraph();
                 if (Elements.Block.IsInBlock(par.Range))
                 {
@@ -1014,7 +1014,7 @@ namespace TorlaRio.FSPro.Word
                 }
             }
 
-            if (it == InfoType.None)
+            if (it == InfoType.Undefined)
             {
                 CurrentState.CurrentInfoTypeImage = "webpage_assign_info";
             }
@@ -1042,7 +1042,7 @@ namespace TorlaRio.FSPro.Word
             if (UI.LaunchUI(DialogName.Table))
             {
                 TorlaRio.FSPro.Store.UIData.Table ui = UI.GetLastUserInput<TorlaRio.FSPro.Store.UIData.Table>();
-                if (ui.SelectedItem.Type == FSProTable.TableType.Custom)
+                if (ui.SelectedItem.Type == FSProTable.TableType.UserDefined)
                 {
                     CreateCustomTable(ui.SelectedItem);
                 }
@@ -1061,16 +1061,16 @@ namespace TorlaRio.FSPro.Word
             switch ((FSProTable.TableType)typeObj)
             {
                 case FSProTable.TableType.StepAction: CreateTable<TorlaRio.FSPro.Word.TableManager.StepActionTable>(); break;
-                case FSProTable.TableType.Ifthen: CreateTable<IfThen>(); break;
-                case FSProTable.TableType.MapTitleOrPartTable: CreateTable<PartFunction>(); break;
-                case FSProTable.TableType.Stage: CreateTable<StageDescription>(); break;
+                case FSProTable.TableType.IfThen: CreateTable<IfThen>(); break;
+                case FSProTable.TableType.PartFunction: CreateTable<PartFunction>(); break;
+                case FSProTable.TableType.StageDescription: CreateTable<StageDescription>(); break;
                 case FSProTable.TableType.WhenThen: CreateTable<WhenThen>(); break;
-                case FSProTable.TableType.TSP: CreateTable<TopicSeePage>(); break;
+                case FSProTable.TableType.TopicSeePage: CreateTable<TopicSeePage>(); break;
                 case FSProTable.TableType.Question: FeatureNotImplyet(); break;
-                case FSProTable.TableType.Plain_2: CreateTable<TwoCol>(); break;
-                case FSProTable.TableType.Plain_3: CreateTable<ThreeCol>(); break;
-                case FSProTable.TableType.Plain_4: CreateTable<FourCol>(); break;
-                case FSProTable.TableType.Plain_OverSized: CreateTable<OversizeCol>(); break;
+                case FSProTable.TableType.TwoColumn: CreateTable<TwoCol>(); break;
+                case FSProTable.TableType.ThreeColumn: CreateTable<ThreeCol>(); break;
+                case FSProTable.TableType.FourColumn: CreateTable<FourCol>(); break;
+                case FSProTable.TableType.FourColumnOversized: CreateTable<OversizeCol>(); break;
                 default: FeatureNotImplyet(); break;
             }
         }
@@ -1120,7 +1120,7 @@ namespace TorlaRio.FSPro.Word
                     // type stays SameAsMap. The setting is saved only when it changes.
                     if (!StoreInfo.GetDocSettings().TSPNotAgain)
                     {
-                        if (!UI.LaunchUI((PopupName)PopupName.UpdateTSP)) return;
+                        if (!UI.LaunchUI((PopupName)PopupName.TSPOptions)) return;
 
                         var uiData = UI.GetLastUserInput<UpdateTSPOptions>();
 
@@ -1400,7 +1400,7 @@ namespace TorlaRio.FSPro.Word
                     DlgMessages.CannotPublish_Errors.Show();
                     return;
                 }
-                if (!UI.LaunchUI(DialogName.Export)) return;
+                if (!UI.LaunchUI(DialogName.Publish)) return;
                 TorlaRio.FSPro.Store.UIData.Publisher ui = UI.GetLastUserInput<TorlaRio.FSPro.Store.UIData.Publisher>();
                 DocPublisher.Publish(ui.Item);
                 DlgMessages.PublishSuccess.Show();
@@ -1453,7 +1453,7 @@ namespace TorlaRio.FSPro.Word
         {
             ExecuteGuardedAction("Insert TOC", () =>
             {
-                if (!UI.LaunchUI((PopupName)PopupName.TOC)) return;
+                if (!UI.LaunchUI((PopupName)PopupName.InsertTOC)) return;
                 InsertTOC ui = UI.GetLastUserInput<InsertTOC>();
                 (new TableOfContentsManager()).CreateTocAtLocation(ui);
                 FSTools.setSpellingLanguage();
@@ -1468,7 +1468,7 @@ namespace TorlaRio.FSPro.Word
                 {
                     // The dialog's result is ignored. The last input is read even when the dialog
                     // is cancelled.
-                    UI.LaunchUI(DialogName.FontManager);
+                    UI.LaunchUI(DialogName.Styles);
                     TorlaRio.FSPro.Store.UIData.Style ui = UI.GetLastUserInput<TorlaRio.FSPro.Store.UIData.Style>();
 
                     if (ui.ListHasChanged)
@@ -1487,22 +1487,22 @@ namespace TorlaRio.FSPro.Word
 
         public void btnImportExport_Click(IRibbonControl ctrl)
         {
-            if (!UI.LaunchUI(DialogName.ImportExport)) return;
+            if (!UI.LaunchUI(DialogName.ImportSettings)) return;
             var nams = UI.GetLastUserInput<TorlaRio.FSPro.Store.UIData.Settings>();
             SettingsManager.ImportExport(nams);
-            if (nams.Names.Contains(SettingName.Blocks))
+            if (nams.Names.Contains(SettingName.ReusableBlocks))
             {
                 RefreshReusableBlockItems();
             }
-            if (nams.Names.Contains(SettingName.Maps))
+            if (nams.Names.Contains(SettingName.ReusableMaps))
             {
                 RefreshReusableMapItems();
             }
-            if (nams.Names.Contains(SettingName.FontManager))
+            if (nams.Names.Contains(SettingName.CustomStylesets))
             {
                 RefreshStyleSets();
             }
-            if (nams.Names.Contains(SettingName.Tables))
+            if (nams.Names.Contains(SettingName.CustomTables))
             {
                 RefreshCustomTableItems();
             }

@@ -704,7 +704,7 @@ namespace TorlaRio.FSPro.Word
             {
                 var insertionRange = Globals.Application.Selection.CollapseToEnd().Range;
 
-                if (!UnlockWindowAndLaunchUI(DialogName.ElementManager))
+                if (!UnlockWindowAndLaunchUI(DialogName.Templates))
                 	return;
 
                 Wizard s = UI.GetLastUserInput<Wizard>();
@@ -911,7 +911,7 @@ namespace TorlaRio.FSPro.Word
 
         public void BtnMap_Click(IRibbonControl ctrl)
         {
-            ExecuteGuardedAction("Create Map", () => Map.CreateNew(null, null, InfoType.Unstructured));
+            ExecuteGuardedAction("Create Map", () => Map.CreateNew(null, null, InfoType.Undefined));
         }
 
         /// <summary>
@@ -983,19 +983,19 @@ namespace TorlaRio.FSPro.Word
 
         public void btnManageSections_Click(IRibbonControl ctrl)
         {
-            UI.LaunchReusableItemManager(ReusableItemType.MapSection);
+            UI.LaunchReusableItemManager(ReusableItemType.Section);
             RefreshReusableSectionItems();
         }
 
         public void btnManageChapters_Click(IRibbonControl ctrl)
         {
-            UI.LaunchReusableItemManager(ReusableItemType.MapChapter);
+            UI.LaunchReusableItemManager(ReusableItemType.Chapter);
             RefreshReusableChapterItems();
         }
 
         public void btnManageParts_Click(IRibbonControl ctrl)
         {
-            UI.LaunchReusableItemManager(ReusableItemType.MapPart);
+            UI.LaunchReusableItemManager(ReusableItemType.Part);
             RefreshReusablePartItems();
         }
 
@@ -1421,7 +1421,7 @@ namespace TorlaRio.FSPro.Word
             // determine what infotype this block is..
             if (it == null)
             {
-                it = InfoType.Unstructured;
+                it = InfoType.Undefined;
                 var par = FSTools.GetCurrentSelectionsRange().GetFirstParagraph();
 
                 var isInBlock = false;
@@ -1449,7 +1449,7 @@ namespace TorlaRio.FSPro.Word
         /// </summary>
         private void SetInfoType(InfoType it)
         {
-            if (it == InfoType.Unstructured)
+            if (it == InfoType.Undefined)
             {
                 CurrentState.CurrentInfoTypeImage = "webpage_assign_info";
             }
@@ -1478,11 +1478,11 @@ namespace TorlaRio.FSPro.Word
         /// </summary>
         public void BtnTableManager_Click(IRibbonControl ctrl)
         {
-            if (UnlockWindowAndLaunchUI(DialogName.TableEditor))
+            if (UnlockWindowAndLaunchUI(DialogName.Table))
             {
                 var s = UI.GetLastUserInput<Store.UIData.Table>();
 
-                if (s.SelectedItem.Type == FSProTable.TableType.Custom)
+                if (s.SelectedItem.Type == FSProTable.TableType.UserDefined)
                 {
                     CreateCustomTable(s.SelectedItem);
                 }
@@ -1528,16 +1528,16 @@ namespace TorlaRio.FSPro.Word
                 case FSProTable.TableType.Decision:
                     FeatureNotImplyet();
                     break;
-                case FSProTable.TableType.TwoCol:
+                case FSProTable.TableType.TwoColumn:
                     CreateTable<TwoCol>();
                     break;
-                case FSProTable.TableType.ThreeCol:
+                case FSProTable.TableType.ThreeColumn:
                     CreateTable<ThreeCol>();
                     break;
-                case FSProTable.TableType.FourCol:
+                case FSProTable.TableType.FourColumn:
                     CreateTable<FourCol>();
                     break;
-                case FSProTable.TableType.OversizeCol:
+                case FSProTable.TableType.FourColumnOversized:
                     CreateTable<OversizeCol>();
                     break;
                 case FSProTable.TableType.PartDescription:
@@ -1602,7 +1602,7 @@ namespace TorlaRio.FSPro.Word
             {
                 foreach (Table subTable in table.Tables)
                 {
-                    if (DocTagger.GetTableType(subTable) == TableType.TSPTable)
+                    if (DocTagger.GetTableType(subTable) == TableType.TopicSeePage)
                     {
                         tspTables.Add(subTable);
                     }
@@ -1627,7 +1627,7 @@ namespace TorlaRio.FSPro.Word
                 {
                     tspTable.Range.Paragraphs.First.Range.Select();
 
-                    if (UnlockWindowAndLaunchUI(PopupName.TSPUpdate))
+                    if (UnlockWindowAndLaunchUI(PopupName.TSPOptions))
                         titleType = Globals.UI.GetLastUserInput<UpdateTSPOptions>().TitleType;
                 }
                 if (titleType == null)
@@ -1683,7 +1683,7 @@ namespace TorlaRio.FSPro.Word
                 // are used.
                 if (!StoreInfo.GetDocSettings().TSPNotAgain)
                 {
-                    if (!UnlockWindowAndLaunchUI(PopupName.TSPUpdate, mainTitle))
+                    if (!UnlockWindowAndLaunchUI(PopupName.TSPOptions, mainTitle))
                         return;
 
                     var userInf = UI.GetLastUserInput<UpdateTSPOptions>();
@@ -2350,7 +2350,7 @@ namespace TorlaRio.FSPro.Word
             ExecuteGuardedAction("Font Manager", () =>
             {
                 Func<object, object> callBack = CheckStyleNameIsBuiltin;
-                UnlockWindowAndLaunchUI(DialogName.StyleManager, callBack);
+                UnlockWindowAndLaunchUI(DialogName.Styles, callBack);
 
                 var inp = UI.GetLastUserInput<Store.UIData.Style>();
 
@@ -2381,26 +2381,26 @@ namespace TorlaRio.FSPro.Word
 
         public void btnImportExport_Click(IRibbonControl ctrl)
         {
-            if (!UnlockWindowAndLaunchUI(DialogName.ImportExport))
+            if (!UnlockWindowAndLaunchUI(DialogName.ImportSettings))
                 return;
 
             try
             {
                 TorlaRio.FSPro.Store.UIData.Settings s = UI.GetLastUserInput<TorlaRio.FSPro.Store.UIData.Settings>();
                 SettingsManager.ImportExport(s);
-                if (s.Names.Contains(SettingName.StyleSets))
+                if (s.Names.Contains(SettingName.CustomStylesets))
                 {
                     RefreshStyleSets();
                 }
-                if (s.Names.Contains(SettingName.Blocks))
+                if (s.Names.Contains(SettingName.ReusableBlocks))
                 {
                     RefreshReusableBlockItems();
                 }
-                if (s.Names.Contains(SettingName.Maps))
+                if (s.Names.Contains(SettingName.ReusableMaps))
                 {
                     RefreshReusableMapItems();
                 }
-                if (s.Names.Contains(SettingName.Tables))
+                if (s.Names.Contains(SettingName.CustomTables))
                 {
                     RefreshCustomTableItems();
                 }
@@ -2453,7 +2453,7 @@ namespace TorlaRio.FSPro.Word
             try
             {
                 TorlaRio.Core.License.LicenseHelper.CheckLicense();
-                UnlockWindowAndLaunchUI(PopupName.LicenseStatus);
+                UnlockWindowAndLaunchUI(PopupName.License);
             }
             catch (Exception ex)
             {
@@ -2896,19 +2896,19 @@ namespace TorlaRio.FSPro.Word
 
         private void RefreshReusableSectionItems()
         {
-            CurrentState.CustomSections =  SettingsManager.GetReusable(ReusableItemType.MapSection);
+            CurrentState.CustomSections =  SettingsManager.GetReusable(ReusableItemType.Section);
             ribbon.InvalidateControl("MnuCustomSections");
         }
 
         private void RefreshReusableChapterItems()
         {
-            CurrentState.CustomChapters = SettingsManager.GetReusable(ReusableItemType.MapChapter);
+            CurrentState.CustomChapters = SettingsManager.GetReusable(ReusableItemType.Chapter);
             ribbon.InvalidateControl("MnuCustomChapters");
         }
 
         private void RefreshReusablePartItems()
         {
-            CurrentState.CustomParts = SettingsManager.GetReusable(ReusableItemType.MapPart);
+            CurrentState.CustomParts = SettingsManager.GetReusable(ReusableItemType.Part);
             ribbon.InvalidateControl("MnuCustomParts");
         }
 
@@ -2916,13 +2916,13 @@ namespace TorlaRio.FSPro.Word
         {
             switch (itemType)
             {
-                case ReusableItemType.MapChapter:
+                case ReusableItemType.Chapter:
                     CurrentState.CustomChapters = SettingsManager.GetReusable(itemType);
                     break;
-                case ReusableItemType.MapPart:
+                case ReusableItemType.Part:
                     CurrentState.CustomParts = SettingsManager.GetReusable(itemType);
                     break;
-                case ReusableItemType.MapSection:
+                case ReusableItemType.Section:
                     CurrentState.CustomSections = SettingsManager.GetReusable(itemType);
                     break;
                 case ReusableItemType.Map:
@@ -2936,11 +2936,11 @@ namespace TorlaRio.FSPro.Word
         {
             switch (itemType)
             {
-                case ReusableItemType.MapChapter:
+                case ReusableItemType.Chapter:
                     return CurrentState.CustomChapters;
-                case ReusableItemType.MapPart:
+                case ReusableItemType.Part:
                     return CurrentState.CustomParts;
-                case ReusableItemType.MapSection:
+                case ReusableItemType.Section:
                     return CurrentState.CustomSections;
                 case ReusableItemType.Map:
                     return CurrentState.CustomMaps;
@@ -3163,15 +3163,15 @@ namespace TorlaRio.FSPro.Word
                 }
                 if (styleName.Contains(StyleNames.SectionTitle.Name))
                 {
-                    return ReusableItemType.MapSection;
+                    return ReusableItemType.Section;
                 }
                 if (styleName.Contains(StyleNames.ChapterTitle.Name))
                 {
-                    return ReusableItemType.MapChapter;
+                    return ReusableItemType.Chapter;
                 }
                 if (styleName.Contains(StyleNames.PartTitle.Name))
                 {
-                    return ReusableItemType.MapPart;
+                    return ReusableItemType.Part;
                 }
             }
             return null;
@@ -3204,13 +3204,13 @@ namespace TorlaRio.FSPro.Word
                 case ReusableItemType.Map:
                     RefreshReusableMapItems();
                     break;
-                case ReusableItemType.MapSection:
+                case ReusableItemType.Section:
                     RefreshReusableSectionItems();
                     break;
-                case ReusableItemType.MapChapter:
+                case ReusableItemType.Chapter:
                     RefreshReusableChapterItems();
                     break;
-                case ReusableItemType.MapPart:
+                case ReusableItemType.Part:
                     RefreshReusablePartItems();
                     break;
             }
@@ -3231,14 +3231,14 @@ namespace TorlaRio.FSPro.Word
                 case ReusableItemType.Map:
                     SaveReusableMap(StyleNames.MapTitle, ReusableItemType.Map, path);
                     break;
-                case ReusableItemType.MapSection:
-                    SaveReusableMap(StyleNames.SectionTitle, ReusableItemType.MapSection, path);
+                case ReusableItemType.Section:
+                    SaveReusableMap(StyleNames.SectionTitle, ReusableItemType.Section, path);
                     break;
-                case ReusableItemType.MapChapter:
-                    SaveReusableMap(StyleNames.ChapterTitle, ReusableItemType.MapChapter, path);
+                case ReusableItemType.Chapter:
+                    SaveReusableMap(StyleNames.ChapterTitle, ReusableItemType.Chapter, path);
                     break;
-                case ReusableItemType.MapPart:
-                    SaveReusableMap(StyleNames.PartTitle, ReusableItemType.MapPart, path);
+                case ReusableItemType.Part:
+                    SaveReusableMap(StyleNames.PartTitle, ReusableItemType.Part, path);
                     break;
             }
         }
@@ -3263,13 +3263,13 @@ namespace TorlaRio.FSPro.Word
                     case ReusableItemType.Map:
                         SaveReusableUnitToSharePoint(StyleNames.MapTitle);
                         break;
-                    case ReusableItemType.MapSection:
+                    case ReusableItemType.Section:
                         SaveReusableUnitToSharePoint(StyleNames.SectionTitle);
                         break;
-                    case ReusableItemType.MapChapter:
+                    case ReusableItemType.Chapter:
                         SaveReusableUnitToSharePoint(StyleNames.ChapterTitle);
                         break;
-                    case ReusableItemType.MapPart:
+                    case ReusableItemType.Part:
                         SaveReusableUnitToSharePoint(StyleNames.PartTitle);
                         break;
                 }
@@ -3463,11 +3463,11 @@ TranslationHelper.GetTranslation("DialogMessages.RetrieveReusableUnit.InsertFail
             {
                 case ReusableItemType.Map:
                     return null;
-                case ReusableItemType.MapChapter:
+                case ReusableItemType.Chapter:
                     return new CreationInfo.Map(TitleLevel.Chapter);
-                case ReusableItemType.MapSection:
+                case ReusableItemType.Section:
                     return new CreationInfo.Map(TitleLevel.Section);
-                case ReusableItemType.MapPart:
+                case ReusableItemType.Part:
                     return new CreationInfo.Map(TitleLevel.Part);
                 default:
                     return null;
@@ -3515,21 +3515,21 @@ TranslationHelper.GetTranslation("DialogMessages.RetrieveReusableUnit.InsertFail
                             cpController.UpdateCustomFields(blockTable.Range, usedProperties);
                     }
                     break;
-                case ReusableItemType.MapSection:
+                case ReusableItemType.Section:
                     InsertReusableMapAction("Browse and Add Reusable Section ", () =>
                     {
                         Map.CreateNew(new CreationInfo.Map(TitleLevel.Section), reusableUnit);
                         DisableBlockButtons();
                     });
                     break;
-                case ReusableItemType.MapPart:
+                case ReusableItemType.Part:
                     InsertReusableMapAction("Browse and Add Reusable Part", () =>
                     {
                         Map.CreateNew(new CreationInfo.Map(TitleLevel.Part), reusableUnit);
                         DisableBlockButtons();
                     });
                     break;
-                case ReusableItemType.MapChapter:
+                case ReusableItemType.Chapter:
                     InsertReusableMapAction("Browse and Add Reusable Chapter", () =>
                     {
                         Map.CreateNew(new CreationInfo.Map(TitleLevel.Chapter), reusableUnit);
@@ -3674,16 +3674,16 @@ TranslationHelper.GetTranslation("DialogMessages.RetrieveReusableUnit.InsertFail
                 case ReusableItemType.Block:
                     RefreshReusableBlockItems();
                     break;
-                case ReusableItemType.MapChapter:
+                case ReusableItemType.Chapter:
                     RefreshReusableChapterItems();
                     break;
                 case ReusableItemType.Map:
                     RefreshReusableMapItems();
                     break;
-                case ReusableItemType.MapPart:
+                case ReusableItemType.Part:
                     RefreshReusablePartItems();
                     break;
-                case ReusableItemType.MapSection:
+                case ReusableItemType.Section:
                     RefreshReusableSectionItems();
                     break;
             }
@@ -3707,11 +3707,11 @@ TranslationHelper.GetTranslation("DialogMessages.RetrieveReusableUnit.InsertFail
                     if (styleName == StyleNames.MapTitle)
                         type = ReusableItemType.Map;
                     else if (styleName == StyleNames.ChapterTitle)
-                        type = ReusableItemType.MapChapter;
+                        type = ReusableItemType.Chapter;
                     else if (styleName == StyleNames.PartTitle)
-                        type = ReusableItemType.MapPart;
+                        type = ReusableItemType.Part;
                     else if (styleName == StyleNames.SectionTitle)
-                        type = ReusableItemType.MapSection;
+                        type = ReusableItemType.Section;
 
                     var name = FSTools.GetActiveDocumentTitle();
 
@@ -3796,7 +3796,7 @@ TranslationHelper.GetTranslation("DialogMessages.RetrieveReusableUnit.InsertFail
                             var insertionRange = FSTools.GetCurrentSelectionsRange();
                             Block.CreateNew(false, insertionRange, reusableItem: reusableItem);
                             break;
-                        case ReusableItemType.MapPart:
+                        case ReusableItemType.Part:
                             Map.CreateNew(new CreationInfo.Map(TitleLevel.Part), reusableItem);
                             var partrng = Map.GetMapRangeFromSelection(StyleNames.PartTitle);
                             if (partrng != null)
@@ -3804,7 +3804,7 @@ TranslationHelper.GetTranslation("DialogMessages.RetrieveReusableUnit.InsertFail
                                 partrng.CollapseToEnd().Select();
                             }
                             break;
-                        case ReusableItemType.MapSection:
+                        case ReusableItemType.Section:
                             Map.CreateNew(new CreationInfo.Map(TitleLevel.Section), reusableItem);
                             var secrng = Map.GetMapRangeFromSelection(StyleNames.SectionTitle);
                             if (secrng != null)
@@ -3812,7 +3812,7 @@ TranslationHelper.GetTranslation("DialogMessages.RetrieveReusableUnit.InsertFail
                                 secrng.CollapseToEnd().Select();
                             }
                             break;
-                        case ReusableItemType.MapChapter:
+                        case ReusableItemType.Chapter:
                             Map.CreateNew(new CreationInfo.Map(TitleLevel.Chapter), reusableItem);
                             var chaprng = Map.GetMapRangeFromSelection(StyleNames.ChapterTitle);
                             if (chaprng != null)

@@ -855,7 +855,7 @@ namespace TorlaRio.FSPro.Word
                     var table = (FSProDocument.Table)elm;
                     return table.InfoType;
                 default:
-                    return InfoType.None;
+                    return InfoType.Undefined;
             }
         }
         public static Range GetVisibleRange(this Range range)

@@ -61,7 +61,7 @@ namespace SharePoint.Integration.Lib
       TaxKeywordFieldName = "TaxKeyword";
       TermSetName = null;
 
-      ReusableTypeTags.Add(ReusableItemType.Module, "FSPRO_BLOCK");
+      ReusableTypeTags.Add(ReusableItemType.Block, "FSPRO_BLOCK");
       ReusableTypeTags.Add(ReusableItemType.Map, "FSPRO_MAP");
       ReusableTypeTags.Add(ReusableItemType.Chapter, "FSPRO_CHAPTER");
       ReusableTypeTags.Add(ReusableItemType.Part, "FSPRO_PART");

@@ -42,7 +42,6 @@ namespace TorlaRio.Core.I18n
             Question = 2,
             Stop = 3,
             Information = 4,
-            Warning = Exclamation,
         }
 
         /// <summary>

@@ -539,7 +539,7 @@ namespace TorlaRio.FSPro.Domain
         /// </summary>
         public static TypeGroup GroupOf(string name)
         {
-            return StyleGroups.TryGetValue(name, out TypeGroup group) ? group : TypeGroup.Others;
+            return StyleGroups.TryGetValue(name, out TypeGroup group) ? group : TypeGroup.Custom;
         }
 
         /// <summary>

@@ -66,7 +66,7 @@ namespace TorlaRio.FSPro.Domain
             var css = source.EndsWith(".css", StringComparison.InvariantCultureIgnoreCase);
             var s = new Stylesheet
             {
-                Category = css ? Stylesheet.CategoryType.Css : Stylesheet.CategoryType.XSL,
+                Category = css ? Stylesheet.CategoryType.CSS : Stylesheet.CategoryType.XSL,
                 FileName = System.IO.Path.GetFileName(source)
             };
             s.Name = System.IO.Path.GetFileNameWithoutExtension(s.FileName);

@@ -37,13 +37,7 @@ namespace TorlaRio.FSPro.Enums
 		Toc3,
 		ContentTable,
 		MapAndBlockPM,
-		ungov,
-		// Names the newer code uses for the headings above
-		Part = PartTitle,
-		Chapter = ChapterTitle,
-		Section = SectionTitle,
-		Map = MapTitle,
-		Block = BlockLabel
+		ungov
 	}
 
 	/// <summary>
@@ -66,22 +60,14 @@ namespace TorlaRio.FSPro.Enums
 		CategoryAll,
 		Below,
 		Tce,
-		CaseTopic,
-		// Names the newer code uses for the types above
-		None = Undefined,
-		Unknown = Undefined,
-		Body = Undefined,
-		Unstructured = Undefined,
-		InformationType_None = Undefined,
-		Important = Fact
+		CaseTopic
 	}
 
 	public enum MeasureUnit
 	{
 		Inches,
 		Centimeters,
-		Points,
-		Inch = Inches
+		Points
 	}
 
 	public enum ReusableItemType
@@ -90,12 +76,7 @@ namespace TorlaRio.FSPro.Enums
 		Block,
 		Section,
 		Chapter,
-		Part,
-		// Names the newer code uses for the types above
-		MapSection = Section,
-		MapChapter = Chapter,
-		MapPart = Part,
-		Module = Block
+		Part
 	}
 
 	public enum SettingName
@@ -109,13 +90,7 @@ namespace TorlaRio.FSPro.Enums
 		ReusableBlocks,
 		ReusableSections,
 		ReusableChapters,
-		ReusableParts,
-		// Names the newer code uses for the settings above
-		Maps = ReusableMaps,
-		Blocks = ReusableBlocks,
-		Tables = CustomTables,
-		StyleSets = CustomStylesets,
-		FontManager = CustomStylesets
+		ReusableParts
 	}
 
 	/// <summary>
@@ -140,13 +115,7 @@ namespace TorlaRio.FSPro.Enums
 		Comparison,
 		Definition,
 		TableStackableComponent,
-		TimingSequenceTableItem,
-		// Names the newer code uses for the types above
-		None = Undefined,
-		Normal = Undefined,
-		TopicSeepage = TopicSeePage,
-		TSPTable = TopicSeePage,
-		CustomTable = Custom
+		TimingSequenceTableItem
 	}
 
 	public enum VAlignment

@@ -9,6 +9,5 @@ namespace TorlaRio.FSPro.Publish
 		NoCloudSession,
 		TimeOut,
 		ServerError,
-		Ok = OK,
 	}
 }

@@ -44,27 +44,7 @@ namespace TorlaRio.FSPro.Store
             ThreeColumnFirstRowTop,
             ThreeColumnFirstRowBottom,
             SixColumnParagraph,
-            SevenColumnFirstRowTop,
-            // Names the newer code uses for the types above
-            Custom = UserDefined,
-            NotStandard = UserDefined,
-            Normal = UserDefined,
-            A = UserDefined,
-            Ifthen = IfThen,
-            MapTitleOrPartTable = PartFunction,
-            Stage = StageDescription,
-            TSP = TopicSeePage,
-            Plain_2 = TwoColumn,
-            TwoCol = TwoColumn,
-            TwoColumnTable = TwoColumn,
-            Plain_3 = ThreeColumn,
-            ThreeCol = ThreeColumn,
-            ThreeColumnTable = ThreeColumn,
-            Plain_4 = FourColumn,
-            FourCol = FourColumn,
-            FourColumnTable = FourColumn,
-            Plain_OverSized = FourColumnOversized,
-            OversizeCol = FourColumnOversized
+            SevenColumnFirstRowTop
         }
 
         public enum TypeGroup

@@ -490,13 +490,7 @@ namespace TorlaRio.FSPro.Store
             Point_2,
             Point_2_5,
             Point_9,
-            Point_12,
-            // Names the newer code uses for the widths above
-            Point_1 = Pt1,
-            Point_1_5 = Pt1_1_2,
-            Point_3 = Pt3,
-            Point_4_5 = Pt4_1_2,
-            Point_6 = Pt6
+            Point_12
         }
 
         [Serializable]
@@ -599,29 +593,7 @@ namespace TorlaRio.FSPro.Store
             NumberAsWord,
             Ordinal,
             OrdinalAbbreviated,
-            ChineseLegal,
-            // Names the newer code uses for the types above
-            None = NotSet,
-            Arabic = Number,
-            Decimal = Number,
-            Numeric = Number,
-            UpperLetter = Letter,
-            UppercaseLetter = Letter,
-            UpperAlpha = Letter,
-            UpperCaseAlpha = Letter,
-            UpperLatin = Letter,
-            LowerLetter = LetterLowercase,
-            LowercaseLetter = LetterLowercase,
-            LowerAlpha = LetterLowercase,
-            LowerCaseAlpha = LetterLowercase,
-            LowerLatin = LetterLowercase,
-            UpperRoman = Roman,
-            UpperCaseRoman = Roman,
-            UPPERCASEROMAN = Roman,
-            LowerRoman = RomanLowercase,
-            LowerCaseRoman = RomanLowercase,
-            LOWERCASEROMAN = RomanLowercase,
-            Worded = NumberAsWord
+            ChineseLegal
         }
 
         [Serializable]
@@ -807,21 +779,8 @@ namespace TorlaRio.FSPro.Store
             Specialty,
             TableContents,
             TableParagraph,
-            // Names the newer code uses for the groups above
-            Others = Custom,
-            CustomStyles = Custom,
-            NotDefined = NotSet,
-            None = NotSet,
-            Headers = Heading,
-            Maptitle = Heading,
-            Text = Body,
-            Bullets = List,
-            Layoutz = Lines,
-            Blockline = Lines,
-            Toc = TOC,
-            Header = HeaderAndFooter,
-            Footer = HeaderAndFooter,
-            TableShading = TableStyles,
+            Header,
+            Footer
         }
 
         public enum StyleType
@@ -830,8 +789,7 @@ namespace TorlaRio.FSPro.Store
             Character,
             Table,
             List,
-            Linked,
-            NumberList = List
+            Linked
         }
     }
 }

@@ -10,7 +10,6 @@ namespace TorlaRio.FSPro.Store
 		/// </summary>
 		Default,
 		NoProxy,
-		Custom,
-		System = Default
+		Custom
 	}
 }

@@ -23,14 +23,7 @@ namespace TorlaRio.FSPro.Store
         {
             CSS,
             Mobile, 
-            XSL,
-            // Names the newer code uses for the categories above
-            Css = CSS,
-            Screen = CSS,
-            Document = CSS,
-            Html = XSL,
-            Publish = XSL,
-            External = Mobile,
+            XSL
         }
 
         /// <summary>

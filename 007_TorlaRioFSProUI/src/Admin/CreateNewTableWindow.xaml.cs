@@ -51,7 +51,7 @@ namespace TorlaRio.FSPro.UI.Admin
             var newItem = IOHelper.Clone(DataModel.EditableItem);
             newItem.Name = txtName.Text;
             newItem.ClearLocation();
-            newItem.Type = FSProTable.TableType.Normal;
+            newItem.Type = FSProTable.TableType.UserDefined;
             DataModel.Items.Add(newItem);
             // The new table becomes the selection.
             DataModel.SelectedTableItem = newItem;

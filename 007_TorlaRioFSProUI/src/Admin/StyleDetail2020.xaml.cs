@@ -95,11 +95,11 @@ namespace TorlaRio.FSPro.UI.Admin
         private static readonly HashSet<int> _retainedNumberTypeSet =
             new HashSet<int>()
                 {
-                    (int) NumberType.Decimal,
-                    (int) NumberType.UpperLetter,
-                    (int) NumberType.LowerLetter,
-                    (int) NumberType.LowerRoman,
-                    (int) NumberType.UpperRoman
+                    (int) NumberType.Number,
+                    (int) NumberType.Letter,
+                    (int) NumberType.LetterLowercase,
+                    (int) NumberType.RomanLowercase,
+                    (int) NumberType.Roman
                 };
 
         //Safety procedure to insure that is a copy that's available for update.
@@ -566,19 +566,19 @@ namespace TorlaRio.FSPro.UI.Admin
                 ChangeStyle(list, _tableTextStyle);
                 ChangeStyle(tableStyles, _tableShadingStyle);
             }
-            else if (_selectedTypeGroup == TypeGroup.Bullets && _bullet1Style != null && _bullet2Style != null && _bullet3Style != null)
+            else if (_selectedTypeGroup == TypeGroup.List && _bullet1Style != null && _bullet2Style != null && _bullet3Style != null)
             {
                 ChangeStyle(list, _bullet1Style);
                 ChangeStyle(list, _bullet2Style);
                 ChangeStyle(list, _bullet3Style);
             }
-            else if (_selectedTypeGroup == TypeGroup.Bullets && _list1Style != null && _list2Style != null && _list3Style != null)
+            else if (_selectedTypeGroup == TypeGroup.List && _list1Style != null && _list2Style != null && _list3Style != null)
             {
                 ChangeStyle(list, _list1Style);
                 ChangeStyle(list, _list2Style);
                 ChangeStyle(list, _list3Style);
             }
-            else if ((_selectedTypeGroup == TypeGroup.Headers || _selectedTypeGroup == TypeGroup.Layoutz) &&
+            else if ((_selectedTypeGroup == TypeGroup.Heading || _selectedTypeGroup == TypeGroup.Lines) &&
                 _toc1Style != null && _toc2Style != null && _toc3Style != null && _toc4Style != null && _toc5Style != null && _tocTitleStyle != null)
             {
                 ChangeStyle(list, _toc1Style);
@@ -628,7 +628,7 @@ namespace TorlaRio.FSPro.UI.Admin
                 //Text以外はアルファベットで管理されていないので、内容を検査し
                 //Textの最初のブロック行と連続ブロック行の二カ所に同じブロック行を反映する
 
-                int index = list.FindIndex(el => el.Name == StyleNames.BlockLineContinued && el.Group == TypeGroup.Text);
+                int index = list.FindIndex(el => el.Name == StyleNames.BlockLineContinued && el.Group == TypeGroup.Body);
                 if (index != -1)
                 {
                     var dstStyle = list[index] as Style;
@@ -644,8 +644,8 @@ namespace TorlaRio.FSPro.UI.Admin
             // Layoutz block line and memo line. Borders are not passed on.
             if (tStyle.Name == StyleNames.BlockLineContinued)
             {
-                int tIndex = list.FindIndex(el => el.Name == StyleNames.BlockLine && el.Group == TypeGroup.Layoutz);
-                int mIndex = list.FindIndex(el => el.Name == StyleNames.MemoLine && el.Group == TypeGroup.Layoutz);
+                int tIndex = list.FindIndex(el => el.Name == StyleNames.BlockLine && el.Group == TypeGroup.Lines);
+                int mIndex = list.FindIndex(el => el.Name == StyleNames.MemoLine && el.Group == TypeGroup.Lines);
 
 
 
@@ -844,7 +844,7 @@ namespace TorlaRio.FSPro.UI.Admin
             // The removal is saved at once, without waiting for OK.
             this.FontSet.CustomStyles.Remove(item);
             this.FontSetManager.Save(FontSet);
-            OnStyleRemoved?.Invoke(new StyleRemovedEventArgs(this.SelectedStyle.Name, TypeGroup.CustomStyles));
+            OnStyleRemoved?.Invoke(new StyleRemovedEventArgs(this.SelectedStyle.Name, TypeGroup.Custom));
             // Closing without setting DialogResult makes ShowDialog return false, so callers learn
             // of the removal only through OnStyleRemoved.
             Close();

@@ -207,7 +207,7 @@ namespace TorlaRio.FSPro.UI.Admin
 			// collection order.
 			styles.Values.FirstOrDefault(g => g.Group == FontSet.TypeGroup.SidebarBackground)?.Styles.Reverse();
 
-			var tocMain = styles.Values.FirstOrDefault(g => g.Group == FontSet.TypeGroup.Toc)?.Styles;
+			var tocMain = styles.Values.FirstOrDefault(g => g.Group == FontSet.TypeGroup.TOC)?.Styles;
 			var folCont = styles.Values.FirstOrDefault(g => g.Group == FontSet.TypeGroup.Table)?.Styles;
 			// The Table styles are appended to the Toc group while the Table group is kept, so the
 			// same StyleDetail objects are listed twice. The ?. guards only a missing Toc group;
@@ -216,7 +216,7 @@ namespace TorlaRio.FSPro.UI.Admin
 
 			// Moves the first Blockline style whose name contains "Continued" to the end of its
 			// group.
-			var styleDetails = styles.Values.Where(v => v.Group == FontSet.TypeGroup.Blockline).First().Styles;
+			var styleDetails = styles.Values.Where(v => v.Group == FontSet.TypeGroup.Lines).First().Styles;
 			var continuedStyle = styleDetails.Where(s => s.Name.Contains("Continued")).FirstOrDefault();
 			if (continuedStyle != null)
 			{
@@ -225,18 +225,18 @@ namespace TorlaRio.FSPro.UI.Admin
 			}
 
 			var styleGroups = new List<StyleGroup>();
-			styleGroups.Add(styles.Values.Where(g => g.Group == FontSet.TypeGroup.Maptitle).First());
-			styleGroups.Add(styles.Values.Where(g => g.Group == FontSet.TypeGroup.Blockline).First());
-			styleGroups.Add(styles.Values.Where(g => g.Group == FontSet.TypeGroup.Toc).First());
+			styleGroups.Add(styles.Values.Where(g => g.Group == FontSet.TypeGroup.Heading).First());
+			styleGroups.Add(styles.Values.Where(g => g.Group == FontSet.TypeGroup.Lines).First());
+			styleGroups.Add(styles.Values.Where(g => g.Group == FontSet.TypeGroup.TOC).First());
 			styleGroups.Add(styles.Values.Where(g => g.Group == FontSet.TypeGroup.List).First());
 			styleGroups.Add(styles.Values.Where(g => g.Group == FontSet.TypeGroup.Body).First());
 			styleGroups.Add(styles.Values.Where(g => g.Group == FontSet.TypeGroup.SidebarBackground).First());
 
 			// The remaining groups follow the fixed six in dictionary order. AdditionalFormatting
 			// is never listed.
-			styleGroups.AddRange(styles.Values.Where(g => g.Group != FontSet.TypeGroup.Maptitle &&
-														  g.Group != FontSet.TypeGroup.Blockline &&
-														  g.Group != FontSet.TypeGroup.Toc &&
+			styleGroups.AddRange(styles.Values.Where(g => g.Group != FontSet.TypeGroup.Heading &&
+														  g.Group != FontSet.TypeGroup.Lines &&
+														  g.Group != FontSet.TypeGroup.TOC &&
 														  g.Group != FontSet.TypeGroup.List &&
 														  g.Group != FontSet.TypeGroup.Body &&
 														  g.Group != FontSet.TypeGroup.SidebarBackground &&
@@ -253,7 +253,7 @@ namespace TorlaRio.FSPro.UI.Admin
 			// Styles and CustomStyles.
 			FontSet.TypeGroup group = style.Group;
 
-			if (group == FontSet.TypeGroup.TableShading)
+			if (group == FontSet.TypeGroup.TableStyles)
 			{
 				group = FontSet.TypeGroup.Table;
 			}
@@ -312,7 +312,7 @@ namespace TorlaRio.FSPro.UI.Admin
 						wnd.List3SelectedStyle =  (styles.ElementAtOrDefault(2))?.StyleBase as FontSet.Style;
 					}
 				}
-				else if(t == FontSet.TypeGroup.Toc)
+				else if(t == FontSet.TypeGroup.TOC)
 				{
 					wnd.Title = "Table of Contents";
 					// Toc slots are positional: index 0 is the title, 1 to 5 are levels. Table
@@ -333,11 +333,11 @@ namespace TorlaRio.FSPro.UI.Admin
 				var title = style.StyleBase.Name;
 				// Contains runs the other way round: it matches when the style's name is a
 				// substring of the known name, not only when the two are equal.
-				if (style.StyleBase.Group == FontSet.TypeGroup.Blockline && StyleNames.BlockLineContinued.Name.Contains(style.StyleBase.Name))
+				if (style.StyleBase.Group == FontSet.TypeGroup.Lines && StyleNames.BlockLineContinued.Name.Contains(style.StyleBase.Name))
 				{
 					title = "Continued on next page";
 				}
-				else if (style.StyleBase.Group == FontSet.TypeGroup.Maptitle)
+				else if (style.StyleBase.Group == FontSet.TypeGroup.Heading)
 				{
 					if (StyleNames.AllBlockLabels.Any(s => s.Name.Contains(style.StyleBase.Name)) || StyleNames.SubLabel.Name.Contains(style.StyleBase.Name))
 					{
@@ -388,7 +388,7 @@ namespace TorlaRio.FSPro.UI.Admin
 		{
 			if (!styles.Any())
 			{
-				return FontSet.TypeGroup.NotDefined;
+				return FontSet.TypeGroup.NotSet;
 			}
 
 			var t = styles.ElementAt(0).StyleBase.Group;

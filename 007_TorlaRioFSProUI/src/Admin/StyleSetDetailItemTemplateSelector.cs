@@ -21,7 +21,7 @@ namespace TorlaRio.FSPro.UI.Admin
             // Note, Miscellaneous and None groups are always shown collapsed.
             if (styleGroup.Group == FSPro.Store.FontSet.TypeGroup.Note
                 || styleGroup.Group == FSPro.Store.FontSet.TypeGroup.Miscellaneous
-                || styleGroup.Group == FSPro.Store.FontSet.TypeGroup.None)
+                || styleGroup.Group == FSPro.Store.FontSet.TypeGroup.NotSet)
             {
                 return this.CollapsedGroupTemplate;
             }

@@ -106,7 +106,7 @@ namespace TorlaRio.FSPro.UI.Admin {
 		private FSProTable Clone() {
 			if (mySelection == null) return null;
 			var t = mySelection.Clone();
-			t.Type = FSProTable.TableType.Normal;
+			t.Type = FSProTable.TableType.UserDefined;
 			return t;
 		}
 
@@ -127,7 +127,7 @@ namespace TorlaRio.FSPro.UI.Admin {
 		private void btnSaveAs_Click(object sender, RoutedEventArgs e) {
 			var item = EditableItem.Clone();
 			item.ClearLocation();
-			item.Type = FSProTable.TableType.Normal;
+			item.Type = FSProTable.TableType.UserDefined;
 
 			if (!Rename(item)) return;
 			Items.Add(item);

@@ -205,7 +205,7 @@ namespace TorlaRio.FSPro.UI.Admin
             // state if the user cancels.
             var w = _data.EditableItem.Clone();
             w.ClearLocation();
-            w.Type = FSProTable.TableType.A;
+            w.Type = FSProTable.TableType.UserDefined;
             if (!Rename(w))
             {
                 return;
@@ -219,7 +219,7 @@ namespace TorlaRio.FSPro.UI.Admin
         private void btnSetDefaultBlockLabelWidth_Click(object sender, RoutedEventArgs e)
         {
             // Value is 1.2 inches at 72 points per inch: 1.2 * 72 = 86.4.
-            _data.Settings.BlockLabelWidth = new MeasureSize { Unit = MeasureUnit.Inch, UnitValue = 1.2f, Value = 86.4f };
+            _data.Settings.BlockLabelWidth = new MeasureSize { Unit = MeasureUnit.Inches, UnitValue = 1.2f, Value = 86.4f };
         }
 
         private void btnOk_Click(object sender, RoutedEventArgs e)
@@ -412,7 +412,7 @@ namespace TorlaRio.FSPro.UI.Admin
             {
                 var w = SelectedTableItem.Clone();
                 // The clone is always given type A, whatever type the source had.
-                w.Type = FSProTable.TableType.A;
+                w.Type = FSProTable.TableType.UserDefined;
                 EditableItem = w;
             }
         }

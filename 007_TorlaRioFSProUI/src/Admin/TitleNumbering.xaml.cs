@@ -136,22 +136,22 @@ namespace TorlaRio.FSPro.UI.Admin
         {
             switch (numberType)
             {
-                case FontSet.NumberType.Numeric:
+                case FontSet.NumberType.Number:
                     return number.ToString();
 
-                case FontSet.NumberType.LowerRoman:
+                case FontSet.NumberType.RomanLowercase:
 
                     return NumberStyleConverter.ToRomanNumeral(number).ToLower();
 
-                case FontSet.NumberType.UpperRoman:
+                case FontSet.NumberType.Roman:
 
                     return NumberStyleConverter.ToRomanNumeral(number).ToUpper();
 
-                case FontSet.NumberType.LowerAlpha:
+                case FontSet.NumberType.LetterLowercase:
 
                     return NumberStyleConverter.GetLetterNumber(number).ToLower();
 
-                case FontSet.NumberType.UpperAlpha:
+                case FontSet.NumberType.Letter:
 
                     return NumberStyleConverter.GetLetterNumber(number).ToUpper();
 

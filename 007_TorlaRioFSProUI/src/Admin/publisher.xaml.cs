@@ -109,7 +109,7 @@ namespace TorlaRio.FSPro.UI.Admin
 
       var templatesResult = new CloudPublishController().RequestCapabilities();
       this.CloudPublishCapabilities = templatesResult.Result;
-      if (templatesResult.ResultStatus == RequestResultStatus.Ok
+      if (templatesResult.ResultStatus == RequestResultStatus.OK
         && templatesResult.Result.IsServiceAvailable
         && templatesResult.Result.CanPublish)
       {
@@ -349,8 +349,8 @@ namespace TorlaRio.FSPro.UI.Admin
       // The leading null gives both combo boxes an empty choice and survives both category
       // filters.
       l.Insert(0, null);
-      this.Set(x => x.XslList, l.FindAll(f => f == null || (f != null && f.Category == Stylesheet.CategoryType.Html)).ToList());
-      this.Set(x => x.ScreenList, l.Where(f => f == null || (f != null && f.Category == Stylesheet.CategoryType.Screen)).ToList());
+      this.Set(x => x.XslList, l.FindAll(f => f == null || (f != null && f.Category == Stylesheet.CategoryType.XSL)).ToList());
+      this.Set(x => x.ScreenList, l.Where(f => f == null || (f != null && f.Category == Stylesheet.CategoryType.CSS)).ToList());
     }
 
     void List_CollectionChanged(object sender, System.Collections.Specialized.NotifyCollectionChangedEventArgs e)

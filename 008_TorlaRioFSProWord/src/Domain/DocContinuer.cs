@@ -298,7 +298,7 @@ namespace TorlaRio.FSPro.Word.Domain {
             // title above is a map title whose preceding paragraph is not a heading above map
             // level.
             bool ignoreNumbering = true;
-            if (DocManager.Active.TitleHeadersInUse.Contains(Headings.Chapter) || DocManager.Active.TitleHeadersInUse.Contains(Headings.Section)) {
+            if (DocManager.Active.TitleHeadersInUse.Contains(Headings.ChapterTitle) || DocManager.Active.TitleHeadersInUse.Contains(Headings.SectionTitle)) {
                 List<StyleName> headings = new List<StyleName>();
                 headings.Add(StyleNames.MapTitle);
                 headings.Add(StyleNames.PartTitle);
@@ -419,7 +419,7 @@ namespace TorlaRio.FSPro.Word.Domain {
             }
             RemoveContinueAll(docRange);
             // The outline is refreshed only when the block scope update reports false.
-            if (!DocReader.UpdateScope(Headings.Block)) {
+            if (!DocReader.UpdateScope(Headings.BlockLabel)) {
                 DocManager.Active.UpdateOutline(true, true);
             }
         }
@@ -452,7 +452,7 @@ namespace TorlaRio.FSPro.Word.Domain {
                 return;
             }
             RemoveContinue(firstParaOfNextpage);
-            if (!DocReader.UpdateScope(Headings.Block)) {
+            if (!DocReader.UpdateScope(Headings.BlockLabel)) {
                 DocManager.Active.UpdateOutline(true, true);
             }
         }

@@ -340,7 +340,7 @@ namespace TorlaRio.FSPro.Word.Domain
             if (nestedTables.Count > 0) {
                 foreach (Table nestedTable in nestedTables) {
                     var nestedTableType = DocTagger.GetTableType(nestedTable);
-                    if (nestedTableType == TableType.None) {
+                    if (nestedTableType == TableType.Undefined) {
                         if (nestedTable.Rows.Count > 0) {
                             for (var firstCell = nestedTable.Cell(1, 1);
                                  firstCell != null && firstCell.RowIndex == 1;

@@ -25,8 +25,8 @@ namespace TorlaRio.FSPro.Word.Domain
         {
             // Missing stylesheets fall back to the defaults before reading, because the later
             // steps build paths from both of them.
-            info.Xsl = info.Xsl ?? StylesheetManager.DefaultOf(Stylesheet.CategoryType.Publish);
-            info.Screen = info.Screen ?? StylesheetManager.DefaultOf(Stylesheet.CategoryType.Document);
+            info.Xsl = info.Xsl ?? StylesheetManager.DefaultOf(Stylesheet.CategoryType.XSL);
+            info.Screen = info.Screen ?? StylesheetManager.DefaultOf(Stylesheet.CategoryType.CSS);
             FSProDocument doc = DocReader.ReadDocForExport(DocManager.ActiveDocument, info);
 
             if(DocManager.Active.TargetManager.Enabled)

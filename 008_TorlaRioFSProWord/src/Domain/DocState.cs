@@ -671,11 +671,11 @@ namespace TorlaRio.FSPro.Word.Domain
 	      /// </summary>
 	      private static Dictionary<string,Headings> _mapTitleHeaders = new Dictionary<string, Headings>
 		    {
-			      {typeof (Part).Name, Headings.Part},
-			      {typeof (Chapter).Name, Headings.Chapter},
-			      {typeof (Section).Name, Headings.Section},
-			      {typeof (Map).Name, Headings.Map},
-			      {typeof (Block).Name, Headings.Block}
+			      {typeof (Part).Name, Headings.PartTitle},
+			      {typeof (Chapter).Name, Headings.ChapterTitle},
+			      {typeof (Section).Name, Headings.SectionTitle},
+			      {typeof (Map).Name, Headings.MapTitle},
+			      {typeof (Block).Name, Headings.BlockLabel}
 		    };
 
         private void AppendUsedHeadings(List<Headings> titleHeadersInUse, IEnumerable<DocElement> items)
@@ -706,11 +706,11 @@ namespace TorlaRio.FSPro.Word.Domain
 
 	    public static Dictionary<Headings,string> StyleHeadingsMap = new Dictionary<Headings, string>
 		    {
-			      {Headings.Part, StyleNames.PartTitle.Name},
-			      {Headings.Section, StyleNames.SectionTitle.Name},
-			      {Headings.Chapter, StyleNames.ChapterTitle.Name},
-			      {Headings.Map , StyleNames.MapTitle.Name},
-			      {Headings.Block, StyleNames.BlockLabel.Name}
+			      {Headings.PartTitle, StyleNames.PartTitle.Name},
+			      {Headings.SectionTitle, StyleNames.SectionTitle.Name},
+			      {Headings.ChapterTitle, StyleNames.ChapterTitle.Name},
+			      {Headings.MapTitle , StyleNames.MapTitle.Name},
+			      {Headings.BlockLabel, StyleNames.BlockLabel.Name}
 		    };
 
         private void SetNumberedStyleNames()

@@ -131,22 +131,22 @@ namespace TorlaRio.FSPro.Word.Domain
 
     public static InfoType GetInfoType(Paragraph para)
     {
-      if (para == null || IdIsNull(para)) return InfoType.Body;
+      if (para == null || IdIsNull(para)) return InfoType.Undefined;
       return GetInfoType(Id(para));
     }
 
     public static InfoType GetInfoType(string bookmarkName)
     {
-      if (bookmarkName == null) return InfoType.Body;
+      if (bookmarkName == null) return InfoType.Undefined;
       var bits = bookmarkName.Split('_');
-      var t = bits != null && bits.Length > 1 ? ParseInfoType(bits[1]) : InfoType.Body;
+      var t = bits != null && bits.Length > 1 ? ParseInfoType(bits[1]) : InfoType.Undefined;
       return t;
     }
 
     public static InfoType GetInfoType(Table table)
     {
       var bits = IdIsNull(table) ? null : Id(table).Split('_');
-      var t = bits != null && bits.Length > 1 ? ParseInfoType(bits[1]) : InfoType.Body;
+      var t = bits != null && bits.Length > 1 ? ParseInfoType(bits[1]) : InfoType.Undefined;
       return t;
     }
 
@@ -154,7 +154,7 @@ namespace TorlaRio.FSPro.Word.Domain
     {
       var bits = IdIsNull(table) ? null : Id(table).Split('_');
       // Table type is read only from a full four-part tag; shorter tags fall back to Normal.
-      return bits != null && bits.Length == 4 ? ParseTableType(bits[2]) : TableType.Normal;
+      return bits != null && bits.Length == 4 ? ParseTableType(bits[2]) : TableType.Undefined;
     }
 
     public static void CheckAndSetType(Paragraph para, InfoType type)
@@ -272,8 +272,8 @@ namespace TorlaRio.FSPro.Word.Domain
       var bits = tag == null ? null : tag.Split('_');
       var id = bits == null ? GetUniqueId() : bits[0];
       if (tableType == null)
-        tableType = bits != null && bits.Length == 4 ? ParseTableType(bits[2]) : TableType.Normal;
-      type = type ?? (bits != null && bits.Length != 1 ? ParseInfoType(bits[1]) : InfoType.Body);
+        tableType = bits != null && bits.Length == 4 ? ParseTableType(bits[2]) : TableType.Undefined;
+      type = type ?? (bits != null && bits.Length != 1 ? ParseInfoType(bits[1]) : InfoType.Undefined);
       if (elementTable != null)
       {
         elementTable.Guid = id;
@@ -499,8 +499,8 @@ namespace TorlaRio.FSPro.Word.Domain
     private static void TagTable(Table table, InfoType? type = null, TableType? tableType = null, int index = 0, string bmId = null)
     {
       var id = GetUniqueId();
-      tableType = tableType == null ? TableType.Normal : tableType;
-      type = type ?? InfoType.Body;
+      tableType = tableType == null ? TableType.Undefined : tableType;
+      type = type ?? InfoType.Undefined;
       var newTag = string.Join("_", id, IntValue(type.Value), IntValue(tableType.Value), index);
       Id(table, newTag);
     }

@@ -1867,8 +1867,8 @@ namespace TorlaRio.FSPro.Word.Domain
                     _tableTypes.Add(TableType.StepAction, _StepActionTableTypeValue);
                     _tableTypes.Add(TableType.PartFunction, _PartFunctionTableTypeValue);
                     _tableTypes.Add(TableType.WhenThen, _WhenThenTableTypeValue);
-                    _tableTypes.Add(TableType.TopicSeepage, _TopicSeepageTableTypeValue);
-                    _tableTypes.Add(TableType.CustomTable, _CustomTableTypeValue);
+                    _tableTypes.Add(TableType.TopicSeePage, _TopicSeepageTableTypeValue);
+                    _tableTypes.Add(TableType.Custom, _CustomTableTypeValue);
                 }
 
                 protected override void StartParsing(BookmarkStart element, BlockParserParameters blockParserParameters)
@@ -1892,7 +1892,7 @@ namespace TorlaRio.FSPro.Word.Domain
                                 TableType tableType = (TableType)tableTypeValue;
                                 if (_tableTypes.ContainsKey(tableType))
                                     tableState.TableItem.AppendAttribute(_TypeAttributeName, _tableTypes[tableType]);
-                                if (tableType == TableType.CustomTable)
+                                if (tableType == TableType.Custom)
                                 {
                                     string customTableName = string.Empty;
                                     customTableName = GetCustomTableName(parts[2]);
@@ -1924,7 +1924,7 @@ namespace TorlaRio.FSPro.Word.Domain
                                 TableType tableType = (TableType)tableTypeValue;
                                 if (_tableTypes.ContainsKey(tableType))
                                     tableState.TableItem.AppendAttribute(_TypeAttributeName, _tableTypes[tableType]);
-                                if (tableType == TableType.CustomTable)
+                                if (tableType == TableType.Custom)
                                 {
                                     string customTableName = string.Empty;
                                     customTableName = GetCustomTableName(parts[1]);

@@ -45,14 +45,14 @@ namespace TorlaRio.FSPro.Word.Domain
 
         private static Dictionary<FontSet.NumberType, WdListNumberStyle> numberStyleMap = new Dictionary<FontSet.NumberType, WdListNumberStyle>()
         {
-            { FontSet.NumberType.None, WdListNumberStyle.wdListNumberStyleNone },
-            { FontSet.NumberType.Arabic, WdListNumberStyle.wdListNumberStyleArabic },
-            { FontSet.NumberType.UppercaseLetter, WdListNumberStyle.wdListNumberStyleUppercaseLetter },
-            { FontSet.NumberType.LowercaseLetter, WdListNumberStyle.wdListNumberStyleLowercaseLetter },
-            { FontSet.NumberType.UPPERCASEROMAN, WdListNumberStyle.wdListNumberStyleUppercaseRoman },
-            { FontSet.NumberType.LOWERCASEROMAN, WdListNumberStyle.wdListNumberStyleLowercaseRoman },
+            { FontSet.NumberType.NotSet, WdListNumberStyle.wdListNumberStyleNone },
+            { FontSet.NumberType.Number, WdListNumberStyle.wdListNumberStyleArabic },
+            { FontSet.NumberType.Letter, WdListNumberStyle.wdListNumberStyleUppercaseLetter },
+            { FontSet.NumberType.LetterLowercase, WdListNumberStyle.wdListNumberStyleLowercaseLetter },
+            { FontSet.NumberType.Roman, WdListNumberStyle.wdListNumberStyleUppercaseRoman },
+            { FontSet.NumberType.RomanLowercase, WdListNumberStyle.wdListNumberStyleLowercaseRoman },
             { FontSet.NumberType.ChineseLegal, WdListNumberStyle.wdListNumberStyleGBNum1 },
-            { FontSet.NumberType.Worded, WdListNumberStyle.wdListNumberStyleOrdinalText },
+            { FontSet.NumberType.NumberAsWord, WdListNumberStyle.wdListNumberStyleOrdinalText },
             { FontSet.NumberType.Ordinal, WdListNumberStyle.wdListNumberStyleOrdinal },
         };
 
@@ -550,7 +550,7 @@ namespace TorlaRio.FSPro.Word.Domain
                 case WdStyleType.wdStyleTypeParagraph:
                     return FontSet.StyleType.Paragraph;
                 case WdStyleType.wdStyleTypeList:
-                    return FontSet.StyleType.NumberList;
+                    return FontSet.StyleType.List;
                 case WdStyleType.wdStyleTypeTable:
                     return FontSet.StyleType.Table;
                 case WdStyleType.wdStyleTypeLinked:
@@ -610,8 +610,8 @@ namespace TorlaRio.FSPro.Word.Domain
 
             // Roman and Chinese legal numbers are right aligned, so numbers of different widths
             // line up at their right edge.
-            level.Alignment = fontSetListStyle.NumberType == FontSet.NumberType.UPPERCASEROMAN ||
-                              fontSetListStyle.NumberType == FontSet.NumberType.LOWERCASEROMAN ||
+            level.Alignment = fontSetListStyle.NumberType == FontSet.NumberType.Roman ||
+                              fontSetListStyle.NumberType == FontSet.NumberType.RomanLowercase ||
                               fontSetListStyle.NumberType == FontSet.NumberType.ChineseLegal
                                   ? WdListLevelAlignment.wdListLevelAlignRight
                                   : WdListLevelAlignment.wdListLevelAlignLeft;

@@ -434,7 +434,7 @@ namespace TorlaRio.FSPro.Word.Domain
             catch
             {
             }
-            DocManager.DeleteAndUpdate(mapRng, Headings.Map);
+            DocManager.DeleteAndUpdate(mapRng, Headings.MapTitle);
         }
 
         /// <summary>

@@ -51,7 +51,7 @@ namespace TorlaRio.FSPro.Word.Domain
                 // nothing, MapTitle is used.
                 if (!type.HasValue) {
                     table.Range.Paragraphs.First.Range.Select();
-                    if (Globals.UI.LaunchUI(PopupName.UpdateTSP)) {
+                    if (Globals.UI.LaunchUI(PopupName.TSPOptions)) {
                         type = Globals.UI.GetLastUserInput<UpdateTSPOptions>().TitleType;
                     }
                 }

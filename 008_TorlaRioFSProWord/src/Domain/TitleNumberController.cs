@@ -323,19 +323,19 @@ namespace TorlaRio.FSPro.Word.Domain
 			{
 				switch (item)
 				{
-					case Headings.Chapter:
+					case Headings.ChapterTitle:
 						set.Add(typeof(FSProDocument.Chapter).Name);
 						break;
-					case Headings.Section:
+					case Headings.SectionTitle:
 						set.Add(typeof(FSProDocument.Section).Name);
 						break;
-					case Headings.Part:
+					case Headings.PartTitle:
 						set.Add(typeof(FSProDocument.Part).Name);
 						break;
-					case Headings.Map:
+					case Headings.MapTitle:
 						set.Add(typeof(FSProDocument.Map).Name);
 						break;
-					case Headings.Block:
+					case Headings.BlockLabel:
 						set.Add(typeof(FSProDocument.Block).Name);
 						break;
 				}

@@ -69,7 +69,7 @@ namespace TorlaRio.FSPro.Word.Elements
 		/// <summary>
 		/// Create and insert block, not including the block title
 		/// </summary>
-		public static WordTable CreateNew(bool NewMap = false, Range InsRange1 = null, InfoType IT = InfoType.Unknown, string BlockLabelText = "", ReusableItem copyFrom = null)
+		public static WordTable CreateNew(bool NewMap = false, Range InsRange1 = null, InfoType IT = InfoType.Undefined, string BlockLabelText = "", ReusableItem copyFrom = null)
 		{
 			// A reusable item is turned into a file path here. With no item the path is null and
 			// an empty default block is created.
@@ -82,7 +82,7 @@ namespace TorlaRio.FSPro.Word.Elements
 			return table;
 		}
 
-		public static WordTable CreateNewFromPath(bool NewMap = false, Range InsRange1 = null, InfoType IT = InfoType.Unknown, string BlockLabelText = "", string copyFromPath = null)
+		public static WordTable CreateNewFromPath(bool NewMap = false, Range InsRange1 = null, InfoType IT = InfoType.Undefined, string BlockLabelText = "", string copyFromPath = null)
 		{
 			// No block can be created while staging. The caller then gets null, the same as after
 			// a bad reusable block.

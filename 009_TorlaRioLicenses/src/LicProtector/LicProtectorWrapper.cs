@@ -556,7 +556,7 @@ namespace TorlaRio.Licenses.LicProtector
 
                         // Show server license invalid messagebox.
                         new DialogMsg(null, ErrorMessage, "FS Pro", DialogMsg.ButtonType.Ok,
-                            DialogMsg.IconType.Warning).Show();
+                            DialogMsg.IconType.Exclamation).Show();
                     }
                 }
 

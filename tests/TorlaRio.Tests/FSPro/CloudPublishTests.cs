@@ -38,7 +38,7 @@ namespace TorlaRio.Tests.FSPro
                 var controller = new CloudPublishController();
 
                 var capabilities = controller.RequestCapabilities();
-                Assert.Equal(RequestResultStatus.Ok, capabilities.ResultStatus);
+                Assert.Equal(RequestResultStatus.OK, capabilities.ResultStatus);
                 Assert.True(capabilities.Result.IsServiceAvailable && capabilities.Result.CanPublish);
                 Assert.Equal(new[] { "web", "web2" }, capabilities.Result.Templates.Select(t => t.Code));
                 Assert.Equal("web", capabilities.Result.DefaultTemplate);

@@ -69,8 +69,8 @@ namespace TorlaRio.Tests.FSPro
             File.WriteAllText(source, "p { }");
 
             var list = StylesheetManager.GetList();
-            Assert.Equal("default", StylesheetManager.DefaultOf(Stylesheet.CategoryType.Publish).Name);
-            Assert.Equal("screen", StylesheetManager.DefaultOf(Stylesheet.CategoryType.Document).Name);
+            Assert.Equal("default", StylesheetManager.DefaultOf(Stylesheet.CategoryType.XSL).Name);
+            Assert.Equal("screen", StylesheetManager.DefaultOf(Stylesheet.CategoryType.CSS).Name);
             Assert.Equal(Path.Combine(_install.Data, "Stylesheets", "default.xsl"), StylesheetManager.GetPath(list[0]));
 
             var print = StylesheetManager.Create(source);
@@ -84,6 +84,8 @@ namespace TorlaRio.Tests.FSPro
             Assert.Equal(SettingsManager.Local, reread[2].Location);
             Assert.Equal(Path.Combine(_install.LocalData(), "Css", "Print.CSS"), StylesheetManager.GetPath(reread[2]));
             Assert.Single(StoreHelper.ReadFrom<List<Stylesheet>>(StoreLocation.LocalData, null));
+            // The publisher offers each category once
+            Assert.Equal(new[] { "CSS", "Mobile", "XSL" }, EnumTranslator.GetEnumTexts<Stylesheet.CategoryType>());
         }
 
         [Fact]
@@ -134,17 +136,17 @@ namespace TorlaRio.Tests.FSPro
         [Fact]
         public void KeepsReusableUnitsAndExportsAndImportsUserSettings()
         {
-            var path = SettingsManager.GetReusablePath(ReusableItemType.MapSection, "Intro");
+            var path = SettingsManager.GetReusablePath(ReusableItemType.Section, "Intro");
             Assert.Equal(Path.Combine(_install.Local, "Section", "Intro.xml"), path);
             Assert.Null(SettingsManager.GetPathIfFileExists(ReusableItemType.Section, "Intro"));
             File.WriteAllText(path, "<section/>");
             Assert.Equal(path, SettingsManager.GetPathIfFileExists(ReusableItemType.Section, "Intro"));
             var unit = SettingsManager.GetReusable(ReusableItemType.Section).Single();
             Assert.Equal("Intro", unit.Name);
-            SettingsManager.SaveTables(new List<FSProTable> { new FSProTable { Name = "Mine", Type = FSProTable.TableType.Custom, NumberOfColumns = 3 } });
+            SettingsManager.SaveTables(new List<FSProTable> { new FSProTable { Name = "Mine", Type = FSProTable.TableType.UserDefined, NumberOfColumns = 3 } });
 
             var zip = Path.Combine(_install.Root, "settings.zip");
-            SettingsManager.ImportExport(new ImportExportInput { FileName = zip, Names = new List<SettingName> { SettingName.Tables, SettingName.ReusableSections } });
+            SettingsManager.ImportExport(new ImportExportInput { FileName = zip, Names = new List<SettingName> { SettingName.CustomTables, SettingName.ReusableSections } });
             SettingsManager.DeleteReusable(new List<ReusableItem> { unit });
             File.Delete(Path.Combine(_install.LocalData(), "Tables.dat"));
             Assert.Empty(SettingsManager.GetReusable(ReusableItemType.Section));

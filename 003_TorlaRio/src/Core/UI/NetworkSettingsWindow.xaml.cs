@@ -109,7 +109,7 @@ namespace Core.UI
             }
             else if (radSystemProxy.IsChecked == true)
             {
-                settings.NetworkSettings.ProxyMode = ProxyMode.System;
+                settings.NetworkSettings.ProxyMode = ProxyMode.Default;
             }
 
             // TLS
@@ -219,7 +219,7 @@ namespace Core.UI
                     // the TLS settings.
                     switch (settings.NetworkSettings.ProxyMode)
                     {
-                        case ProxyMode.System:
+                        case ProxyMode.Default:
                             this.radSystemProxy.IsChecked = true;
                             break;
                         case ProxyMode.NoProxy:

@@ -52,7 +52,7 @@ namespace TorlaRio.FSPro.UI.Controls.BasicControls
         {
             // Width changes are written back only for styles in the Toc group; other groups ignore
             // the selection. SelectedStyle must already be set when this fires.
-            if (SelectedStyle.Group != TypeGroup.Toc) return;
+            if (SelectedStyle.Group != TypeGroup.TOC) return;
 
             var cmb = (ComboBox)sender;
             var point = (PointType)cmb.SelectedItem;

@@ -16,7 +16,7 @@ namespace TorlaRio.FSPro.UI.Controls.BasicControls
             InitializeComponent();
             // Only these five number types are offered, and this order is the order shown in the
             // combo box.
-            StyleItems = new List<NumberType>() { NumberType.Arabic, NumberType.UpperLetter, NumberType.LowerLetter, NumberType.UpperRoman, NumberType.LowerRoman };
+            StyleItems = new List<NumberType>() { NumberType.Number, NumberType.Letter, NumberType.LetterLowercase, NumberType.Roman, NumberType.RomanLowercase };
         }
 
         public static readonly DependencyProperty StyleItemsProperty = DependencyProperty.Register("StyleItems", typeof(List<NumberType>), typeof(ListControl), new PropertyMetadata(null));

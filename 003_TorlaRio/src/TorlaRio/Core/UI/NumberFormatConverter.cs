@@ -44,31 +44,31 @@ namespace TorlaRio.Core.UI
                 string numberType;
                 switch (this.ListStyle.NumberType)
                 {
-                    case FontSet.NumberType.Decimal:
+                    case FontSet.NumberType.Number:
                         {
                             numberType = "1";
                         }
                         break;
 
-                    case FontSet.NumberType.UpperLatin:
+                    case FontSet.NumberType.Letter:
                         {
                             numberType = "A";
                         }
                         break;
 
-                    case FontSet.NumberType.LowerLatin:
+                    case FontSet.NumberType.LetterLowercase:
                         {
                             numberType = "a";
                         }
                         break;
 
-                    case FontSet.NumberType.UpperRoman:
+                    case FontSet.NumberType.Roman:
                         {
                             numberType = "I";
                         }
                         break;
 
-                    case FontSet.NumberType.LowerRoman:
+                    case FontSet.NumberType.RomanLowercase:
                         {
                             numberType = "i";
                         }

@@ -17,23 +17,23 @@ namespace TorlaRio.Core.UI
                 FontSet.NumberType numberType = (FontSet.NumberType)value;
                 switch (numberType)
                 {
-                    case (FontSet.NumberType.Decimal):
+                    case (FontSet.NumberType.Number):
                         {
                             return "1,2,3,...";
                         }
-                    case (FontSet.NumberType.UpperRoman):
+                    case (FontSet.NumberType.Roman):
                         {
                             return "I,II,III,...";
                         }
-                    case (FontSet.NumberType.LowerRoman):
+                    case (FontSet.NumberType.RomanLowercase):
                         {
                             return "i,ii,iii,...";
                         }
-                    case (FontSet.NumberType.UpperLatin):
+                    case (FontSet.NumberType.Letter):
                         {
                             return "A,B,C,...";
                         }
-                    case (FontSet.NumberType.LowerLatin):
+                    case (FontSet.NumberType.LetterLowercase):
                         {
                             return "a,b,c,...";
                         }
@@ -55,7 +55,7 @@ namespace TorlaRio.Core.UI
         /// </summary>
         public object ConvertBack(object value, Type targetType, object parameter, System.Globalization.CultureInfo culture)
         {
-            return FontSet.NumberType.Decimal;
+            return FontSet.NumberType.Number;
         }
     }
 }

@@ -19,18 +19,18 @@ namespace TorlaRio.Core.UI
                 switch (pointType)
                 {
                     // Widths up to 2.5 points all draw as one pixel, so thin lines remain visible.
-                    case FontSet.PointType.Point_1:
-                    case FontSet.PointType.Point_1_5:
+                    case FontSet.PointType.Pt1:
+                    case FontSet.PointType.Pt1_1_2:
                     case FontSet.PointType.Point_2:
                     case FontSet.PointType.Point_2_5:
                         return 1;
                     // From 3 points upward the factor is about two thirds, e.g. 6 points gives 4
                     // pixels and 12 points gives 8.
-                    case FontSet.PointType.Point_3:
+                    case FontSet.PointType.Pt3:
                         return 2;
-                    case FontSet.PointType.Point_4_5:
+                    case FontSet.PointType.Pt4_1_2:
                         return 3;
-                    case FontSet.PointType.Point_6:
+                    case FontSet.PointType.Pt6:
                         return 4;
                     case FontSet.PointType.Point_9:
                         return 6;

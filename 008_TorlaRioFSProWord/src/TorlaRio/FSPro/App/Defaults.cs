@@ -141,7 +141,7 @@ namespace TorlaRio.FSPro.App
                 new Stylesheet("screen.css"),
                 new Stylesheet("mobile.css")
                     {
-                        Category =  Stylesheet.CategoryType.External
+                        Category =  Stylesheet.CategoryType.Mobile
                     },
             };
             list.SaveToDefault();
