@@ -961,7 +961,7 @@ namespace TorlaRio.FSPro.Word
                     catch
                     {
                     }
-                    DocManager.DeleteAndUpdate(rng, Headings.MapAndBlockPM);
+                    DocManager.DeleteAndUpdate(rng, Headings.MapTitle);
                     DisableBlockButtons();
                 }
             });
@@ -1383,14 +1383,14 @@ namespace TorlaRio.FSPro.Word
                 {
                     var tbl = Elements.Table.GetCurrentContentsTable();
                     DocTagger.CheckAndSetType(tbl, it);
-                    DocManager.Active.UpdateOutline(Headings.ContentTable, false);
+                    DocManager.Active.UpdateOutline(Headings.BlockLabel, false);
                 }
                 else
                     if (Block.IsInBlock(par.Range))
                     {
                         Table tbl = Block.GetParentBlock(par.Range);
                         DocTagger.CheckAndSetType(tbl, it);
-                        DocManager.Active.UpdateOutline(Headings.ContentTable, false);
+                        DocManager.Active.UpdateOutline(Headings.BlockLabel, false);
                     }
                     else
                         if (Map.IsInMap(par.Range))
@@ -1401,7 +1401,7 @@ namespace TorlaRio.FSPro.Word
                                 return;
                             }
                             DocTagger.CheckAndSetType(par, it);
-                            DocManager.Active.UpdateOutline(Headings.MapAndBlockPM, false);
+                            DocManager.Active.UpdateOutline(Headings.MapTitle, false);
                         }
                         else
                         {

@@ -28,15 +28,7 @@ namespace TorlaRio.FSPro.Enums
 		BlockLabel,
 		MapTitleContinued,
 		None,
-		Document,
-		Element,
 		Topic,
-		Toc,
-		Toc1,
-		Toc2,
-		Toc3,
-		ContentTable,
-		MapAndBlockPM,
 		ungov
 	}
 

@@ -37,8 +37,8 @@ namespace TorlaRio.FSPro.Word.Properties {
             IconConverter.AddIconByKey(FSProDocument.Block.UndefinedIconKey, it_undefined_block);
 
             //common
-            IconConverter.AddIcon(Headings.Document, it_undefined_block);
-            IconConverter.AddIcon(Headings.Element, it_undefined);
+            IconConverter.AddIcon(Headings.BlockLabel, it_undefined_block);
+            IconConverter.AddIcon(Headings.MapTitle, it_undefined);
 
 
             //Topic nodes
@@ -52,10 +52,10 @@ namespace TorlaRio.FSPro.Word.Properties {
 
             //TOCNodes (Headings)
             IconConverter.AddIcon(Headings.Topic, fspro_overview_map);
-            IconConverter.AddIcon(Headings.Toc, fspro_overview_map);
-            IconConverter.AddIcon(Headings.Toc1, fspro_overview_map);
-            IconConverter.AddIcon(Headings.Toc2, fspro_overview_map);
-            IconConverter.AddIcon(Headings.Toc3, fspro_overview_map);
+            IconConverter.AddIcon(Headings.PublicationTitle, fspro_overview_map);
+            IconConverter.AddIcon(Headings.PartTitle, fspro_overview_map);
+            IconConverter.AddIcon(Headings.ChapterTitle, fspro_overview_map);
+            IconConverter.AddIcon(Headings.SectionTitle, fspro_overview_map);
 
             //Error Icons
             IconConverter.AddIcon<FSProDocument.Item>(invalid_element);
@@ -83,14 +83,14 @@ namespace TorlaRio.FSPro.Word.Properties {
 
             //TOCNodes (Headings)
             AddIcon(Headings.Topic, baseDir, "new-overviewmap.png");
-            AddIcon(Headings.Toc, baseDir, "new-overviewmap.png");
-            AddIcon(Headings.Toc1, baseDir, "new-overviewmap.png");
-            AddIcon(Headings.Toc2, baseDir, "new-overviewmap.png");
-            AddIcon(Headings.Toc3, baseDir, "new-overviewmap.png");
+            AddIcon(Headings.PublicationTitle, baseDir, "new-overviewmap.png");
+            AddIcon(Headings.PartTitle, baseDir, "new-overviewmap.png");
+            AddIcon(Headings.ChapterTitle, baseDir, "new-overviewmap.png");
+            AddIcon(Headings.SectionTitle, baseDir, "new-overviewmap.png");
 
             //common            
-            AddIcon(Headings.Document, baseDir, "menu-block.png");
-            AddIcon(Headings.Element, baseDir, "menu-map.png");
+            AddIcon(Headings.BlockLabel, baseDir, "menu-block.png");
+            AddIcon(Headings.MapTitle, baseDir, "menu-map.png");
             IconConverter.AddIcon<FSProDocument.Item>(invalid_element);
             IconConverter.AddIcon<FSProDocument.UnknownItem>(invalid_element);
 
