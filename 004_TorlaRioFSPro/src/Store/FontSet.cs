@@ -673,6 +673,15 @@ namespace TorlaRio.FSPro.Store
                 MyTypeGroup = TypeGroup.TableStyles;
             }
 
+            /// <summary>
+            /// The block table style colours the label column of each block, its sidebar.
+            /// </summary>
+            protected override void ProcessSetName(string name)
+            {
+                base.ProcessSetName(name);
+                MyTypeGroup = name == StyleNames.BlockTableStyle ? TypeGroup.SidebarBackground : TypeGroup.TableStyles;
+            }
+
             [TypeConverter(typeof(ExpandableObjectConverter))]
             public TableBackgroundColor HeaderBackgroundColor { get; set; }
 

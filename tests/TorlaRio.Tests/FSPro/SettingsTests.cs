@@ -33,14 +33,21 @@ namespace TorlaRio.Tests.FSPro
             var old = FSProInstall.StyleSet("Old", false, "Tahoma");
             old.Styles[0].Name = "h4 Map Title";
             ((FontSet.Style)old.Styles[2]).RightBorder.IsSet = true;
+            old.Styles.Add(new FontSet.Style { Name = "Header" });
+            old.Styles.Add(new FontSet.Style { Name = "Footer" });
+            old.TableStyles.Add(new FontSet.TableStyle { Name = "Block Table Style" });
             var oldPath = StoreRegistry.GetPath<FontSet>("Old", StoreLocation.LocalData);
             StoreHelper.SaveTo(old, oldPath);
 
             var manager = new FontSetManager();
 
             var updated = StoreHelper.ReadFrom<FontSet>(oldPath, "Old");
-            Assert.Equal(new[] { "Map Title", "Block Label", "Block Line", "Block Text", "Continued Block Line" }, updated.Styles.Take(5).Select(s => s.Name));
+            Assert.Equal(new[] { "Map Title", "Block Label", "Block Line", "Block Text", "Header", "Footer", "Continued Block Line" }, updated.Styles.Take(7).Select(s => s.Name));
             Assert.False(((FontSet.Style)updated.Styles[2]).RightBorder.IsSet);
+            // The style set window lists each group with the styles it names
+            Assert.Equal(FontSet.TypeGroup.Header, updated.Styles.Single(s => s.Name == "Header").Group);
+            Assert.Equal(FontSet.TypeGroup.Footer, updated.Styles.Single(s => s.Name == "Footer").Group);
+            Assert.Equal(FontSet.TypeGroup.SidebarBackground, updated.TableStyles.Single().Group);
 
             var builtin = manager.FontSets.Single(s => s.Location == SettingsManager.Builtin);
             var created = manager.Create("Mine: new", builtin);
