@@ -70,10 +70,16 @@ namespace TorlaRio.FSPro.Domain
                     return items.FirstOrDefault(x => x.Name == name);
                 case SearchType.ByNameAndSuffix:
                     return items.FirstOrDefault(x => x.NameAndSuffix == name);
+                case SearchType.EndsWith:
+                    return items.FirstOrDefault(x => x.NameAndSuffix.EndsWith(name));
+                case SearchType.LongestStartsWith:
+                    // The set whose name and suffix is the longest beginning of the name
+                    return items.Where(x => name.StartsWith(x.NameAndSuffix)).OrderByDescending(x => x.NameAndSuffix.Length).FirstOrDefault();
+                case SearchType.Strict:
+                    // No name stands for the built-in set, as a document's settings store it
+                    return name == null ? items.FirstOrDefault(item => item.Location == "Builtin") : items.FirstOrDefault(x => x.Name == name);
             }
 
-            // Reached only for a search type not handled above, which falls back to a plain name
-            // match.
             return items.FirstOrDefault(x => x.Name == name);
 
         }

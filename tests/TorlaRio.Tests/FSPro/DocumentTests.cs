@@ -82,6 +82,25 @@ namespace TorlaRio.Tests.FSPro
                 Assert.Equal("FS Pro 6.2", props["FSProVersion"]);
                 Assert.Contains("font=\"Office\"", props["FSProSettings"]);
             }
+            // A set of the same name imported with settings is found by its name and suffix
+            var imported = Path.Combine(StoreRegistry.LocationOf(StoreLocation.Local), "Settings", "shared");
+            Directory.CreateDirectory(imported);
+            StoreHelper.SaveTo(FSProInstall.StyleSet("Office", false, "Courier New"), Path.Combine(imported, StoreRegistry.GetName<FontSet>("Office")));
+            try
+            {
+                using (var word = WordprocessingDocument.Open(path, true))
+                {
+                    Convertor().ApplyFullStylesToDocument(word, "Office", "Office (shared)");
+                    Assert.Equal("Courier New", word.MainDocumentPart.StyleDefinitionsPart.Styles.Elements<Style>()
+                        .Single(x => x.StyleId == "BlockText").StyleRunProperties.RunFonts.Ascii.Value);
+                }
+                // A document on the default set keeps no name; opening it looks for the built-in set
+                Assert.Equal(TorlaRio.FSPro.SettingsManager.Builtin, FontSetManager.GetByName(FontSetManager.GetFontSets(), null, SearchType.Strict).Location);
+            }
+            finally
+            {
+                Directory.Delete(imported, true);
+            }
         }
 
         [Fact]
