@@ -186,17 +186,33 @@ namespace TorlaRio.FSPro.Store
                     continue;
                 }
                 var index = after == null ? -1 : items.IndexOf(after);
-                if (index >= 0 && comparer.Compare(after, target) == 0)
+                var replace = index >= 0 && comparer.Compare(after, target) == 0;
+                if (replace)
                     items[index] = target;
                 else
                     items.Insert(index + 1, target);
+                if (this is FSProDocument doc)
+                    PlaceRoot(doc.RootItems, replace ? after : null, target, comparer);
                 after = target;
             }
+        }
+
+        /// <summary>
+        /// The document's flat list of its root elements follows its collections, in document order.
+        /// </summary>
+        private static void PlaceRoot(List<DocParentElement> roots, DocParentElement old, DocParentElement target, IComparer<DocElement> comparer)
+        {
+            var at = old != null ? roots.IndexOf(old) : roots.FindIndex(x => comparer.Compare(x, target) > 0);
+            if (old != null && at >= 0)
+                roots[at] = target;
+            else
+                roots.Insert(at < 0 ? roots.Count : at, target);
         }
 
         public void RemoveElement(DocElement element)
         {
             CollectionOf(element)?.Remove(element);
+            (this as FSProDocument)?.RootItems.Remove(element as DocParentElement);
         }
 
         public T GetFirstChildOfAssignableType<T>() where T : DocElement
@@ -252,6 +268,9 @@ namespace TorlaRio.FSPro.Store
             if (items == null)
                 return false;
             items[items.IndexOf(oldElement)] = newElement;
+            var root = (parent as FSProDocument)?.RootItems.IndexOf(oldElement) ?? -1;
+            if (root >= 0)
+                ((FSProDocument)parent).RootItems[root] = newElement;
             return true;
         }
 

@@ -139,6 +139,11 @@ namespace TorlaRio.Tests.FSPro
             Assert.False(ValidationEngine.ValidateStyle(new Context { InBlock = true, TableLevel = 1, TableRow = 1, TableColumn = 1, StyleName = "Block Text" }));
             Assert.False(ValidationEngine.ValidateStyle(new Context { InMap = true, StyleName = "Block Text" }));
             Assert.True(ValidationEngine.ValidateStyle(new Context { InMap = true, StyleName = "TOC 2" }));
+
+            // The root elements that title numbering reads follow a map replaced and a map removed
+            DocParentElement.Replace(doc, doc.RootMaps[0], new FSProDocument.Map { Content = "New" });
+            doc.RemoveElement(doc.RootMaps[1]);
+            Assert.Equal(new[] { "New" }, doc.RootItems.Select(m => m.Content));
         }
     
         [Fact]
