@@ -40,13 +40,13 @@ namespace TorlaRio.FSPro
         /// The files of the user's folder that an export takes for each kind of setting, as a
         /// folder and a file pattern.
         /// </summary>
-        private static readonly Dictionary<SettingName, string[][]> SettingFiles = new Dictionary<SettingName, string[][]>
+        private static Dictionary<SettingName, string[][]> SettingFiles => new Dictionary<SettingName, string[][]>
         {
-            { SettingName.ApplicationSettings, new[] { new[] { "Data", "FSPro5Settings.dat" } } },
-            { SettingName.CustomTables, new[] { new[] { "Data", "Tables.dat" } } },
-            { SettingName.CustomStylesets, new[] { new[] { "Data", "FontSet.*.dat" } } },
-            { SettingName.CustomTemplates, new[] { new[] { "Data", "WizardDocs.dat" }, new[] { "Wizard Docs", "*" } } },
-            { SettingName.CustomStylesheets, new[] { new[] { "Data", "StylesheetList.dat" }, new[] { "Data/Css", "*" }, new[] { "Data/Stylesheets", "*" } } },
+            { SettingName.ApplicationSettings, new[] { new[] { "Data", StoreRegistry.GetName<FSPro5Settings>(null) } } },
+            { SettingName.CustomTables, new[] { new[] { "Data", StoreRegistry.GetName<List<FSProTable>>(null) } } },
+            { SettingName.CustomStylesets, new[] { new[] { "Data", StoreRegistry.GetName<FontSet>("*") } } },
+            { SettingName.CustomTemplates, new[] { new[] { "Data", StoreRegistry.GetName<List<WizardDoc>>(null) }, new[] { "Wizard Docs", "*" } } },
+            { SettingName.CustomStylesheets, new[] { new[] { "Data", StoreRegistry.GetName<List<Stylesheet>>(null) }, new[] { "Data/Css", "*" }, new[] { "Data/Stylesheets", "*" } } },
             { SettingName.ReusableMaps, new[] { new[] { "Map", "*" } } },
             { SettingName.ReusableBlocks, new[] { new[] { "Block", "*" } } },
             { SettingName.ReusableSections, new[] { new[] { "Section", "*" } } },
@@ -260,9 +260,22 @@ namespace TorlaRio.FSPro
                 File.Delete(GetReusablePath(item));
         }
 
+        /// <summary>
+        /// The folder the user chose for the kind of unit in the application settings, else the
+        /// kind's folder in the user's folder.
+        /// </summary>
         private static string ReusableFolderOf(ReusableItemType type)
         {
-            var folder = Path.Combine(StoreRegistry.LocationOf(StoreLocation.Local), ReusableFolders[type]);
+            var settings = StoreHelper.ReadOrDefault<FSPro5Settings>();
+            var custom = new Dictionary<ReusableItemType, string>
+            {
+                { ReusableItemType.Map, settings.ReusableMapCustomPath },
+                { ReusableItemType.Block, settings.ReusableBlockCustomPath },
+                { ReusableItemType.Section, settings.ReusableSectionCustomPath },
+                { ReusableItemType.Chapter, settings.ReusableChapterCustomPath },
+                { ReusableItemType.Part, settings.ReusablePartCustomPath },
+            }[type];
+            var folder = string.IsNullOrEmpty(custom) ? Path.Combine(StoreRegistry.LocationOf(StoreLocation.Local), ReusableFolders[type]) : custom;
             Directory.CreateDirectory(folder);
             return folder;
         }

@@ -165,6 +165,19 @@ namespace TorlaRio.Tests.FSPro
             Assert.True(SettingsManager.GetTables().Single(t => t.Name == "Mine").IsUserDefined);
             File.Delete(path);
             File.Delete(Path.Combine(_install.LocalData(), "Tables.dat"));
+
+            // Maps go to the folder the user chose for them in the application settings
+            var settings = StoreHelper.ReadOrDefault<FSPro5Settings>();
+            settings.ReusableMapCustomPath = Path.Combine(_install.Root, "Shared maps");
+            StoreHelper.Save(settings);
+            try
+            {
+                Assert.Equal(Path.Combine(_install.Root, "Shared maps", "Plan.xml"), SettingsManager.GetReusablePath(ReusableItemType.Map, "Plan"));
+            }
+            finally
+            {
+                StoreHelper.Delete<FSPro5Settings>();
+            }
         }
     }
 }
