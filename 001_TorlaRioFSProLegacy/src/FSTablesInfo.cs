@@ -21,7 +21,21 @@ namespace TorlaRio.FSPro.Legacy
     {
         public string FSProFolder;
         public string TorlaRioFolder;
-        public string ImportFromFile;
+        private string _importFromFile;
+
+        /// <summary>
+        /// Setting it loads the tables again, from the given file.
+        /// </summary>
+        public string ImportFromFile
+        {
+            get { return _importFromFile; }
+            set
+            {
+                _importFromFile = value;
+                this.LocalTF = this.LoadLocalXMLTableInfoFile();
+            }
+        }
+
         private AllTables_41 alltables;
         private XmlDocument LocalTF;
         private XmlDocument RemoteTF;
@@ -51,8 +65,8 @@ namespace TorlaRio.FSPro.Legacy
             this.TableColWidths = new string[1 + 1];
             this.FSProFolder = Config.getFSProFolderName();
             this.TorlaRioFolder = Config.getTorlaRioFolderName();
-            // ImportFromFile is still null at this point, so the constructor always takes the path
-            // search in the else branch below.
+            // ImportFromFile is not set yet, so this first load uses the path search in the else
+            // branch below.
             this.LocalTF = this.LoadLocalXMLTableInfoFile();
         }
 
@@ -164,7 +178,7 @@ namespace TorlaRio.FSPro.Legacy
             string TableLocalInfoFileName = this.alltables.FSCO.TableRemoteInfoFileName;
             XmlDocument TRemote = new XmlDocument();
             TRemote.XmlResolver = null;
-            string filename = Path.Combine(path, TableLocalInfoFileName);
+            string filename = this.ImportFromFile ?? Path.Combine(path, TableLocalInfoFileName);
             if (!File.Exists(filename))
             {
                 path = this.alltables.FSCO.TableLocalInfoFilePath;

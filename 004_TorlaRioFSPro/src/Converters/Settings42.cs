@@ -129,7 +129,8 @@ namespace TorlaRio.FSPro.Converters
                 if (string.IsNullOrEmpty(tbl.Name)) continue;
 
                 var name = StringOf(data, i, 0);
-                tbl.Type = Helper.TableType(name);
+                // A table the user made is marked "custom" by 4.2 and has a name of its own
+                tbl.Type = StringOf(data, i, 3) == "custom" ? FSProTable.TableType.UserDefined : Helper.TableType(name);
 
                 string align = StringOf(data, i, 5);
                 tbl.IsOversized = align == "outsideblock" || align == "oversized";

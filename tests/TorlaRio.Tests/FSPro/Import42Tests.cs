@@ -114,18 +114,25 @@ namespace TorlaRio.Tests.FSPro
                 {
                     zip.AddEntry("Export/FSProSettingsExportManifest.xml", "<Manifest><settings/></Manifest>");
                     zip.AddEntry("Export/verdana.xml", "<IMIStyles>" + Style("Block Text", "Verdana") + "</IMIStyles>");
+                    zip.AddEntry("Export/tables.xml", "<Tables><standardtables/><customtables><customtable functionname='mine' displaynameliteraltext='Mine' " +
+                        "type='custom' balancedtable='false' placement='insideblock' descriptionliteraltext='' showtableborders='true' defaultcustomtable='false'>" +
+                        "<customcolumns numbcols='2'/><customrows numbrows='3' rowheight='12'/></customtable></customtables></Tables>");
                     zip.Save(zipPath);
                 }
                 using (var zip = ZipFile.Read(zipPath))
                 {
                     Assert.True(SettingsImporter42.ZippedByLegacy(zip));
                     zip["Export/verdana.xml"].Extract(env.Root);
+                    zip["Export/tables.xml"].Extract(env.Root);
                 }
                 using (var zip = new ZipFile())
                     Assert.False(SettingsImporter42.ZippedByLegacy(zip));
 
                 var set = Settings42.ImportStyle(Path.Combine(env.Root, "Export", "verdana.xml"));
                 Assert.Equal("Verdana", ((FontSet.Style)set.Styles.Single()).Font.Name);
+                // The tables are those of the export file, not of the install
+                var table = Settings42.ImportTables(Path.Combine(env.Root, "Export", "tables.xml")).Single();
+                Assert.Equal(new object[] { "mine", 3 }, new object[] { table.Name, table.NumberOfRows });
             }
         }
     }
