@@ -75,14 +75,13 @@ namespace TorlaRio.Core.Helpers
 		}
 
 		/// <summary>
-		/// True when the file cannot be opened for exclusive use, e.g. while another process writes
-		/// it.
+		/// True when the file cannot be opened for reading, e.g. while another process writes it.
 		/// </summary>
 		public static bool IsLocked(FileInfo file)
 		{
 			try
 			{
-				using (file.Open(FileMode.Open, FileAccess.ReadWrite, FileShare.None)) { }
+				using (file.Open(FileMode.Open, FileAccess.Read, FileShare.Read)) { }
 				return false;
 			}
 			catch (IOException)

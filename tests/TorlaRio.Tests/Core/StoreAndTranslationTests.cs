@@ -27,6 +27,10 @@ namespace TorlaRio.Tests.Core
 
             var config = StoreHelper.ReadOrDefault<LicenseConfig>();
             Assert.Equal("shipped", config.Path);
+            // The install's files are only read: one that another program reads too still reads
+            var shipped = Path.Combine(_install.Data, "LicenseConfig.dat");
+            using (new FileStream(shipped, FileMode.Open, FileAccess.Read, FileShare.Read))
+                Assert.Equal("shipped", StoreHelper.ReadFrom<LicenseConfig>(shipped, null).Path);
             Assert.True(File.Exists(Path.Combine(_install.Local, "Data", "LicenseConfig.dat")));
 
             config.Path = "mine";
