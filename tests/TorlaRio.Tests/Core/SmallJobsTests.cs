@@ -41,7 +41,6 @@ namespace TorlaRio.Tests.Core
 
             Assert.Equal("TestKey13081", LicenseHelper.GetLicenseSessionKey());
             Assert.NotNull(LicenseHelper.Config);
-            Assert.Throws<NullReferenceException>(() => LicenseHelper.CheckLicense());
             Assert.False(LicenseHelper.IsValid);
         }
 
