@@ -127,17 +127,17 @@ namespace TorlaRio.Tests.SharePoint
             safety.AddFile("valve-sketch.vsdx", new byte[11], "bert", "FSPRO_BLOCK", "Safety");
             var old = units.AddFile("valve-old.docx", new byte[12], "bert", "FSPRO_BLOCK");
             old.Created = old.Modified = new DateTime(2020, 1, 1);
-            var modules = new List<ReusableItemType> { ReusableItemType.Module };
+            var modules = new List<ReusableItemType> { ReusableItemType.Block };
             var none = new List<string>();
 
             var all = _helper.Search(Anna(), null, null, modules, none, null, 1, 50, out var total);
             Assert.Equal(new[] { "valve-check", "valve-old" }, all.Select(r => r.Title));
             Assert.Equal(2, total);
 
-            var row = Assert.Single(_helper.Search(Anna(), safety.ServerRelativeUrl, "valve", new List<ReusableItemType> { ReusableItemType.Module, ReusableItemType.Map },
+            var row = Assert.Single(_helper.Search(Anna(), safety.ServerRelativeUrl, "valve", new List<ReusableItemType> { ReusableItemType.Block, ReusableItemType.Map },
                 new List<string> { "Safety" }, DateTime.Today, 1, 50, out total));
             Assert.Equal(("units/Units/Safety/valve-check.docx", "valve-check.docx", "bert", 2.0, 1), (row.Path, row.Filename, row.Author, row.Size, total));
-            Assert.Equal(ReusableItemType.Module, Enum.Parse(typeof(ReusableItemType), row.Type));
+            Assert.Equal(ReusableItemType.Block, Enum.Parse(typeof(ReusableItemType), row.Type));
 
             Assert.Equal("valve-old", Assert.Single(_helper.Search(Anna(), null, "old", modules, none, new DateTime(2020, 1, 1), 1, 50, out total)).Title);
             Assert.Empty(_helper.Search(Anna(), null, "valve", modules, new List<string> { "Pumps" }, null, 1, 50, out total));
