@@ -683,11 +683,11 @@ namespace TorlaRio.FSPro.Word.Domain
 	      /// </summary>
 	      private static Dictionary<string,Headings> _mapTitleHeaders = new Dictionary<string, Headings>
 		    {
-			      {typeof (Part).Name, Headings.Part},
-			      {typeof (Chapter).Name, Headings.Chapter},
-			      {typeof (FSProDocument.Section).Name, Headings.Section},
-			      {typeof (FSProDocument.Map).Name, Headings.Map},
-			      {typeof (FSProDocument.Block).Name, Headings.Block}
+			      {typeof (Part).Name, Headings.PartTitle},
+			      {typeof (Chapter).Name, Headings.ChapterTitle},
+			      {typeof (FSProDocument.Section).Name, Headings.SectionTitle},
+			      {typeof (FSProDocument.Map).Name, Headings.MapTitle},
+			      {typeof (FSProDocument.Block).Name, Headings.BlockLabel}
 		    };
 
         private void AppendUsedHeadings(List<Headings> titleHeadersInUse, IEnumerable<DocElement> items)
@@ -718,11 +718,11 @@ namespace TorlaRio.FSPro.Word.Domain
 
 	    public static Dictionary<Headings,string> StyleHeadingsMap = new Dictionary<Headings, string>
 		    {
-			      {Headings.Part, StyleNames.PartTitle.Name},
-			      {Headings.Section, StyleNames.SectionTitle.Name},
-			      {Headings.Chapter, StyleNames.ChapterTitle.Name},
-			      {Headings.Map , StyleNames.MapTitle.Name},
-			      {Headings.Block, StyleNames.BlockLabel.Name}
+			      {Headings.PartTitle, StyleNames.PartTitle.Name},
+			      {Headings.SectionTitle, StyleNames.SectionTitle.Name},
+			      {Headings.ChapterTitle, StyleNames.ChapterTitle.Name},
+			      {Headings.MapTitle , StyleNames.MapTitle.Name},
+			      {Headings.BlockLabel, StyleNames.BlockLabel.Name}
 		    };
 
         private void SetNumberedStyleNames()

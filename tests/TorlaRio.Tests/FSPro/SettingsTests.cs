@@ -33,14 +33,21 @@ namespace TorlaRio.Tests.FSPro
             var old = FSProInstall.StyleSet("Old", false, "Tahoma");
             old.Styles[0].Name = "h4 Map Title";
             ((FontSet.Style)old.Styles[2]).RightBorder.IsSet = true;
+            old.Styles.Add(new FontSet.Style { Name = "Header" });
+            old.Styles.Add(new FontSet.Style { Name = "Footer" });
+            old.TableStyles.Add(new FontSet.TableStyle { Name = "Block Table Style" });
             var oldPath = StoreRegistry.GetPath<FontSet>("Old", StoreLocation.LocalData);
             StoreHelper.SaveTo(old, oldPath);
 
             var manager = new FontSetManager();
 
             var updated = StoreHelper.ReadFrom<FontSet>(oldPath, "Old");
-            Assert.Equal(new[] { "Map Title", "Block Label", "Block Line", "Block Text", "Continued Block Line" }, updated.Styles.Take(5).Select(s => s.Name));
+            Assert.Equal(new[] { "Map Title", "Block Label", "Block Line", "Block Text", "Header", "Footer", "Continued Block Line" }, updated.Styles.Take(7).Select(s => s.Name));
             Assert.False(((FontSet.Style)updated.Styles[2]).RightBorder.IsSet);
+            // The style set window lists each group with the styles it names
+            Assert.Equal(FontSet.TypeGroup.Header, updated.Styles.Single(s => s.Name == "Header").Group);
+            Assert.Equal(FontSet.TypeGroup.Footer, updated.Styles.Single(s => s.Name == "Footer").Group);
+            Assert.Equal(FontSet.TypeGroup.SidebarBackground, updated.TableStyles.Single().Group);
 
             var builtin = manager.FontSets.Single(s => s.Location == SettingsManager.Builtin);
             var created = manager.Create("Mine: new", builtin);
@@ -69,8 +76,8 @@ namespace TorlaRio.Tests.FSPro
             File.WriteAllText(source, "p { }");
 
             var list = StylesheetManager.GetList();
-            Assert.Equal("default", StylesheetManager.DefaultOf(Stylesheet.CategoryType.Publish).Name);
-            Assert.Equal("screen", StylesheetManager.DefaultOf(Stylesheet.CategoryType.Document).Name);
+            Assert.Equal("default", StylesheetManager.DefaultOf(Stylesheet.CategoryType.XSL).Name);
+            Assert.Equal("screen", StylesheetManager.DefaultOf(Stylesheet.CategoryType.CSS).Name);
             Assert.Equal(Path.Combine(_install.Data, "Stylesheets", "default.xsl"), StylesheetManager.GetPath(list[0]));
 
             var print = StylesheetManager.Create(source);
@@ -84,6 +91,8 @@ namespace TorlaRio.Tests.FSPro
             Assert.Equal(SettingsManager.Local, reread[2].Location);
             Assert.Equal(Path.Combine(_install.LocalData(), "Css", "Print.CSS"), StylesheetManager.GetPath(reread[2]));
             Assert.Single(StoreHelper.ReadFrom<List<Stylesheet>>(StoreLocation.LocalData, null));
+            // The publisher offers each category once
+            Assert.Equal(new[] { "CSS", "Mobile", "XSL" }, EnumTranslator.GetEnumTexts<Stylesheet.CategoryType>());
         }
 
         [Fact]
@@ -134,17 +143,17 @@ namespace TorlaRio.Tests.FSPro
         [Fact]
         public void KeepsReusableUnitsAndExportsAndImportsUserSettings()
         {
-            var path = SettingsManager.GetReusablePath(ReusableItemType.MapSection, "Intro");
+            var path = SettingsManager.GetReusablePath(ReusableItemType.Section, "Intro");
             Assert.Equal(Path.Combine(_install.Local, "Section", "Intro.xml"), path);
             Assert.Null(SettingsManager.GetPathIfFileExists(ReusableItemType.Section, "Intro"));
             File.WriteAllText(path, "<section/>");
             Assert.Equal(path, SettingsManager.GetPathIfFileExists(ReusableItemType.Section, "Intro"));
             var unit = SettingsManager.GetReusable(ReusableItemType.Section).Single();
             Assert.Equal("Intro", unit.Name);
-            SettingsManager.SaveTables(new List<FSProTable> { new FSProTable { Name = "Mine", Type = FSProTable.TableType.Custom, NumberOfColumns = 3 } });
+            SettingsManager.SaveTables(new List<FSProTable> { new FSProTable { Name = "Mine", Type = FSProTable.TableType.UserDefined, NumberOfColumns = 3 } });
 
             var zip = Path.Combine(_install.Root, "settings.zip");
-            SettingsManager.ImportExport(new ImportExportInput { FileName = zip, Names = new List<SettingName> { SettingName.Tables, SettingName.ReusableSections } });
+            SettingsManager.ImportExport(new ImportExportInput { FileName = zip, Names = new List<SettingName> { SettingName.CustomTables, SettingName.ReusableSections } });
             SettingsManager.DeleteReusable(new List<ReusableItem> { unit });
             File.Delete(Path.Combine(_install.LocalData(), "Tables.dat"));
             Assert.Empty(SettingsManager.GetReusable(ReusableItemType.Section));
@@ -156,6 +165,19 @@ namespace TorlaRio.Tests.FSPro
             Assert.True(SettingsManager.GetTables().Single(t => t.Name == "Mine").IsUserDefined);
             File.Delete(path);
             File.Delete(Path.Combine(_install.LocalData(), "Tables.dat"));
+
+            // Maps go to the folder the user chose for them in the application settings
+            var settings = StoreHelper.ReadOrDefault<FSPro5Settings>();
+            settings.ReusableMapCustomPath = Path.Combine(_install.Root, "Shared maps");
+            StoreHelper.Save(settings);
+            try
+            {
+                Assert.Equal(Path.Combine(_install.Root, "Shared maps", "Plan.xml"), SettingsManager.GetReusablePath(ReusableItemType.Map, "Plan"));
+            }
+            finally
+            {
+                StoreHelper.Delete<FSPro5Settings>();
+            }
         }
     }
 }
