@@ -312,7 +312,7 @@ namespace TorlaRio.FSPro.Word.Domain
         /// Follows Word's documents and windows: an opened or new document gets its state, an
         /// activated window makes its document the active one, and the selection of the active
         /// window sets the ribbon's context. The store reads and saves the active document's
-        /// settings through this class.
+        /// settings through this class. Documents that were open before are taken as opened now.
         /// </summary>
         public static void Initialize(Application application)
         {
@@ -323,6 +323,8 @@ namespace TorlaRio.FSPro.Word.Domain
             RegisterDocSettingsCallbacks();
             RegisterSelectedContextHandler(WordHandler.SetSelectedContext);
             WordHandler.Initialize(application);
+            foreach (Document doc in application.Documents)
+                Application_DocumentOpen(doc);
         }
 
         public static void RegisterSelectedContextHandler(SetSelectedContextHandler setSelectedContextHandler)

@@ -100,7 +100,7 @@ namespace TorlaRio.FSPro.Word.Elements
             // TOC title follows it.
             if (ip.AddPublicationTitle)
             {
-                rng.Text = Enums.Headings.BlockLabel.GetEnumText();
+                rng.Text = EnumTranslator.GetEnumText(Enums.Headings.PublicationTitle);
                 rng.InsertParagraphAfter();
                 rng.CollapseToStart();
                 rng.SetStyle(Domain.FSProStyles.Current.PublicationTitle);

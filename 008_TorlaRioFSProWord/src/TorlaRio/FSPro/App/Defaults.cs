@@ -62,7 +62,7 @@ namespace TorlaRio.FSPro.App
              * We do it this way instead of using the StoreHelper.CreateDefaults because settings
              * needs to be preserved - whereas the others - the create defaults method removes the cache
              file and forces a reload of the defaults. */
-            sett.SaveToDefault();
+            StoreHelper.SaveToDefault(sett);
 
 
             FSProDocumentSettings docSett = new FSProDocumentSettings()
@@ -107,7 +107,7 @@ namespace TorlaRio.FSPro.App
                 },
             };
 
-            e.SaveToDefault();
+            StoreHelper.SaveToDefault(e);
 
             List<FontSet.Symbol> symbols = new List<FontSet.Symbol>()
             {
@@ -120,19 +120,19 @@ namespace TorlaRio.FSPro.App
                 new FontSet.Symbol("Wingdings", 252),
 
             };
-            symbols.SaveToDefault();
+            StoreHelper.SaveToDefault(symbols);
 
             LicenseConfig conf = LicenseConfig.Default;
-            conf.SaveToDefault();
+            StoreHelper.SaveToDefault(conf);
 
             // The update version is written only once, so a recorded version is never reset.
             if (!StoreHelper.DefaultExists<UpdateVersion>())
             {
-                new UpdateVersion()
+                StoreHelper.SaveToDefault(new UpdateVersion()
                 {
                     Version = 1,
                     Date = new DateTime(2012, 11, 1)
-                }.SaveToDefault();
+                });
             }
 
             List<Stylesheet> list = new List<Stylesheet>()
@@ -144,10 +144,10 @@ namespace TorlaRio.FSPro.App
                         Category =  Stylesheet.CategoryType.Mobile
                     },
             };
-            list.SaveToDefault();
+            StoreHelper.SaveToDefault(list);
 
             var publisherSettings = new PublisherSettings();
-            publisherSettings.SaveToDefault();
+            StoreHelper.SaveToDefault(publisherSettings);
         }
 
         public static void RemoveFromAppData()
