@@ -34,6 +34,9 @@ namespace TorlaRio.Core.License
 		Retail,
 
 		[TKey("licCoorporate")]
-		Corporate
+		Corporate,
+
+		[TKey("licTrial")]
+		Trial
 	}
 }

@@ -117,7 +117,7 @@ namespace TorlaRio.Licenses.LicProtector
                         {
                             if (_currentSession.ValidUntil < DateTime.Now.Date)
                             {
-								DialogManager.ShowExpiryMessage(line: -1, expiryMessage: "", trial: _currentSession.Trial, serversCheck: _licenseInfo.NeedToConnectToServer);
+								DialogManager.ShowExpiryMessage(daysLeft: -1, serial: "", trial: _currentSession.Trial, needToConnectToServer: _licenseInfo.NeedToConnectToServer);
                             } else if (_currentSession.Id > 0 && IsValidSession(_currentSession))
                             {								
 								return;
@@ -356,7 +356,7 @@ namespace TorlaRio.Licenses.LicProtector
 					//License is expired 
 					if (request.EntityResult.ValidUntil < DateTime.Now)
 					{
-						DialogManager.ShowExpiryMessage(line: -1, expiryMessage: "", trial: request.EntityResult.Trial, serversCheck: false);
+						DialogManager.ShowExpiryMessage(daysLeft: -1, serial: "", trial: request.EntityResult.Trial, needToConnectToServer: false);
 						System.Threading.Thread.Sleep(_SecondsPeriod * 1);
 						error.Message = "MessageShown";
 						return error;

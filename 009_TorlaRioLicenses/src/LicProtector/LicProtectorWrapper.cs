@@ -455,7 +455,7 @@ namespace TorlaRio.Licenses.LicProtector
             // With no configured path this is the same default GetLicensePath uses, so oldName
             // equals vsName and nothing is moved.
             var oldName = string.IsNullOrEmpty(LicenseHelper.Config.Path)
-                ? StoreRegistry.ProgFilesFile("Data\\fspro.lic")
+                ? StoreRegistry.ProgFilesFile("Data\\fspro.lic", null)
                 : LicenseHelper.Config.Path; //try to restore the old license if available.
             // Restores the licence to the configured or default location after reinstalling. It
             // acts only when the two paths differ.
@@ -555,7 +555,7 @@ namespace TorlaRio.Licenses.LicProtector
                         ErrorMessage = Messages.ServerLicenseInvalid.Text;
 
                         // Show server license invalid messagebox.
-                        new DialogMsg(null, ErrorMessage, "FS Pro", DialogMsg.ButtonType.Ok,
+                        new DialogMsg(null, ErrorMessage, "FS Pro", DialogMsg.ButtonType.OK,
                             DialogMsg.IconType.Warning).Show();
                     }
                 }
@@ -590,9 +590,9 @@ namespace TorlaRio.Licenses.LicProtector
         {
             switch (LicenseInfoToken.LicenseTypeInfo(license.GetVal(MainModuleId, "LTY")))
             {
-                case LicenseType.Node:
+                case LicenseType.PerMachine:
                     return license.GetLPComputername();
-                case LicenseType.NamedUser:
+                case LicenseType.PerUser:
                     return license.GetLPWindowsUser();
                 default:
                     return string.Empty;
@@ -741,7 +741,7 @@ namespace TorlaRio.Licenses.LicProtector
         private static string GetLicensePath()
         {
             return string.IsNullOrEmpty(LicenseHelper.Config.Path)
-                ? StoreRegistry.ProgFilesFile("Data\\fspro.lic")
+                ? StoreRegistry.ProgFilesFile("Data\\fspro.lic", null)
                 : LicenseHelper.Config.Path;
         }
 
