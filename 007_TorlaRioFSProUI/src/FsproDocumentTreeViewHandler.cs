@@ -11,6 +11,7 @@ using TorlaRio.FSPro.Store;
 using TorlaRio.FSPro.Enums;
 using TorlaRio.Core.Store;
 using TorlaRio.Core.I18n;
+using ValidationError = TorlaRio.FSPro.Store.ValidationError;
 
 #endregion
 

@@ -2,7 +2,7 @@ using System.Collections.Generic;
 using System.Linq;
 using TorlaRio.FSPro.Domain;
 using TorlaRio.FSPro.Store;
-using TorlaRio.FSPro.Store.FontSet;
+using static TorlaRio.FSPro.Store.FontSet;
 
 namespace TorlaRio.FSPro.UI.Admin
 {

@@ -10,7 +10,6 @@ using TorlaRio.Core.Helpers;
 using TorlaRio.Core.I18n;
 using TorlaRio.Core.UI;
 using TorlaRio.FSPro.Domain;
-using TorlaRio.FSPro.Domain.Model;
 using TorlaRio.FSPro.Enums;
 using TorlaRio.FSPro.Store;
 using TorlaRio.FSPro.UI.Controls.BasicControls;

@@ -2,10 +2,7 @@ using System;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Data;
-using TorlaRio.FSPro.Utility;
 using TorlaRio.FSPro.UI.Controls;
-using TorlaRio.FSPro.UI.Journals;
-using TorlaRio.FSPro.UI.Helpers;
 
 
 namespace TorlaRio.FSPro.UI.Admin
@@ -32,11 +29,11 @@ namespace TorlaRio.FSPro.UI.Admin
 
 		}
 
-		private void ctlSymbol_ClearSymbolClicked(object sender, EventArgs e)
+		private void ctlSymbol_ClearSymbolClicked(object sender, System.EventArgs e)
 		{
 		}
 
-		private void ctlSymbol_SymbolChanged(object sender, EventArgs e)
+		private void ctlSymbol_SymbolChanged(object sender, System.EventArgs e)
 		{
 		}
 

@@ -11,14 +11,12 @@ using TorlaRio.Core.UI;
 using TorlaRio.Core.UI.Dialogs;
 using TorlaRio.FSPro.Domain;
 using TorlaRio.FSPro.Store;
-using TorlaRio.FSPro.Store.FontSet;
+using static TorlaRio.FSPro.Store.FontSet;
 using TorlaRio.FSPro.UI.Controls;
 using TorlaRio.FSPro.UI.Controls.BasicControls;
 using TorlaRio.FSPro.UI.EventArgs;
 using Microsoft.Win32;
 using BulletControl = TorlaRio.FSPro.UI.Controls.BasicControls.BulletControl;
-using ColorPickerExtendedControl = TorlaRio.FSPro.UI.Controls.ColorPickerExtendedControl;
-using NumericTextBox = TorlaRio.Core.UI.NumericTextBox;
 using Style = TorlaRio.FSPro.Store.FontSet.Style;
 
 

@@ -12,7 +12,7 @@ namespace TorlaRio.FSPro.UI.Admin
     // StyleRemovedEventArgs - Class
     //
     //=============================================================
-    public class StyleRemovedEventArgs : EventArgs
+    public class StyleRemovedEventArgs : System.EventArgs
     {
         /// <summary>
         /// The name is stored as given, with no null or empty check.

@@ -1,5 +1,4 @@
 using TorlaRio.Core;
-using TorlaRio.Core.Domain;
 using TorlaRio.Core.Helpers;
 using TorlaRio.Core.Store;
 using TorlaRio.Core.UI;
@@ -27,6 +26,7 @@ namespace TorlaRio.FSPro.UI.Admin
 
 		private bool _shouldReapply;
         public IFontSetHolder FontSetHolder { get; set; }
+        public Func<object, object> StyleNameCheckhandler { get; set; }
 
         public StyleManager2020()
         {
@@ -63,7 +63,7 @@ namespace TorlaRio.FSPro.UI.Admin
 		private void mnuEditStyleSet_Click(object sender, RoutedEventArgs e)
         {
             var dataItem = (e.Source as MenuItem).DataContext as DataItem;
-            var fontSetForm = new StyleSetDetail { FontSet = dataItem.FontSet };
+            var fontSetForm = new StyleSetDetail { FontSet = dataItem.FontSet, StyleNameCheckhandler = StyleNameCheckhandler };
             UIMgr.InitAndShowDialog(fontSetForm, true);
             _shouldReapply = _shouldReapply || (dataItem.IsCurrent && fontSetForm.Changed);
         }

@@ -1,6 +1,6 @@
 using System.Windows;
 using TorlaRio.Core.Store;
-using TorlaRio.FSPro.Store.FontSet;
+using static TorlaRio.FSPro.Store.FontSet;
 using TorlaRio.FSPro.UI.Controls;
 
 namespace TorlaRio.FSPro.UI.Admin

@@ -181,7 +181,7 @@ namespace TorlaRio.FSPro.UI.Admin {
 			if (IsDeletable) this.Set(x => x.IsSaveable, true);
 		}
 
-		private void cell_Dirtied(object sender, EventArgs e) {
+		private void cell_Dirtied(object sender, System.EventArgs e) {
 			field_Dirtied(null, null);
 		}
 

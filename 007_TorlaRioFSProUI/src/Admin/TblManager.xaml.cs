@@ -8,7 +8,7 @@ using ListHelper=TorlaRio.Core.Helpers.ListHelper;
 using TorlaRio.Core.Store;
 using TorlaRio.Core.UI;
 using TorlaRio.FSPro.Store;
-using TorlaRio.FSPro.Store.UIData;
+using static TorlaRio.FSPro.Store.UIData;
 using TorlaRio.FSPro.UI.Dialogs;
 using TorlaRio.FSPro.UI.Properties;
 using TorlaRio.Core.I18n;

@@ -12,7 +12,7 @@ using TorlaRio.Core.UI;
 using TorlaRio.FSPro.UI.Dialogs;
 using TorlaRio.Core.Helpers;
 using TorlaRio.Core.I18n;
-using TorlaRio.FSPro.Store.UIData;
+using static TorlaRio.FSPro.Store.UIData;
 using TorlaRio.Core.Store;
 
 namespace TorlaRio.FSPro.UI.Admin
@@ -265,7 +265,7 @@ namespace TorlaRio.FSPro.UI.Admin
 
     }
 
-    public class TblMangerViewModel : Notify
+    public class TblMangerViewModel : NPCBase
     {
         public delegate void CallbackEventHandler();
 
@@ -300,7 +300,7 @@ namespace TorlaRio.FSPro.UI.Admin
                     IsDirty = false;
                     IsSaveable = false;
                     _selectedTableItem = value;
-                    OnPropertyChanged("SelectedTableItem");
+                    this.OnPropertyChanged("SelectedTableItem");
                     // The header checkbox is enabled only for templates whose Group is not 0.
                     RemoveHeaderCheckBoxEnabled = SelectedTableItem != null && SelectedTableItem.Group != 0;
                     IsDeletable = SelectedTableItem != null && SelectedTableItem.IsUserDefined;
@@ -319,7 +319,7 @@ namespace TorlaRio.FSPro.UI.Admin
                 if (value != _editableItem)
                 {
                     _editableItem = value;
-                    OnPropertyChanged("EditableItem");
+                    this.OnPropertyChanged("EditableItem");
                     // Every new editable item redraws the preview through the window's callback.
                     UpdatePreview();
                 }
@@ -345,7 +345,7 @@ namespace TorlaRio.FSPro.UI.Admin
                 if (value != _isTableTab)
                 {
                     _isTableTab = value;
-                    OnPropertyChanged("IsTableTab");
+                    this.OnPropertyChanged("IsTableTab");
                 }
             }
         }
@@ -359,7 +359,7 @@ namespace TorlaRio.FSPro.UI.Admin
                 if (value != _isDirty)
                 {
                     _isDirty = value;
-                    OnPropertyChanged("IsDirty");
+                    this.OnPropertyChanged("IsDirty");
                 }
             }
         }
@@ -373,7 +373,7 @@ namespace TorlaRio.FSPro.UI.Admin
                 if (value != _isSaveable)
                 {
                     _isSaveable = value;
-                    OnPropertyChanged("IsSaveable");
+                    this.OnPropertyChanged("IsSaveable");
                 }
             }
         }
@@ -387,7 +387,7 @@ namespace TorlaRio.FSPro.UI.Admin
                 if (value != _isDeletable)
                 {
                     _isDeletable = value;
-                    OnPropertyChanged("IsDeletable");
+                    this.OnPropertyChanged("IsDeletable");
                 }
             }
         }
@@ -401,7 +401,7 @@ namespace TorlaRio.FSPro.UI.Admin
                 if (value != _removeHeaderCheckBoxEnabled)
                 {
                     _removeHeaderCheckBoxEnabled = value;
-                    OnPropertyChanged("RemoveHeaderCheckBoxEnabled");
+                    this.OnPropertyChanged("RemoveHeaderCheckBoxEnabled");
                 }
             }
         }
@@ -418,7 +418,7 @@ namespace TorlaRio.FSPro.UI.Admin
         }
     }
     
-    public class TblSettings : Notify
+    public class TblSettings : NPCBase
     {
         private FSPro5Settings _frproSettings;
         private FSProDocumentSettings _documentSettings;
@@ -443,7 +443,7 @@ namespace TorlaRio.FSPro.UI.Admin
                 if (value != _frproSettings)
                 {
                     _frproSettings = value;
-                    OnPropertyChanged("FSProSettings");
+                    this.OnPropertyChanged("FSProSettings");
                 }
             }
         }
@@ -459,7 +459,7 @@ namespace TorlaRio.FSPro.UI.Admin
                 if (value != _documentSettings)
                 {
                     _documentSettings = value;
-                    OnPropertyChanged("DocumentSettings");
+                    this.OnPropertyChanged("DocumentSettings");
                 }
             }
         }
@@ -475,7 +475,7 @@ namespace TorlaRio.FSPro.UI.Admin
                 if (value != _blockLabelWidth)
                 {
                     _blockLabelWidth = value;
-                    OnPropertyChanged("BlockLabelWidth");
+                    this.OnPropertyChanged("BlockLabelWidth");
                 }
             }
         }

@@ -7,7 +7,7 @@ using TorlaRio.Core.UI;
 using TorlaRio.FSPro.Domain;
 using TorlaRio.FSPro.Publish;
 using TorlaRio.FSPro.Store;
-using TorlaRio.FSPro.Store.UIData;
+using static TorlaRio.FSPro.Store.UIData;
 using System;
 using System.CodeDom.Compiler;
 using System.Collections.Generic;

@@ -4,7 +4,7 @@ using System.Windows.Controls;
 using System.Windows.Media;
 using TorlaRio.Core.UI;
 using TorlaRio.FSPro.Store;
-using TorlaRio.FSPro.Store.FontSet;
+using static TorlaRio.FSPro.Store.FontSet;
 using TorlaRio.FSPro.UI.Admin;
 
 namespace TorlaRio.FSPro.UI.Controls {

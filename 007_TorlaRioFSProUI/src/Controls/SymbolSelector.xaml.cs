@@ -8,7 +8,7 @@ using System.Windows.Controls;
 using TorlaRio.Core.Store;
 using TorlaRio.Core.UI;
 using TorlaRio.FSPro.Domain;
-using TorlaRio.FSPro.Store.FontSet;
+using static TorlaRio.FSPro.Store.FontSet;
 
 namespace TorlaRio.FSPro.UI.Controls
 {

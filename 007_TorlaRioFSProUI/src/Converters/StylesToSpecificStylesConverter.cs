@@ -3,8 +3,8 @@ using System.Collections.Generic;
 using System.Globalization;
 using System.Linq;
 using System.Windows.Data;
-using TorlaRio.FSPro.Store.FontSet;
-using TorlaRio.FSPro.UI.Admin.StyleSetDetail;
+using static TorlaRio.FSPro.Store.FontSet;
+using static TorlaRio.FSPro.UI.Admin.StyleSetDetail;
 
 namespace TorlaRio.FSPro.UI.Converters
 {

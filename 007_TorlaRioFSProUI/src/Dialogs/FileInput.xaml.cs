@@ -143,7 +143,7 @@ namespace TorlaRio.FSPro.UI.Dialogs
 	}
 
 	[Obsolete]
-	public partial class DeleteFeatures : Window
+	public partial class DeleteFeatures : Window, UIData.DeleteFeatures
 	{
 		public DeleteFeatures()
 		{

@@ -8,7 +8,6 @@ using System.Windows.Shapes;
 
 using TorlaRio.Core.UI;
 using TorlaRio.FSPro.UI.Controls;
-using TorlaRio.FSPro.UI.AppCode;
 using TorlaRio.Core.I18n;
 
 namespace TorlaRio.FSPro.UI.Dialogs

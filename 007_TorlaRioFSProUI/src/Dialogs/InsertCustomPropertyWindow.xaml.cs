@@ -1,5 +1,4 @@
 using TorlaRio.Core.I18n;
-using TorlaRio.Core.Reports;
 using TorlaRio.Core.UI;
 using System;
 using System.Collections.ObjectModel;

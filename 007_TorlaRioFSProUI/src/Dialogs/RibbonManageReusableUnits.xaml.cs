@@ -1,11 +1,6 @@
 using TorlaRio.Core;
-using TorlaRio.Core.Resources;
-using TorlaRio.Core.Services;
 using TorlaRio.Core.UI;
-using TorlaRio.Core.UI.Controls;
-using TorlaRio.Core.UI.Resources;
 using TorlaRio.FSPro.Enums;
-using TorlaRio.FSPro.UI.CustomControls;
 using System;
 using System.Collections.Generic;
 using System.ComponentModel;

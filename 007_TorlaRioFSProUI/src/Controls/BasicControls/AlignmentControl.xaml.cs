@@ -2,7 +2,7 @@ using System.Windows;
 using System.Windows.Controls;
 using TorlaRio.FSPro.Domain;
 using TorlaRio.FSPro.Enums;
-using TorlaRio.FSPro.Store.FontSet;
+using static TorlaRio.FSPro.Store.FontSet;
 
 namespace TorlaRio.FSPro.UI.Controls.BasicControls
 {

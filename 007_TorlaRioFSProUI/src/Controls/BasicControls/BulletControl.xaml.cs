@@ -1,7 +1,7 @@
 using System.Windows;
 using System.Windows.Controls;
 using TorlaRio.FSPro.UI.Admin;
-using TorlaRio.FSPro.Store.FontSet;
+using static TorlaRio.FSPro.Store.FontSet;
 using TorlaRio.FSPro.Domain;
 using Style = TorlaRio.FSPro.Store.FontSet.Style;
 

@@ -2,7 +2,7 @@ using System.Windows.Controls.Primitives;
 using TorlaRio.Core.UI;
 using System.Windows;
 using System.Windows.Controls;
-using TorlaRio.FSPro.Store.FontSet;
+using static TorlaRio.FSPro.Store.FontSet;
 using TorlaRio.FSPro.Enums;
 using TorlaRio.FSPro.Domain;
 using TorlaRio.FSPro.UI.Admin;

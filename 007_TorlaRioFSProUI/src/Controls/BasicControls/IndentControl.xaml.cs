@@ -1,5 +1,5 @@
 using System.Windows;
-using TorlaRio.FSPro.Store.FontSet;
+using static TorlaRio.FSPro.Store.FontSet;
 using TorlaRio.FSPro.UI.Admin;
 
 namespace TorlaRio.FSPro.UI.Controls.BasicControls

@@ -4,7 +4,7 @@ using System.Windows;
 using System.Windows.Controls;
 using TorlaRio.Core.Helpers;
 using TorlaRio.Core.UI;
-using TorlaRio.FSPro.Store.FontSet;
+using static TorlaRio.FSPro.Store.FontSet;
 using Style = TorlaRio.FSPro.Store.FontSet.Style;
 
 namespace TorlaRio.FSPro.UI.Controls.BasicControls

@@ -1,7 +1,7 @@
 using System.Collections.Generic;
 using System.Windows;
 using System.Windows.Controls;
-using TorlaRio.FSPro.Store.FontSet;
+using static TorlaRio.FSPro.Store.FontSet;
 using Style = TorlaRio.FSPro.Store.FontSet.Style;
 
 namespace TorlaRio.FSPro.UI.Controls.BasicControls

@@ -1,6 +1,6 @@
 using System.Windows;
 using TorlaRio.Core.I18n;
-using TorlaRio.FSPro.Store.FontSet;
+using static TorlaRio.FSPro.Store.FontSet;
 
 namespace TorlaRio.FSPro.UI.Controls.BasicControls
 {

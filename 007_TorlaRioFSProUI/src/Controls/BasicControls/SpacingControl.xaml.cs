@@ -1,6 +1,6 @@
 using System.Windows;
 using TorlaRio.Core.UI;
-using TorlaRio.FSPro.Store.FontSet;
+using static TorlaRio.FSPro.Store.FontSet;
 
 namespace TorlaRio.FSPro.UI.Controls.BasicControls
 {
