@@ -287,8 +287,8 @@ namespace TorlaRio.FSPro.UI.Admin
 			if (addFontSetForm.ShowDialog() == true)
 			{
 				var newFontSet = FontSetManager.Create(addFontSetForm.NewName, DataModel[addFontSetForm.SelectedIndex].FontSet);
-                    newFontSet.Location = "Local";   //New Style uses user store
-				newFontSet.NameSuffix = string.Empty;
+                    ((IItemBase)newFontSet).Location = "Local";   //New Style uses user store
+				((IItemBase)newFontSet).NameSuffix = string.Empty;
 				newFontSet.IsDefault = false;
                 var turd = new DataItem(newFontSet);
                 DataModel.Add(turd);

@@ -35,7 +35,7 @@ namespace TorlaRio.FSPro.UI.Admin {
 			InitializeComponent();
 			if (UIMgr.IsSilent) return;
 			Items = new ObservableCollection<FSProTable>(SettingsManager.GetTables());
-			this.Set(x => x.SelectedItem, Items.IndexOrDefault());
+			this.Set(x => x.SelectedItem, Items.IndexOrDefault(0));
 			ThemeManager.ApplyBgd(this);
 
 			btnInsert.Visibility = UIData.CanInsertTable.VisibilityValue();

@@ -74,7 +74,7 @@ namespace TorlaRio.FSPro.UI.Admin
             //create new actual columns
             foreach (FSProTable.Column column in _data.EditableItem.Columns)
             {
-                var elementStyle = new Style(typeof(TextBlock));
+                var elementStyle = new System.Windows.Style(typeof(TextBlock));
                 elementStyle.Setters.Add(new Setter(TextBlock.TextAlignmentProperty, WpfUnitConverters.HAlign(column.Alignment)));
                 elementStyle.Setters.Add(new Setter(TextBlock.FontWeightProperty, FontWeights.Bold));
                 elementStyle.Setters.Add(new Setter(TextBlock.PaddingProperty, new Thickness(1, 0, 1, 0)));

@@ -66,7 +66,7 @@ namespace TorlaRio.FSPro.UI.Admin
             var stretchPercent = _data.EditableItem.StretchPercent();
             foreach (var col in _data.EditableItem.Columns)
             {
-                var style = new Style(typeof(TextBlock));
+                var style = new System.Windows.Style(typeof(TextBlock));
                 style.Setters.Add(new Setter(TextBlock.TextAlignmentProperty, col.Alignment.HAlign()));
                 style.Setters.Add(new Setter(TextBlock.FontWeightProperty, FontWeights.Bold));
                 style.Setters.Add(new Setter(TextBlock.PaddingProperty, new Thickness(1,0,1,0)));
@@ -153,7 +153,7 @@ namespace TorlaRio.FSPro.UI.Admin
             else
             {
                 _data.EditableItem.Name = Translations.CopyOf.Text + " "
-                                          + _data.SelectedTableItem.Type.GetEnumText();
+                                          + EnumTranslator.GetEnumText(_data.SelectedTableItem.Type);
                 _data.EditableItem.Description = Translations.TableDescriptionNew.Text;
                 // Cancelling the name dialog aborts the save and leaves the list unchanged.
                 if (!Rename(_data.EditableItem)) return;

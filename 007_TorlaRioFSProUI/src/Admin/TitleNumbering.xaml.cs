@@ -15,7 +15,7 @@ using Xceed.Wpf.Toolkit;
 
 namespace TorlaRio.FSPro.UI.Admin
 {
-    public class NumberType
+    public class NumberTypeItem
     {
         public int Id { get; set; }
         public string Name { get; set; }
@@ -69,21 +69,21 @@ namespace TorlaRio.FSPro.UI.Admin
             // Sort by enum value so the list order does not depend on the source order.
             useableHeadings = useableHeadings.OrderBy(f => (int)f).ToList();
 
-            this.lstAppliesTo.ItemsSource = useableHeadings.GetEnumTexts();
-            var appliesTo = DocumentSettings.ApplyTitleNumberingTo.GetEnumTexts();
+            this.lstAppliesTo.ItemsSource = EnumTranslator.GetEnumTexts(useableHeadings);
+            var appliesTo = EnumTranslator.GetEnumTexts(DocumentSettings.ApplyTitleNumberingTo);
 
             // Preselect before the handler is attached on the next line, so loading the stored
             // selection does not write back into ApplyTitleNumberingTo.
             appliesTo.ForEach(x => this.lstAppliesTo.SelectedItems.Add(x));
             this.lstAppliesTo.SelectionChanged += this.lstUseTitleNumbering_SelectionChanged;
 
-            var types = new List<NumberType>();
+            var types = new List<NumberTypeItem>();
             var names = EnumTranslator.GetEnumTexts<FontSet.NumberType>();
             for (var i = 0; i < names.Count; i++)
             {
                 if (_retainedNumberTypeSet.Contains(i))
                 {
-                    var numberType = new NumberType();
+                    var numberType = new NumberTypeItem();
                     numberType.Id = i;
                     numberType.Name = names[i];
                     types.Add(numberType);
@@ -93,7 +93,7 @@ namespace TorlaRio.FSPro.UI.Admin
             this.cboOrderedType.ItemsSource = types;
 
             // If the stored type is not among the offered ones, nothing is selected.
-            foreach (NumberType t in this.cboOrderedType.Items)
+            foreach (NumberTypeItem t in this.cboOrderedType.Items)
             {
                 if (t.Id == (int)DocumentSettings.NumberType)
                 {
@@ -110,7 +110,7 @@ namespace TorlaRio.FSPro.UI.Admin
         /// </summary>
         private void lstUseTitleNumbering_SelectionChanged(object sender, SelectionChangedEventArgs e)
         {
-            var appliesTo = lstAppliesTo.SelectedItems.Cast<string>().GetValuesOf<Headings>();
+            var appliesTo = EnumTranslator.GetValuesOf<Headings>(lstAppliesTo.SelectedItems.Cast<string>());
             DocumentSettings.ApplyTitleNumberingTo = appliesTo;
         }
 
@@ -118,7 +118,7 @@ namespace TorlaRio.FSPro.UI.Admin
         {
             DialogResult = true;
             Headings = DocumentSettings.ApplyTitleNumberingTo;
-            NumberType = DocumentSettings.NumberType = (FontSet.NumberType)((NumberType)cboOrderedType.SelectedItem).Id;
+            NumberType = DocumentSettings.NumberType = (FontSet.NumberType)((NumberTypeItem)cboOrderedType.SelectedItem).Id;
             AutoNumberFirstMap = DocumentSettings.AutoNumberFirstMap = chkAutoNumber.IsChecked.GetValueOrDefault();
             // An empty box falls back to 1.
             StartAtNumbering = DocumentSettings.StartAtNumbering = intStartAtNumbering.Value ?? 1;
@@ -169,7 +169,7 @@ namespace TorlaRio.FSPro.UI.Admin
                 if (cboOrderedType.SelectedItem == null) return;
                 var startAtNumbering = intStartAtNumbering.Value ?? 1;
                 // This also updates the NumberType property before OK is pressed.
-                var numberType = NumberType = (FontSet.NumberType)((NumberType)cboOrderedType.SelectedItem).Id;
+                var numberType = NumberType = (FontSet.NumberType)((NumberTypeItem)cboOrderedType.SelectedItem).Id;
                 txtBlockPreviewNumber.Text = GetPreviewNumber(startAtNumbering, numberType);
 
             }
@@ -188,7 +188,7 @@ namespace TorlaRio.FSPro.UI.Admin
 
                 var startAtNumbering = intStartAtNumbering.Value ?? 1;
                 // Failures here are logged, not raised, and the previous preview text stays.
-                var numberType = NumberType = (FontSet.NumberType)((NumberType)cb.SelectedItem).Id;
+                var numberType = NumberType = (FontSet.NumberType)((NumberTypeItem)cb.SelectedItem).Id;
                 txtBlockPreviewNumber.Text = GetPreviewNumber(startAtNumbering, numberType);
 
             }

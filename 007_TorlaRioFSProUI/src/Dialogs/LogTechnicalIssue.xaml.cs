@@ -168,7 +168,7 @@ namespace TorlaRio.FSPro.UI.Dialogs
 				return;
 			}
 
-			var zipSent = new GeneratedTechReportWindow(zipFile);
+			var zipSent = new GeneratedTechReportWindow(zipFile, false);
 			zipSent.Owner = this;
 			zipSent.ShowDialog();
 		}

@@ -1,5 +1,7 @@
 using System.Windows.Media;
+using TorlaRio.Core.Helpers;
 using TorlaRio.Core.UI;
+using TorlaRio.Core.UI.Themes;
 
 namespace TorlaRio.FSPro.UI.Themes
 {
