@@ -66,8 +66,9 @@ namespace Core.UI
                 }
 
                 // A colon with no usable port means the text did not parse as host and port, e.g.
-                // "proxy:abc", and is rejected.
-                if (proxy.Contains(":") && uri.Port < 0)
+                // "proxy:abc", and is rejected. An address such as "10.0.0.1:8080" parses as a
+                // relative URI, which has no port to ask for.
+                if (proxy.Contains(":") && uri.IsAbsoluteUri && uri.Port < 0)
                 {
                     string message = TranslationHelper.GetTranslation("DialogMessages.NetworkSettings.InvalidProxyUrl", "Invalid proxy URL");
                     LogHelper.Error("NetworkSettings - " + message);
@@ -109,7 +110,7 @@ namespace Core.UI
             }
             else if (radSystemProxy.IsChecked == true)
             {
-                settings.NetworkSettings.ProxyMode = ProxyMode.System;
+                settings.NetworkSettings.ProxyMode = ProxyMode.Default;
             }
 
             // TLS
@@ -219,7 +220,7 @@ namespace Core.UI
                     // the TLS settings.
                     switch (settings.NetworkSettings.ProxyMode)
                     {
-                        case ProxyMode.System:
+                        case ProxyMode.Default:
                             this.radSystemProxy.IsChecked = true;
                             break;
                         case ProxyMode.NoProxy:
