@@ -31,10 +31,10 @@ namespace TorlaRio.FSPro.Word
 
         private static readonly OverviewMapInfo[] _infoList =
         {
-            new OverviewMapInfo(StyleNames.PartTitle, 0, InputPurpose.PartOverview, ReusableItemType.Part, SetPartPath, "Part"),
-            new OverviewMapInfo(StyleNames.ChapterTitle, 1, InputPurpose.ChapterOverview, ReusableItemType.Chapter, SetChapterPath, "Chapter"),
-            new OverviewMapInfo(StyleNames.SectionTitle, 2, InputPurpose.SectionOverview, ReusableItemType.Section,  SetSectionPath, "Section"),
-            new OverviewMapInfo(StyleNames.MapTitle, 2, InputPurpose.MapOverview, ReusableItemType.Map, SetMapPath, "Map"),
+            new OverviewMapInfo(StyleNames.PartTitle, 0, InputPurpose.SaveAsReusablePart, ReusableItemType.Part, SetPartPath, "Part"),
+            new OverviewMapInfo(StyleNames.ChapterTitle, 1, InputPurpose.SaveAsReusableChapter, ReusableItemType.Chapter, SetChapterPath, "Chapter"),
+            new OverviewMapInfo(StyleNames.SectionTitle, 2, InputPurpose.SaveAsReusableSection, ReusableItemType.Section,  SetSectionPath, "Section"),
+            new OverviewMapInfo(StyleNames.MapTitle, 2, InputPurpose.SaveAsReusableMap, ReusableItemType.Map, SetMapPath, "Map"),
         };
 
         private static readonly Dictionary<StyleName, OverviewMapInfo> _infoMap = _infoList.ToDictionary(i => i.StyleName);

@@ -707,7 +707,7 @@ namespace TorlaRio.FSPro.Word
                 if (!UnlockWindowAndLaunchUI(DialogName.Templates))
                 	return;
 
-                Wizard s = UI.GetLastUserInput<Wizard>();
+                Store.UIData.Wizard s = UI.GetLastUserInput<Store.UIData.Wizard>();
                 Elements.Template.Insert(s.SelectedItem);
                 insertionRange.Select();
             });
@@ -2164,7 +2164,7 @@ namespace TorlaRio.FSPro.Word
                 var limitedVersion = Globals.FeaturesManager.AdvancedTemplateEnabled;
                 if (LaunchPublisher(limitedVersion))
                 {
-                    var s = UI.GetLastUserInput<Publisher>();
+                    var s = UI.GetLastUserInput<Store.UIData.Publisher>();
 
                     var publisherSettings = s.Item;
 
@@ -3678,7 +3678,7 @@ TranslationHelper.GetTranslation("DialogMessages.RetrieveReusableUnit.InsertFail
                 string customPath = useDefaultFolderForImport ? null : path;
                 if (useDefaultFolderForImport)
                 {
-                    var returnValues = UI.LaunchFileInput(InputPurpose.AddBlock, value);
+                    var returnValues = UI.LaunchFileInput(InputPurpose.SaveAsReusableBlock, value);
 
                     if (returnValues == null)
                         return;

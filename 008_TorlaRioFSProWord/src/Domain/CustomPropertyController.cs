@@ -232,7 +232,7 @@ namespace TorlaRio.FSPro.Word.Domain
 
                 // An empty string property gets a placeholder such as [Client], so the inserted
                 // field shows visible text.
-                if (selectedProperty.PropertyType == CustomPropertiesWindow.PropertyType.String && string.IsNullOrWhiteSpace(selectedProperty.StringValue))
+                if (selectedProperty.PropertyType == CustomPropertiesWindow.PropertyType.Text && string.IsNullOrWhiteSpace(selectedProperty.StringValue))
                     selectedProperty.StringValue = string.Format("[{0}]", selectedProperty.Name);
 
                 SetPropertyValue(documentProperty, selectedProperty);
@@ -289,7 +289,7 @@ namespace TorlaRio.FSPro.Word.Domain
             switch (property)
             {
                 case MsoDocProperties.msoPropertyTypeBoolean:
-                    return CustomPropertiesWindow.PropertyType.Boolean;
+                    return CustomPropertiesWindow.PropertyType.YesNo;
                 case MsoDocProperties.msoPropertyTypeDate:
                     return CustomPropertiesWindow.PropertyType.Date;
                 case MsoDocProperties.msoPropertyTypeFloat:
@@ -297,7 +297,7 @@ namespace TorlaRio.FSPro.Word.Domain
                     return CustomPropertiesWindow.PropertyType.Number;
                 // Any other Office property type is edited as a string.
                 default:
-                    return CustomPropertiesWindow.PropertyType.String;
+                    return CustomPropertiesWindow.PropertyType.Text;
             }
         }
 
@@ -313,7 +313,7 @@ namespace TorlaRio.FSPro.Word.Domain
                 case CustomPropertiesWindow.PropertyType.Date:
                     proxy.DateValue = docProperty.Value;
                     break;
-                case CustomPropertiesWindow.PropertyType.Boolean:
+                case CustomPropertiesWindow.PropertyType.YesNo:
                     proxy.BoolValue = docProperty.Value;
                     break;
                 default:

@@ -4,6 +4,7 @@ namespace TorlaRio.FSPro.Word.Properties {
     using TorlaRio.Core.UI;
     using TorlaRio.FSPro.Enums;
     using TorlaRio.FSPro.Store;
+    using IconConverter = TorlaRio.FSPro.UI.IconConverter;
 
 
     [global::System.CodeDom.Compiler.GeneratedCodeAttribute("System.Resources.Tools.StronglyTypedResourceBuilder", "16.0.0.0")]
