@@ -1865,7 +1865,7 @@ namespace TorlaRio.FSPro.Word
                     var headerStyle = StyleNames.SectionTitle;
 
                     var odd = fourcolTable.RowOptions[RowType.Odd];
-                    var oddCell = StyleNames.StageDescriptionTextLV;
+                    var oddCell = StyleNames.TableText;
 
                     TableHelpers.SetupFSTable(
                         p.Tables[1], true, headerBorderWidth,

@@ -679,6 +679,19 @@ namespace TorlaRio.FSPro.Word
             return StyleNames.IsBuiltin(name);
         }
 
+        /// <summary>
+        /// The name of the heading's style after the prefix: whole, aliases included, or only the
+        /// part that style reference fields name; a heading with no style of its own gives its
+        /// enum name.
+        /// </summary>
+        public static string ToString(this Headings heading, string prefix, bool whole)
+        {
+            string name;
+            if (!DocState.StyleHeadingsMap.TryGetValue(heading, out name))
+                return prefix + heading;
+            return prefix + (whole ? name : DocState.GetCleanStyleName(name));
+        }
+
         public static bool IsUndeleted(this Document doc)
         {
             // Tells whether the document is still open by looking for it in the application's open
