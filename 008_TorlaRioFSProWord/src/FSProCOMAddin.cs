@@ -21,19 +21,6 @@ namespace TorlaRio.FSPro.Word
         void DoShortcutKey(string arg);
     }
 
-    /// <summary>
-    /// The object that Word hands to COM callers of the add-in, such as the shortcut macros.
-    /// </summary>
-    [System.Runtime.InteropServices.ComVisible(true)]
-    [System.Runtime.InteropServices.ClassInterface(System.Runtime.InteropServices.ClassInterfaceType.None)]
-    public class FSProCOMAddin : IFSProCOMAddin
-    {
-        public void DoShortcutKey(string arg)
-        {
-            Elements.ShortcutKeys.DoShortcut(arg);
-        }
-    }
-
     public interface IFSProRibbon
     {
         void SetupRibbonMode();
