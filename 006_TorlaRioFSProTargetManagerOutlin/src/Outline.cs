@@ -12,6 +12,7 @@ using System.Windows.Controls;
 using System.Windows.Media;
 using Point = System.Windows.Point;
 using Help = TorlaRio.Core.Helpers;
+using ValidationError = TorlaRio.FSPro.Store.ValidationError;
 
 namespace TorlaRio.FSPro.TargetManagerOutline
 {

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Windows;
 using System.Windows.Controls;
-using FSPro.TargetManagerOutline;
 using TorlaRio.FSPro.Domain;
 using TorlaRio.FSPro.Store;
 using TorlaRio.Core.I18n;
@@ -133,6 +132,9 @@ namespace TorlaRio.FSPro.TargetManagerOutline
             etw.Owner = this;
             etw.Target = modifiedTarget;
             etw.ShowDialog();
+            // Target raises no change events, so the row shows the edited name and colour only
+            // once the grid reads it again.
+            this.tmGrid.Items.Refresh();
         }
 
         private void Window_Closing(object sender, System.ComponentModel.CancelEventArgs e)
