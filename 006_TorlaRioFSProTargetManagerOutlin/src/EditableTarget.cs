@@ -9,14 +9,15 @@ namespace TorlaRio.FSPro.TargetManagerOutline
     public class EditableTarget : EditableObject<Target>
     {
         /// <summary>
-        /// True while the copy's name or colour differs from the original's.
+        /// True while the copy's name or colour differs from the original's. The colour is
+        /// compared and copied as its text, which holds the same value without loading WPF.
         /// </summary>
-        public bool Dirty => Copy != null && (Copy.Name != Original.Name || Copy.Color != Original.Color);
+        public bool Dirty => Copy != null && (Copy.Name != Original.Name || Copy.ColorRGB != Original.ColorRGB);
 
         protected override void OnCommit()
         {
             Original.Name = Copy.Name;
-            Original.Color = Copy.Color;
+            Original.ColorRGB = Copy.ColorRGB;
         }
     }
 }
