@@ -35,7 +35,7 @@ namespace TorlaRio.FSPro.UI.Admin {
 			InitializeComponent();
 			if (UIMgr.IsSilent) return;
 			Items = new ObservableCollection<FSProTable>(SettingsManager.GetTables());
-			this.Set(x => x.SelectedItem, Items.IndexOrDefault());
+			this.Set(x => x.SelectedItem, Items.IndexOrDefault(0));
 			ThemeManager.ApplyBgd(this);
 
 			btnInsert.Visibility = UIData.CanInsertTable.VisibilityValue();
@@ -106,7 +106,7 @@ namespace TorlaRio.FSPro.UI.Admin {
 		private FSProTable Clone() {
 			if (mySelection == null) return null;
 			var t = mySelection.Clone();
-			t.Type = FSProTable.TableType.Normal;
+			t.Type = FSProTable.TableType.UserDefined;
 			return t;
 		}
 
@@ -127,7 +127,7 @@ namespace TorlaRio.FSPro.UI.Admin {
 		private void btnSaveAs_Click(object sender, RoutedEventArgs e) {
 			var item = EditableItem.Clone();
 			item.ClearLocation();
-			item.Type = FSProTable.TableType.Normal;
+			item.Type = FSProTable.TableType.UserDefined;
 
 			if (!Rename(item)) return;
 			Items.Add(item);
@@ -181,7 +181,7 @@ namespace TorlaRio.FSPro.UI.Admin {
 			if (IsDeletable) this.Set(x => x.IsSaveable, true);
 		}
 
-		private void cell_Dirtied(object sender, EventArgs e) {
+		private void cell_Dirtied(object sender, System.EventArgs e) {
 			field_Dirtied(null, null);
 		}
 
