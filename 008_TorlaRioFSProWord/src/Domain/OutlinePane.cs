@@ -348,7 +348,7 @@ namespace TorlaRio.FSPro.Word.Domain
             Core.UI.WindowFocuser.DoEvents();
         }
 
-        void Outline_InfoTypeChange(object sender, InfotypeChangeEventArgs eventArgs)
+        void Outline_InfoTypeChange(object sender, UI.InfotypeChangeEventArgs eventArgs)
         {
             var range = DocReader.GetRange(eventArgs.Element);
             if (range == null)
