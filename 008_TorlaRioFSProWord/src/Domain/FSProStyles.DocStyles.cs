@@ -52,23 +52,26 @@ namespace TorlaRio.FSPro.Word.Domain
         }
 
         /// <summary>
-        /// The document's style for one of Word's built-in styles, found by the first part of
-        /// the FS Pro name (e.g. "Heading 5" of "Heading 5,Block Label"), which it is given
-        /// whole, aliases included. Null when the document has no such style.
+        /// The document's style for one of Word's built-in styles: the one under the FS Pro name,
+        /// else the one under the first part of it (e.g. "Heading 5" of "Heading 5,Block Label"),
+        /// which is then given the FS Pro name, aliases included. Null when the document has
+        /// neither.
         /// </summary>
         private Style GetBuiltinStyle(Styles styles, WdBuiltinStyle builtinStyle, StyleName name)
         {
             var separator = CultureInfo.CurrentCulture.TextInfo.ListSeparator[0];
             var builtinName = name.InvariantName.Split(separator)[0];
+            Style found = null;
             foreach (Style style in styles)
             {
-                if (style.NameLocal.Split(separator)[0] != builtinName)
-                    continue;
-                if (style.NameLocal != name.Name)
-                    style.NameLocal = name.Name;
-                return style;
+                if (style.NameLocal == name.Name)
+                    return style;
+                if (found == null && style.NameLocal.Split(separator)[0] == builtinName)
+                    found = style;
             }
-            return null;
+            if (found != null)
+                found.NameLocal = name.Name;
+            return found;
         }
 
         /// <summary>
