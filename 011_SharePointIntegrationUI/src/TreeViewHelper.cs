@@ -39,7 +39,7 @@ namespace SharePoint.Integration.UI
             // The unsaved root has an empty Id, so depth zero fetches top-level document folders.
             folders = sharePoint.GetFolders(credentials,
               null,
-              ObjectType.Document);
+              ObjectType.List);
           }
 
           // Clearing removes the placeholder child before real folders are added.
@@ -58,6 +58,7 @@ namespace SharePoint.Integration.UI
               }
             }
           }
+          node.Value.IsLoaded = true;
         }
       }
       catch (Exception)
