@@ -11,6 +11,7 @@ using TorlaRio.FSPro.Store;
 using TorlaRio.FSPro.Enums;
 using TorlaRio.Core.Store;
 using TorlaRio.Core.I18n;
+using ValidationError = TorlaRio.FSPro.Store.ValidationError;
 
 #endregion
 
@@ -49,7 +50,7 @@ namespace TorlaRio.FSPro.UI
             else
             {
                 // Any icon not of the infotype family is shown as the "none" type.
-                infotype = InfoType.InformationType_None;
+                infotype = InfoType.Undefined;
             }
 
             return EnumTranslator.GetEnumText(infotype);

@@ -465,8 +465,8 @@ namespace TorlaRio.FSPro.Domain
             { BlockLabelContinued.Name, TypeGroup.Continued},
             {"Map Title. Continued",TypeGroup.Continued},
             { BlockLineContinued.Name, TypeGroup.Body},
-            {Header.Name,TypeGroup.HeaderAndFooter},
-            {Footer.Name,TypeGroup.HeaderAndFooter },
+            {Header.Name,TypeGroup.Header},
+            {Footer.Name,TypeGroup.Footer },
             {ContinuedTableLabel.Name,TypeGroup.Invisible },
             {TableOfFigures.Name,TypeGroup.Invisible },
             {TableSubHeader.Name,TypeGroup.Table},
@@ -539,7 +539,7 @@ namespace TorlaRio.FSPro.Domain
         /// </summary>
         public static TypeGroup GroupOf(string name)
         {
-            return StyleGroups.TryGetValue(name, out TypeGroup group) ? group : TypeGroup.Others;
+            return StyleGroups.TryGetValue(name, out TypeGroup group) ? group : TypeGroup.Custom;
         }
 
         /// <summary>

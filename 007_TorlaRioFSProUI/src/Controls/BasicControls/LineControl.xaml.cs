@@ -4,7 +4,7 @@ using System.Windows;
 using System.Windows.Controls;
 using TorlaRio.Core.Helpers;
 using TorlaRio.Core.UI;
-using TorlaRio.FSPro.Store.FontSet;
+using static TorlaRio.FSPro.Store.FontSet;
 using Style = TorlaRio.FSPro.Store.FontSet.Style;
 
 namespace TorlaRio.FSPro.UI.Controls.BasicControls
@@ -52,7 +52,7 @@ namespace TorlaRio.FSPro.UI.Controls.BasicControls
         {
             // Width changes are written back only for styles in the Toc group; other groups ignore
             // the selection. SelectedStyle must already be set when this fires.
-            if (SelectedStyle.Group != TypeGroup.Toc) return;
+            if (SelectedStyle.Group != TypeGroup.TOC) return;
 
             var cmb = (ComboBox)sender;
             var point = (PointType)cmb.SelectedItem;
