@@ -75,6 +75,20 @@ namespace TorlaRio.FSPro.Word.Domain
         }
 
         /// <summary>
+        /// The document's map title style starts a new page as the element creation settings
+        /// say.
+        /// </summary>
+        public static void EnsureNewPageProperties(Document doc)
+        {
+            var pageBreakBefore = Globals.ElementCreationSettings.Map.StartsOnNewPage ? -1 : 0;
+            foreach (Style style in doc.Styles)
+            {
+                if (style.NameLocal == StyleNames.MapTitle)
+                    style.ParagraphFormat.PageBreakBefore = pageBreakBefore;
+            }
+        }
+
+        /// <summary>
         /// Adds the fixed FS Pro styles that the active document lacks, as paragraph styles, and
         /// takes the document's styles into this set.
         /// </summary>

@@ -107,6 +107,7 @@ namespace Microsoft.Office.Interop.Word
         public float SpaceAfter { get => First.SpaceAfter; set => Set(p => p.SpaceAfter = value); }
         public float LineSpacing { get => First.LineSpacing; set => Set(p => p.LineSpacing = value); }
         public WdLineSpacing LineSpacingRule { get => First.LineSpacingRule; set => Set(p => p.LineSpacingRule = value); }
+        public int PageBreakBefore { get => First.PageBreakBefore; set => Set(p => p.PageBreakBefore = value); }
     }
 
     public class Font
