@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Windows;
+using SharePoint.Integration.UI;
 using TorlaRio.Core;
 using TorlaRio.Core.Store;
 using TorlaRio.Core.UI;
@@ -173,17 +174,18 @@ namespace TorlaRio.FSPro.UI
 
         public bool LaunchSaveToSharePoint(Func<string> exportBlock, ReusableItemType reusableItemType, string title)
         {
-            throw new NotSupportedException("The SharePoint windows are in SharePoint.Integration.UI, which this build leaves out.");
+            return Show(new SaveUnitWindow(exportBlock, reusableItemType, title));
         }
 
         public bool LaunchSearchInSharePoint(ReusableItemType? reusableItemType, Func<ReusableItemType, string, bool> insertUnit)
         {
-            throw new NotSupportedException("The SharePoint windows are in SharePoint.Integration.UI, which this build leaves out.");
+            return Show(new SharePointSearchUnit(reusableItemType) { InsertUnit = insertUnit });
         }
 
         public SharePointAccountSettings LaunchSharePointAuthWindow(bool login)
         {
-            throw new NotSupportedException("The SharePoint windows are in SharePoint.Integration.UI, which this build leaves out.");
+            var window = new SharePointLoginWindow(login);
+            return Show(window) ? window.SharePointAccountSettings : null;
         }
 
         private bool Show(Window window)
