@@ -57,7 +57,7 @@ namespace TorlaRio.FSPro.Word.Elements
                 {
                     // Only the first table or styled paragraph in body order counts. Later
                     // elements are never looked at.
-                    if (openXmlElement is Table)
+                    if (openXmlElement is DocumentFormat.OpenXml.Wordprocessing.Table)
                     {
                         titleLevel = new Tuple<TitleLevel?, bool>(null, false);
                         break;
