@@ -81,7 +81,7 @@ namespace TorlaRio.FSPro.Word
             Globals.Application.Options.Overtype = useOverType;
         }
 
-        public static void InsertParaBelow(Range curselection)
+        public static void InsertParaBelow(this Range curselection)
         {
             curselection.InsertParagraphAfter();
         }
@@ -283,6 +283,35 @@ namespace TorlaRio.FSPro.Word
             }
         }
 
+        private static Document _tempDoc;
+
+        /// <summary>
+        /// The content of a hidden document in which content is built before it moves into the
+        /// active one; the document is added on first use and kept while it stays open.
+        /// </summary>
+        public static Range GetRangeFromTempDoc()
+        {
+            if (_tempDoc == null || !_tempDoc.IsUndeleted())
+            {
+                // The add-in does not take the helper document for one of the user's.
+                DocManager.ActivatingTempDoc = true;
+                try
+                {
+                    _tempDoc = Globals.Application.Documents.Add(Visible: false);
+                }
+                finally
+                {
+                    DocManager.ActivatingTempDoc = false;
+                }
+            }
+            return _tempDoc.Content;
+        }
+
+        public static Style GetStyleFromStyleName(string name)
+        {
+            return DocManager.ActiveDocument.Styles.Cast<Style>().FirstOrDefault(x => x.NameLocal == name);
+        }
+
         public static void CloseTempDoc(Document doc)
         {
             // The text is cleared before closing without saving so the close raises no save
@@ -306,7 +335,7 @@ namespace TorlaRio.FSPro.Word
             return rng.Paragraphs[1].Range.IsOfStyle(StyleNames.BlockLine);
         }
 
-        public static bool IsInContentTable(Range rng)
+        public static bool IsInContentTable(this Range rng)
         {
             if (IsInWordTable(rng) == false) { return false; }
             Table table = rng.Tables[1];
@@ -324,7 +353,7 @@ namespace TorlaRio.FSPro.Word
             }
         }
 
-        internal static bool IsInWordTable(Range rng)
+        internal static bool IsInWordTable(this Range rng)
         {
             // Uses the last paragraph of the range, so a range ending outside a table counts as
             // not in a table.
@@ -338,7 +367,7 @@ namespace TorlaRio.FSPro.Word
             return IsInContentTable( rng);
         }
 
-        public static Table GetOuterTable(Table table)
+        public static Table GetOuterTable(this Table table)
         {
             while (table != null && table.NestingLevel > 1)
             {
@@ -460,7 +489,7 @@ namespace TorlaRio.FSPro.Word
             cursel.MoveDown();
         }
 
-        internal static void Range_MoveDown(Range rng)
+        internal static void Range_MoveDown(this Range rng)
         {
             rng.CollapseToEnd();
 

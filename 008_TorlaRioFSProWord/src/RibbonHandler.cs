@@ -12,7 +12,6 @@ using System.Windows.Interop;
 using System.Xml;
 using DocumentFormat.OpenXml.CustomProperties;
 using DocumentFormat.OpenXml.Packaging;
-using TorlaRio.Core.Extensions;
 using TorlaRio.Core.Helpers;
 using TorlaRio.Core.I18n;
 using TorlaRio.Core.License;
@@ -23,7 +22,7 @@ using TorlaRio.FSPro.Enums;
 using TorlaRio.FSPro.Enums.UserInput;
 using TorlaRio.FSPro.Publish;
 using TorlaRio.FSPro.Store;
-using TorlaRio.FSPro.Store.UIData;
+using static TorlaRio.FSPro.Store.UIData;
 using TorlaRio.FSPro.TargetManager;
 using TorlaRio.FSPro.TargetManagerOutline;
 using TorlaRio.FSPro.UI;
@@ -37,6 +36,7 @@ using TorlaRio.FSPro.Word.Elements;
 using TorlaRio.FSPro.Word.Helpers;
 using TorlaRio.FSPro.Word.Properties;
 using TorlaRio.FSPro.Word.TableManager;
+using TorlaRio.FSPro.TableManager;
 using TorlaRio.Update;
 using TorlaRio.Update.UI;
 using Microsoft.Office.Core;
@@ -636,7 +636,7 @@ namespace TorlaRio.FSPro.Word
             // A hidden helper window owned by Word serves as the owner, so the box stays in front
             // of Word and does not get its own taskbar entry.
             var owner = new System.Windows.Window { ShowInTaskbar = false };
-            WindowsHelper.SetWordOwner(owner);
+            owner.SetWordOwner();
             var result = (DialogMsg.DialogResult)MessageBox.Show(owner, text, caption, (MessageBoxButton)b, image);
 
             // lock window
@@ -663,7 +663,7 @@ namespace TorlaRio.FSPro.Word
         /// </summary>
         private Process ShowProgressBar(string message, int pageCount)
         {
-            if (DocumentHelper.GetPageCount() > pageCount)
+            if (DocContinuer.getPageCount() > pageCount)
                 return ShowProgressBar(message);
             return null;
         }
@@ -707,7 +707,7 @@ namespace TorlaRio.FSPro.Word
                 if (!UnlockWindowAndLaunchUI(DialogName.Templates))
                 	return;
 
-                Wizard s = UI.GetLastUserInput<Wizard>();
+                Store.UIData.Wizard s = UI.GetLastUserInput<Store.UIData.Wizard>();
                 Elements.Template.Insert(s.SelectedItem);
                 insertionRange.Select();
             });
@@ -869,7 +869,7 @@ namespace TorlaRio.FSPro.Word
                 {
                     var picturePath = dlg.FileName;
                     var rng = FSTools.GetCurrentSelectionsRange();
-                    Picture.Insert(rng, picturePath);
+                    Elements.Picture.Insert(rng, picturePath);
                 });
 
             }
@@ -1845,7 +1845,7 @@ namespace TorlaRio.FSPro.Word
             ExecuteGuardedAction("Set Style", () =>
             {
                 var s = text;
-                var found = StyleNames.AllStyles.Where(sty => sty.Name == s);
+                var found = StyleNames.All.Where(sty => sty.Name == s);
                 if (found.Count() > 0)
                 {
                     var sty = found.First();
@@ -1865,7 +1865,7 @@ namespace TorlaRio.FSPro.Word
                     var headerStyle = StyleNames.SectionTitle;
 
                     var odd = fourcolTable.RowOptions[RowType.Odd];
-                    var oddCell = StyleNames.StageDescriptionTextLV;
+                    var oddCell = StyleNames.TableText;
 
                     TableHelpers.SetupFSTable(
                         p.Tables[1], true, headerBorderWidth,
@@ -1886,7 +1886,7 @@ namespace TorlaRio.FSPro.Word
         {
             if (!CurrentState.Styles.Contains(s))
             {
-                FSProMessages.StyleNotUsable.Show(s.Name.Literal());
+                FSProMessages.StyleNotUsable.Show(Translation.Literal(s.Name));
                 return;
             }
             cboFSProStyleList_TextChanged(null, s.Name);
@@ -1949,6 +1949,42 @@ namespace TorlaRio.FSPro.Word
         public void BtnTitleNumbering_Click(IRibbonControl ctrl)
         {
             ExecuteGuardedAction("Title Numbering", ApplyTitleNumbering);
+        }
+
+        /// <summary>
+        /// Asks which titles to number and how, then numbers them through the document's title
+        /// numbering list style (added on first use); with no titles chosen, the numbers go.
+        /// </summary>
+        private void ApplyTitleNumbering()
+        {
+            if (!UnlockWindowAndLaunchUI(DialogName.TitleNumbering))
+                return;
+            var input = UI.GetLastUserInput<Store.UIData.TitleNumbering>();
+            var doc = DocManager.ActiveDocument;
+            var listStyle = doc.Styles.Cast<Style>().FirstOrDefault(x => x.NameLocal == TitleNumberingStyleName)
+                ?? doc.Styles.Add(TitleNumberingStyleName, WdStyleType.wdStyleTypeList);
+            var controller = new TitleNumberController(listStyle);
+            if (input.Headings == null || input.Headings.Count == 0)
+                controller.ClearNumbering();
+            else
+                controller.ApplyNumbering(DocManager.Active.Outline, input.Headings, input.NumberType, input.StartAtNumbering, input.AutoNumberFirstMap);
+        }
+
+        private const string TitleNumberingStyleName = "Title Numbering";
+
+        /// <summary>
+        /// The type of each style of the active document, by name.
+        /// </summary>
+        public Dictionary<string, FontSet.StyleType> MapBuiltinStyleTypes()
+        {
+            var map = new Dictionary<string, FontSet.StyleType>();
+            var doc = Globals.GetActiveDocument();
+            if (doc == null)
+                return map;
+            var styles = new FSProStyles();
+            foreach (Style style in doc.Styles)
+                map[style.NameLocal] = styles.GetStyleType(style.Type);
+            return map;
         }
 
         public void BtnBullets_Click(IRibbonControl ctrl, bool isPressed)
@@ -2128,7 +2164,7 @@ namespace TorlaRio.FSPro.Word
                 var limitedVersion = Globals.FeaturesManager.AdvancedTemplateEnabled;
                 if (LaunchPublisher(limitedVersion))
                 {
-                    var s = UI.GetLastUserInput<Publisher>();
+                    var s = UI.GetLastUserInput<Store.UIData.Publisher>();
 
                     var publisherSettings = s.Item;
 
@@ -2510,7 +2546,7 @@ namespace TorlaRio.FSPro.Word
         /// the order the file system lists them. "New Document" is left out of the numbering and
         /// returned separately.
         /// </summary>
-        internal (Dictionary<int, TemplateDocument>, TemplateDocument) GetTemplateImages()
+        internal (Dictionary<int, TemplateDocument> imageTypes, TemplateDocument newDocument) GetTemplateImages()
         {
             var templateImages = new Dictionary<int, TemplateDocument>();
             var dirPath = Path.Combine(WizardManager.WizardDocsPath, TranslationHelper.Current.LegacyCode);
@@ -2963,7 +2999,7 @@ namespace TorlaRio.FSPro.Word
         public void RefreshStyleSets()
         {
             CurrentState.CustomFontSets = FontSetManager.GetFontSets();
-            CurrentState.DefaultFontSet = CurrentState.CustomFontSets.GetBuiltIn();
+            CurrentState.DefaultFontSet = FontSetManager.GetBuiltIn(CurrentState.CustomFontSets);
             RefreshActiveFontSet();
             InvalidateSplitButton(false);
         }
@@ -3642,7 +3678,7 @@ TranslationHelper.GetTranslation("DialogMessages.RetrieveReusableUnit.InsertFail
                 string customPath = useDefaultFolderForImport ? null : path;
                 if (useDefaultFolderForImport)
                 {
-                    var returnValues = UI.LaunchFileInput(InputPurpose.AddBlock, value);
+                    var returnValues = UI.LaunchFileInput(InputPurpose.SaveAsReusableBlock, value);
 
                     if (returnValues == null)
                         return;
@@ -3769,7 +3805,7 @@ TranslationHelper.GetTranslation("DialogMessages.RetrieveReusableUnit.InsertFail
         /// path. For maps, parts, sections and chapters the cursor then moves past the inserted
         /// unit.
         /// </summary>
-        public void SearchReusableUnitInSharePoint(ReusableItemType? reusableItemType)
+        public void SearchReusableUnitInSharePoint(ReusableItemType? reusableItemType = null)
         {
             var cred = SharePoint.Integration.UI.AuthManager.GetCredentials();
 

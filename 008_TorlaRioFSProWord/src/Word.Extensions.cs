@@ -9,10 +9,8 @@ using DocumentFormat.OpenXml.Packaging;
 using TorlaRio.FSPro.Domain;
 using TorlaRio.FSPro.Enums;
 using TorlaRio.FSPro.Store;
-using TorlaRio.FSPro.Validation;
 using TorlaRio.FSPro.Word.Domain;
 using TorlaRio.Core;
-using TorlaRio.Core.ExtensionMethods;
 using TorlaRio.Core.Helpers;
 
 namespace TorlaRio.FSPro.Word
@@ -74,9 +72,57 @@ namespace TorlaRio.FSPro.Word
             rng.set_Style(style);
         }
 
+        public static void SetStyle(this Range rng, StyleName style)
+        {
+            rng.set_Style(style.Name);
+        }
+
         public static void SetStyle(this Selection sel, Style style)
         {
             sel.set_Style(style);
+        }
+
+        /// <summary>
+        /// Adds a paragraph after the range and moves the range to the start of the paragraph
+        /// that follows it.
+        /// </summary>
+        public static Range InsertParaAfterAndMove(this Range rng)
+        {
+            rng.InsertParagraphAfter();
+            return rng.CollapseToEnd();
+        }
+
+        public static void InsertNewPage(this Selection sel)
+        {
+            sel.InsertBreak(WdBreakType.wdPageBreak);
+        }
+
+        /// <summary>
+        /// The body of the range's package as plain XML: element and attribute names without the
+        /// "w:" prefix and no namespace declarations, as WMLReader reads paragraphs and runs.
+        /// </summary>
+        public static string GetBodyXml(this Range rng)
+        {
+            using (var package = WordprocessingDocument.FromFlatOpcString(rng.WordOpenXML))
+            {
+                var body = package.MainDocumentPart.Document.Body.OuterXml;
+                body = System.Text.RegularExpressions.Regex.Replace(body, " xmlns(:\\w+)?=\"[^\"]*\"", string.Empty);
+                return body.Replace("<w:", "<").Replace("</w:", "</").Replace(" w:", " ");
+            }
+        }
+
+        /// <summary>
+        /// The first image of the range's package, or null when it holds none.
+        /// </summary>
+        public static Image GetMediaImage(this Range rng)
+        {
+            using (var package = WordprocessingDocument.FromFlatOpcString(rng.WordOpenXML))
+            {
+                var part = package.MainDocumentPart.ImageParts.FirstOrDefault();
+                if (part == null) return null;
+                using (var stream = part.GetStream())
+                    return new Bitmap(Image.FromStream(stream));
+            }
         }
 
         public static string GetStyleName(this Paragraph para)
@@ -440,7 +486,7 @@ namespace TorlaRio.FSPro.Word
             rng2.Select();
         }
 
-        public static void FSPaste(Selection sel)
+        public static void FSPaste(this Selection sel)
         {
             var duplicated = sel.Range.Duplicate;
             // MoveEnd returns the number of units it moved; it is 0 at the document end, so the
@@ -622,6 +668,28 @@ namespace TorlaRio.FSPro.Word
                 }
             }
             return result;
+        }
+
+        /// <summary>
+        /// Whether the name is taken by one of the fixed FS Pro styles, which every attached
+        /// document carries, so no style of the user's may have it.
+        /// </summary>
+        public static bool IsStyleBuiltin(this Document doc, string name)
+        {
+            return StyleNames.IsBuiltin(name);
+        }
+
+        /// <summary>
+        /// The name of the heading's style after the prefix: whole, aliases included, or only the
+        /// part that style reference fields name; a heading with no style of its own gives its
+        /// enum name.
+        /// </summary>
+        public static string ToString(this Headings heading, string prefix, bool whole)
+        {
+            string name;
+            if (!DocState.StyleHeadingsMap.TryGetValue(heading, out name))
+                return prefix + heading;
+            return prefix + (whole ? name : DocState.GetCleanStyleName(name));
         }
 
         public static bool IsUndeleted(this Document doc)

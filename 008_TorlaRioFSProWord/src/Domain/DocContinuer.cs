@@ -9,8 +9,8 @@ using TorlaRio.FSPro.Word.Elements;
 using TorlaRio.FSPro.Validations;
 using TorlaRio.Core;
 using TorlaRio.FSPro.Word.TableManager;
-using TorlaRio.Core.Base;
 using Table = Microsoft.Office.Interop.Word.Table;
+using TableOfContents = Microsoft.Office.Interop.Word.TableOfContents;
 
 namespace TorlaRio.FSPro.Word.Domain {
     public class DocContinuer {

@@ -6,9 +6,7 @@ using TorlaRio.Core.UI;
 using TorlaRio.FSPro.Domain;
 using TorlaRio.FSPro.Enums;
 using TorlaRio.FSPro.Store;
-using TorlaRio.FSPro.TargetManager.Domain;
 using TorlaRio.FSPro.UI;
-using TorlaRio.FSPro.UI.Commands;
 using TorlaRio.FSPro.Word.Elements;
 using TorlaRio.FSPro.Word.Helpers;
 using Microsoft.Office.Interop.Word;
@@ -17,8 +15,7 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using static TorlaRio.FSPro.Store.FSProDocument;
-using static TorlaRio.FSPro.UI.OutlinePane;
-using TorlaRio.Core.Helpers.Word;
+using static TorlaRio.FSPro.Word.Domain.OutlinePane;
 
 namespace TorlaRio.FSPro.Word.Domain
 {
@@ -79,6 +76,21 @@ namespace TorlaRio.FSPro.Word.Domain
         public OutlinePane Pane { get; private set; }
         public bool ShouldClose { get; private set; } = false;
         public bool IsAttached { get => _isAttached; private set => _isAttached = value; }
+
+        /// <summary>
+        /// The state of an open document: its custom properties hold the FS Pro version and
+        /// settings, the outline pane is created on first use, and closing the document runs
+        /// doc_Shutdown.
+        /// </summary>
+        public DocState(Document doc, ITargetManager targetManager, ITargetFilter targetFilter)
+        {
+            Doc = doc;
+            TargetManager = targetManager;
+            TargetFilter = targetFilter;
+            DocProperties = (Microsoft.Office.Core.DocumentProperties)doc.CustomDocumentProperties;
+            Pane = new OutlinePane(this);
+            ((DocumentEvents2_Event)doc).Close += doc_Shutdown;
+        }
 
         public void Detach()
         {
@@ -277,7 +289,7 @@ namespace TorlaRio.FSPro.Word.Domain
             Pane.IsUpdating = false;
             LogHelper.Timing("UpdateOutline end");
 
-            DocumentHelper.CheckHiddenTextOption();
+            CheckTextVisibility();
         }
 
         public static void CheckTextVisibility()
@@ -673,9 +685,9 @@ namespace TorlaRio.FSPro.Word.Domain
 		    {
 			      {typeof (Part).Name, Headings.PartTitle},
 			      {typeof (Chapter).Name, Headings.ChapterTitle},
-			      {typeof (Section).Name, Headings.SectionTitle},
-			      {typeof (Map).Name, Headings.MapTitle},
-			      {typeof (Block).Name, Headings.BlockLabel}
+			      {typeof (FSProDocument.Section).Name, Headings.SectionTitle},
+			      {typeof (FSProDocument.Map).Name, Headings.MapTitle},
+			      {typeof (FSProDocument.Block).Name, Headings.BlockLabel}
 		    };
 
         private void AppendUsedHeadings(List<Headings> titleHeadersInUse, IEnumerable<DocElement> items)

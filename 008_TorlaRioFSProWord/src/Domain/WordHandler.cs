@@ -3,11 +3,8 @@ using System.Collections.Generic;
 using System.Linq;
 using Microsoft.Office.Interop.Word;
 using TorlaRio.FSPro.Validations;
-using TorlaRio.FSPro.Helpers;
 using TorlaRio.Core.Helpers;
-using TorlaRio.Core.Domain;
 using TorlaRio.FSPro.Store;
-using SharePoint.Integration.Helpers;
 using TorlaRio.FSPro.Domain;
 using TorlaRio.FSPro.Enums;
 
@@ -127,6 +124,14 @@ namespace TorlaRio.FSPro.Word.Domain
         public static void DoSelectionChange()
         {
             Application_WindowSelectionChange(Globals.Application.Selection);
+        }
+
+        /// <summary>
+        /// Lets the ribbon follow the cursor: every selection change in Word is scanned.
+        /// </summary>
+        public static void Initialize(Application application)
+        {
+            application.WindowSelectionChange += Application_WindowSelectionChange;
         }
 
         /// <summary>
@@ -508,7 +513,7 @@ namespace TorlaRio.FSPro.Word.Domain
                 _currentContext.InMap = _currentContext.InBlock;
                 _isInBlockLabel = _currentCell != null && _currentBlockLabelCell != null &&
                     _currentCell.Range.Start == _currentBlockLabelCell.Range.Start;
-                FSProDocumentOutline fsProDoc = DocManager.Active.Outline;
+                FSProDocument fsProDoc = DocManager.Active.Outline;
                 if (fsProDoc != null)
                 {
                     // A temporary Block tagged with the current paragraph acts as the search key.

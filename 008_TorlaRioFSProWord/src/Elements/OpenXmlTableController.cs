@@ -5,9 +5,10 @@ using DocumentFormat.OpenXml;
 using DocumentFormat.OpenXml.Wordprocessing;
 using TorlaRio.Core;
 using TorlaRio.FSPro.Domain;
-using TorlaRio.FSPro.Store.FontSet;
+using static TorlaRio.FSPro.Store.FontSet;
 using TorlaRio.FSPro.Store;
 using TorlaRio.FSPro.Word.TableManager;
+using TorlaRio.FSPro.Word.Domain;
 
 namespace TorlaRio.FSPro.Word.Elements
 {

@@ -8,9 +8,7 @@ using TorlaRio.Core.Helpers;
 using TorlaRio.Core.Store;
 using TorlaRio.FSPro.Domain;
 using TorlaRio.FSPro.Enums;
-using TorlaRio.FSPro.Main;
 using TorlaRio.FSPro.Word.Domain;
-using TorlaRio.Update.Domain;
 using Ionic.Zip;
 using Microsoft.Office.Interop.Word;
 using DocumentFormat.OpenXml;
@@ -226,7 +224,7 @@ namespace TorlaRio.FSPro.Word.Helpers
             doc.Content.ImportFragment(path, false);
         }
 
-        public static void ReplaceDocumentContent(Microsoft.Office.Interop.Word.Range range, byte[] documentStreamSource, ProcessInBetweenEmptyDoc inbetweenHandler)
+        public static void ReplaceDocumentContent(Microsoft.Office.Interop.Word.Range range, byte[] documentStreamSource, ProcessInBetweenEmptyDoc inbetweenHandler = null)
         {
             Globals.Application.ScreenUpdating = false;
             var path = GetFileName(range.Document);

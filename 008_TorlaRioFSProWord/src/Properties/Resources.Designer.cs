@@ -3,9 +3,8 @@ namespace TorlaRio.FSPro.Word.Properties {
     using System.Drawing;
     using TorlaRio.Core.UI;
     using TorlaRio.FSPro.Enums;
-    using TorlaRio.FSPro.Exceptions;
-    using TorlaRio.FSPro.Properties;
     using TorlaRio.FSPro.Store;
+    using IconConverter = TorlaRio.FSPro.UI.IconConverter;
 
 
     [global::System.CodeDom.Compiler.GeneratedCodeAttribute("System.Resources.Tools.StronglyTypedResourceBuilder", "16.0.0.0")]
