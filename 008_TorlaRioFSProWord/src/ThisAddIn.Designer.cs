@@ -33,7 +33,6 @@ namespace TorlaRio.FSPro.Word
         }
     }
 
-    [System.CodeDom.Compiler.GeneratedCodeAttribute("Microsoft.VisualStudio.Tools.Office.ProgrammingModel.dll", "15.0.0.0")]
     internal sealed partial class Globals
     {
         private static ThisRibbonCollection _ThisRibbonCollection;

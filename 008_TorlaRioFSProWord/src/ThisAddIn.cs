@@ -50,9 +50,9 @@ namespace TorlaRio.FSPro.Word
 
             OutlinePane.Panes = CustomTaskPanes;
 
-            // Subscribes the Word events, registers the document settings and selection context
-            // handlers, and takes in the documents that were open before the add-in loaded.
-            DocManager.Initialize();
+            // Subscribes the Word events and registers the document settings and selection context
+            // handlers; a document open before this takes its state when its window is activated.
+            DocManager.Initialize(Application);
         }
 
         private void ThisAddIn_Shutdown(object sender, EventArgs e)
