@@ -48,10 +48,18 @@ namespace TorlaRio.FSPro.Word
             Globals.FeaturesManager.FeaturesUpdated += (s, args) => Globals.Ribbon?.OnFeaturesUpdated();
             Globals.FeaturesManager.LoadFeatures();
 
-            OutlinePane.Panes = CustomTaskPanes;
+            FollowDocuments();
+        }
 
-            // Subscribes the Word events and registers the document settings and selection context
-            // handlers; a document open before this takes its state when its window is activated.
+        /// <summary>
+        /// Subscribes the Word events and registers the document settings and selection context
+        /// handlers; a document open before this takes its state when its window is activated.
+        /// Apart from the rest of the start, as the outline pane and the document states hold WPF
+        /// controls, which a runtime without WPF cannot load.
+        /// </summary>
+        private void FollowDocuments()
+        {
+            OutlinePane.Panes = CustomTaskPanes;
             DocManager.Initialize(Application);
         }
 
@@ -60,7 +68,6 @@ namespace TorlaRio.FSPro.Word
             ShortcutKeys.UnregisterShortcuts();
             LicenseHelper.ReleaseSession();
             Globals.FeaturesManager?.Dispose();
-            DocState.PreventChangesToNormalTemplate();
         }
 
         protected override IRibbonExtensibility CreateRibbonExtensibilityObject()

@@ -25,6 +25,9 @@ namespace WordHost
         private static object _ribbon;
         private static XDocument _customUI;
 
+        /// <summary>This program's own output; the add-in sends the console to its log.</summary>
+        private static readonly TextWriter Out = Console.Out;
+
         private static int Main(string[] args)
         {
             // The registration the add-in's installer leaves: the add-in finds its install folder
@@ -50,9 +53,9 @@ namespace WordHost
             foreach (var arg in args)
                 Press(arg);
 
-            Console.WriteLine("Document \"{0}\":", doc.Name);
+            Out.WriteLine("Document \"{0}\":", doc.Name);
             foreach (Paragraph p in doc.Paragraphs)
-                Console.WriteLine("  [{0}] {1}", ((Style)p.get_Style())?.NameLocal, p.Range.Text.TrimEnd('\r').Replace('\a', '|'));
+                Out.WriteLine("  [{0}] {1}", ((Style)p.get_Style())?.NameLocal, p.Range.Text.TrimEnd('\r').Replace('\a', '|'));
 
             Call("Shutdown", () => addIn.OnShutdown());
             return 0;
@@ -70,21 +73,22 @@ namespace WordHost
                 .Select(menu => Open(menu)).Select(content => content == null ? null : Find(content, id)).FirstOrDefault(x => x != null);
             if (control == null)
             {
-                Console.WriteLine("{0}: no such control", id);
+                Out.WriteLine("{0}: no such control", id);
                 return;
             }
 
             var ctrl = Control(control);
             var getEnabled = (string)control.Attribute("getEnabled");
-            if (getEnabled != null && !(Call(getEnabled + " " + id, () => (bool?)(bool)Callback(getEnabled, ctrl)) ?? false))
+            // As in Word, a control whose getEnabled fails keeps its default, enabled.
+            if (getEnabled != null && !(Call(getEnabled + " " + id, () => (bool?)(bool)Callback(getEnabled, ctrl)) ?? true))
             {
-                Console.WriteLine("{0}: disabled", id);
+                Out.WriteLine("{0}: disabled", id);
                 return;
             }
 
             var kind = control.Name.LocalName;
             var onAction = (string)control.Attribute(kind == "comboBox" ? "onChange" : "onAction");
-            Console.WriteLine("{0}: {1}", id, onAction);
+            Out.WriteLine("{0}: {1}", id, onAction);
             if (kind == "toggleButton" || kind == "checkBox")
             {
                 var getPressed = (string)control.Attribute("getPressed");
@@ -142,7 +146,7 @@ namespace WordHost
             }
             catch (Exception ex)
             {
-                Console.WriteLine("{0} failed: {1}: {2}", what, ex.GetType().Name, ex.Message);
+                Out.WriteLine("{0} failed: {1}: {2}", what, ex.GetType().Name, ex.Message);
                 return default(T);
             }
         }
