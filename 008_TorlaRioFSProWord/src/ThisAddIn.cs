@@ -52,10 +52,10 @@ namespace TorlaRio.FSPro.Word
         }
 
         /// <summary>
-        /// Subscribes the Word events and registers the document settings and selection context
-        /// handlers; a document open before this takes its state when its window is activated.
-        /// Apart from the rest of the start, as the outline pane and the document states hold WPF
-        /// controls, which a runtime without WPF cannot load.
+        /// Subscribes the Word events, registers the document settings and selection context
+        /// handlers and takes in the documents already open. Apart from the rest of the start, as
+        /// the outline pane and the document states hold WPF controls, which a runtime without WPF
+        /// cannot load.
         /// </summary>
         private void FollowDocuments()
         {

@@ -13,10 +13,10 @@ using Microsoft.Win32;
 namespace WordHost
 {
     /// <summary>
-    /// Starts the stand-in Word, loads the add-in as Word does (Startup, the ribbon XML), opens a
-    /// new document and shows the ribbon (onLoad), presses the ribbon controls named on the
-    /// command line, and prints the document's paragraphs with their styles. Like Word, it
-    /// reports what an add-in call throws and goes on.
+    /// Starts the stand-in Word with one document, loads the add-in as Word does (Startup, the
+    /// ribbon XML, onLoad), presses the ribbon controls named on the command line, and prints the
+    /// document's paragraphs with their styles. Like Word, it reports what an add-in call throws
+    /// and goes on.
     /// </summary>
     internal static class Program
     {
@@ -36,9 +36,9 @@ namespace WordHost
             using (var key = Registry.CurrentUser.CreateSubKey(AddinKey))
                 key.SetValue("Manifest", Path.Combine(folder, "TorlaRio.FSPro.Word.vsto") + "|vstolocal");
 
-            // Word loads its add-ins before it opens the document it was started with, and loads
-            // the ribbon when that document's window is shown.
             var word = new Application();
+            var doc = word.Documents.Add();
+
             IStartup addIn = new TorlaRio.FSPro.Word.ThisAddIn(new ApplicationFactory(word), null);
             Call("Initialize", () => addIn.Initialize());
             Call("RequestService(IRibbonExtensibility)", () => _ribbon = addIn.RequestService(typeof(IRibbonExtensibility).GUID));
@@ -46,7 +46,6 @@ namespace WordHost
             Call("Startup", () => addIn.FinishInitialization());
             if (_customUI == null) return 1;
 
-            var doc = Call("new document", () => word.Documents.Add()) ?? word.Documents.Cast<Document>().Last();
             var onLoad = (string)_customUI.Root.Attribute("onLoad");
             Call(onLoad, () => Callback(onLoad, new RibbonUI()));
 
