@@ -89,7 +89,7 @@ namespace TorlaRio.FSPro
         private static string FolderOf(IItemBase item)
         {
             if (item.Location == Builtin)
-                return StoreRegistry.LocationOf(StoreLocation.Builtin);
+                return StoreRegistry.LocationOf(StoreLocation.ProgFilesData);
             return item.IsImported ? ImportFolder(item.Location) : StoreRegistry.LocationOf(StoreLocation.LocalData);
         }
 

@@ -224,7 +224,7 @@ namespace TorlaRio.FSPro.Word
             processsInfo.CreateNoWindow = false;
             processsInfo.UseShellExecute = false;
 
-            var exeLocation = StoreRegistry.FolderOf(StoreLocation.PluginFolder);
+            var exeLocation = StoreRegistry.FolderOf(StoreLocation.ProgFiles);
             processsInfo.FileName = Path.Combine(exeLocation, "FsproProgressBar.exe");
 
             // Parent Window

@@ -352,7 +352,7 @@ namespace TorlaRio.FSPro.Word
             // Whether a cloud session is active is decided only by whether the session file
             // exists. GetVisibleLogIn checks the same path, so exactly one of Log In and Log Out
             // is visible at any time.
-            var folderForOfflineMode = StoreRegistry.FolderOf(StoreLocation.User, "Data");
+            var folderForOfflineMode = StoreRegistry.FolderOf(StoreLocation.Local, "Data");
             var sessionFilePath = Path.Combine(folderForOfflineMode, "CloudSession.CloudSession.dat");
 
             return File.Exists(sessionFilePath);
@@ -360,7 +360,7 @@ namespace TorlaRio.FSPro.Word
 
         public bool GetVisibleLogIn(IRibbonControl ctrl)
         {
-            var folderForOfflineMode = StoreRegistry.FolderOf(StoreLocation.User, "Data");
+            var folderForOfflineMode = StoreRegistry.FolderOf(StoreLocation.Local, "Data");
             var sessionFilePath = Path.Combine(folderForOfflineMode, "CloudSession.CloudSession.dat");
             return !File.Exists(sessionFilePath);
         }

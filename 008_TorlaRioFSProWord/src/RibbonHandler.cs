@@ -674,7 +674,7 @@ namespace TorlaRio.FSPro.Word
             startInfo.CreateNoWindow = false;
             startInfo.UseShellExecute = false;
 
-            var location = StoreRegistry.FolderOf(StoreLocation.Program);
+            var location = StoreRegistry.FolderOf(StoreLocation.ProgFiles);
             startInfo.FileName = Path.Combine(location, "FsproProgressBar.exe");
 
             var fspro = Process.GetCurrentProcess().MainWindowHandle;

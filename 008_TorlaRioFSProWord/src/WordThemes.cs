@@ -31,7 +31,7 @@ namespace TorlaRio.FSPro.Word
         public static void SetThemeAndIcons()
         {
             ThemeManager.SetThemeBackColor(GetBackColor());
-            var imagesFolder = StoreRegistry.FolderOf(Core.Store.StoreLocation.System, "Images");
+            var imagesFolder = StoreRegistry.FolderOf(Core.Store.StoreLocation.ProgFilesData, "Images");
 
             Resources.RegisterIcons2020(imagesFolder);
             ThemeManager.SetTheme(false);

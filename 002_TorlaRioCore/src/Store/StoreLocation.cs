@@ -23,27 +23,8 @@ namespace TorlaRio.Core.Store
 		LocalData,
 
 		/// <summary>
-		/// Names the other parts use; StoreRegistry.LocationOf maps each to a folder above or to a
-		/// known Windows folder.
+		/// The user's documents folder and Word's user templates folder.
 		/// </summary>
-		ProgramFilesFS,
-		Program,
-		PluginFolder,
-		System,
-		Builtin,
-		CatalogData,
-		DataAppUserRoaming,
-		CurrentUserApplicationData,
-		AppData,
-		Application,
-		User,
-		UserData,
-		UserDocs,
-		Logs,
-		CurrentUser,
-		Suite,
-		Temporary,
-		WorkgroupOrUser,
 		MyDocuments,
 		NormalTemplate,
 	}

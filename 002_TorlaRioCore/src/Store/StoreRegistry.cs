@@ -164,25 +164,6 @@ namespace TorlaRio.Core.Store
                     // directories on disk.
                     path = BuildFolderFromParts(path, "Data");
                     break;
-                // The install folder, its Data folder and the user folders go by several names.
-                case StoreLocation.ProgramFilesFS:
-                case StoreLocation.Program:
-                case StoreLocation.PluginFolder: path = LocationOf(StoreLocation.ProgFiles); break;
-                case StoreLocation.System:
-                case StoreLocation.Builtin:
-                case StoreLocation.CatalogData: path = LocationOf(StoreLocation.ProgFilesData); break;
-                case StoreLocation.DataAppUserRoaming: path = LocationOf(StoreLocation.RoamingData); break;
-                case StoreLocation.CurrentUserApplicationData: path = LocationOf(StoreLocation.LocalData); break;
-                case StoreLocation.AppData:
-                case StoreLocation.Application:
-                case StoreLocation.User:
-                case StoreLocation.UserData:
-                case StoreLocation.UserDocs:
-                case StoreLocation.Logs:
-                case StoreLocation.CurrentUser:
-                case StoreLocation.Suite:
-                case StoreLocation.Temporary:
-                case StoreLocation.WorkgroupOrUser: path = LocationOf(StoreLocation.Local); break;
                 case StoreLocation.MyDocuments: path = Environment.GetFolderPath(Environment.SpecialFolder.MyDocuments); break;
                 // Word's user templates folder.
                 case StoreLocation.NormalTemplate:

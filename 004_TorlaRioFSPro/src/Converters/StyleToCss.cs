@@ -17,7 +17,7 @@ namespace TorlaRio.FSPro.Converters
 		/// lookup failure surfaces there rather than at Save.
 		/// </summary>
 		static readonly string StylesetPath = StoreRegistry.ProgFilesFol(@"Data\CSS", "Couldnt find CSS folder: ");
-		static readonly string CustomStylesetPath = StoreRegistry.FolderOf(StoreLocation.WorkgroupOrUser, "CSS");
+		static readonly string CustomStylesetPath = StoreRegistry.FolderOf(StoreLocation.Local, "CSS");
 		static readonly string Positional = StoreRegistry.ProgFilesFile(@"Data\CSS\positional.css", "Positional css file");
 
 		public static string GetCssPath(string fontsetName)

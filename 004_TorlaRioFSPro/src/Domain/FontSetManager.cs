@@ -292,7 +292,7 @@ namespace TorlaRio.FSPro.Domain
         {
             // Reading the built-in set also runs UpdateToCurrentVersion on it, which then reads
             // the built-in set again.
-            var standard = (FontSet)ReadFontSet(StoreLocation.Builtin, null);
+            var standard = (FontSet)ReadFontSet(StoreLocation.ProgFilesData, null);
             foreach (var item in sets)
             {
                 var splPath = SettingsManager.LocationOf(item, item.Name);
@@ -305,7 +305,7 @@ namespace TorlaRio.FSPro.Domain
 
         public static void UpdateToCurrentVersion(List<NamedItemBase> sets)
         {
-            var standard = (FontSet)ReadFontSet(StoreLocation.Builtin, null);
+            var standard = (FontSet)ReadFontSet(StoreLocation.ProgFilesData, null);
             foreach (var item in sets)
             {
                 var splPath = SettingsManager.LocationOf<FontSet>(item, item.Name);
@@ -328,7 +328,7 @@ namespace TorlaRio.FSPro.Domain
                 return;
             }
             var splPath = SettingsManager.LocationOf(fontSet,fontSet.Name);
-            var standard = (FontSet)ReadFontSet(StoreLocation.Builtin, null);
+            var standard = (FontSet)ReadFontSet(StoreLocation.ProgFilesData, null);
             UpdateToCurrentVersion(fontSet, standard, splPath);
         }
 

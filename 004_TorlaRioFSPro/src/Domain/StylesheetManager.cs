@@ -84,7 +84,7 @@ namespace TorlaRio.FSPro.Domain
             // The folder is resolved next to where SettingsManager stores this stylesheet.
             var parent = System.IO.Path.GetDirectoryName(SettingsManager.LocationOf(s));
             string path = System.IO.Path.Combine(parent, folder);
-            var installRoot = Core.Store.StoreRegistry.LocationOf(Core.Store.StoreLocation.ProgramFilesFS);
+            var installRoot = Core.Store.StoreRegistry.LocationOf(Core.Store.StoreLocation.ProgFiles);
             // Paths under the install root are rebased via ProgFilesFol using the path relative to
             // it.
             if (path.StartsWith(installRoot))

@@ -140,7 +140,7 @@ namespace TorlaRio.FSPro.Domain
                 // the document targets are still merged.
                 try
                 {
-                    localTargets = StoreHelper.ReadFrom<Store.Targets>(Core.Store.StoreLocation.CurrentUserApplicationData, null);
+                    localTargets = StoreHelper.ReadFrom<Store.Targets>(Core.Store.StoreLocation.LocalData, null);
                 }
                 catch (Exception ex)
                 {
@@ -472,7 +472,7 @@ namespace TorlaRio.FSPro.Domain
             try
             {
                 var targetsToStore = new Store.Targets(this.Targets.Where(t => t.Location == TargetLocation.Local));
-                var path = StoreRegistry.GetPath<Store.Targets>(null, Core.Store.StoreLocation.CurrentUserApplicationData);
+                var path = StoreRegistry.GetPath<Store.Targets>(null, Core.Store.StoreLocation.LocalData);
                 targetsToStore.SaveXmlToFile(path, TargetSerializationDestination.Local);
                 
 

@@ -19,7 +19,7 @@ namespace TorlaRio.FSPro.Domain
 		static WizardManager()
 		{
 			WizardManager.WizardDocsPath = StoreRegistry.ProgFilesFol("Data\\Wizard Docs", FolderName);
-			WizardManager.CustomWizardDocsPath = StoreRegistry.FolderOf(StoreLocation.UserDocs, new string[]
+			WizardManager.CustomWizardDocsPath = StoreRegistry.FolderOf(StoreLocation.Local, new string[]
 			{
 				FolderName
 			});

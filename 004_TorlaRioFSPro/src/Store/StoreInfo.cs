@@ -34,10 +34,10 @@ namespace TorlaRio.FSPro.Store
             StoreRegistry.RegisterAlias<List<FontSet.Symbol>>("RecentlyUsedSymbolsInfo");
 
             //store locations
-            StoreRegistry.RegisterLocation<FontSet>(Core.Store.StoreLocation.CatalogData);
+            StoreRegistry.RegisterLocation<FontSet>(Core.Store.StoreLocation.ProgFilesData);
             
             // Publisher settings are stored per user in the roaming data folder.
-            StoreRegistry.RegisterLocation<UIData.PublisherSettings>(Core.Store.StoreLocation.DataAppUserRoaming);
+            StoreRegistry.RegisterLocation<UIData.PublisherSettings>(Core.Store.StoreLocation.RoamingData);
         }
 
         /// <summary>

@@ -73,7 +73,7 @@ namespace TorlaRio.FSPro.UI.Admin
 			var dataItem = (e.Source as MenuItem).DataContext as DataItem;
 			string newName = dataItem.FontSet.Name;
 			string location = dataItem.FontSet.Location == "Local" ? StoreRegistry.LocationOf(StoreLocation.MyDocuments) : 
-				System.IO.Path.Combine(StoreRegistry.LocationOf(StoreLocation.AppData), "Settings", dataItem.FontSet.Location);
+				System.IO.Path.Combine(StoreRegistry.LocationOf(StoreLocation.Local), "Settings", dataItem.FontSet.Location);
 			string[] _ExistingNames = StoreHelper.SpecialNames<FontSet>(location).ToArray();
 			
 			var newNameDialog = new NewStyleNameSetForm(_ExistingNames);
@@ -165,7 +165,7 @@ namespace TorlaRio.FSPro.UI.Admin
 			try
 			{
 				string iCPFolder = StoreRegistry.LocationOf(StoreLocation.MyDocuments);
-				string defaultFolder = StoreRegistry.FolderOf(StoreLocation.AppData, "Settings");
+				string defaultFolder = StoreRegistry.FolderOf(StoreLocation.Local, "Settings");
 
 				string[] iCPFiles = Directory.GetFiles(iCPFolder, "FontSet.*.dat", SearchOption.AllDirectories);
 				string[] defaultFiles = Directory.GetFiles(defaultFolder, "FontSet.*.dat", SearchOption.AllDirectories);
@@ -174,7 +174,7 @@ namespace TorlaRio.FSPro.UI.Admin
 				var defaultNames = defaultFiles.Select(Path.GetFileName).ToArray();
 				var intersect = iCPNames.Intersect(defaultNames).ToArray();
 
-				string oldStyleFolder = Path.Combine(StoreRegistry.LocationOf(StoreLocation.AppData), "DuplicateStyles");
+				string oldStyleFolder = Path.Combine(StoreRegistry.LocationOf(StoreLocation.Local), "DuplicateStyles");
 				if (intersect.Length > 0)
 				{
 					if (!Directory.Exists(oldStyleFolder))

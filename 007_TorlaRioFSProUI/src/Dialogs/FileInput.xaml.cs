@@ -58,7 +58,7 @@ namespace TorlaRio.FSPro.UI.Dialogs
 			// The folder is the UserData location plus "Map" for SaveAsReusableMap and "Block" for
 			// every other purpose.
 			_path = Path.Combine(
-				StoreRegistry.LocationOf(StoreLocation.UserData),
+				StoreRegistry.LocationOf(StoreLocation.Local),
 				InputPurpose.SaveAsReusableMap == purpose ? "Map" : "Block"
 				);
 

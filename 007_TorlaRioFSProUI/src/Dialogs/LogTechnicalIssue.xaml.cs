@@ -107,7 +107,7 @@ namespace TorlaRio.FSPro.UI.Dialogs
 		}
 
 		public string LogsPath => LogHelper.LogFolder;
-		public string SysInfoPath => StoreRegistry.FolderOf(StoreLocation.Application);
+		public string SysInfoPath => StoreRegistry.FolderOf(StoreLocation.Local);
 
 		private void Window_Loaded(object sender, RoutedEventArgs e)
 		{

@@ -27,7 +27,7 @@ namespace TorlaRio.FSPro.Word.Domain
 
         private static readonly string[] OldTemplates = { "fspro", "infomap" };
 
-        private static readonly string ErrorLogs = StoreRegistry.FolderOf(StoreLocation.Application, "Log");
+        private static readonly string ErrorLogs = StoreRegistry.FolderOf(StoreLocation.Local, "Log");
 
         /// <summary>
         /// Empty FSPro.dot and FSPro.dotm templates must exist in the normal template folder

@@ -101,7 +101,7 @@ namespace TorlaRio.FSPro.Word.Domain
             _imageFormatMap.Add(".tiff", ImageFormat.Tiff);
         }
 
-        public static string TempImageFolder { get { return StoreRegistry.FolderOf(StoreLocation.Temporary, "TempImages"); } }
+        public static string TempImageFolder { get { return StoreRegistry.FolderOf(StoreLocation.Local, "TempImages"); } }
         public static void CleanTempImageFolder()
         {
             try

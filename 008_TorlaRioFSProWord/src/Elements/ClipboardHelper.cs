@@ -97,7 +97,7 @@ namespace TorlaRio.FSPro.Word.Elements
 
         private static string GetClipboardPath()
         {
-            return Path.Combine(StoreRegistry.LocationOf(StoreLocation.Suite), "Data", ClipboardName);
+            return Path.Combine(StoreRegistry.LocationOf(StoreLocation.Local), "Data", ClipboardName);
         }
     }
 }

@@ -25,9 +25,9 @@ namespace TorlaRio.FSPro.Word.Helpers
 {
     public class OpenXmlHelper
     {
-        public static string XmlDocFolder { get { return StoreRegistry.FolderOf(StoreLocation.CurrentUser, new[] { "TempScanFiles" }); } }
+        public static string XmlDocFolder { get { return StoreRegistry.FolderOf(StoreLocation.Local, new[] { "TempScanFiles" }); } }
 
-        public static string TempDocFolder { get { return StoreRegistry.FolderOf(StoreLocation.CurrentUser, new[] { "TempFiles" }); } }
+        public static string TempDocFolder { get { return StoreRegistry.FolderOf(StoreLocation.Local, new[] { "TempFiles" }); } }
 
         static void LogTiming(string s)
         {

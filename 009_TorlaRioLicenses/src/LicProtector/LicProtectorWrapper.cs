@@ -771,7 +771,7 @@ namespace TorlaRio.Licenses.LicProtector
             
             // Component logging is set only when the constructor got a value. Otherwise its own
             // default applies.
-            if(_licenseLogging.HasValue)license.SetLogging(_licenseLogging.Value,StoreRegistry.FolderOf(StoreLocation.Logs, "Log") + @"LicenceProtector");
+            if(_licenseLogging.HasValue)license.SetLogging(_licenseLogging.Value,StoreRegistry.FolderOf(StoreLocation.Local, "Log") + @"LicenceProtector");
             license.SecurityLevel = Settings.SecurityLevel;
 
             Translations.SetLanguageAndTranslations(license, Settings);

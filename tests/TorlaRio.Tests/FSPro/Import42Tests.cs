@@ -74,16 +74,16 @@ namespace TorlaRio.Tests.FSPro
                     Settings42.CheckImport();
                 }
 
-                var set = StoreHelper.ReadFrom<FontSet>(StoreLocation.Builtin, null);
+                var set = StoreHelper.ReadFrom<FontSet>(StoreLocation.ProgFilesData, null);
                 Assert.Equal("Default", set.Name);
                 Assert.True(set.IsBuiltin);
                 var blockLine = (FontSet.Style)set.Styles.Single(s => s.Name == "Block Line");
                 Assert.Equal(86f, blockLine.Paragraph.Indent.Left.Value);
                 Assert.Contains(".blocklabel h6 { font: bold 10pt 'Arial'; color: ", File.ReadAllText(Path.Combine(_install.Data, "CSS", "default.css")));
-                var table = StoreHelper.ReadFrom<List<FSProTable>>(StoreLocation.Builtin, null).Single();
+                var table = StoreHelper.ReadFrom<List<FSProTable>>(StoreLocation.ProgFilesData, null).Single();
                 Assert.Equal(FSProTable.TableType.StepAction, table.Type);
                 Assert.Equal(4, table.NumberOfRows);
-                var wizards = StoreHelper.ReadFrom<List<WizardDoc>>(StoreLocation.Builtin, null);
+                var wizards = StoreHelper.ReadFrom<List<WizardDoc>>(StoreLocation.ProgFilesData, null);
                 Assert.Equal(new[] { "proc", "memo" }, wizards.Select(w => w.Name));
                 Assert.Equal("Procedure", wizards[0].Translations.Single().Name);
             }

@@ -83,7 +83,7 @@ namespace TorlaRio.FSPro.App
             string docS = docSett.ToXml();
 
             // Written straight as XML to the system store location, not through SaveToDefault.
-            File.WriteAllText(StoreRegistry.GetPath<FSProDocumentSettings>(null, StoreLocation.System), docS);
+            File.WriteAllText(StoreRegistry.GetPath<FSProDocumentSettings>(null, StoreLocation.ProgFilesData), docS);
 
             // Parsing the XML back throws here if the written text cannot be read.
             FSProDocumentSettings test = FSProDocumentSettings.FromXml(docS);
