@@ -1,7 +1,6 @@
-using System;
 using System.IO;
 using System.Net;
-using System.Threading;
+using LocalHttp;
 using TorlaRio.Core;
 using TorlaRio.Core.Helpers;
 using TorlaRio.Core.License;
@@ -53,24 +52,9 @@ namespace TorlaRio.Tests.Core
             Assert.Contains("player.vimeo.com/video/76979871\"", VimeoHelper.UrlToEmbedCode("https://vimeo.com/76979871"));
             Assert.Equal(string.Empty, VimeoHelper.GetUrlForFirstFrame("https://example.invalid/video"));
 
-            // A local server answers /frame.jpg with four bytes and everything else with 404.
-            var listener = new HttpListener();
-            var prefix = "http://127.0.0.1:" + new Random().Next(20000, 60000) + "/";
-            listener.Prefixes.Add(prefix);
-            listener.Start();
-            new Thread(() =>
+            using (var server = new FrameServer())
             {
-                while (listener.IsListening)
-                {
-                    HttpListenerContext ctx;
-                    try { ctx = listener.GetContext(); } catch (Exception) { return; }
-                    ctx.Response.StatusCode = ctx.Request.Url.AbsolutePath == "/frame.jpg" ? 200 : 404;
-                    ctx.Response.OutputStream.Write(new byte[] { 1, 2, 3, 4 }, 0, ctx.Request.HttpMethod == "HEAD" ? 0 : 4);
-                    ctx.Response.Close();
-                }
-            }) { IsBackground = true }.Start();
-            try
-            {
+                var prefix = server.BaseUrl;
                 Assert.True(UrlHelper.CheckUrl(prefix + "frame.jpg"));
                 Assert.False(UrlHelper.CheckUrl(prefix + "missing.jpg"));
                 Assert.False(UrlHelper.CheckUrl("not a url"));
@@ -80,10 +64,14 @@ namespace TorlaRio.Tests.Core
                 Assert.NotEqual(youtube, vimeo);
                 Assert.Equal(new byte[] { 1, 2, 3, 4 }, File.ReadAllBytes(vimeo));
             }
-            finally
-            {
-                listener.Close();
-            }
+        }
+
+        /// <summary>A local server that answers /frame.jpg with four bytes and everything else with 404.</summary>
+        sealed class FrameServer : LocalHttpServer
+        {
+            protected override void Handle(HttpListenerRequest req, HttpListenerResponse resp) =>
+                Write(resp, req.Url.AbsolutePath == "/frame.jpg" ? 200 : 404, "image/jpeg",
+                    req.HttpMethod == "HEAD" ? new byte[0] : new byte[] { 1, 2, 3, 4 });
         }
     }
 }
