@@ -1961,7 +1961,7 @@ namespace TorlaRio.FSPro.Word
                 return;
             var input = UI.GetLastUserInput<Store.UIData.TitleNumbering>();
             var doc = DocManager.ActiveDocument;
-            var listStyle = doc.Styles.Cast<Style>().FirstOrDefault(x => x.NameLocal == TitleNumberingStyleName)
+            var listStyle = FSTools.GetStyleFromStyleName(TitleNumberingStyleName)
                 ?? doc.Styles.Add(TitleNumberingStyleName, WdStyleType.wdStyleTypeList);
             var controller = new TitleNumberController(listStyle);
             if (input.Headings == null || input.Headings.Count == 0)
