@@ -178,7 +178,7 @@ namespace TorlaRio.FSPro.Word.Domain
             }
         }
 
-        private static WdColor ToWdColor(Color? color)
+        internal static WdColor ToWdColor(Color? color)
         {
             return color.HasValue ? (WdColor)color.Value.ToHexInt() : WdColor.wdColorAutomatic;
         }

@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 using Microsoft.Office.Interop.Word;
-using TorlaRio.Core;
 using TorlaRio.Core.Helpers;
 using TorlaRio.FSPro.Domain;
 using TorlaRio.FSPro.Word;
@@ -58,8 +57,8 @@ namespace TorlaRio.FSPro.TableManager
         {
             fsTable.Name = name;
             var styles = DocManager.Active.Styles;
-            fsTable.HeaderOptions.Shading = ToWdColor(styles.TableHeaderColor);
-            fsTable.RowOptions[RowType.Odd].Shading = fsTable.RowOptions[RowType.Even].Shading = ToWdColor(styles.TableContentColor);
+            fsTable.HeaderOptions.Shading = FSProStyles.ToWdColor(styles.TableHeaderColor);
+            fsTable.RowOptions[RowType.Odd].Shading = fsTable.RowOptions[RowType.Even].Shading = FSProStyles.ToWdColor(styles.TableContentColor);
             var tableStyle = styles.ActiveFontSet?.TableStyles?.Find(x => x.Name == StyleNames.TableStyle);
             if (tableStyle != null && tableStyle.OuterBorder != null && tableStyle.OuterBorder.IsSet)
                 fsTable.Border.ThicknessInt = (int)(tableStyle.OuterBorder.Width * 8);
@@ -101,11 +100,6 @@ namespace TorlaRio.FSPro.TableManager
                 return;
             row.Range.set_Style(style.Name);
             row.Shading.BackgroundPatternColor = format.Shading;
-        }
-
-        private static WdColor ToWdColor(System.Drawing.Color? color)
-        {
-            return color.HasValue ? (WdColor)color.Value.ToHexInt() : WdColor.wdColorAutomatic;
         }
     }
 }
