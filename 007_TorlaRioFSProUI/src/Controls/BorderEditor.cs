@@ -1,6 +1,7 @@
 using System;
 using System.Windows;
 using System.Windows.Controls;
+using TorlaRio.Core.UI.Themes;
 using TorlaRio.FSPro.Converters;
 using static TorlaRio.FSPro.Store.FontSet;
 
@@ -55,7 +56,7 @@ namespace TorlaRio.FSPro.UI.Controls
             _showing = true;
             _style.SelectedItem = Border.Style;
             _width.SelectedItem = Border.Width;
-            _color.SelectedColor = System.Windows.Media.Color.FromArgb(Border.Color.A, Border.Color.R, Border.Color.G, Border.Color.B);
+            _color.SelectedColor = Border.Color.ToMediaColor();
             _showing = false;
         }
 
