@@ -3,6 +3,7 @@ using System.IO;
 using System.Linq;
 using System.Windows;
 using System.Windows.Controls;
+using TorlaRio.FSPro.UI.Dialogs;
 
 namespace TorlaRio.FSPro.UI.Admin
 {
@@ -29,25 +30,17 @@ namespace TorlaRio.FSPro.UI.Admin
             ResizeMode = ResizeMode.NoResize;
             WindowStartupLocation = WindowStartupLocation.CenterOwner;
 
-            var ok = new Button { Content = "OK", IsDefault = true, MinWidth = 75, Margin = new Thickness(5) };
-            var cancel = new Button { Content = "Cancel", IsCancel = true, MinWidth = 75, Margin = new Thickness(5) };
-            ok.Click += (s, e) =>
-            {
-                _error.Text = Validate();
-                if (_error.Text.Length == 0)
-                    DialogResult = true;
-            };
-            var buttons = new StackPanel { Orientation = Orientation.Horizontal, HorizontalAlignment = HorizontalAlignment.Right };
-            buttons.Children.Add(ok);
-            buttons.Children.Add(cancel);
-
             var panel = new StackPanel();
             panel.Children.Add(new TextBlock { Text = "Name", Margin = new Thickness(5, 5, 5, 0) });
             panel.Children.Add(_name);
             panel.Children.Add(new TextBlock { Text = "Based on", Margin = new Thickness(5, 5, 5, 0) });
             panel.Children.Add(_source);
             panel.Children.Add(_error);
-            panel.Children.Add(buttons);
+            panel.Children.Add(DialogButtons.OkCancel(this, () =>
+            {
+                _error.Text = Validate();
+                return _error.Text.Length == 0;
+            }));
             Content = panel;
         }
 

@@ -40,13 +40,6 @@ namespace TorlaRio.FSPro.UI.Dialogs
                 if (dlg.ShowDialog(this) == true)
                     _file.Text = dlg.FileName;
             };
-            var ok = new Button { Content = "OK", IsDefault = true, MinWidth = 75, Margin = new Thickness(5) };
-            ok.Click += (s, e) =>
-            {
-                if (!string.IsNullOrEmpty(FileName) && Names.Count > 0)
-                    DialogResult = true;
-            };
-            var cancel = new Button { Content = "Cancel", IsCancel = true, MinWidth = 75, Margin = new Thickness(5) };
 
             var panel = new StackPanel { Margin = new Thickness(5) };
             var direction = new StackPanel { Orientation = Orientation.Horizontal };
@@ -58,10 +51,7 @@ namespace TorlaRio.FSPro.UI.Dialogs
             file.Children.Add(browse);
             panel.Children.Add(file);
             _names.ForEach(x => panel.Children.Add(x));
-            var buttons = new StackPanel { Orientation = Orientation.Horizontal, HorizontalAlignment = HorizontalAlignment.Right };
-            buttons.Children.Add(ok);
-            buttons.Children.Add(cancel);
-            panel.Children.Add(buttons);
+            panel.Children.Add(DialogButtons.OkCancel(this, () => !string.IsNullOrEmpty(FileName) && Names.Count > 0));
             Content = panel;
         }
 

@@ -32,17 +32,6 @@ namespace TorlaRio.FSPro.UI.Dialogs
                 _location.Items.Add(new ComboBoxItem { Content = EnumTranslator.GetEnumText(location), Tag = location });
             _location.SelectedIndex = 0;
 
-            var ok = new Button { Content = "OK", IsDefault = true, MinWidth = 75, Margin = new Thickness(5) };
-            ok.Click += (s, e) =>
-            {
-                if (PageNumber.HasValue)
-                    DialogResult = true;
-            };
-            var cancel = new Button { Content = "Cancel", IsCancel = true, MinWidth = 75, Margin = new Thickness(5) };
-            var buttons = new StackPanel { Orientation = Orientation.Horizontal, HorizontalAlignment = HorizontalAlignment.Right };
-            buttons.Children.Add(ok);
-            buttons.Children.Add(cancel);
-
             var page = new StackPanel { Orientation = Orientation.Horizontal };
             page.Children.Add(new TextBlock { Text = "Page (1-" + _pagesCount + ")", Margin = new Thickness(5), VerticalAlignment = VerticalAlignment.Center });
             page.Children.Add(_page);
@@ -51,7 +40,7 @@ namespace TorlaRio.FSPro.UI.Dialogs
             panel.Children.Add(_location);
             panel.Children.Add(_publicationTitle);
             panel.Children.Add(_blockLabels);
-            panel.Children.Add(buttons);
+            panel.Children.Add(DialogButtons.OkCancel(this, () => PageNumber.HasValue));
             Content = panel;
         }
 

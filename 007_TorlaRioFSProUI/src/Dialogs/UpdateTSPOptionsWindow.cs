@@ -29,19 +29,12 @@ namespace TorlaRio.FSPro.UI.Dialogs
                 if (!(considerPartAsMap && type == TitleType.PartTitle))
                     _types.Items.Add(new ListBoxItem { Content = EnumTranslator.GetEnumText(type), Tag = type, IsSelected = type == TitleType.ChapterTitle });
 
-            var ok = new Button { Content = "OK", IsDefault = true, MinWidth = 75, Margin = new Thickness(5) };
-            ok.Click += (s, e) => DialogResult = true;
-            var cancel = new Button { Content = "Cancel", IsCancel = true, MinWidth = 75, Margin = new Thickness(5) };
-            var buttons = new StackPanel { Orientation = Orientation.Horizontal, HorizontalAlignment = HorizontalAlignment.Right };
-            buttons.Children.Add(ok);
-            buttons.Children.Add(cancel);
-
             var panel = new StackPanel();
             if (!string.IsNullOrEmpty(mainTitle))
                 panel.Children.Add(new TextBlock { Text = mainTitle, Margin = new Thickness(5), FontWeight = FontWeights.Bold });
             panel.Children.Add(_types);
             panel.Children.Add(_notAgain);
-            panel.Children.Add(buttons);
+            panel.Children.Add(DialogButtons.OkCancel(this, () => true));
             Content = panel;
         }
 
