@@ -324,7 +324,8 @@ namespace TorlaRio.FSPro
                     return;
                 }
 
-                var entries = zip.Entries.Where(x => !x.IsDirectory && IsSettingFile(x.FileName, names)).ToList();
+                var files = names.SelectMany(x => SettingFiles[x]).ToList();
+                var entries = zip.Entries.Where(x => !x.IsDirectory && IsSettingFile(x.FileName, files)).ToList();
                 if (entries.Count == 0)
                 {
                     FSProMessages.ImportInvalid.Show(Translation.Literal(fileName));
@@ -359,11 +360,11 @@ namespace TorlaRio.FSPro
             }
         }
 
-        private static bool IsSettingFile(string entryName, List<SettingName> names)
+        private static bool IsSettingFile(string entryName, List<string[]> files)
         {
             var folder = Path.GetDirectoryName(entryName.Replace('\\', '/')).Replace('\\', '/');
             var file = Path.GetFileName(entryName);
-            return names.SelectMany(x => SettingFiles[x]).Any(x => x[0] == folder
+            return files.Any(x => x[0] == folder
                 && Regex.IsMatch(file, "^" + Regex.Escape(x[1]).Replace("\\*", ".*") + "$", RegexOptions.IgnoreCase));
         }
 
