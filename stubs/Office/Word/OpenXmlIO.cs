@@ -254,8 +254,7 @@ namespace Microsoft.Office.Interop.Word
             if (rPr.Underline?.Val != null && rPr.Underline.Val.Value != W.UnderlineValues.None) c.Underline = WdUnderline.wdUnderlineSingle;
             if (rPr.FontSize?.Val?.Value != null && float.TryParse(rPr.FontSize.Val.Value, NumberStyles.Float, CultureInfo.InvariantCulture, out float hp)) c.Size = hp / 2f;
             if (rPr.RunFonts?.Ascii?.Value != null) c.Name = rPr.RunFonts.Ascii.Value;
-            if (rPr.Color?.Val?.Value is string hex && hex.Length == 6 && int.TryParse(hex, NumberStyles.HexNumber, null, out int rgb))
-                c.Color = (WdColor)(((rgb & 0xFF) << 16) | (rgb & 0xFF00) | ((rgb >> 16) & 0xFF));
+            c.Color = Rgb(rPr.Color?.Val?.Value, c.Color);
             return c;
         }
 
@@ -371,9 +370,7 @@ namespace Microsoft.Office.Interop.Word
                         row.CellList.Add(cell);
                         var w = tc.TableCellProperties?.TableCellWidth;
                         if (w?.Type?.Value == W.TableWidthUnitValues.Dxa) cell.Width = Tw(w.Width);
-                        string fill = tc.TableCellProperties?.Shading?.Fill?.Value;
-                        if (fill != null && fill.Length == 6 && int.TryParse(fill, NumberStyles.HexNumber, null, out int rgb))
-                            cell.Shading.BackgroundPatternColor = (WdColor)(((rgb & 0xFF) << 16) | (rgb & 0xFF00) | ((rgb >> 16) & 0xFF));
+                        cell.Shading.BackgroundPatternColor = Rgb(tc.TableCellProperties?.Shading?.Fill?.Value, cell.Shading.BackgroundPatternColor);
                         int before = Items.Count;
                         Blocks(tc.ChildElements, cell);
                         var lastItem = Items.Count > before ? Items[Items.Count - 1] : default(KeyValuePair<char, Ch>);
