@@ -105,10 +105,13 @@ namespace Microsoft.Office.Interop.Word
             return f;
         }
 
-        private static T WithPackage<T>(string path, Func<WordprocessingDocument, T> read)
+        private static bool IsZip(byte[] bytes) => bytes.Length > 1 && bytes[0] == 'P' && bytes[1] == 'K';
+
+        private static T WithPackage<T>(string path, Func<WordprocessingDocument, T> read) => WithPackage(File.ReadAllBytes(path), read);
+
+        private static T WithPackage<T>(byte[] bytes, Func<WordprocessingDocument, T> read)
         {
-            var bytes = File.ReadAllBytes(path);
-            if (bytes.Length > 1 && bytes[0] == 'P' && bytes[1] == 'K')
+            if (IsZip(bytes))
                 using (var ms = new MemoryStream(bytes))
                 using (var pkg = WordprocessingDocument.Open(ms, false))
                     return read(pkg);
@@ -119,8 +122,7 @@ namespace Microsoft.Office.Interop.Word
         internal static Fragment ReadFile(string path)
         {
             var bytes = File.ReadAllBytes(path);
-            if (bytes.Length > 1 && bytes[0] == 'P' && bytes[1] == 'K') return WithPackage(path, From);
-            return ReadXml(Encoding.UTF8.GetString(bytes));
+            return IsZip(bytes) ? WithPackage(bytes, From) : ReadXml(Encoding.UTF8.GetString(bytes));
         }
 
         /// <summary>
