@@ -92,7 +92,7 @@ namespace Microsoft.Office.Interop.Word
         private ParaProps First => _targets().First();
         private void Set(Action<ParaProps> a) { foreach (var p in _targets().ToList()) a(p); }
 
-        internal void CopyFrom(ParagraphFormat other) { var o = other.First; Set(p => { var st = p.Style; var l = p.List; var lv = p.ListLevel; var c = o.Clone(); c.Style = st; c.List = l; c.ListLevel = lv; Copy(c, p); }); }
+        internal void CopyFrom(ParagraphFormat other) { var o = other.First; Set(p => Copy(o, p)); }
         internal static void Copy(ParaProps from, ParaProps to)
         {
             to.Alignment = from.Alignment; to.LeftIndent = from.LeftIndent; to.RightIndent = from.RightIndent; to.FirstLineIndent = from.FirstLineIndent;
