@@ -188,7 +188,7 @@ namespace Microsoft.Office.Interop.Word
                         bo.Color = Rgb(bx.Color?.Value, WdColor.wdColorAutomatic);
                     }
                     var rp = ws.StyleRunProperties;
-                    if (rp != null) { var c = CharOf(new W.RunProperties(rp.OuterXml), null); st.CharFmt.Bold = c.Bold; st.CharFmt.Italic = c.Italic; st.CharFmt.Size = c.Size; st.CharFmt.Name = c.Name; st.CharFmt.Color = c.Color; st.CharFmt.Underline = c.Underline; st.CharFmt.Hidden = c.Hidden; }
+                    if (rp != null) { var c = CharOf(new W.RunProperties(rp.OuterXml), null); st.Font = new Font(() => new[] { c }); }
                     var np = ws.StyleParagraphProperties?.NumberingProperties;
                     if (np?.NumberingId?.Val != null) linked.Add(Tuple.Create(st, np));
                 }
