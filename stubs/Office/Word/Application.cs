@@ -55,13 +55,7 @@ namespace Microsoft.Office.Interop.Word
         public int BuildKeyCode<T1, T2, T3>(WdKey Arg1, ref T1 Arg2, ref T2 Arg3, ref T3 Arg4)
             => new object[] { Arg1, Arg2, Arg3, Arg4 }.Where(a => a is WdKey || a is int).Sum(a => Convert.ToInt32(a));
 
-        internal Selection SelectionOf(Document d) => d.Win.Selection;
-
-        internal Document Create(string name, bool visible, bool opened)
-        {
-            var d = new Document(this, name ?? "Document" + ++_count) { Visible = visible };
-            return d;
-        }
+        internal Document Create(bool visible) => new Document(this, "Document" + ++_count) { Visible = visible };
 
         internal void Added(Document d, bool opened)
         {
@@ -114,7 +108,7 @@ namespace Microsoft.Office.Interop.Word
 
         public Document Add(object Template = null, object NewTemplate = null, object DocumentType = null, object Visible = null)
         {
-            var d = _app.Create(null, Opt.Bool(Visible, true), false);
+            var d = _app.Create(Opt.Bool(Visible, true));
             if (Opt.Given(Template) && Convert.ToString(Template) != "") OpenXmlIO.Load(d, Convert.ToString(Template));
             d.Saved = true;
             _app.Added(d, false);
@@ -126,7 +120,7 @@ namespace Microsoft.Office.Interop.Word
             string path = Path.GetFullPath(Convert.ToString(FileName));
             var open = _app.Docs.FirstOrDefault(x => x.FilePath == path);
             if (open != null) { if (open.Visible) _app.Activate(open); return open; }
-            var d = _app.Create(null, Opt.Bool(Visible, true), true);
+            var d = _app.Create(Opt.Bool(Visible, true));
             OpenXmlIO.Load(d, path);
             d.FilePath = path;
             d.ReadOnly = Opt.Bool(ReadOnly, false);

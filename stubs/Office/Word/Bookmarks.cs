@@ -38,7 +38,7 @@ namespace Microsoft.Office.Interop.Word
         public Bookmark Add(string Name, ref object Range) => Add(Name, Range);
         public Bookmark Add(string Name, object Range = null)
         {
-            var at = Range is Range r ? r : Range is Cell c ? c.Range : _owner ?? _s.Doc.Application.SelectionOf(_s.Doc).Range;
+            var at = Range is Range r ? r : Range is Cell c ? c.Range : _owner ?? _s.Doc.Win.Selection.Range;
             _s.Marks.RemoveAll(b => b.Name.Equals(Name, StringComparison.OrdinalIgnoreCase));
             var bm = new Bookmark(Name, new Range(at.Story, at._start, at._end));
             at.Story.Marks.Add(bm);
