@@ -85,15 +85,15 @@ namespace Microsoft.Office.Interop.Word
             return starts;
         }
 
-        internal int PageOf(Story s, int pos) => s != Main ? 1 : PageStarts().Count(x => x <= pos);
+        internal int PageOf(Story s, int pos, List<int> starts = null) => s != Main ? 1 : (starts ?? PageStarts()).Count(x => x <= pos);
 
         internal Range GoToPage(Range from, object which, object count)
         {
             var starts = PageStarts();
             int page, w = Opt.Int(which, 1), n = Opt.Int(count, 1);
             if (w == (int)WdGoToDirection.wdGoToLast) page = starts.Count;
-            else if (w == (int)WdGoToDirection.wdGoToNext) page = PageOf(Main, from.Start) + n;
-            else if (w == 3) page = PageOf(Main, from.Start) - n;
+            else if (w == (int)WdGoToDirection.wdGoToNext) page = PageOf(Main, from.Start, starts) + n;
+            else if (w == 3) page = PageOf(Main, from.Start, starts) - n;
             else page = n;
             page = Math.Max(1, Math.Min(page, starts.Count));
             return new Range(Main, starts[page - 1], starts[page - 1]);

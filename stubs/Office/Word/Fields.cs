@@ -123,12 +123,13 @@ namespace Microsoft.Office.Interop.Word
             var s = Anchor.Story;
             var doc = s.Doc;
             var entries = new List<KeyValuePair<int, string>>();
+            var starts = doc.PageStarts();
             foreach (var p in s.Paras(0, s.Length))
             {
                 if (p[0] >= Anchor.Start && p[1] <= Anchor.End) continue;
                 int level = s.Chars[p[1] - 1].Para.Style?.OutlineLevel ?? 0;
                 if (level >= UpperHeadingLevel && level <= LowerHeadingLevel && s.Chars[p[1] - 1].Cell == null)
-                    entries.Add(new KeyValuePair<int, string>(level, s.Read(p[0], p[1] - 1) + "\t" + doc.PageOf(s, p[0])));
+                    entries.Add(new KeyValuePair<int, string>(level, s.Read(p[0], p[1] - 1) + "\t" + doc.PageOf(s, p[0], starts)));
             }
             if (entries.Count == 0) entries.Add(new KeyValuePair<int, string>(0, "No table of contents entries found."));
             Anchor.Text = string.Join("\r", entries.Select(e => e.Value)) + "\r";
