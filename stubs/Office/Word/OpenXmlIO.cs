@@ -105,10 +105,13 @@ namespace Microsoft.Office.Interop.Word
             return f;
         }
 
-        private static T WithPackage<T>(string path, Func<WordprocessingDocument, T> read)
+        private static bool IsZip(byte[] bytes) => bytes.Length > 1 && bytes[0] == 'P' && bytes[1] == 'K';
+
+        private static T WithPackage<T>(string path, Func<WordprocessingDocument, T> read) => WithPackage(File.ReadAllBytes(path), read);
+
+        private static T WithPackage<T>(byte[] bytes, Func<WordprocessingDocument, T> read)
         {
-            var bytes = File.ReadAllBytes(path);
-            if (bytes.Length > 1 && bytes[0] == 'P' && bytes[1] == 'K')
+            if (IsZip(bytes))
                 using (var ms = new MemoryStream(bytes))
                 using (var pkg = WordprocessingDocument.Open(ms, false))
                     return read(pkg);
@@ -119,8 +122,7 @@ namespace Microsoft.Office.Interop.Word
         internal static Fragment ReadFile(string path)
         {
             var bytes = File.ReadAllBytes(path);
-            if (bytes.Length > 1 && bytes[0] == 'P' && bytes[1] == 'K') return WithPackage(path, From);
-            return ReadXml(Encoding.UTF8.GetString(bytes));
+            return IsZip(bytes) ? WithPackage(bytes, From) : ReadXml(Encoding.UTF8.GetString(bytes));
         }
 
         /// <summary>
@@ -186,7 +188,7 @@ namespace Microsoft.Office.Interop.Word
                         bo.Color = Rgb(bx.Color?.Value, WdColor.wdColorAutomatic);
                     }
                     var rp = ws.StyleRunProperties;
-                    if (rp != null) { var c = CharOf(new W.RunProperties(rp.OuterXml), null); st.CharFmt.Bold = c.Bold; st.CharFmt.Italic = c.Italic; st.CharFmt.Size = c.Size; st.CharFmt.Name = c.Name; st.CharFmt.Color = c.Color; st.CharFmt.Underline = c.Underline; st.CharFmt.Hidden = c.Hidden; }
+                    if (rp != null) { var c = CharOf(new W.RunProperties(rp.OuterXml), null); st.Font = new Font(() => new[] { c }); }
                     var np = ws.StyleParagraphProperties?.NumberingProperties;
                     if (np?.NumberingId?.Val != null) linked.Add(Tuple.Create(st, np));
                 }
@@ -254,8 +256,7 @@ namespace Microsoft.Office.Interop.Word
             if (rPr.Underline?.Val != null && rPr.Underline.Val.Value != W.UnderlineValues.None) c.Underline = WdUnderline.wdUnderlineSingle;
             if (rPr.FontSize?.Val?.Value != null && float.TryParse(rPr.FontSize.Val.Value, NumberStyles.Float, CultureInfo.InvariantCulture, out float hp)) c.Size = hp / 2f;
             if (rPr.RunFonts?.Ascii?.Value != null) c.Name = rPr.RunFonts.Ascii.Value;
-            if (rPr.Color?.Val?.Value is string hex && hex.Length == 6 && int.TryParse(hex, NumberStyles.HexNumber, null, out int rgb))
-                c.Color = (WdColor)(((rgb & 0xFF) << 16) | (rgb & 0xFF00) | ((rgb >> 16) & 0xFF));
+            c.Color = Rgb(rPr.Color?.Val?.Value, c.Color);
             return c;
         }
 
@@ -371,9 +372,7 @@ namespace Microsoft.Office.Interop.Word
                         row.CellList.Add(cell);
                         var w = tc.TableCellProperties?.TableCellWidth;
                         if (w?.Type?.Value == W.TableWidthUnitValues.Dxa) cell.Width = Tw(w.Width);
-                        string fill = tc.TableCellProperties?.Shading?.Fill?.Value;
-                        if (fill != null && fill.Length == 6 && int.TryParse(fill, NumberStyles.HexNumber, null, out int rgb))
-                            cell.Shading.BackgroundPatternColor = (WdColor)(((rgb & 0xFF) << 16) | (rgb & 0xFF00) | ((rgb >> 16) & 0xFF));
+                        cell.Shading.BackgroundPatternColor = Rgb(tc.TableCellProperties?.Shading?.Fill?.Value, cell.Shading.BackgroundPatternColor);
                         int before = Items.Count;
                         Blocks(tc.ChildElements, cell);
                         var lastItem = Items.Count > before ? Items[Items.Count - 1] : default(KeyValuePair<char, Ch>);
