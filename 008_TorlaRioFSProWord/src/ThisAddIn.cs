@@ -97,8 +97,8 @@ namespace TorlaRio.FSPro.Word
             if (field == null) return;
 
             var evidence = new Evidence();
-            evidence.AddHostEvidence(new Zone(SecurityZone.MyComputer));
-            evidence.AddHostEvidence(new Url(Assembly.GetExecutingAssembly().CodeBase));
+            evidence.AddHost(new Zone(SecurityZone.MyComputer));
+            evidence.AddHost(new Url(Assembly.GetExecutingAssembly().CodeBase));
             field.SetValue(AppDomain.CurrentDomain, evidence);
         }
 

@@ -146,6 +146,7 @@ namespace WordHost
             catch (Exception ex)
             {
                 Out.WriteLine("{0} failed: {1}: {2}", what, ex.GetType().Name, ex.Message);
+                if (Environment.GetEnvironmentVariable("WORDHOST_TRACE") != null) Out.WriteLine(ex);
                 return default(T);
             }
         }

@@ -92,10 +92,10 @@ namespace TorlaRio.Core.Store
             folder = BuildFolderFromParts(folder, subFolders);
 
             //folder can then be used to concantate a non-folder name on the end
-            if (!folder.EndsWith("\\"))
+            if (!folder.EndsWith(Path.DirectorySeparatorChar.ToString()))
             {
                 // The trailing separator lets callers append a file name by plain concatenation.
-                folder = folder + "\\";
+                folder = folder + Path.DirectorySeparatorChar;
             }
             return folder;
         }

@@ -121,10 +121,8 @@ namespace TorlaRio.Tests.Licenses
                 LicenseHelper.Provider = provider;
                 try
                 {
-                    // After the refusals the code opens the login window, which is WPF: under Mono
-                    // the check stops there.
-                    var stop = Record.Exception(() => LicenseHelper.CheckLicense());
-                    Assert.True(stop is TypeLoadException || stop is FileNotFoundException, stop?.ToString());
+                    // After the refusals the code opens the login window, which no one answers.
+                    LicenseHelper.CheckLicense();
 
                     Assert.False(LicenseHelper.IsValid);
                     Assert.Equal("LoginCancelled", provider.ErrorMessage);

@@ -34,7 +34,7 @@ namespace TorlaRio.Tests.Outline
             manager.Targets.Add(new Target { Id = Guid.NewGuid(), Name = "Print" });
 
             // The rows as the target manager window makes them (its clone copies the colour
-            // through WPF's Color, which Mono lacks, so this one copies the colour's text).
+            // in the window itself, so this one copies the colour's text as it does).
             var rows = new EditableCollection<Target, EditableTarget>(manager.Targets, t => new Target { Id = t.Id, Name = t.Name, ColorRGB = t.ColorRGB });
             var webRow = rows.Copy[0];
             webRow.Current.Name = "Website";
