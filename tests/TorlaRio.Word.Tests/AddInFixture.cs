@@ -1,0 +1,82 @@
+using System;
+using System.IO;
+using Microsoft.Office.Core;
+using Microsoft.Office.Interop.Word;
+using Microsoft.Office.Tools.Word;
+using Microsoft.VisualStudio.Tools.Applications.Runtime;
+using Microsoft.Win32;
+using TorlaRio.FSPro.Word;
+using Xunit;
+
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
+namespace TorlaRio.Word.Tests
+{
+    /// <summary>
+    /// The add-in, started once for all its tests as Word starts it: an install of its own in a
+    /// temp folder (the shipped Data folder, found through the Manifest registry value; the user's
+    /// folders under XDG_CONFIG_HOME there too), the stand-in Word with one document open, then
+    /// ThisAddIn's Startup, which takes the document in, and the ribbon's onLoad.
+    /// </summary>
+    public sealed class AddInFixture : IDisposable
+    {
+        private const string AddinKey = @"Software\Microsoft\Office\Word\Addins\TorlaRio.FSPro.Word";
+
+        private readonly IStartup _addIn;
+
+        public string Root { get; } = Path.Combine(Path.GetTempPath(), "trword-" + Guid.NewGuid().ToString("N"));
+        public string Install => Path.Combine(Root, "install");
+        public Application Word { get; } = new Application();
+        public Document Document { get; }
+        public Fspro2020Ribbon Ribbon { get; }
+
+        public AddInFixture()
+        {
+            var shipped = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Data");
+            foreach (var file in Directory.GetFiles(shipped, "*", SearchOption.AllDirectories))
+            {
+                var target = Path.Combine(Install, "Data", file.Substring(shipped.Length + 1));
+                Directory.CreateDirectory(Path.GetDirectoryName(target));
+                File.Copy(file, target);
+            }
+            Environment.SetEnvironmentVariable("XDG_CONFIG_HOME", Path.Combine(Root, "config"));
+            using (var key = Registry.CurrentUser.CreateSubKey(AddinKey))
+                key.SetValue("Manifest", Path.Combine(Install, "TorlaRio.FSPro.Word.vsto") + "|vstolocal");
+
+            Document = Word.Documents.Add();
+            _addIn = new ThisAddIn(new ApplicationFactory(Word), null);
+            _addIn.Initialize();
+            Ribbon = (Fspro2020Ribbon)_addIn.RequestService(typeof(IRibbonExtensibility).GUID);
+            _addIn.FinishInitialization();
+            Ribbon.Ribbon_Load(new RibbonUI());
+        }
+
+        public void Dispose()
+        {
+            _addIn.OnShutdown();
+            Registry.CurrentUser.DeleteSubKeyTree(AddinKey, false);
+            try { Directory.Delete(Root, true); } catch (IOException) { }
+        }
+
+        /// <summary>A ribbon control as Word hands it to a callback.</summary>
+        public sealed class Control : IRibbonControl
+        {
+            public Control(string id, string tag = null) { Id = id; Tag = tag; }
+            public string Id { get; }
+            public string Tag { get; }
+        }
+
+        /// <summary>The ribbon as the add-in sees it; nothing is drawn, so there is nothing to refresh.</summary>
+        private sealed class RibbonUI : IRibbonUI
+        {
+            public void Invalidate() { }
+            public void InvalidateControl(string ControlID) { }
+            public void ActivateTabMso(string ControlID) { }
+        }
+    }
+
+    [CollectionDefinition("Word")]
+    public class WordCollection : ICollectionFixture<AddInFixture>
+    {
+    }
+}
