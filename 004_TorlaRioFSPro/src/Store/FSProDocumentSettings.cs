@@ -77,11 +77,14 @@ namespace TorlaRio.FSPro.Store
         }
 
         /// <summary>
-        /// Throws through CheckFileExists when the registered settings file is absent.
+        /// The user's settings file, else the one shipped in the program's data folder; throws
+        /// through CheckFileExists when neither is there.
         /// </summary>
         public static FSProDocumentSettings FromDefault()
         {
             string docSettingsPath = StoreRegistry.GetPath<FSProDocumentSettings>();
+            if (!File.Exists(docSettingsPath))
+                docSettingsPath = StoreRegistry.GetPath<FSProDocumentSettings>(null, StoreLocation.ProgFilesData);
 
             IOHelper.CheckFileExists(docSettingsPath, "Document Settings");
             string xml = File.ReadAllText(docSettingsPath);

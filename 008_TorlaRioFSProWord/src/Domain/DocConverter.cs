@@ -74,7 +74,7 @@ namespace TorlaRio.FSPro.Word.Domain
             Globals.Application.ScreenUpdating = false;
             try
             {
-                var conv = new ConversionInfo();
+                var conv = new ConversionInfo { Styles = FSProStyles.Current };
                 conv.DocumentName = doc.Name;
                 using (LogHelper.UseErrorInfo()) {
                     try {

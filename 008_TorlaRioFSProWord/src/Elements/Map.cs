@@ -220,17 +220,15 @@ namespace TorlaRio.FSPro.Word.Elements
 
             if (infoType != 0)
             {
-                string tag = Tagger.GetNewMapTag(DocTagger.BookmarkPrefix, infoType);
-                titleRange.Document.Bookmarks.Add(tag, titleRange);
+                titleRange.Paragraphs[1].CheckAndSetType(infoType);
 
                 Range tableRange = titleRange.Duplicate;
                 tableRange.CollapseToEnd();
                 // The first table is expected two paragraphs after the title. The block tag is
-                // only added when that position is directly inside a top-level table.
+                // only set when that position is directly inside a top-level table.
                 tableRange.MoveStart(WdUnits.wdParagraph, 2);
-                tag = Tagger.GetNewTableTag(DocTagger.BookmarkPrefix, infoType, TableType.Block, 0);
                 if (tableRange.TableNestedLevel() == 1)
-                    tableRange.Document.Bookmarks.Add(tag, tableRange.Tables[1].Rows[1].Cells[1]);
+                    tableRange.Tables[1].CheckAndSetType(infoType, TableType.Block);
             }
 
             // Drops the paragraph mark so the selection covers only the title text.

@@ -74,7 +74,7 @@ namespace Microsoft.Office.Interop.Word
         {
             string text = Opt.Given(Text) ? Convert.ToString(Text) : "";
             var type = Opt.Given(Type) && Convert.ToInt32(Type) != -1 ? (WdFieldType)Convert.ToInt32(Type) : Field.TypeOf(text);
-            string code = Field.Words.TryGetValue(type, out var w) && !text.TrimStart().StartsWith(w, StringComparison.OrdinalIgnoreCase) ? (w + " " + text).Trim() : text;
+            string code = Field.Words.TryGetValue(type, out var w) && !text.TrimStart().StartsWith(w, StringComparison.OrdinalIgnoreCase) ? w + " " + text.Trim() : text;
             var at = Range.Duplicate;
             at.Text = "";
             var f = new Field(new Range(at.Story, at._start, at._start), type, " " + code + " ");

@@ -277,7 +277,8 @@ namespace Microsoft.Office.Interop.Word
         {
             var st = S.Doc.Styles.Resolve(value);
             if (st.Type == WdStyleType.wdStyleTypeCharacter) CharSet(f => f.Style = st);
-            else foreach (var p in ParasIn()) p.Style = st;
+            // As in Word, a paragraph style brings its own page break before the paragraph.
+            else foreach (var p in ParasIn()) { p.Style = st; p.PageBreakBefore = st.Para.PageBreakBefore; }
         }
 
         public void SetListLevel(short Level) { foreach (var p in ParasIn()) p.ListLevel = Level; }
@@ -314,7 +315,7 @@ namespace Microsoft.Office.Interop.Word
                 {
                     case WdInformation.wdWithInTable: return ch != null && (ch.Cell != null || ch.RowEnd != null);
                     case WdInformation.wdAtEndOfRowMarker: return ch?.RowEnd != null;
-                    case WdInformation.wdActiveEndPageNumber: return s.Doc.PageOf(_r.Story, _r._end);
+                    case WdInformation.wdActiveEndPageNumber: return s.Doc.PageOf(_r.Story, _r._end > _r._start ? _r._end - 1 : _r._end);
                     case WdInformation.wdStartOfRangeRowNumber: return cell == null ? -1 : cell.RowIndex;
                     case WdInformation.wdStartOfRangeColumnNumber: return cell == null ? -1 : cell.ColumnIndex;
                     default: return 1;

@@ -151,7 +151,8 @@ namespace Microsoft.Office.Interop.Word
                 .Where(x => x.sp != null && x.sp[0] < Math.Max(e, s + 1) && x.sp[1] > s).OrderBy(x => x.sp[0]).Select(x => x.t);
         }
 
-        private static string Normalize(string s) => (s ?? "").Replace("\r\n", "\r").Replace('\n', '\r');
+        /// <summary>As in Word, "\r\a", the end-of-cell mark that a cell's Text ends in, inserts nothing.</summary>
+        private static string Normalize(string s) => (s ?? "").Replace("\r\a", "").Replace("\r\n", "\r").Replace('\n', '\r');
 
         public void Insert(int p, string s, Range actor)
         {
@@ -251,6 +252,14 @@ namespace Microsoft.Office.Interop.Word
                 foreach (var r in t.RowList) r.CellList.RemoveAll(c => !cells.Contains(c));
             }
             Tables.RemoveAll(t => t.RowList.Count == 0);
+            // As in Word, a table that comes to follow another in the same cell joins it.
+            var join = Tables.Select(t => new { t, sp = TableSpan(t) }).FirstOrDefault(a => Tables.Any(b => b != a.t && b.ParentCell == a.t.ParentCell && TableSpan(b)[0] == a.sp[1]));
+            if (join == null) return;
+            var next = Tables.First(b => b != join.t && b.ParentCell == join.t.ParentCell && TableSpan(b)[0] == join.sp[1]);
+            foreach (var r in next.RowList) r.Table = join.t;
+            join.t.RowList.AddRange(next.RowList);
+            Tables.Remove(next);
+            Prune();
         }
 
         /// <summary>Text as Word shows it: a cell or row mark reads "\r\a".</summary>
