@@ -1,0 +1,228 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Net;
+using LocalHttp;
+using Microsoft.Office.Core;
+using Microsoft.Office.Interop.Word;
+using TorlaRio.Core.Helpers;
+using TorlaRio.Core.I18n;
+using TorlaRio.Core.Store;
+using TorlaRio.FSPro;
+using TorlaRio.FSPro.Domain;
+using TorlaRio.FSPro.Enums;
+using TorlaRio.FSPro.Store;
+using TorlaRio.FSPro.Word;
+using TorlaRio.FSPro.Word.Domain;
+using TorlaRio.FSPro.Word.Elements;
+using TorlaRio.Tests.Core;
+using Xunit;
+using static TorlaRio.Tests.Word.WordContentSetup;
+
+namespace TorlaRio.Tests.Word
+{
+    /// <summary>
+    /// The content, unit, publishing, language and shortcut jobs of the ribbon (notes/jobs-word.md
+    /// §3), each from where its handler's work begins behind the licence check, and after the
+    /// window it opens, with what that window hands over, on a stand-in document.
+    /// </summary>
+    [Collection("Core")]
+    public class ContentJobsTests : IDisposable
+    {
+        private readonly string _folder = Path.Combine(Path.GetTempPath(), "trword-" + Guid.NewGuid().ToString("N"));
+        private readonly List<Document> _docs = new List<Document>();
+
+        public ContentJobsTests(CoreInstall install)
+        {
+            WordContentSetup.Start(install);
+            Directory.CreateDirectory(_folder);
+        }
+
+        public void Dispose()
+        {
+            _docs.ForEach(d => d.Close(false));
+            Directory.Delete(_folder, true);
+        }
+
+        /// <summary>A new attached document holding a map as BtnMap_Click makes it, the cursor in its block's text.</summary>
+        private Document WithMap()
+        {
+            var doc = NewAttached();
+            _docs.Add(doc);
+            Map.CreateNew(null, null, InfoType.Undefined);
+            At(doc, StyleNames.BlockText);
+            return doc;
+        }
+
+        private static Paragraph At(Document doc, StyleName style)
+        {
+            var p = doc.Paragraphs.Cast<Paragraph>().First(x => x.GetStyleName() == style);
+            p.Range.CollapseToStart().Select();
+            return p;
+        }
+
+        private static string Property(Document doc, string name) =>
+            ((DocumentProperties)doc.CustomDocumentProperties).Cast<DocumentProperty>().FirstOrDefault(p => p.Name == name)?.Value?.ToString();
+
+        [Fact]
+        public void InsertPictureScalesItToTheBlock()
+        {
+            var doc = WithMap();
+            var png = Path.Combine(_folder, "a.png");
+            File.WriteAllBytes(png, Convert.FromBase64String("iVBORw0KGgoAAAANSUhEUgAAAAEAAAABCAYAAAAfFcSJAAAADUlEQVR42mNk+M9QDwADhgGAWjR9awAAAABJRU5ErkJggg=="));
+
+            // btnInsertPicture_Click once its file dialog has given the file
+            Picture.Insert(FSTools.GetCurrentSelectionsRange(), png);
+
+            var picture = doc.InlineShapes.Cast<InlineShape>().Single();
+            Assert.Equal(49f, picture.ScaleWidth);
+            Assert.Equal(49f, picture.ScaleHeight);
+        }
+
+        /// <summary>Answers every request with a small image and keeps what was asked.</summary>
+        private sealed class VideoSite : LocalHttpServer, IWebRequestCreate
+        {
+            public readonly List<string> Requests = new List<string>();
+
+            protected override void Handle(HttpListenerRequest req, HttpListenerResponse resp)
+            {
+                lock (Requests) Requests.Add(req.HttpMethod + " " + req.Url.PathAndQuery);
+                Write(resp, 200, "image/jpeg", new byte[] { 0xFF, 0xD8, 0xFF, 0xD9 });
+            }
+
+            /// <summary>Requests to the video sites go to this listener, under the site's name.</summary>
+            public WebRequest Create(Uri uri) => WebRequest.CreateDefault(new Uri(BaseUrl + uri.Host + uri.PathAndQuery));
+        }
+
+        [Fact]
+        public void InsertWebVideoChecksTheUrlAndFitsTheVideoToTheBlock()
+        {
+            var doc = WithMap();
+            using (var site = new VideoSite())
+            {
+                WebRequest.RegisterPrefix("https://www.youtube.com/", site);
+                WebRequest.RegisterPrefix("http://img.youtube.com/", site);
+                const string url = "https://www.youtube.com/watch?v=abc123";
+
+                // InsertWebVideoWindow accepts the URL once it answers; btnInsertVideo_Click then inserts it
+                Assert.True(UrlHelper.CheckUrl(url));
+                Video.Insert(FSTools.GetCurrentSelectionsRange(), url);
+
+                var video = doc.InlineShapes.Cast<InlineShape>().Single();
+                var cell = video.Range.Cells[1];
+                Assert.Equal(cell.Width, video.ScaleWidth, 3);
+                Assert.Equal(new[] { "HEAD /www.youtube.com/watch?v=abc123", "GET /img.youtube.com/vi/abc123/0.jpg" }, site.Requests);
+            }
+        }
+
+        [Fact]
+        public void SaveABlockToTheLibraryAndInsertItFromThere()
+        {
+            var doc = WithMap();
+            // The name the FileInput window gives leads to the library path
+            var path = (string)typeof(RibbonHandler).GetMethod("GetReusableFilePath", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static)
+                .Invoke(null, new object[] { ReusableItemType.Block, "Steps", null });
+
+            Call(Handler, "SaveSelectedReusableUnit", path);
+
+            Assert.Equal(ReusableItemType.Block, Call(Handler, "GetReusableUnitType", path));
+            var unit = SettingsManager.GetReusable(ReusableItemType.Block).Single(x => x.Name == "Steps");
+            // MnuReusableItems_Retrieve_FromTheFSProRibbon_Click once the units window has chosen it
+            Call(Handler, "ConvertUnitIfNecessary", new List<ReusableItem> { unit });
+            Block.CreateNew(false, FSTools.GetCurrentSelectionsRange(), reusableItem: unit);
+            Assert.Equal(2, doc.Paragraphs.Cast<Paragraph>().Count(p => p.GetStyleName() == StyleNames.BlockLabel));
+        }
+
+        [Fact]
+        public void SaveAMapToAFileAndInsertItFromThere()
+        {
+            var doc = WithMap();
+            At(doc, StyleNames.MapTitle).Range.InsertBefore("Overview");
+            var file = Path.Combine(_folder, "Overview.xml");
+
+            // MnuReusableItems_Save_InFolder_Click once its save dialog has given the file
+            Call(Handler, "SaveSelectedReusableUnit", file);
+
+            // InsertReusableUnit once its file dialog has given the file
+            Assert.Equal(ReusableItemType.Map, Call(Handler, "GetReusableUnitType", file));
+            var other = NewAttached();
+            _docs.Add(other);
+            Map.CreateNew(null, new CustomReusableItem { CustomPath = file, Name = "Overview" });
+            Assert.Equal("Overview", At(other, StyleNames.MapTitle).Range.Text.TrimEnd('\r'));
+        }
+
+        [Fact]
+        public void CustomPropertiesAreMadeForTheirFieldsAndFillThem()
+        {
+            var doc = NewAttached();
+            _docs.Add(doc);
+            doc.Content.InsertAfter("Client: ");
+            var end = doc.Content;
+            end.CollapseToEnd();
+            doc.Fields.Add(end, WdFieldType.wdFieldDocProperty, "Client");
+
+            // A field naming a property that the document lacks gets it, with its own name as value
+            Ribbon.btnCustomProperties_Click(new Control("btnCustomProperties"));
+            Assert.Equal("Client", Property(doc, "Client"));
+
+            // The value that the properties window writes, then the fields updated as after a unit is inserted
+            ((DocumentProperties)doc.CustomDocumentProperties)["Client"].Value = "Acme";
+            var controller = new CustomPropertyController();
+            controller.UpdateCustomFields(doc.Content, controller.GetUsedFields(doc));
+            Assert.StartsWith("Client: Acme", doc.Content.Text);
+        }
+
+        [Fact]
+        public void PublishWritesHtmlAndXmlWithTheirResources()
+        {
+            var doc = WithMap();
+            At(doc, StyleNames.MapTitle).Range.InsertBefore("Overview");
+            // btnPublish_Click once the Publisher window, which lists the stylesheets, has given its settings
+            StylesheetManager.GetList();
+            var settings = new UIData.PublisherSettings { Name = "Manual", Folder = _folder, Output = new UIData.PublisherSettings.OutputOptions() };
+
+            Assert.True(DocPublisher.Publish(settings));
+            Assert.Contains("<h1>Overview</h1>", File.ReadAllText(Path.Combine(_folder, "Manual.html")));
+            Assert.True(File.Exists(Path.Combine(_folder, "Manual_files", "css", "screen.css")));
+            Assert.True(File.Exists(Path.Combine(_folder, "Manual_files", "js", "bootstrap.min.js")));
+
+            settings.SaveAsXml = true;
+            Assert.True(DocPublisher.Publish(settings));
+            Assert.Contains("<label>Overview</label>", File.ReadAllText(Path.Combine(_folder, "Manual.xml")));
+            Assert.True(File.Exists(Path.Combine(_folder, "Manual_files", "default.xsl")));
+        }
+
+        [Fact]
+        public void LanguageSwitchStoresTheLanguageAndTranslatesTheRibbon()
+        {
+            var before = TranslationHelper.Current;
+            try
+            {
+                Ribbon.OnLanguageChangeClicked(new Control("nl"));
+
+                Assert.Equal("nl", TranslationHelper.Current.Code);
+                Assert.Equal("nl", StoreHelper.Read<FSPro5Settings>().Language);
+                Assert.Equal("Kaart", Ribbon.GetTranslatedLabel(new Control("BtnMap__btn")));
+            }
+            finally
+            {
+                TranslationHelper.SetLanguage(before);
+                Globals.Settings.Language = before.Code;
+                StoreHelper.Save(Globals.Settings);
+            }
+        }
+
+        [Fact]
+        public void AShortcutReachesTheHandlerItsTableNames()
+        {
+            var doc = WithMap();
+
+            // Alt + P, L: the Shortcuts.dotm macro that attaching registered hands its keys over
+            ShortcutKeys.DoShortcut("Alt + P, L");
+
+            Assert.True(FSTools.GetCurrentSelectionsRange().Paragraphs[1].GetStyleName() == StyleNames.BlockLabel);
+            Assert.Equal(StyleNames.BlockLabel.Name, Ribbon.GetStylesUpdateSelection(null));
+        }
+    }
+}
