@@ -37,6 +37,7 @@ namespace Microsoft.Office.Core
             p.List.Add(new DocumentProperty(p, "Category", MsoDocProperties.msoPropertyTypeString, "", 18));
             p.List.Add(new DocumentProperty(p, "Manager", MsoDocProperties.msoPropertyTypeString, "", 20));
             p.List.Add(new DocumentProperty(p, "Company", MsoDocProperties.msoPropertyTypeString, "", 21));
+            p.List.Add(new DocumentProperty(p, "Number of bytes", MsoDocProperties.msoPropertyTypeNumber, 0, 22));
             p.List.Add(new DocumentProperty(p, "Hyperlink base", MsoDocProperties.msoPropertyTypeString, "", 29));
             return p;
         }

@@ -166,12 +166,15 @@ namespace Microsoft.Office.Interop.Word
             var linked = new List<Tuple<Style, W.NumberingProperties>>();
             foreach (var ws in styles)
             {
-                string id = ws.StyleId?.Value ?? "", name = ws.StyleName?.Val?.Value ?? id;
+                string id = ws.StyleId?.Value ?? "", name = ws.StyleName?.Val?.Value ?? id, alias = ws.Aliases?.Val?.Value;
                 var type = ws.Type?.Value == W.StyleValues.Character ? WdStyleType.wdStyleTypeCharacter : ws.Type?.Value == W.StyleValues.Table ? WdStyleType.wdStyleTypeTable
                     : ws.Type?.Value == W.StyleValues.Numbering ? WdStyleType.wdStyleTypeList : WdStyleType.wdStyleTypeParagraph;
-                var st = doc.StyleOrNull(name);
+                // As Word reads it, a style's alias follows its name ("Heading 4,Map Title"); a copied style brings its alias along.
+                var st = (alias == null ? doc.StyleOrNull(name) : doc.StyleOrNull(name + "," + alias) ?? doc.StyleOrNull(name))
+                    ?? doc.StyleList.FirstOrDefault(z => z.BuiltIn && z.Id == id);
+                if (st != null && alias != null && overwrite && !st.NameLocal.Contains(",")) st.NameLocal += "," + alias;
                 bool fresh = st == null;
-                if (fresh) { st = new Style(doc, name, type, id); doc.StyleList.Add(st); }
+                if (fresh) { st = new Style(doc, alias == null ? name : name + "," + alias, type, id); doc.StyleList.Add(st); }
                 if (fresh || overwrite)
                 {
                     var pp = ParaOf(ws.StyleParagraphProperties?.OuterXml, null, null);
@@ -489,7 +492,10 @@ namespace Microsoft.Office.Interop.Word
         {
             var type = s.Type == WdStyleType.wdStyleTypeCharacter ? W.StyleValues.Character : s.Type == WdStyleType.wdStyleTypeTable ? W.StyleValues.Table
                 : s.Type == WdStyleType.wdStyleTypeList ? W.StyleValues.Numbering : W.StyleValues.Paragraph;
-            var x = new W.Style(new W.StyleName { Val = s.NameLocal }) { Type = type, StyleId = s.Id };
+            // As Word writes it, a name given with its alias ("Heading 4,Map Title") is the name and the alias apart.
+            int comma = s.NameLocal.IndexOf(',');
+            var x = new W.Style(new W.StyleName { Val = comma < 0 ? s.NameLocal : s.NameLocal.Substring(0, comma) }) { Type = type, StyleId = s.Id };
+            if (comma >= 0) x.Aliases = new W.Aliases { Val = s.NameLocal.Substring(comma + 1) };
             if (!s.BuiltIn) x.CustomStyle = true;
             if (type == W.StyleValues.Paragraph)
             {

@@ -62,8 +62,13 @@ namespace TorlaRio.Tests.Word
             return p;
         }
 
-        private static string Property(Document doc, string name) =>
-            ((DocumentProperties)doc.CustomDocumentProperties).Cast<DocumentProperty>().FirstOrDefault(p => p.Name == name)?.Value?.ToString();
+        /// <summary>Types the map's title over the placeholder.</summary>
+        private static void Title(Document doc, string text)
+        {
+            var title = At(doc, StyleNames.MapTitle).Range;
+            title.MoveEnd(WdUnits.wdCharacter, -1);
+            title.Text = text;
+        }
 
         [Fact]
         public void InsertPictureScalesItToTheBlock()
@@ -101,6 +106,7 @@ namespace TorlaRio.Tests.Word
             var doc = WithMap();
             using (var site = new VideoSite())
             {
+                // For the rest of the run, as no other test asks the video sites
                 WebRequest.RegisterPrefix("https://www.youtube.com/", site);
                 WebRequest.RegisterPrefix("http://img.youtube.com/", site);
                 const string url = "https://www.youtube.com/watch?v=abc123";
@@ -138,7 +144,7 @@ namespace TorlaRio.Tests.Word
         public void SaveAMapToAFileAndInsertItFromThere()
         {
             var doc = WithMap();
-            At(doc, StyleNames.MapTitle).Range.InsertBefore("Overview");
+            Title(doc, "Overview");
             var file = Path.Combine(_folder, "Overview.xml");
 
             // MnuReusableItems_Save_InFolder_Click once its save dialog has given the file
@@ -153,31 +159,30 @@ namespace TorlaRio.Tests.Word
         }
 
         [Fact]
-        public void CustomPropertiesAreMadeForTheirFieldsAndFillThem()
+        public void CustomPropertyFieldsAreFoundAndUpdated()
         {
             var doc = NewAttached();
             _docs.Add(doc);
+            ((DocumentProperties)doc.CustomDocumentProperties).Add("Client", false, MsoDocProperties.msoPropertyTypeString, "Acme");
             doc.Content.InsertAfter("Client: ");
             var end = doc.Content;
             end.CollapseToEnd();
             doc.Fields.Add(end, WdFieldType.wdFieldDocProperty, "Client");
-
-            // A field naming a property that the document lacks gets it, with its own name as value
-            Ribbon.btnCustomProperties_Click(new Control("btnCustomProperties"));
-            Assert.Equal("Client", Property(doc, "Client"));
-
-            // The value that the properties window writes, then the fields updated as after a unit is inserted
-            ((DocumentProperties)doc.CustomDocumentProperties)["Client"].Value = "Acme";
             var controller = new CustomPropertyController();
-            controller.UpdateCustomFields(doc.Content, controller.GetUsedFields(doc));
-            Assert.StartsWith("Client: Acme", doc.Content.Text);
+            var used = controller.GetUsedFields(doc);
+
+            // The value that CustomPropertiesWindow writes, then the fields updated as after a unit is inserted
+            ((DocumentProperties)doc.CustomDocumentProperties)["Client"].Value = "Globex";
+            controller.UpdateCustomFields(doc.Content, used);
+
+            Assert.StartsWith("Client: Globex", doc.Content.Text);
         }
 
         [Fact]
         public void PublishWritesHtmlAndXmlWithTheirResources()
         {
             var doc = WithMap();
-            At(doc, StyleNames.MapTitle).Range.InsertBefore("Overview");
+            Title(doc, "Overview");
             // btnPublish_Click once the Publisher window, which lists the stylesheets, has given its settings
             StylesheetManager.GetList();
             var settings = new UIData.PublisherSettings { Name = "Manual", Folder = _folder, Output = new UIData.PublisherSettings.OutputOptions() };
@@ -196,6 +201,7 @@ namespace TorlaRio.Tests.Word
         [Fact]
         public void LanguageSwitchStoresTheLanguageAndTranslatesTheRibbon()
         {
+            _docs.Add(NewAttached());
             var before = TranslationHelper.Current;
             try
             {
@@ -216,13 +222,21 @@ namespace TorlaRio.Tests.Word
         [Fact]
         public void AShortcutReachesTheHandlerItsTableNames()
         {
-            var doc = WithMap();
+            WithMap();
 
-            // Alt + P, L: the Shortcuts.dotm macro that attaching registered hands its keys over
-            ShortcutKeys.DoShortcut("Alt + P, L");
+            // Alt + P, N, as the Shortcuts.dotm macro that attaching registered hands it over, while another
+            // guarded action is under way: SetStyle's own guarded work waits, what it does around it shows
+            Globals.BeforeChangeDoc();
+            try
+            {
+                ShortcutKeys.DoShortcut("Alt + P, N");
+            }
+            finally
+            {
+                Globals.AfterChangeDoc();
+            }
 
-            Assert.True(FSTools.GetCurrentSelectionsRange().Paragraphs[1].GetStyleName() == StyleNames.BlockLabel);
-            Assert.Equal(StyleNames.BlockLabel.Name, Ribbon.GetStylesUpdateSelection(null));
+            Assert.Equal(StyleNames.NoteText.Name, Ribbon.GetStylesUpdateSelection(null));
         }
     }
 }

@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Reflection;
@@ -7,7 +8,9 @@ using Microsoft.Office.Interop.Word;
 using Microsoft.Office.Tools.Word;
 using Microsoft.VisualStudio.Tools.Applications.Runtime;
 using TorlaRio.Core.Helpers;
+using TorlaRio.Core.Store;
 using TorlaRio.FSPro.Domain;
+using TorlaRio.FSPro.Store;
 using TorlaRio.FSPro.Word;
 using TorlaRio.FSPro.Word.Domain;
 using TorlaRio.Tests.Core;
@@ -31,14 +34,24 @@ namespace TorlaRio.Tests.Word
             if (Ribbon != null) return;
             FSProInstall.Ensure(install);
             var data = Path.Combine(Path.GetDirectoryName(new Uri(typeof(WordContentSetup).Assembly.CodeBase).LocalPath), "Data");
+            // Not the translations: the Core tests count the install's languages
             foreach (var file in Directory.GetFiles(data, "*", SearchOption.AllDirectories).Where(f => !f.Contains("Languages")))
             {
                 var target = Path.Combine(install.Data, file.Substring(data.Length + 1));
                 Directory.CreateDirectory(Path.GetDirectoryName(target));
                 if (!File.Exists(target)) File.Copy(file, target);
             }
-            // As at Word's start, nothing has logged yet when the ribbon's static start turns debugging on
+            // The templates of the Dutch ribbon, which the language switch reads
+            Directory.CreateDirectory(Path.Combine(install.Data, "Wizard Docs", "NL"));
+            // As at Word's start, nothing has logged yet when the ribbon's static start turns debugging on, and
+            // the store's FS Pro names, which the FSPro tests register, are left to onLoad (StoreInfo.RegisterFSProInfo)
             typeof(LogHelper).GetField("MyLogger", BindingFlags.Static | BindingFlags.NonPublic).SetValue(null, null);
+            var aliases = (Dictionary<string, string>)typeof(StoreRegistry).GetField("Aliases", BindingFlags.Static | BindingFlags.NonPublic).GetValue(null);
+            foreach (var key in aliases.Where(a => new[] { "Tables", "WizardDocs", "RecentlyUsedSymbolsInfo" }.Contains(a.Value)).Select(a => a.Key).ToList())
+                aliases.Remove(key);
+            var locations = (Dictionary<string, StoreLocation>)typeof(StoreRegistry).GetField("Locations", BindingFlags.Static | BindingFlags.NonPublic).GetValue(null);
+            locations.Remove(StoreRegistry.GetName<FontSet>(null));
+            locations.Remove(StoreRegistry.GetName<UIData.PublisherSettings>(null));
             if (Globals.ThisAddIn == null)
             {
                 IStartup addIn = new ThisAddIn(new ApplicationFactory(new Application()), null);
@@ -49,6 +62,8 @@ namespace TorlaRio.Tests.Word
             else
                 Ribbon = new Fspro2020Ribbon();
             Ribbon.Ribbon_Load(new RibbonUI());
+            // The user's choice not to show the outline pane, a WinForms control that needs a display here
+            Globals.Settings.HideOutlinPane = true;
         }
 
         /// <summary>A new document, attached, with the cursor at its start.</summary>
