@@ -39,6 +39,9 @@ namespace TorlaRio.Word.Tests
                 Directory.CreateDirectory(Path.GetDirectoryName(target));
                 File.Copy(file, target);
             }
+            // A second language for the language switch: Dutch, one ribbon label and a templates folder of its own
+            File.WriteAllText(Path.Combine(Install, "Data", "Languages", "Translations.nl.dat"), "<Translations><Item key=\"Toolbar.BtnMap__btn\">Kaart</Item></Translations>");
+            Directory.CreateDirectory(Path.Combine(Install, "Data", "Wizard Docs", "NL"));
             Environment.SetEnvironmentVariable("XDG_CONFIG_HOME", Path.Combine(Root, "config"));
             using (var key = Registry.CurrentUser.CreateSubKey(AddinKey))
                 key.SetValue("Manifest", Path.Combine(Install, "TorlaRio.FSPro.Word.vsto") + "|vstolocal");

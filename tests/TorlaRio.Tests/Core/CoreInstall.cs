@@ -33,8 +33,7 @@ namespace TorlaRio.Tests.Core
                 "<ArrayOfAlias><Alias Key=\"Old.Dialog\" AliasKey=\"Dialogs.Main\" /></ArrayOfAlias>");
             File.WriteAllText(Path.Combine(Data, "Languages", "Translations.nl.dat"),
                 "<Translations><Item key=\"Direct.Key\">Direct</Item><Item key=\"Dialogs.Main.Title\">Titel</Item>" +
-                "<Item key=\"Alt.Key\">Alternatief</Item><Item key=\"Languages.Dutch\">Nederlands</Item>" +
-                "<Item key=\"Toolbar.BtnMap__btn\">Kaart</Item></Translations>");
+                "<Item key=\"Alt.Key\">Alternatief</Item><Item key=\"Languages.Dutch\">Nederlands</Item></Translations>");
         }
 
         public void Dispose()

@@ -16,32 +16,32 @@ using TorlaRio.FSPro.Store;
 using TorlaRio.FSPro.Word;
 using TorlaRio.FSPro.Word.Domain;
 using TorlaRio.FSPro.Word.Elements;
-using TorlaRio.Tests.Core;
 using Xunit;
-using static TorlaRio.Tests.Word.WordContentSetup;
+using static TorlaRio.Word.Tests.WordContentSetup;
 
-namespace TorlaRio.Tests.Word
+namespace TorlaRio.Word.Tests
 {
     /// <summary>
     /// The content, unit, publishing, language and shortcut jobs of the ribbon (notes/jobs-word.md
     /// §3), each from where its handler's work begins behind the licence check, and after the
     /// window it opens, with what that window hands over, on a stand-in document.
     /// </summary>
-    [Collection("Core")]
+    [Collection("Word")]
     public class ContentJobsTests : IDisposable
     {
-        private readonly string _folder = Path.Combine(Path.GetTempPath(), "trword-" + Guid.NewGuid().ToString("N"));
-        private readonly List<Document> _docs = new List<Document>();
+        private readonly AddInFixture _addIn;
+        private readonly string _folder;
 
-        public ContentJobsTests(CoreInstall install)
+        public ContentJobsTests(AddInFixture addIn)
         {
-            WordContentSetup.Start(install);
-            Directory.CreateDirectory(_folder);
+            _addIn = addIn;
+            _folder = Directory.CreateDirectory(Path.Combine(addIn.Root, Guid.NewGuid().ToString("N"))).FullName;
         }
 
         public void Dispose()
         {
-            _docs.ForEach(d => d.Close(false));
+            foreach (var doc in Globals.Application.Documents.Cast<Document>().Where(d => d != _addIn.Document).ToList())
+                doc.Close(false);
             Directory.Delete(_folder, true);
         }
 
@@ -49,7 +49,6 @@ namespace TorlaRio.Tests.Word
         private Document WithMap()
         {
             var doc = NewAttached();
-            _docs.Add(doc);
             Map.CreateNew(null, null, InfoType.Undefined);
             At(doc, StyleNames.BlockText);
             return doc;
@@ -127,8 +126,7 @@ namespace TorlaRio.Tests.Word
         {
             var doc = WithMap();
             // The name the FileInput window gives leads to the library path
-            var path = (string)typeof(RibbonHandler).GetMethod("GetReusableFilePath", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static)
-                .Invoke(null, new object[] { ReusableItemType.Block, "Steps", null });
+            var path = (string)Call(typeof(RibbonHandler), "GetReusableFilePath", ReusableItemType.Block, "Steps", null);
 
             Call(Handler, "SaveSelectedReusableUnit", path);
 
@@ -153,7 +151,6 @@ namespace TorlaRio.Tests.Word
             // InsertReusableUnit once its file dialog has given the file
             Assert.Equal(ReusableItemType.Map, Call(Handler, "GetReusableUnitType", file));
             var other = NewAttached();
-            _docs.Add(other);
             Map.CreateNew(null, new CustomReusableItem { CustomPath = file, Name = "Overview" });
             Assert.Equal("Overview", At(other, StyleNames.MapTitle).Range.Text.TrimEnd('\r'));
         }
@@ -162,7 +159,6 @@ namespace TorlaRio.Tests.Word
         public void CustomPropertyFieldsAreFoundAndUpdated()
         {
             var doc = NewAttached();
-            _docs.Add(doc);
             ((DocumentProperties)doc.CustomDocumentProperties).Add("Client", false, MsoDocProperties.msoPropertyTypeString, "Acme");
             doc.Content.InsertAfter("Client: ");
             var end = doc.Content;
@@ -201,15 +197,14 @@ namespace TorlaRio.Tests.Word
         [Fact]
         public void LanguageSwitchStoresTheLanguageAndTranslatesTheRibbon()
         {
-            _docs.Add(NewAttached());
             var before = TranslationHelper.Current;
             try
             {
-                Ribbon.OnLanguageChangeClicked(new Control("nl"));
+                _addIn.Ribbon.OnLanguageChangeClicked(new AddInFixture.Control("nl"));
 
                 Assert.Equal("nl", TranslationHelper.Current.Code);
                 Assert.Equal("nl", StoreHelper.Read<FSPro5Settings>().Language);
-                Assert.Equal("Kaart", Ribbon.GetTranslatedLabel(new Control("BtnMap__btn")));
+                Assert.Equal("Kaart", _addIn.Ribbon.GetTranslatedLabel(new AddInFixture.Control("BtnMap__btn")));
             }
             finally
             {
@@ -236,7 +231,7 @@ namespace TorlaRio.Tests.Word
                 Globals.AfterChangeDoc();
             }
 
-            Assert.Equal(StyleNames.NoteText.Name, Ribbon.GetStylesUpdateSelection(null));
+            Assert.Equal(StyleNames.NoteText.Name, _addIn.Ribbon.GetStylesUpdateSelection(null));
         }
     }
 }
