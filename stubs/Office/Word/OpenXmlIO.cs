@@ -169,10 +169,9 @@ namespace Microsoft.Office.Interop.Word
                 string id = ws.StyleId?.Value ?? "", name = ws.StyleName?.Val?.Value ?? id, alias = ws.Aliases?.Val?.Value;
                 var type = ws.Type?.Value == W.StyleValues.Character ? WdStyleType.wdStyleTypeCharacter : ws.Type?.Value == W.StyleValues.Table ? WdStyleType.wdStyleTypeTable
                     : ws.Type?.Value == W.StyleValues.Numbering ? WdStyleType.wdStyleTypeList : WdStyleType.wdStyleTypeParagraph;
-                // As Word reads it, a style's alias follows its name ("Heading 4,Map Title"); a copied style brings its alias along.
+                // As Word reads it, a style's alias follows its name ("Heading 4,Map Title").
                 var st = (alias == null ? doc.StyleOrNull(name) : doc.StyleOrNull(name + "," + alias) ?? doc.StyleOrNull(name))
                     ?? doc.StyleList.FirstOrDefault(z => z.BuiltIn && z.Id == id);
-                if (st != null && alias != null && overwrite && !st.NameLocal.Contains(",")) st.NameLocal += "," + alias;
                 bool fresh = st == null;
                 if (fresh) { st = new Style(doc, alias == null ? name : name + "," + alias, type, id); doc.StyleList.Add(st); }
                 if (fresh || overwrite)

@@ -72,7 +72,7 @@ namespace Microsoft.Office.Interop.Word
             foreach (var n in BuiltinNames.Values)
                 doc.StyleList.Add(new Style(doc, n, n == "Hyperlink" ? WdStyleType.wdStyleTypeCharacter : WdStyleType.wdStyleTypeParagraph) { BuiltIn = true });
             doc.StyleList.Add(new Style(doc, "Default Paragraph Font", WdStyleType.wdStyleTypeCharacter) { BuiltIn = true });
-            doc.StyleList.Add(new Style(doc, "Normal Table", WdStyleType.wdStyleTypeTable) { BuiltIn = true });
+            doc.StyleList.Add(new Style(doc, "Table Normal", WdStyleType.wdStyleTypeTable) { BuiltIn = true });
             doc.StyleList.Add(new Style(doc, "No List", WdStyleType.wdStyleTypeList) { BuiltIn = true });
         }
 
