@@ -1,0 +1,224 @@
+using System.Collections.Generic;
+using System.Linq;
+using Microsoft.Office.Interop.Word;
+using TorlaRio.FSPro.Enums;
+using TorlaRio.FSPro;
+using TorlaRio.FSPro.Domain;
+using TorlaRio.FSPro.Enums.UserInput;
+using TorlaRio.FSPro.Store;
+using TorlaRio.FSPro.Word;
+using TorlaRio.FSPro.Word.Domain;
+using TorlaRio.FSPro.Word.Elements;
+using TorlaRio.FSPro.Word.TableManager;
+using TorlaRio.Tests.Core;
+using Xunit;
+using static TorlaRio.Tests.Word.WordTableSetup;
+using ContentTable = TorlaRio.FSPro.Word.Elements.Table;
+using TableType = TorlaRio.FSPro.Enums.TableType;
+
+namespace TorlaRio.Tests.Word
+{
+    /// <summary>
+    /// The table jobs (jobs-word.md §3, 22 to 28) from the work that follows the ribbon handler's
+    /// guard, on documents of FS Pro maps and blocks.
+    /// </summary>
+    [Collection("Core")]
+    public class TableJobsTests
+    {
+        private readonly CoreInstall _install;
+
+        public TableJobsTests(CoreInstall install)
+        {
+            _install = install;
+        }
+
+        /// <summary>
+        /// Each predefined table goes into the block's text cell with its captions and its tag; the
+        /// step and stage tables get their rows numbered, as their buttons do.
+        /// </summary>
+        [Fact]
+        public void InsertsEachPredefinedTableInTheBlock()
+        {
+            var doc = Open(_install, Map("Alpha", "Intro"));
+            var kinds = new (FSTable Kind, string Header, TableType Tag)[]
+            {
+                (new StepActionTable(), "Step|Action", TableType.StepAction), (new IfThen(), "If ...|Then ...", TableType.IfThen),
+                (new WhenThen(), "When ...|Then ...", TableType.WhenThen), (new PartFunction(), "Part|Function", TableType.PartFunction),
+                (new StageDescription(), "Stage|Description", TableType.StageDescription),
+                (new PartDescription(), "Part|Description", TableType.PartDescription),
+                (new TwoCol(), "|", TableType.Blank), (new ThreeCol(), "||", TableType.Blank),
+                (new FourCol(), "|||", TableType.Blank), (new OversizeCol(), "|||", TableType.Oversized),
+            };
+            foreach (var k in kinds)
+            {
+                Select(doc.Tables[1].Cell(1, 2));
+                var table = TableManager.TableCreate(k.Kind, null);
+                if (k.Kind is StepActionTable || k.Kind is StageDescription)
+                    ContentTable.ApplyRowNumbers(table.Range);
+
+                Assert.Equal(2, table.NestingLevel);
+                Assert.Equal(k.Header, RowTexts(table)[0]);
+                Assert.Equal(k.Header.Trim('|') == "" ? 1 : 2, table.Rows.Count);
+                Assert.Equal(k.Tag, DocTagger.GetTableType(table));
+                if (table.Rows.Count == 2)
+                {
+                    Assert.Equal("Table Header Text", table.Cell(1, 1).Range.GetStyleName());
+                    Assert.Equal("Table Text", table.Cell(2, 2).Range.GetStyleName());
+                }
+            }
+            Assert.Equal(kinds.Length, doc.Tables[1].Tables.Count);
+            Assert.Equal("1|", RowTexts(doc.Tables[1].Tables[1])[1]);
+        }
+
+        /// <summary>
+        /// A user-defined table is taken from the stored table definitions by its name and put
+        /// into the block with its captions, its number of rows and its column widths, the
+        /// stretching columns sharing what the fixed one leaves.
+        /// </summary>
+        [Fact]
+        public void InsertsAUserDefinedTable()
+        {
+            var doc = Open(_install, Map("Alpha", "Intro"));
+            var costs = new FSProTable { Name = "Costs", Type = FSProTable.TableType.UserDefined, NumberOfColumns = 3, NumberOfRows = 2 };
+            costs.Columns = new System.Collections.ObjectModel.ObservableCollection<FSProTable.Column>(
+                new[] { ("Item", 1m), ("Amount", 20m), ("Note", 1m) }.Select(c => new FSProTable.Column { Caption = c.Item1, Width = c.Item2 }));
+            SettingsManager.SaveTables(new List<FSProTable> { costs });
+            try
+            {
+                var stored = SettingsManager.GetTables().Single(t => t.Name == "Costs");
+                Select(doc.Tables[1].Cell(1, 2));
+                var table = TableManager.TableCreate(new CustomTable(stored), FSTools.GetCurrentSelectionsRange());
+
+                Assert.Equal(new[] { "Item|Amount|Note", "||", "||" }, RowTexts(table));
+                Assert.Equal(new[] { 40f, 20f, 40f }, table.Rows[2].Cells.Cast<Cell>().Select(c => c.PreferredWidth));
+                Assert.Equal(TableType.Custom, DocTagger.GetTableType(table));
+            }
+            finally
+            {
+                SettingsManager.SaveTables(new List<FSProTable>());
+            }
+        }
+
+        /// <summary>
+        /// In a step/action table: a row is added below the cursor's, a sub-header row of one
+        /// merged cell is put in, the rows are numbered past the sub-header, a deleted row renumbers
+        /// the rest, and the table is deleted.
+        /// </summary>
+        [Fact]
+        public void EditsATable()
+        {
+            var doc = Open(_install, Map("Alpha", "Intro"));
+            Select(doc.Tables[1].Cell(1, 2));
+            var table = TableManager.TableCreate(new StepActionTable(), null);
+
+            Select(table.Cell(2, 2));
+            Assert.True(ContentTable.CanAddRow());
+            ContentTable.AddRow(false);
+            Assert.Equal(3, table.Rows.Count);
+
+            Select(table.Cell(2, 2));
+            ContentTable.CreateTableSubHeaderRow();
+            Assert.Equal(4, table.Rows.Count);
+            Assert.Single(table.Rows[3].Cells.Cast<Cell>());
+            Assert.Equal("Table SubHeader", table.Rows[3].Range.GetStyleName());
+
+            ContentTable.ApplyRowNumbers(table.Range);
+            Assert.Equal(new[] { "Step|Action", "1|", "", "2|" }, RowTexts(table));
+
+            Select(table.Cell(2, 2));
+            Assert.True(ContentTable.CanDeleteRow());
+            ContentTable.DeleteRow(false);
+            Assert.Equal(new[] { "Step|Action", "", "1|" }, RowTexts(table));
+
+            Select(table.Cell(1, 1));
+            Assert.True(ContentTable.CanDeleteTable());
+            ContentTable.DeleteTable();
+            Assert.Equal(0, doc.Tables[1].Tables.Count);
+        }
+
+        private class TspInput : UIData.UpdateTSPOptions
+        {
+            public TitleType TitleType { get; set; }
+            public bool NotAgain { get; set; }
+        }
+
+        /// <summary>
+        /// A Topic-See-Page table put into the first map's block lists, when updated with map
+        /// titles chosen, the maps that follow with their pages; updating all of them picks up a
+        /// map added since.
+        /// </summary>
+        [Fact]
+        public void InsertsAndUpdatesTopicSeePageTables()
+        {
+            var doc = Open(_install, Map("Alpha", "Intro").Concat(Map("Beta", "One")).Concat(Map("Gamma", "Two")).ToArray());
+            Select(doc.Tables[1].Cell(1, 2));
+            var tsp = TableManager.TableCreate(new TopicSeePage(), null);
+            Assert.Equal("Topic|See Page", RowTexts(tsp)[0]);
+
+            Select(tsp.Cell(2, 1));
+            Assert.True(FSTools.IsCurrentSelectionInsideTSPTable());
+            Assert.False(FSTools.IsTSPTableContinued());
+            TSPTable.Update(new TspInput { TitleType = TitleType.MapTitle }.TitleType);
+            Assert.Equal(new[] { "Topic|See Page", "Beta|1", "Gamma|1" }, RowTexts(tsp));
+
+            var end = doc.Content;
+            end.InsertParagraphAfter();
+            end = doc.Paragraphs.Last.Range;
+            end.Text = "Delta";
+            end.set_Style(StyleNames.MapTitle.Name);
+            Ribbon.UpdateAllTSPTables();
+            Assert.Equal(new[] { "Topic|See Page", "Beta|1", "Gamma|1", "Delta|1" }, RowTexts(doc.Tables[1].Tables[1]));
+        }
+
+        private class TocInput : UIData.InsertTOC
+        {
+            public int? PageNumber { get; set; }
+            public bool AddPublicationTitle { get; set; }
+            public bool IncludeBlockLabels { get; set; }
+            public DocLocation Location { get; set; }
+        }
+
+        /// <summary>
+        /// A table of contents on page 1 comes after a publication title and its own title, and
+        /// lists the map titles and, when asked, the block labels.
+        /// </summary>
+        [Fact]
+        public void InsertsATableOfContents()
+        {
+            var doc = Open(_install, Map("Alpha", "Intro").Concat(Map("Beta", "One")).ToArray());
+
+            new TableOfContentsManager().CreateTocAtLocation(new TocInput { PageNumber = 1, AddPublicationTitle = true, IncludeBlockLabels = true });
+
+            var paras = doc.Paragraphs.Cast<Paragraph>().Take(3).Select(p => p.Range.GetStyleName() + ":" + p.Range.Text.TrimEnd('\r')).ToArray();
+            Assert.Equal(new[] { "Publication Title:Publication Title", "TOC Title:TOC Title", "Memo Line:" }, paras);
+            Assert.Equal(1, doc.TablesOfContents.Count);
+            var toc = doc.TablesOfContents[1].Range.Text;
+            Assert.Contains("Alpha", toc);
+            Assert.Contains("Intro", toc);
+            Assert.Contains("Beta", toc);
+        }
+
+        /// <summary>
+        /// Tab in a block label goes to the block's text; in the text, to the next block's label,
+        /// and after the last block of the map a new block is made.
+        /// </summary>
+        [Fact]
+        public void TabMovesThroughBlocks()
+        {
+            var doc = Open(_install, Map("Alpha", "Intro", "Next"));
+            bool cancel = false;
+
+            Select(doc.Tables[1].Cell(1, 1));
+            Ribbon.TabPressed(null, ref cancel);
+            Assert.True(cancel);
+            Assert.Equal(doc.Tables[1].Cell(1, 2).Range.Start, doc.Application.Selection.Start);
+
+            Ribbon.TabPressed(null, ref cancel);
+            Assert.Equal(doc.Tables[2].Cell(1, 1).Range.Start, doc.Application.Selection.Start);
+
+            Select(doc.Tables[2].Cell(1, 2));
+            Ribbon.TabPressed(null, ref cancel);
+            Assert.Equal(3, doc.Tables.Count);
+        }
+    }
+}
