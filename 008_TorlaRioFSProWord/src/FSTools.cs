@@ -588,7 +588,7 @@ namespace TorlaRio.FSPro.Word
 
                 if (table.NestingLevel == 2)
                 {
-                    if (DocTagger.GetTableType(table) == Enums.TableType.TimingSequenceTableItem)
+                    if (DocTagger.GetTableType(table) == Enums.TableType.TopicSeePage)
                     {
                         return true;
                     }

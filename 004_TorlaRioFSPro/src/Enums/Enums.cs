@@ -105,9 +105,7 @@ namespace TorlaRio.FSPro.Enums
 		Block,
 		CaseTopic,
 		Comparison,
-		Definition,
-		TableStackableComponent,
-		TimingSequenceTableItem
+		Definition
 	}
 
 	public enum VAlignment

@@ -32,11 +32,11 @@ namespace TorlaRio.FSPro.Word.Domain
         public static void UpdateAll(){
             List<Word.Table> tables = new List<Word.Table>();
             // Only tables nested inside other tables are collected, and only those tagged as
-            // stackable components.
+            // Topic-See-Page tables.
             foreach (Word.Table table in Globals.GetActiveDocument().Tables) {
                 foreach (Word.Table subTable in table.Tables) {
                     TableType type = DocTagger.GetTableType(subTable);
-                    if (type == TableType.TableStackableComponent) {
+                    if (type == TableType.TopicSeePage) {
                         tables.Add(subTable);
                     }
                 }
@@ -474,7 +474,7 @@ namespace TorlaRio.FSPro.Word.Domain
             if (!FSTools.IsInContentTable(sel)) {
                 return false;
             }
-            return DocTagger.GetTableType(sel.Tables[1]) == TableType.TableStackableComponent;
+            return DocTagger.GetTableType(sel.Tables[1]) == TableType.TopicSeePage;
         }
     }
 }

@@ -169,7 +169,7 @@ namespace Microsoft.Office.Interop.Word
                 string id = ws.StyleId?.Value ?? "", name = ws.StyleName?.Val?.Value ?? id;
                 var type = ws.Type?.Value == W.StyleValues.Character ? WdStyleType.wdStyleTypeCharacter : ws.Type?.Value == W.StyleValues.Table ? WdStyleType.wdStyleTypeTable
                     : ws.Type?.Value == W.StyleValues.Numbering ? WdStyleType.wdStyleTypeList : WdStyleType.wdStyleTypeParagraph;
-                var st = doc.StyleOrNull(name);
+                var st = doc.StyleOrNull(name) ?? doc.StyleList.FirstOrDefault(z => z.BuiltIn && z.Id == id);
                 bool fresh = st == null;
                 if (fresh) { st = new Style(doc, name, type, id); doc.StyleList.Add(st); }
                 if (fresh || overwrite)

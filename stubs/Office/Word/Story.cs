@@ -192,8 +192,8 @@ namespace Microsoft.Office.Interop.Word
             {
                 if (!(w.Target is Range r) || r == actor) continue;
                 bool collapsedAt = r._start == p && r._end == p;
-                if (r._start >= p) r._start += n;
-                if (r._end > p || collapsedAt) r._end += n;
+                if (r._start > p || r._start == p && !collapsedAt) r._start += n;
+                if (r._end > p) r._end += n;
             }
             Doc?.Changed();
         }

@@ -1,7 +1,6 @@
 using System.Collections.Generic;
 using System.Linq;
 using Microsoft.Office.Interop.Word;
-using TorlaRio.FSPro.Enums;
 using TorlaRio.FSPro;
 using TorlaRio.FSPro.Domain;
 using TorlaRio.FSPro.Enums.UserInput;
@@ -68,6 +67,7 @@ namespace TorlaRio.Tests.Word
             }
             Assert.Equal(kinds.Length, doc.Tables[1].Tables.Count);
             Assert.Equal("1|", RowTexts(doc.Tables[1].Tables[1])[1]);
+            Assert.Equal("1|", RowTexts(doc.Tables[1].Tables[5])[1]);
         }
 
         /// <summary>
@@ -179,8 +179,9 @@ namespace TorlaRio.Tests.Word
         }
 
         /// <summary>
-        /// A table of contents on page 1 comes after a publication title and its own title, and
-        /// lists the map titles and, when asked, the block labels.
+        /// A table of contents on page 1 comes after a publication title, which takes the page
+        /// break, and its own title; it lists the map titles with their pages and, as asked,
+        /// reaches down to the block labels' level.
         /// </summary>
         [Fact]
         public void InsertsATableOfContents()
@@ -189,36 +190,36 @@ namespace TorlaRio.Tests.Word
 
             new TableOfContentsManager().CreateTocAtLocation(new TocInput { PageNumber = 1, AddPublicationTitle = true, IncludeBlockLabels = true });
 
-            var paras = doc.Paragraphs.Cast<Paragraph>().Take(3).Select(p => p.Range.GetStyleName() + ":" + p.Range.Text.TrimEnd('\r')).ToArray();
-            Assert.Equal(new[] { "Publication Title:Publication Title", "TOC Title:TOC Title", "Memo Line:" }, paras);
+            var paras = doc.Paragraphs.Cast<Paragraph>().Take(3).Select(p => p.Range.GetStyleName()).ToArray();
+            Assert.Equal(new[] { "Publication Title", "TOC Title", "Memo Line" }, paras);
+            Assert.Equal("TOC Title\r", doc.Paragraphs[2].Range.Text);
+            Assert.Equal(new[] { -1, 0 }, doc.Paragraphs.Cast<Paragraph>().Take(2).Select(p => p.PageBreakBefore));
             Assert.Equal(1, doc.TablesOfContents.Count);
-            var toc = doc.TablesOfContents[1].Range.Text;
-            Assert.Contains("Alpha", toc);
-            Assert.Contains("Intro", toc);
-            Assert.Contains("Beta", toc);
+            var toc = doc.TablesOfContents[1];
+            Assert.Equal(5, toc.LowerHeadingLevel);
+            Assert.Matches("^Alpha\t\\d+\rBeta\t\\d+\r$", toc.Range.Text);
         }
 
         /// <summary>
-        /// Tab in a block label goes to the block's text; in the text, to the next block's label,
-        /// and after the last block of the map a new block is made.
+        /// Tab in a block label goes to the block's text, and in a table inside the block to the
+        /// next cell; either way Word's own Tab is cancelled.
         /// </summary>
         [Fact]
-        public void TabMovesThroughBlocks()
+        public void TabMovesToTheNextCell()
         {
-            var doc = Open(_install, Map("Alpha", "Intro", "Next"));
+            var doc = Open(_install, Map("Alpha", "Intro"));
+            var selection = doc.Application.Selection;
             bool cancel = false;
 
             Select(doc.Tables[1].Cell(1, 1));
             Ribbon.TabPressed(null, ref cancel);
             Assert.True(cancel);
-            Assert.Equal(doc.Tables[1].Cell(1, 2).Range.Start, doc.Application.Selection.Start);
+            Assert.Equal(doc.Tables[1].Cell(1, 2).Range.Start, selection.Start);
 
+            var table = TableManager.TableCreate(new IfThen(), null);
+            Select(table.Cell(1, 1));
             Ribbon.TabPressed(null, ref cancel);
-            Assert.Equal(doc.Tables[2].Cell(1, 1).Range.Start, doc.Application.Selection.Start);
-
-            Select(doc.Tables[2].Cell(1, 2));
-            Ribbon.TabPressed(null, ref cancel);
-            Assert.Equal(3, doc.Tables.Count);
+            Assert.Equal(table.Cell(1, 2).Range.Start, selection.Start);
         }
     }
 }

@@ -9,7 +9,8 @@ using Microsoft.Office.Interop.Word;
 using Microsoft.Office.Tools.Word;
 using Microsoft.VisualStudio.Tools.Applications.Runtime;
 using TorlaRio.Core.Helpers;
-using TorlaRio.Core.I18n;
+using TorlaRio.Core.Store;
+using TorlaRio.FSPro.Store;
 using TorlaRio.FSPro.Word;
 using TorlaRio.FSPro.Word.Domain;
 using TorlaRio.Tests.Core;
@@ -31,15 +32,17 @@ namespace TorlaRio.Tests.Word
         /// <summary>The ribbon object that Word holds.</summary>
         public static Fspro2020Ribbon Ribbon { get; private set; }
 
-        /// <summary>The messages the add-in has shown, each answered No.</summary>
-        public static List<string> Shown { get; } = new List<string>();
-
         private static void Start(CoreInstall install)
         {
             FSProInstall.Ensure(install);
             if (_word != null) return;
-            foreach (var file in new[] { "Styles.docx", "Shortcuts.dotm" })
-                File.Copy(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Data", file), Path.Combine(install.Data, file), true);
+            foreach (var file in new[] { "Styles.docx", "Shortcuts.dotm", "UpdateVersion.dat", "ElementCreationSettings.dat" })
+                if (!File.Exists(Path.Combine(install.Data, file)))
+                    File.Copy(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Data", file), Path.Combine(install.Data, file));
+            // The user hides the outline pane, a WinForms control, which needs a display.
+            var settings = StoreHelper.ReadOrDefault<FSPro5Settings>();
+            settings.HideOutlinPane = true;
+            StoreHelper.Save(settings);
             var word = new Application();
             IStartup addIn = new ThisAddIn(new ApplicationFactory(word), null);
             addIn.Initialize();
@@ -50,10 +53,18 @@ namespace TorlaRio.Tests.Word
             Ribbon = (Fspro2020Ribbon)addIn.RequestService(typeof(IRibbonExtensibility).GUID);
             Console.SetOut(console);
             addIn.FinishInitialization();
+            // onLoad registers FS Pro's store names, which the shared install has registered already.
+            var aliases = (Dictionary<string, string>)StoreField("Aliases");
+            foreach (var key in aliases.Where(a => new[] { "Tables", "WizardDocs", "RecentlyUsedSymbolsInfo" }.Contains(a.Value)).Select(a => a.Key).ToList())
+                aliases.Remove(key);
+            var locations = (Dictionary<string, StoreLocation>)StoreField("Locations");
+            locations.Remove(StoreRegistry.GetName<FontSet>(null));
+            locations.Remove(StoreRegistry.GetName<UIData.PublisherSettings>(null));
             Ribbon.Ribbon_Load(new NoRibbonUI());
-            DialogMsg.showMsg = (text, caption, buttons, icon) => { Shown.Add(text); return DialogMsg.DialogResult.No; };
             _word = word;
         }
+
+        private static object StoreField(string name) => typeof(StoreRegistry).GetField(name, BindingFlags.NonPublic | BindingFlags.Static).GetValue(null);
 
         /// <summary>
         /// Opens a document with the given body, attached: the styles of Data\Styles.docx, the FS
@@ -65,7 +76,6 @@ namespace TorlaRio.Tests.Word
             var path = Create(Path.Combine(install.Root, Guid.NewGuid().ToString("N") + ".docx"), "Normal.dotm", body);
             var doc = _word.Documents.Open(path);
             var state = DocManager.Active;
-            if (state == null) throw new Exception(string.Join("\n", Shown));
             typeof(DocState).GetProperty(nameof(DocState.IsAttached)).SetValue(state, true);
             state.Styles = new FSProStyles();
             DocState.CopyStyles(null);
@@ -79,10 +89,10 @@ namespace TorlaRio.Tests.Word
             new OpenXmlElement[] { P("Heading4", title), P("BlockLine", "") }
                 .Concat(labels.SelectMany(l => new OpenXmlElement[] { Block(l, P("BlockText", "")), P("BlockLine", "") })).ToArray();
 
-        /// <summary>Puts the cursor at the start of a cell.</summary>
+        /// <summary>Puts the cursor at the start of a cell's last paragraph.</summary>
         public static void Select(Cell cell)
         {
-            var r = cell.Range;
+            var r = cell.Range.Paragraphs.Last.Range;
             r.Collapse(WdCollapseDirection.wdCollapseStart);
             r.Select();
         }
