@@ -365,7 +365,6 @@ namespace Microsoft.Office.Interop.Word
                 {
                     var row = new Row(table);
                     table.RowList.Add(row);
-                    ParaProps last = null;
                     foreach (var tc in tr.Elements<W.TableCell>())
                     {
                         var cell = new Cell(row);
@@ -382,9 +381,8 @@ namespace Microsoft.Office.Interop.Word
                             Items[Items.Count - 1] = new KeyValuePair<char, Ch>('\a', lastItem.Value);
                         }
                         else Add('\a', new Ch { Cell = cell, CellEnd = true, Para = ParaOf((W.ParagraphProperties)null, _styles, _s.Doc) });
-                        last = Items[Items.Count - 1].Value.Para;
                     }
-                    Add('\a', new Ch { RowEnd = row, Cell = parent, Placed = true, Para = (last ?? ParaOf((W.ParagraphProperties)null, _styles, _s.Doc)).Clone() });
+                    Add('\a', new Ch { RowEnd = row, Cell = parent, Placed = true, Para = ParaOf((W.ParagraphProperties)null, _styles, _s.Doc) });
                 }
             }
         }

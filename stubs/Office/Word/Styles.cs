@@ -82,7 +82,7 @@ namespace Microsoft.Office.Interop.Word
             Style found = null;
             if (value is Style st) found = _doc.StyleList.Contains(st) ? st : _doc.StyleOrNull(st.NameLocal);
             else if (value is string name) found = _doc.StyleOrNull(name);
-            else if (value is WdBuiltinStyle || value is int) { BuiltinNames.TryGetValue((WdBuiltinStyle)Convert.ToInt32(value), out var n); found = n == null ? null : _doc.StyleOrNull(n); }
+            else if (value is WdBuiltinStyle || value is int) { BuiltinNames.TryGetValue((WdBuiltinStyle)Convert.ToInt32(value), out var n); found = n == null ? null : _doc.StyleOrNull(n) ?? _doc.StyleList.FirstOrDefault(x => x.BuiltIn && x.NameLocal.StartsWith(n + ",")); }
             return found ?? throw new COMException("The requested member of the collection does not exist.");
         }
     }

@@ -201,13 +201,14 @@ namespace TorlaRio.Tests.Word
         }
 
         /// <summary>
-        /// Tab in a block label goes to the block's text, and in a table inside the block to the
-        /// next cell; either way Word's own Tab is cancelled.
+        /// Tab in a block label goes to the block's text; in the text, to the next block's label,
+        /// and after the map's last block to a new block; in a table inside a block, to the next
+        /// cell. Word's own Tab is cancelled.
         /// </summary>
         [Fact]
-        public void TabMovesToTheNextCell()
+        public void TabMovesThroughBlocksAndCells()
         {
-            var doc = Open(_install, Map("Alpha", "Intro"));
+            var doc = Open(_install, Map("Alpha", "Intro", "Next"));
             var selection = doc.Application.Selection;
             bool cancel = false;
 
@@ -215,8 +216,15 @@ namespace TorlaRio.Tests.Word
             Ribbon.TabPressed(null, ref cancel);
             Assert.True(cancel);
             Assert.Equal(doc.Tables[1].Cell(1, 2).Range.Start, selection.Start);
+            Ribbon.TabPressed(null, ref cancel);
+            Assert.Equal(doc.Tables[2].Cell(1, 1).Range.Start, selection.Start);
 
-            var table = TableManager.TableCreate(new IfThen(), null);
+            Select(doc.Tables[2].Cell(1, 2));
+            Ribbon.TabPressed(null, ref cancel);
+            Assert.Equal(3, doc.Tables.Count);
+            Assert.Equal("Heading 5,Block Label", doc.Tables[3].Cell(1, 1).Range.GetStyleName());
+
+            var table = TableManager.TableCreate(new IfThen(), doc.Tables[1].Cell(1, 2).Range.Paragraphs.Last.Range);
             Select(table.Cell(1, 1));
             Ribbon.TabPressed(null, ref cancel);
             Assert.Equal(table.Cell(1, 2).Range.Start, selection.Start);
