@@ -9,27 +9,32 @@ using TorlaRio.FSPro.Word;
 using TorlaRio.FSPro.Word.Domain;
 using TorlaRio.FSPro.Word.Elements;
 using TorlaRio.FSPro.Word.TableManager;
-using TorlaRio.Tests.Core;
 using Xunit;
-using static TorlaRio.Tests.Word.WordTableSetup;
+using static TorlaRio.Word.Tests.WordTableSetup;
 using ContentTable = TorlaRio.FSPro.Word.Elements.Table;
 using TableType = TorlaRio.FSPro.Enums.TableType;
 
-namespace TorlaRio.Tests.Word
+namespace TorlaRio.Word.Tests
 {
     /// <summary>
     /// The table jobs (jobs-word.md §3, 22 to 28) from the work that follows the ribbon handler's
     /// guard, on documents of FS Pro maps and blocks.
     /// </summary>
-    [Collection("Core")]
-    public class TableJobsTests
+    [Collection("Word")]
+    public class TableJobsTests : System.IDisposable
     {
-        private readonly CoreInstall _install;
+        private readonly AddInFixture _addIn;
+        private Document _doc;
 
-        public TableJobsTests(CoreInstall install)
+        public TableJobsTests(AddInFixture addIn)
         {
-            _install = install;
+            _addIn = addIn;
         }
+
+        /// <summary>Closing the test's document makes the one left open active again.</summary>
+        public void Dispose() => ((_Document)_doc)?.Close(WdSaveOptions.wdDoNotSaveChanges);
+
+        private Document Open(params DocumentFormat.OpenXml.OpenXmlElement[] body) => _doc = WordTableSetup.Open(_addIn, body);
 
         /// <summary>
         /// Each predefined table goes into the block's text cell with its captions and its tag; the
@@ -38,7 +43,7 @@ namespace TorlaRio.Tests.Word
         [Fact]
         public void InsertsEachPredefinedTableInTheBlock()
         {
-            var doc = Open(_install, Map("Alpha", "Intro"));
+            var doc = Open(Map("Alpha", "Intro"));
             var kinds = new (FSTable Kind, string Header, TableType Tag)[]
             {
                 (new StepActionTable(), "Step|Action", TableType.StepAction), (new IfThen(), "If ...|Then ...", TableType.IfThen),
@@ -78,7 +83,7 @@ namespace TorlaRio.Tests.Word
         [Fact]
         public void InsertsAUserDefinedTable()
         {
-            var doc = Open(_install, Map("Alpha", "Intro"));
+            var doc = Open(Map("Alpha", "Intro"));
             var costs = new FSProTable { Name = "Costs", Type = FSProTable.TableType.UserDefined, NumberOfColumns = 3, NumberOfRows = 2 };
             costs.Columns = new System.Collections.ObjectModel.ObservableCollection<FSProTable.Column>(
                 new[] { ("Item", 1m), ("Amount", 20m), ("Note", 1m) }.Select(c => new FSProTable.Column { Caption = c.Item1, Width = c.Item2 }));
@@ -107,7 +112,7 @@ namespace TorlaRio.Tests.Word
         [Fact]
         public void EditsATable()
         {
-            var doc = Open(_install, Map("Alpha", "Intro"));
+            var doc = Open(Map("Alpha", "Intro"));
             Select(doc.Tables[1].Cell(1, 2));
             var table = TableManager.TableCreate(new StepActionTable(), null);
 
@@ -150,7 +155,7 @@ namespace TorlaRio.Tests.Word
         [Fact]
         public void InsertsAndUpdatesTopicSeePageTables()
         {
-            var doc = Open(_install, Map("Alpha", "Intro").Concat(Map("Beta", "One")).Concat(Map("Gamma", "Two")).ToArray());
+            var doc = Open(Map("Alpha", "Intro").Concat(Map("Beta", "One")).Concat(Map("Gamma", "Two")).ToArray());
             Select(doc.Tables[1].Cell(1, 2));
             var tsp = TableManager.TableCreate(new TopicSeePage(), null);
             Assert.Equal("Topic|See Page", RowTexts(tsp)[0]);
@@ -166,7 +171,7 @@ namespace TorlaRio.Tests.Word
             end = doc.Paragraphs.Last.Range;
             end.Text = "Delta";
             end.set_Style(StyleNames.MapTitle.Name);
-            Ribbon.UpdateAllTSPTables();
+            _addIn.Ribbon.UpdateAllTSPTables();
             Assert.Equal(new[] { "Topic|See Page", "Beta|1", "Gamma|1", "Delta|1" }, RowTexts(doc.Tables[1].Tables[1]));
         }
 
@@ -186,7 +191,7 @@ namespace TorlaRio.Tests.Word
         [Fact]
         public void InsertsATableOfContents()
         {
-            var doc = Open(_install, Map("Alpha", "Intro").Concat(Map("Beta", "One")).ToArray());
+            var doc = Open(Map("Alpha", "Intro").Concat(Map("Beta", "One")).ToArray());
 
             new TableOfContentsManager().CreateTocAtLocation(new TocInput { PageNumber = 1, AddPublicationTitle = true, IncludeBlockLabels = true });
 
@@ -208,25 +213,25 @@ namespace TorlaRio.Tests.Word
         [Fact]
         public void TabMovesThroughBlocksAndCells()
         {
-            var doc = Open(_install, Map("Alpha", "Intro", "Next"));
+            var doc = Open(Map("Alpha", "Intro", "Next"));
             var selection = doc.Application.Selection;
             bool cancel = false;
 
             Select(doc.Tables[1].Cell(1, 1));
-            Ribbon.TabPressed(null, ref cancel);
+            _addIn.Ribbon.TabPressed(null, ref cancel);
             Assert.True(cancel);
             Assert.Equal(doc.Tables[1].Cell(1, 2).Range.Start, selection.Start);
-            Ribbon.TabPressed(null, ref cancel);
+            _addIn.Ribbon.TabPressed(null, ref cancel);
             Assert.Equal(doc.Tables[2].Cell(1, 1).Range.Start, selection.Start);
 
             Select(doc.Tables[2].Cell(1, 2));
-            Ribbon.TabPressed(null, ref cancel);
+            _addIn.Ribbon.TabPressed(null, ref cancel);
             Assert.Equal(3, doc.Tables.Count);
             Assert.Equal("Heading 5,Block Label", doc.Tables[3].Cell(1, 1).Range.GetStyleName());
 
             var table = TableManager.TableCreate(new IfThen(), doc.Tables[1].Cell(1, 2).Range.Paragraphs.Last.Range);
             Select(table.Cell(1, 1));
-            Ribbon.TabPressed(null, ref cancel);
+            _addIn.Ribbon.TabPressed(null, ref cancel);
             Assert.Equal(table.Cell(1, 2).Range.Start, selection.Start);
         }
     }
