@@ -169,7 +169,7 @@ namespace Microsoft.Office.Interop.Word
                 string id = ws.StyleId?.Value ?? "", name = ws.StyleName?.Val?.Value ?? id;
                 var type = ws.Type?.Value == W.StyleValues.Character ? WdStyleType.wdStyleTypeCharacter : ws.Type?.Value == W.StyleValues.Table ? WdStyleType.wdStyleTypeTable
                     : ws.Type?.Value == W.StyleValues.Numbering ? WdStyleType.wdStyleTypeList : WdStyleType.wdStyleTypeParagraph;
-                var st = doc.StyleOrNull(name);
+                var st = doc.StyleOrNull(name) ?? doc.StyleList.FirstOrDefault(z => z.BuiltIn && z.Id == id);
                 bool fresh = st == null;
                 if (fresh) { st = new Style(doc, name, type, id); doc.StyleList.Add(st); }
                 if (fresh || overwrite)
@@ -365,7 +365,6 @@ namespace Microsoft.Office.Interop.Word
                 {
                     var row = new Row(table);
                     table.RowList.Add(row);
-                    ParaProps last = null;
                     foreach (var tc in tr.Elements<W.TableCell>())
                     {
                         var cell = new Cell(row);
@@ -382,9 +381,8 @@ namespace Microsoft.Office.Interop.Word
                             Items[Items.Count - 1] = new KeyValuePair<char, Ch>('\a', lastItem.Value);
                         }
                         else Add('\a', new Ch { Cell = cell, CellEnd = true, Para = ParaOf((W.ParagraphProperties)null, _styles, _s.Doc) });
-                        last = Items[Items.Count - 1].Value.Para;
                     }
-                    Add('\a', new Ch { RowEnd = row, Cell = parent, Placed = true, Para = (last ?? ParaOf((W.ParagraphProperties)null, _styles, _s.Doc)).Clone() });
+                    Add('\a', new Ch { RowEnd = row, Cell = parent, Placed = true, Para = ParaOf((W.ParagraphProperties)null, _styles, _s.Doc) });
                 }
             }
         }
