@@ -455,6 +455,7 @@ namespace TorlaRio.Word.Tests
         [Fact]
         public void ApplyStyleSetRewritesTheStylesAndRecordsTheSet()
         {
+            CompleteDutch(_addIn);
             var state = Attached();
             MapWithBlock(state.Doc);
             var office = new FontSet { Name = "Office" };

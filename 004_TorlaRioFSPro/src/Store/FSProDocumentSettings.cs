@@ -77,14 +77,14 @@ namespace TorlaRio.FSPro.Store
         }
 
         /// <summary>
-        /// The user's settings file, else the one shipped in the program's data folder; throws
-        /// through CheckFileExists when neither is there.
+        /// Throws through CheckFileExists when the registered settings file is absent.
         /// </summary>
         public static FSProDocumentSettings FromDefault()
         {
             string docSettingsPath = StoreRegistry.GetPath<FSProDocumentSettings>();
+            // A new user has no copy yet; the shipped default is copied, as StoreHelper.ReadOrDefault does.
             if (!File.Exists(docSettingsPath))
-                docSettingsPath = StoreRegistry.GetPath<FSProDocumentSettings>(null, StoreLocation.ProgFilesData);
+                File.Copy(StoreRegistry.GetPath<FSProDocumentSettings>(null, StoreLocation.ProgFilesData), docSettingsPath);
 
             IOHelper.CheckFileExists(docSettingsPath, "Document Settings");
             string xml = File.ReadAllText(docSettingsPath);
