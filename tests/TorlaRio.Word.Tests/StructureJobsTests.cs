@@ -365,7 +365,8 @@ namespace TorlaRio.Word.Tests
             DocContinuer.ContinueOnNextPage(FSTools.GetCurrentSelectionsRange(), null);
             state.UpdateOutline(false, true);
 
-            Assert.Equal(1, Count(state.Doc, StyleNames.MapTitleContinued));
+            Assert.Equal(new[] { "Map Title, Continued" }, state.Doc.Paragraphs.Cast<Paragraph>()
+                .Where(p => p.GetStyleName() == StyleNames.MapTitleContinued).Select(p => p.Range.Text.TrimEnd('\r')));
             Assert.Equal(2, state.Doc.Tables.Count);
             Assert.StartsWith("Line 2", state.Doc.Tables[2].Cell(1, 2).Range.Text);
 

@@ -37,7 +37,9 @@ namespace Microsoft.Office.Interop.Word
                 case "PAGE": value = doc.PageOf(Result0.Story, Result0.Start).ToString(); break;
                 case "STYLEREF":
                     var s = Result0.Story;
-                    var para = s.Paras(0, Result0.Start).LastOrDefault(p => s.Chars[p[1] - 1].Para.Style?.NameLocal == arg) ?? s.Paras(0, s.Length).FirstOrDefault(p => s.Chars[p[1] - 1].Para.Style?.NameLocal == arg);
+                    // As in Word, a style is named by its name or by one of its aliases ("Heading 4,Map Title").
+                    Func<int[], bool> named = p => s.Chars[p[1] - 1].Para.Style?.NameLocal.Split(',').Contains(arg, StringComparer.OrdinalIgnoreCase) == true;
+                    var para = s.Paras(0, Result0.Start).LastOrDefault(named) ?? s.Paras(0, s.Length).FirstOrDefault(named);
                     value = para == null ? "Error! No text of specified style in document." : s.Read(para[0], para[1] - 1);
                     break;
             }
