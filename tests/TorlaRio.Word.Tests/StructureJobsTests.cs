@@ -61,7 +61,7 @@ namespace TorlaRio.Word.Tests
         /// <summary>A map as BtnMap_Click makes it, with the cursor in its block.</summary>
         private static void MapWithBlock(Document doc)
         {
-            CreateMap(InfoType.Undefined);
+            Map.CreateNew(null, null, InfoType.Undefined);
             At(doc, StyleNames.BlockText);
         }
 
@@ -125,8 +125,8 @@ namespace TorlaRio.Word.Tests
             var script = Path.Combine(_addIn.Root, "word.sh");
             File.WriteAllText(script, "#!/bin/sh\nprintf '%s\\n' \"$@\" > \"$0.args\"\n");
             Process.Start("chmod", "+x \"" + script + "\"").WaitForExit();
-            var program = Program;
-            Program = script;
+            var program = Globals.ProgramPathName;
+            Globals.ProgramPathName = script;
             try
             {
                 _addIn.Ribbon.BtnNewDocument_Click(new Control("BtnNewDocument"));
@@ -135,7 +135,7 @@ namespace TorlaRio.Word.Tests
             }
             finally
             {
-                Program = program;
+                Globals.ProgramPathName = program;
             }
 
             var args = File.ReadAllLines(script + ".args");
@@ -170,7 +170,7 @@ namespace TorlaRio.Word.Tests
         {
             var doc = Attached().Doc;
 
-            CreateMap(InfoType.Undefined);
+            Map.CreateNew(null, null, InfoType.Undefined);
 
             Assert.Equal(1, Count(doc, StyleNames.MapTitle));
             Assert.Equal(1, Count(doc, StyleNames.BlockLabel));
@@ -183,7 +183,7 @@ namespace TorlaRio.Word.Tests
         {
             var doc = Attached().Doc;
 
-            CreateMap(InfoType.Fact);
+            Map.CreateNew(null, null, InfoType.Fact);
 
             // One tag each, typed, as btnInfoTypeSelected leaves it
             Assert.Single(doc.Paragraphs[1].Range.Bookmarks.Cast<Bookmark>(), b => b.Name.StartsWith(DocTagger.BookmarkPrefix));
@@ -227,7 +227,7 @@ namespace TorlaRio.Word.Tests
             var doc = Attached().Doc;
             MapWithBlock(doc);
 
-            DocManager.DeleteAndUpdate(MapRangeFromSelection(StyleNames.MapTitle), Headings.MapTitle);
+            DocManager.DeleteAndUpdate(Map.GetMapRangeFromSelection(StyleNames.MapTitle), Headings.MapTitle);
 
             Assert.Equal(0, Count(doc, StyleNames.MapTitle));
             Assert.Equal(0, doc.Tables.Count);
@@ -494,7 +494,7 @@ namespace TorlaRio.Word.Tests
             Answer(new Numbering { Headings = new List<Headings> { Headings.MapTitle }, NumberType = FontSet.NumberType.Number, StartAtNumbering = 1 });
 
             // ApplyTitleNumbering after the window
-            var input = LastUserInput<UIData.TitleNumbering>();
+            var input = Globals.UI.GetLastUserInput<UIData.TitleNumbering>();
             var listStyle = FSTools.GetStyleFromStyleName("Title Numbering") ?? state.Doc.Styles.Add("Title Numbering", WdStyleType.wdStyleTypeList);
             new TitleNumberController(listStyle).ApplyNumbering(state.Outline, input.Headings, input.NumberType, input.StartAtNumbering, input.AutoNumberFirstMap);
 
