@@ -368,6 +368,7 @@ namespace TorlaRio.Word.Tests
             Assert.Equal(new[] { "Map Title, Continued" }, state.Doc.Paragraphs.Cast<Paragraph>()
                 .Where(p => p.GetStyleName() == StyleNames.MapTitleContinued).Select(p => p.Range.Text.TrimEnd('\r')));
             Assert.Equal(2, state.Doc.Tables.Count);
+            Assert.Equal("Block Label, continued\r\a", state.Doc.Tables[2].Cell(1, 1).Range.Text);
             Assert.StartsWith("Line 2", state.Doc.Tables[2].Cell(1, 2).Range.Text);
 
             // BtnContinuesContinueRemoveContinue_Click, on the page before

@@ -82,6 +82,9 @@ namespace Microsoft.Office.Interop.Word
             var f = new Field(new Range(at.Story, at._start, at._start), type, " " + code + " ");
             at.Story.Fields.Add(f);
             f.Update();
+            // As in Word, the range the field replaces is the field's afterwards.
+            Range._start = f.Result0._start;
+            Range._end = f.Result0._end;
             return f;
         }
     }
