@@ -253,12 +253,11 @@ namespace Microsoft.Office.Interop.Word
             }
             Tables.RemoveAll(t => t.RowList.Count == 0);
             // As in Word, a table that comes to follow another in the same cell joins it.
-            var join = Tables.Select(t => new { t, sp = TableSpan(t) }).FirstOrDefault(a => Tables.Any(b => b != a.t && b.ParentCell == a.t.ParentCell && TableSpan(b)[0] == a.sp[1]));
+            var join = Tables.Where(a => TableSpan(a) != null).SelectMany(a => Tables.Where(b => b != a && b.ParentCell == a.ParentCell && TableSpan(b)?[0] == TableSpan(a)[1]).Select(b => new[] { a, b })).FirstOrDefault();
             if (join == null) return;
-            var next = Tables.First(b => b != join.t && b.ParentCell == join.t.ParentCell && TableSpan(b)[0] == join.sp[1]);
-            foreach (var r in next.RowList) r.Table = join.t;
-            join.t.RowList.AddRange(next.RowList);
-            Tables.Remove(next);
+            foreach (var r in join[1].RowList) r.Table = join[0];
+            join[0].RowList.AddRange(join[1].RowList);
+            Tables.Remove(join[1]);
             Prune();
         }
 
