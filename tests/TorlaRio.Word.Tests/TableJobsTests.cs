@@ -172,7 +172,7 @@ namespace TorlaRio.Word.Tests
             end.Text = "Delta";
             end.set_Style(StyleNames.MapTitle.Name);
             _addIn.Ribbon.UpdateAllTSPTables();
-            Assert.Equal(new[] { "Topic|See Page", "Beta|1", "Gamma|1", "Delta|1" }, RowTexts(doc.Tables[1].Tables[1]));
+            Assert.Equal(new[] { "Topic|See Page", "Beta|1", "Gamma|1", "Delta|2" }, RowTexts(doc.Tables[1].Tables[1]));
         }
 
         private class TocInput : UIData.InsertTOC

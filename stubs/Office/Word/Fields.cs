@@ -37,7 +37,9 @@ namespace Microsoft.Office.Interop.Word
                 case "PAGE": value = doc.PageOf(Result0.Story, Result0.Start).ToString(); break;
                 case "STYLEREF":
                     var s = Result0.Story;
-                    var para = s.Paras(0, Result0.Start).LastOrDefault(p => s.Chars[p[1] - 1].Para.Style?.NameLocal == arg) ?? s.Paras(0, s.Length).FirstOrDefault(p => s.Chars[p[1] - 1].Para.Style?.NameLocal == arg);
+                    // As in Word, a style is named by its name or by one of its aliases ("Heading 4,Map Title").
+                    Func<int[], bool> named = p => s.Chars[p[1] - 1].Para.Style?.NameLocal.Split(',').Contains(arg, StringComparer.OrdinalIgnoreCase) == true;
+                    var para = s.Paras(0, Result0.Start).LastOrDefault(named) ?? s.Paras(0, s.Length).FirstOrDefault(named);
                     value = para == null ? "Error! No text of specified style in document." : s.Read(para[0], para[1] - 1);
                     break;
             }
@@ -74,12 +76,15 @@ namespace Microsoft.Office.Interop.Word
         {
             string text = Opt.Given(Text) ? Convert.ToString(Text) : "";
             var type = Opt.Given(Type) && Convert.ToInt32(Type) != -1 ? (WdFieldType)Convert.ToInt32(Type) : Field.TypeOf(text);
-            string code = Field.Words.TryGetValue(type, out var w) && !text.TrimStart().StartsWith(w, StringComparison.OrdinalIgnoreCase) ? (w + " " + text).Trim() : text;
+            string code = Field.Words.TryGetValue(type, out var w) && !text.TrimStart().StartsWith(w, StringComparison.OrdinalIgnoreCase) ? w + " " + text.Trim() : text;
             var at = Range.Duplicate;
             at.Text = "";
             var f = new Field(new Range(at.Story, at._start, at._start), type, " " + code + " ");
             at.Story.Fields.Add(f);
             f.Update();
+            // As in Word, the range the field replaces is the field's afterwards.
+            Range._start = f.Result0._start;
+            Range._end = f.Result0._end;
             return f;
         }
     }
