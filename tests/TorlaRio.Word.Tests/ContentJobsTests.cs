@@ -17,7 +17,7 @@ using TorlaRio.FSPro.Word;
 using TorlaRio.FSPro.Word.Domain;
 using TorlaRio.FSPro.Word.Elements;
 using Xunit;
-using static TorlaRio.Word.Tests.WordContentSetup;
+using static TorlaRio.Word.Tests.WordJobsSetup;
 
 namespace TorlaRio.Word.Tests
 {
@@ -35,6 +35,7 @@ namespace TorlaRio.Word.Tests
         public ContentJobsTests(AddInFixture addIn)
         {
             _addIn = addIn;
+            HideOutline(addIn);
             _folder = Directory.CreateDirectory(Path.Combine(addIn.Root, Guid.NewGuid().ToString("N"))).FullName;
         }
 
@@ -48,7 +49,7 @@ namespace TorlaRio.Word.Tests
         /// <summary>A new attached document holding a map as BtnMap_Click makes it, the cursor in its block's text.</summary>
         private Document WithMap()
         {
-            var doc = NewAttached();
+            var doc = NewAttached(_addIn).Doc;
             Map.CreateNew(null, null, InfoType.Undefined);
             At(doc, StyleNames.BlockText);
             return doc;
@@ -150,7 +151,7 @@ namespace TorlaRio.Word.Tests
 
             // InsertReusableUnit once its file dialog has given the file
             Assert.Equal(ReusableItemType.Map, Call(Handler, "GetReusableUnitType", file));
-            var other = NewAttached();
+            var other = NewAttached(_addIn).Doc;
             Map.CreateNew(null, new CustomReusableItem { CustomPath = file, Name = "Overview" });
             Assert.Equal("Overview", At(other, StyleNames.MapTitle).Range.Text.TrimEnd('\r'));
         }
@@ -158,7 +159,7 @@ namespace TorlaRio.Word.Tests
         [Fact]
         public void CustomPropertyFieldsAreFoundAndUpdated()
         {
-            var doc = NewAttached();
+            var doc = NewAttached(_addIn).Doc;
             ((DocumentProperties)doc.CustomDocumentProperties).Add("Client", false, MsoDocProperties.msoPropertyTypeString, "Acme");
             doc.Content.InsertAfter("Client: ");
             var end = doc.Content;

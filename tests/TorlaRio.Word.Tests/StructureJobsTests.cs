@@ -17,7 +17,7 @@ using TorlaRio.FSPro.Word.Domain;
 using TorlaRio.FSPro.Word.Elements;
 using TorlaRio.Core.Store;
 using Xunit;
-using static TorlaRio.Word.Tests.WordStructureSetup;
+using static TorlaRio.Word.Tests.WordJobsSetup;
 using Control = TorlaRio.Word.Tests.AddInFixture.Control;
 
 namespace TorlaRio.Word.Tests

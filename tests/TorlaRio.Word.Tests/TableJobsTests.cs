@@ -10,7 +10,7 @@ using TorlaRio.FSPro.Word.Domain;
 using TorlaRio.FSPro.Word.Elements;
 using TorlaRio.FSPro.Word.TableManager;
 using Xunit;
-using static TorlaRio.Word.Tests.WordTableSetup;
+using static TorlaRio.Word.Tests.WordJobsSetup;
 using ContentTable = TorlaRio.FSPro.Word.Elements.Table;
 using TableType = TorlaRio.FSPro.Enums.TableType;
 
@@ -34,7 +34,7 @@ namespace TorlaRio.Word.Tests
         /// <summary>Closing the test's document makes the one left open active again.</summary>
         public void Dispose() => ((_Document)_doc)?.Close(WdSaveOptions.wdDoNotSaveChanges);
 
-        private Document Open(params DocumentFormat.OpenXml.OpenXmlElement[] body) => _doc = WordTableSetup.Open(_addIn, body);
+        private Document Open(params DocumentFormat.OpenXml.OpenXmlElement[] body) => _doc = WordJobsSetup.Open(_addIn, body);
 
         /// <summary>
         /// Each predefined table goes into the block's text cell with its captions and its tag; the
@@ -43,7 +43,7 @@ namespace TorlaRio.Word.Tests
         [Fact]
         public void InsertsEachPredefinedTableInTheBlock()
         {
-            var doc = Open(Map("Alpha", "Intro"));
+            var doc = Open(MapBody("Alpha", "Intro"));
             var kinds = new (FSTable Kind, string Header, TableType Tag)[]
             {
                 (new StepActionTable(), "Step|Action", TableType.StepAction), (new IfThen(), "If ...|Then ...", TableType.IfThen),
@@ -83,7 +83,7 @@ namespace TorlaRio.Word.Tests
         [Fact]
         public void InsertsAUserDefinedTable()
         {
-            var doc = Open(Map("Alpha", "Intro"));
+            var doc = Open(MapBody("Alpha", "Intro"));
             var costs = new FSProTable { Name = "Costs", Type = FSProTable.TableType.UserDefined, NumberOfColumns = 3, NumberOfRows = 2 };
             costs.Columns = new System.Collections.ObjectModel.ObservableCollection<FSProTable.Column>(
                 new[] { ("Item", 1m), ("Amount", 20m), ("Note", 1m) }.Select(c => new FSProTable.Column { Caption = c.Item1, Width = c.Item2 }));
@@ -112,7 +112,7 @@ namespace TorlaRio.Word.Tests
         [Fact]
         public void EditsATable()
         {
-            var doc = Open(Map("Alpha", "Intro"));
+            var doc = Open(MapBody("Alpha", "Intro"));
             Select(doc.Tables[1].Cell(1, 2));
             var table = TableManager.TableCreate(new StepActionTable(), null);
 
@@ -155,7 +155,7 @@ namespace TorlaRio.Word.Tests
         [Fact]
         public void InsertsAndUpdatesTopicSeePageTables()
         {
-            var doc = Open(Map("Alpha", "Intro").Concat(Map("Beta", "One")).Concat(Map("Gamma", "Two")).ToArray());
+            var doc = Open(MapBody("Alpha", "Intro").Concat(MapBody("Beta", "One")).Concat(MapBody("Gamma", "Two")).ToArray());
             Select(doc.Tables[1].Cell(1, 2));
             var tsp = TableManager.TableCreate(new TopicSeePage(), null);
             Assert.Equal("Topic|See Page", RowTexts(tsp)[0]);
@@ -191,7 +191,7 @@ namespace TorlaRio.Word.Tests
         [Fact]
         public void InsertsATableOfContents()
         {
-            var doc = Open(Map("Alpha", "Intro").Concat(Map("Beta", "One")).ToArray());
+            var doc = Open(MapBody("Alpha", "Intro").Concat(MapBody("Beta", "One")).ToArray());
 
             new TableOfContentsManager().CreateTocAtLocation(new TocInput { PageNumber = 1, AddPublicationTitle = true, IncludeBlockLabels = true });
 
@@ -213,7 +213,7 @@ namespace TorlaRio.Word.Tests
         [Fact]
         public void TabMovesThroughBlocksAndCells()
         {
-            var doc = Open(Map("Alpha", "Intro", "Next"));
+            var doc = Open(MapBody("Alpha", "Intro", "Next"));
             var selection = doc.Application.Selection;
             bool cancel = false;
 
