@@ -123,8 +123,16 @@ namespace TorlaRio.Core.Store
 		/// </summary>
 		public static T ReadOrDefault<T>()
 		{
-			// On first use the shipped default from ProgFilesData is copied into the type's own
-			// location, then read from there.
+			CopyDefaultIfMissing<T>();
+			return StoreHelper.Read<T>(null);
+		}
+
+		/// <summary>
+		/// On first use the shipped default from ProgFilesData is copied into the type's own
+		/// location; returns that location.
+		/// </summary>
+		public static string CopyDefaultIfMissing<T>()
+		{
 			var fileName = StoreRegistry.GetPath<T>(null);
 			//if file doesn't exist, copy default
 			if (!File.Exists(fileName))
@@ -136,7 +144,7 @@ namespace TorlaRio.Core.Store
 				Helpers.IOHelper.CheckFileExists(spl, string.Format("Default for {0}", Path.GetFileNameWithoutExtension(fileName)));
 				File.Copy(spl, fileName);
 			}
-			return StoreHelper.Read<T>(null);
+			return fileName;
 		}
 
 		public static void Save<T>(T obj)

@@ -81,10 +81,8 @@ namespace TorlaRio.FSPro.Store
         /// </summary>
         public static FSProDocumentSettings FromDefault()
         {
-            string docSettingsPath = StoreRegistry.GetPath<FSProDocumentSettings>();
             // A new user has no copy yet; the shipped default is copied, as StoreHelper.ReadOrDefault does.
-            if (!File.Exists(docSettingsPath))
-                File.Copy(StoreRegistry.GetPath<FSProDocumentSettings>(null, StoreLocation.ProgFilesData), docSettingsPath);
+            string docSettingsPath = StoreHelper.CopyDefaultIfMissing<FSProDocumentSettings>();
 
             IOHelper.CheckFileExists(docSettingsPath, "Document Settings");
             string xml = File.ReadAllText(docSettingsPath);
