@@ -54,8 +54,7 @@ namespace TorlaRio.FSPro
         UpdateFeatures,
         TSPOptions,
         XmlOptions,
-        LanguagePicker,
-        NumberingTile
+        LanguagePicker
 	}
 
 	public interface IStyleProvider

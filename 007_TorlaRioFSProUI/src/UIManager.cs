@@ -91,8 +91,6 @@ namespace TorlaRio.FSPro.UI
                     return Show(new XmlOptions());
                 case PopupName.LanguagePicker:
                     return Show(new LanguagePicker());
-                case PopupName.NumberingTile:
-                    return Show(new TitleNumbering());
                 default:
                     // InsertPicture, NewOverviewMap and UpdateFeatures have no window.
                     throw new ArgumentOutOfRangeException(nameof(pop), pop, null);
@@ -141,15 +139,6 @@ namespace TorlaRio.FSPro.UI
         }
 
         /// <summary>
-        /// The text entered, or null when the window was cancelled.
-        /// </summary>
-        public string LaunchInput(InputPurpose purpose)
-        {
-            var wnd = new Input(purpose);
-            return Show(wnd) ? wnd.InputText : null;
-        }
-
-        /// <summary>
         /// The name entered and the folder to save in, or null when the window was cancelled.
         /// </summary>
         public Tuple<string, string> LaunchFileInput(InputPurpose purpose, string input)
@@ -159,17 +148,12 @@ namespace TorlaRio.FSPro.UI
         }
 
         /// <summary>
-        /// The tree has no About window: the technical-issue window shows the product's version
-        /// and lets the user report a problem with the document named by the providers.
+        /// Shows the technical-issue window: the product's version and date, and a report of a
+        /// problem that can include a copy of the document named by the providers.
         /// </summary>
         public void ShowAbout(Func<string> fileNameProvider, Func<bool> savedProvider)
         {
             Show(new LogTechnicalIssue(fileNameProvider, savedProvider));
-        }
-
-        public void ShowAbout()
-        {
-            ShowAbout(() => null, () => false);
         }
 
         public bool LaunchSaveToSharePoint(Func<string> exportBlock, ReusableItemType reusableItemType, string title)

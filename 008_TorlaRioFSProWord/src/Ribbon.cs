@@ -24,7 +24,9 @@ using TorlaRio.FSPro.Domain;
 using TorlaRio.FSPro.UI.Dialogs;
 using TorlaRio.FSPro.Enums;
 using TorlaRio.FSPro.Enums.UserInput;
-using static TorlaRio.FSPro.Store.UIData;
+using TorlaRio.FSPro.Store.UIData;
+using TorlaRio.FSPro.Word.Elements.TabPage;
+using TorlaRio.FSPro.Validations.Rules;
 using TorlaRio.FSPro.Word.TableManager;
 using TorlaRio.Update;
 using TorlaRio.Core.I18n;
@@ -599,7 +601,7 @@ namespace TorlaRio.FSPro.Word
         {
             ExecuteGuardedAction("Template Manager Click", () =>
             {
-                if (!UI.LaunchUI(DialogName.Templates)) return;
+                if (!UI.LaunchUI(DialogName.TemplateManager)) return;
                 Wizard ui = UI.GetLastUserInput<Wizard>();
                 Elements.Template.Insert(ui.SelectedItem);
             });
@@ -643,7 +645,7 @@ namespace TorlaRio.FSPro.Word
         {
             ExecuteGuardedAction("Overview Map", () =>
             {
-                if (!UI.LaunchUI((PopupName)PopupName.NewOverviewMap)) return;
+                if (!UI.LaunchUI((PopupName)PopupName.OverviewMap)) return;
                 NewOverviewMap overUI = UI.GetLastUserInput<NewOverviewMap>();
                 Elements.OverviewMap.InsertOverviewMap(overUI);
             });
@@ -694,7 +696,7 @@ namespace TorlaRio.FSPro.Word
                     var reusBlock = CurrentState.CustomBlocks.ElementAt(Int32.Parse(ctrl.Tag));
                     LogHelper.SetErrorInfo("Custom Block Name", reusBlock.NameAndSuffix);
                     var current = FSTools.GetCurrentSelectionsRange();
-                    Elements.Block.CreateNew(insert: false, atLocation: current, type: InfoType.Undefined, name: string.Empty, reusable: reusBlock);
+                    Elements.Block.CreateNew(insert: false, atLocation: current, type: InfoType.None, name: string.Empty, reusable: reusBlock);
                 });
         }
 
@@ -720,7 +722,7 @@ namespace TorlaRio.FSPro.Word
         {
             ExecuteGuardedAction("Insert Picture: ", () =>
             {
-                if (!UI.LaunchUI((PopupName)PopupName.InsertPicture)) return;
+                if (!UI.LaunchUI((PopupName)PopupName.Picture)) return;
 
                 TorlaRio.FSPro.Store.UIData.Picture pic = UI.GetLastUserInput<TorlaRio.FSPro.Store.UIData.Picture>();
                 Word.Range loc = FSTools.GetCurrentSelectionsRange();
@@ -796,7 +798,7 @@ namespace TorlaRio.FSPro.Word
                 }
                 catch { }
 
-                DocManager.DeleteAndUpdate(mapRange, Headings.MapTitle);
+                DocManager.DeleteAndUpdate(mapRange, Headings.Map);
             });
         }
 
@@ -882,7 +884,7 @@ namespace TorlaRio.FSPro.Word
                     DlgMessages.NotInRange.Show();
                 }
                 else
-                    DocManager.DeleteAndUpdate(block, Headings.BlockLabel);
+                    DocManager.DeleteAndUpdate(block, Headings.Block);
             });
         }
 
@@ -907,7 +909,7 @@ namespace TorlaRio.FSPro.Word
         public void BtnStructureMap_Click(IRibbonControl ctrl)
         { CreateMapForInfoType(InfoType.Structure); }
         public void BtnFactMap_Click(IRibbonControl ctrl)
-        { CreateMapForInfoType(InfoType.Fact); }
+        { CreateMapForInfoType(InfoType.Important); }
 
         public void CreateBlockForInfoType(InfoType it)
         {
@@ -943,7 +945,7 @@ namespace TorlaRio.FSPro.Word
         public void BtnStructureBlock_Click(IRibbonControl ctrl)
         { CreateBlockForInfoType(InfoType.Structure); }
         public void BtnFactBlock_Click(IRibbonControl ctrl)
-        { CreateBlockForInfoType(InfoType.Fact); }
+        { CreateBlockForInfoType(InfoType.Important); }
 
 
         public void btnInfoTypeSelected(IRibbonControl ctrl)
@@ -967,20 +969,20 @@ namespace TorlaRio.FSPro.Word
                 {
                     table = Elements.Table.GetCurrentContentsTable();
                     table.CheckAndSetType(it);
-                    DocManager.Active.UpdateOutline(Headings.BlockLabel, false);
+                    DocManager.Active.UpdateOutline(Headings.Block, false);
                 }
                 else if (Elements.Block.IsInBlock(para.Range))
                 {
                     table = Elements.Block.GetParentBlockIfInContinueBlock(para.Range);
                     table.CheckAndSetType(it);
-                    DocManager.Active.UpdateOutline(Headings.BlockLabel, false);
+                    DocManager.Active.UpdateOutline(Headings.Block, false);
                 }
                 else if (Elements.Map.IsInMap(para.Range))
                 {
                     para = Elements.Map.GetCurrentMapsLabel();
                     if (para == null) { return; }
                     para.CheckAndSetType(it);
-                    DocManager.Active.UpdateOutline(Headings.MapTitle, false);
+                    DocManager.Active.UpdateOutline(Headings.Map, false);
                 }
                 else
                 {
@@ -997,7 +999,7 @@ namespace TorlaRio.FSPro.Word
             // defaults to None. When a map has no label, the image is left unchanged.
             if (it == null)
             {
-                it = InfoType.Undefined;
+                it = InfoType.None;
                 var par = FSTools.GetCurrentSelectionsRange().GetFirstParagraph();
                 if (Elements.Block.IsInBlock(par.Range))
                 {
@@ -1012,7 +1014,7 @@ namespace TorlaRio.FSPro.Word
                 }
             }
 
-            if (it == InfoType.Undefined)
+            if (it == InfoType.None)
             {
                 CurrentState.CurrentInfoTypeImage = "webpage_assign_info";
             }
@@ -1040,7 +1042,7 @@ namespace TorlaRio.FSPro.Word
             if (UI.LaunchUI(DialogName.Table))
             {
                 TorlaRio.FSPro.Store.UIData.Table ui = UI.GetLastUserInput<TorlaRio.FSPro.Store.UIData.Table>();
-                if (ui.SelectedItem.Type == FSProTable.TableType.UserDefined)
+                if (ui.SelectedItem.Type == FSProTable.TableType.Custom)
                 {
                     CreateCustomTable(ui.SelectedItem);
                 }
@@ -1059,16 +1061,16 @@ namespace TorlaRio.FSPro.Word
             switch ((FSProTable.TableType)typeObj)
             {
                 case FSProTable.TableType.StepAction: CreateTable<TorlaRio.FSPro.Word.TableManager.StepActionTable>(); break;
-                case FSProTable.TableType.IfThen: CreateTable<IfThen>(); break;
-                case FSProTable.TableType.PartFunction: CreateTable<PartFunction>(); break;
-                case FSProTable.TableType.StageDescription: CreateTable<StageDescription>(); break;
+                case FSProTable.TableType.Ifthen: CreateTable<IfThen>(); break;
+                case FSProTable.TableType.MapTitleOrPartTable: CreateTable<PartFunction>(); break;
+                case FSProTable.TableType.Stage: CreateTable<StageDescription>(); break;
                 case FSProTable.TableType.WhenThen: CreateTable<WhenThen>(); break;
-                case FSProTable.TableType.TopicSeePage: CreateTable<TopicSeePage>(); break;
+                case FSProTable.TableType.TSP: CreateTable<TopicSeePage>(); break;
                 case FSProTable.TableType.Question: FeatureNotImplyet(); break;
-                case FSProTable.TableType.TwoColumn: CreateTable<TwoCol>(); break;
-                case FSProTable.TableType.ThreeColumn: CreateTable<ThreeCol>(); break;
-                case FSProTable.TableType.FourColumn: CreateTable<FourCol>(); break;
-                case FSProTable.TableType.FourColumnOversized: CreateTable<OversizeCol>(); break;
+                case FSProTable.TableType.Plain_2: CreateTable<TwoCol>(); break;
+                case FSProTable.TableType.Plain_3: CreateTable<ThreeCol>(); break;
+                case FSProTable.TableType.Plain_4: CreateTable<FourCol>(); break;
+                case FSProTable.TableType.Plain_OverSized: CreateTable<OversizeCol>(); break;
                 default: FeatureNotImplyet(); break;
             }
         }
@@ -1118,7 +1120,7 @@ namespace TorlaRio.FSPro.Word
                     // type stays SameAsMap. The setting is saved only when it changes.
                     if (!StoreInfo.GetDocSettings().TSPNotAgain)
                     {
-                        if (!UI.LaunchUI((PopupName)PopupName.TSPOptions)) return;
+                        if (!UI.LaunchUI((PopupName)PopupName.UpdateTSP)) return;
 
                         var uiData = UI.GetLastUserInput<UpdateTSPOptions>();
 
@@ -1398,7 +1400,7 @@ namespace TorlaRio.FSPro.Word
                     DlgMessages.CannotPublish_Errors.Show();
                     return;
                 }
-                if (!UI.LaunchUI(DialogName.Publish)) return;
+                if (!UI.LaunchUI(DialogName.Export)) return;
                 TorlaRio.FSPro.Store.UIData.Publisher ui = UI.GetLastUserInput<TorlaRio.FSPro.Store.UIData.Publisher>();
                 DocPublisher.Publish(ui.Item);
                 DlgMessages.PublishSuccess.Show();
@@ -1451,7 +1453,7 @@ namespace TorlaRio.FSPro.Word
         {
             ExecuteGuardedAction("Insert TOC", () =>
             {
-                if (!UI.LaunchUI((PopupName)PopupName.InsertTOC)) return;
+                if (!UI.LaunchUI((PopupName)PopupName.TOC)) return;
                 InsertTOC ui = UI.GetLastUserInput<InsertTOC>();
                 (new TableOfContentsManager()).CreateTocAtLocation(ui);
                 FSTools.setSpellingLanguage();
@@ -1466,7 +1468,7 @@ namespace TorlaRio.FSPro.Word
                 {
                     // The dialog's result is ignored. The last input is read even when the dialog
                     // is cancelled.
-                    UI.LaunchUI(DialogName.Styles);
+                    UI.LaunchUI(DialogName.FontManager);
                     TorlaRio.FSPro.Store.UIData.Style ui = UI.GetLastUserInput<TorlaRio.FSPro.Store.UIData.Style>();
 
                     if (ui.ListHasChanged)
@@ -1485,22 +1487,22 @@ namespace TorlaRio.FSPro.Word
 
         public void btnImportExport_Click(IRibbonControl ctrl)
         {
-            if (!UI.LaunchUI(DialogName.ImportSettings)) return;
+            if (!UI.LaunchUI(DialogName.ImportExport)) return;
             var nams = UI.GetLastUserInput<TorlaRio.FSPro.Store.UIData.Settings>();
             SettingsManager.ImportExport(nams);
-            if (nams.Names.Contains(SettingName.ReusableBlocks))
+            if (nams.Names.Contains(SettingName.Blocks))
             {
                 RefreshReusableBlockItems();
             }
-            if (nams.Names.Contains(SettingName.ReusableMaps))
+            if (nams.Names.Contains(SettingName.Maps))
             {
                 RefreshReusableMapItems();
             }
-            if (nams.Names.Contains(SettingName.CustomStylesets))
+            if (nams.Names.Contains(SettingName.FontManager))
             {
                 RefreshStyleSets();
             }
-            if (nams.Names.Contains(SettingName.CustomTables))
+            if (nams.Names.Contains(SettingName.Tables))
             {
                 RefreshCustomTableItems();
             }

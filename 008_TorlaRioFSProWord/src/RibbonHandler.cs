@@ -1957,6 +1957,7 @@ namespace TorlaRio.FSPro.Word
         /// </summary>
         private void ApplyTitleNumbering()
         {
+            Store.UIData.HeadingsInUse = DocManager.ActiveDocument.HeadingsInUse();
             if (!UnlockWindowAndLaunchUI(DialogName.TitleNumbering))
                 return;
             var input = UI.GetLastUserInput<Store.UIData.TitleNumbering>();
@@ -1970,7 +1971,7 @@ namespace TorlaRio.FSPro.Word
                 controller.ApplyNumbering(DocManager.Active.Outline, input.Headings, input.NumberType, input.StartAtNumbering, input.AutoNumberFirstMap);
         }
 
-        private const string TitleNumberingStyleName = "Title Numbering";
+        private const string TitleNumberingStyleName = "FSProStyle7";
 
         /// <summary>
         /// The type of each style of the active document, by name.
@@ -2227,7 +2228,11 @@ namespace TorlaRio.FSPro.Word
 
         public void BtnAbout_Click(IRibbonControl ctrl)
         {
-            Func<string> fileNameProvide = () => Globals.GetActiveDocument()?.Path;
+            Func<string> fileNameProvide = () =>
+            {
+                var doc = Globals.GetActiveDocument();
+                return string.IsNullOrEmpty(doc?.Path) ? doc?.Path : doc.FullName;
+            };
             Func<bool> savedProvider = () => DocManager.ActiveDocument?.Saved ?? false;
             UI.ShowAbout(fileNameProvide, savedProvider);
         }

@@ -39,6 +39,8 @@ namespace TorlaRio.Word.Tests
                 Directory.CreateDirectory(Path.GetDirectoryName(target));
                 File.Copy(file, target);
             }
+            foreach (var file in new[] { "FS Pro 2013 Help.chm", "FS Pro 2020 Tutorial.url", "FS Pro 2020 Console.url" })
+                File.Copy(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, file), Path.Combine(Install, file));
             // A second language for the language switch: Dutch, one ribbon label and a templates folder of its own
             File.WriteAllText(Path.Combine(Install, "Data", "Languages", "Translations.nl.dat"), "<Translations><Item key=\"Toolbar.BtnMap__btn\">Kaart</Item></Translations>");
             Directory.CreateDirectory(Path.Combine(Install, "Data", "Wizard Docs", "NL"));

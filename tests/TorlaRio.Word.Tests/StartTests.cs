@@ -1,4 +1,6 @@
 using TorlaRio.Core.License;
+using TorlaRio.Core.Store;
+using TorlaRio.Licenses.LicProtector;
 using TorlaRio.FSPro.Word.Domain;
 using Xunit;
 
@@ -33,6 +35,23 @@ namespace TorlaRio.Word.Tests
             Assert.False(LicenseHelper.IsValid);
             Assert.False(DocManager.Active.IsAttached);
             Assert.Equal("\r", _addIn.Document.Content.Text);
+        }
+
+        /// <summary>
+        /// The licence button removes the stored cloud session and checks again, which stays
+        /// refused; Activate then revalidates, as the provider decides demo mode, and ends refused.
+        /// </summary>
+        [Fact]
+        public void TheLicenceButtonRemovesTheSessionAndActivateStaysRefused()
+        {
+            StoreHelper.Save(new CloudSession { UserName = "bob@example.com", Password = "pw" }, "CloudSession");
+
+            _addIn.Ribbon.BtnLicense_Click(new AddInFixture.Control("BtnLicense"));
+
+            Assert.Null(StoreHelper.Read<CloudSession>("CloudSession"));
+            Assert.False(LicenseHelper.IsValid);
+            _addIn.Ribbon.BtnActivate_Click(new AddInFixture.Control("BtnActivate"));
+            Assert.False(LicenseHelper.IsValid);
         }
     }
 }

@@ -16,6 +16,7 @@ using TorlaRio.FSPro.Word;
 using TorlaRio.FSPro.Word.Domain;
 using TorlaRio.FSPro.Word.Elements;
 using TorlaRio.Core.Store;
+using TorlaRio.Core.UI;
 using Xunit;
 using static TorlaRio.Word.Tests.WordJobsSetup;
 using Control = TorlaRio.Word.Tests.AddInFixture.Control;
@@ -492,11 +493,16 @@ namespace TorlaRio.Word.Tests
         {
             var state = Attached();
             MapWithBlock(state.Doc);
+            // ApplyTitleNumbering up to the window, which closes unanswered here (silent, it loads nothing)
+            UIMgr.IsSilent = true;
+            try { Call(Handler, "ApplyTitleNumbering"); }
+            finally { UIMgr.IsSilent = false; }
+            Assert.Equal(new List<Headings> { Headings.MapTitle, Headings.BlockLabel }, UIData.HeadingsInUse);
             Answer(new Numbering { Headings = new List<Headings> { Headings.MapTitle }, NumberType = FontSet.NumberType.Number, StartAtNumbering = 1 });
 
             // ApplyTitleNumbering after the window
             var input = Globals.UI.GetLastUserInput<UIData.TitleNumbering>();
-            var listStyle = FSTools.GetStyleFromStyleName("Title Numbering") ?? state.Doc.Styles.Add("Title Numbering", WdStyleType.wdStyleTypeList);
+            var listStyle = FSTools.GetStyleFromStyleName("FSProStyle7") ?? state.Doc.Styles.Add("FSProStyle7", WdStyleType.wdStyleTypeList);
             new TitleNumberController(listStyle).ApplyNumbering(state.Outline, input.Headings, input.NumberType, input.StartAtNumbering, input.AutoNumberFirstMap);
 
             var title = state.Doc.Paragraphs.Cast<Paragraph>().First(p => p.GetStyleName() == StyleNames.MapTitle);

@@ -44,9 +44,9 @@ namespace TorlaRio.Core.License
 
         public static bool CheckDemoMode()
         {
-            // Before a license has been loaded the provider decides demo mode; afterwards the main
-            // feature does.
-            return License == null ? Provider.IsDemoVersion() : License.MainFeature.IsDemoVersion;
+            // Until a license with a main feature has been loaded the provider decides demo mode;
+            // afterwards the main feature does.
+            return License?.MainFeature == null ? Provider.IsDemoVersion() : License.MainFeature.IsDemoVersion;
         }
 
         public static void ShowViewer()

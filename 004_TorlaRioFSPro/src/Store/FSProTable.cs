@@ -34,7 +34,6 @@ namespace TorlaRio.FSPro.Store
             FourColumn,
             FourColumnOversized,
             Decision,
-            Question,
             OneColumnStandard,
             OneColumnFirstRowStandard,
             OneColumnFirstRowTop,
