@@ -6,8 +6,10 @@ namespace TorlaRio.FSPro.TargetManagerOutline
     public enum ImplicitUseTargetFlags
     {
         /// <summary>
-        /// WithMembers is 1 | 2 = 3.
+        /// Default equals Itself (1). WithMembers is 1 | 2 = 3.
         /// </summary>
+        Default = Itself,
+
         Itself = 1,
 
         Members = 2,

@@ -486,11 +486,7 @@ namespace TorlaRio.FSPro.Store
             [Description("4\u00BD pt")]
             Pt4_1_2,
             [Description("6 pt")]
-            Pt6,
-            Point_2,
-            Point_2_5,
-            Point_9,
-            Point_12
+            Pt6
         }
 
         [Serializable]

@@ -3,6 +3,7 @@ using System.IO;
 using System.Linq;
 using System.Windows;
 using System.Windows.Controls;
+using TorlaRio.Core.I18n;
 using TorlaRio.FSPro.UI.Dialogs;
 
 namespace TorlaRio.FSPro.UI.Admin
@@ -24,16 +25,16 @@ namespace TorlaRio.FSPro.UI.Admin
 
         public NewStyleParametersForm(Topic topic)
         {
-            Title = "New Style Set";
+            Title = TranslationHelper.GetTranslation("Windows.NewStyleParametersForm", "New Style Set");
             Width = 320;
             SizeToContent = SizeToContent.Height;
             ResizeMode = ResizeMode.NoResize;
             WindowStartupLocation = WindowStartupLocation.CenterOwner;
 
             var panel = new StackPanel();
-            panel.Children.Add(new TextBlock { Text = "Name", Margin = new Thickness(5, 5, 5, 0) });
+            panel.Children.Add(new TextBlock { Text = TranslationHelper.GetTranslation("Controls.NewStyleParametersForm.lblName", "Name"), Margin = new Thickness(5, 5, 5, 0) });
             panel.Children.Add(_name);
-            panel.Children.Add(new TextBlock { Text = "Based on", Margin = new Thickness(5, 5, 5, 0) });
+            panel.Children.Add(new TextBlock { Text = TranslationHelper.GetTranslation("Controls.NewStyleParametersForm.lblBasedOn", "Based on"), Margin = new Thickness(5, 5, 5, 0) });
             panel.Children.Add(_source);
             panel.Children.Add(_error);
             panel.Children.Add(DialogButtons.OkCancel(this, () =>

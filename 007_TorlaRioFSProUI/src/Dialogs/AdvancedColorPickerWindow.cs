@@ -1,6 +1,7 @@
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Media;
+using TorlaRio.Core.I18n;
 
 namespace TorlaRio.FSPro.UI.Dialogs
 {
@@ -14,27 +15,24 @@ namespace TorlaRio.FSPro.UI.Dialogs
 
         public AdvancedColorPickerWindow()
         {
-            Title = "Colors";
+            Title = TranslationHelper.GetTranslation("Windows.AdvancedColorPickerWindow", "Colors");
             SizeToContent = SizeToContent.WidthAndHeight;
             ResizeMode = ResizeMode.NoResize;
-            var ok = new Button { Content = "OK", IsDefault = true, MinWidth = 60, Margin = new Thickness(5) };
-            var cancel = new Button { Content = "Cancel", IsCancel = true, MinWidth = 60, Margin = new Thickness(5) };
-            ok.Click += (s, e) =>
+            var panel = new StackPanel { Orientation = Orientation.Horizontal };
+            panel.Children.Add(_text);
+            panel.Children.Add(DialogButtons.OkCancel(this, () =>
             {
                 try
                 {
                     SelectedColor = (Color)ColorConverter.ConvertFromString(_text.Text);
-                    DialogResult = true;
+                    return true;
                 }
                 catch (System.FormatException)
                 {
                     _text.Focus();
+                    return false;
                 }
-            };
-            var panel = new StackPanel { Orientation = Orientation.Horizontal };
-            panel.Children.Add(_text);
-            panel.Children.Add(ok);
-            panel.Children.Add(cancel);
+            }));
             Content = panel;
         }
 

@@ -4,6 +4,7 @@ using System.Linq;
 using System.Windows;
 using System.Windows.Controls;
 using Microsoft.Win32;
+using TorlaRio.Core.Helpers;
 using TorlaRio.Core.I18n;
 using TorlaRio.FSPro.Enums;
 using TorlaRio.FSPro.Store;
@@ -16,15 +17,14 @@ namespace TorlaRio.FSPro.UI.Dialogs
     /// </summary>
     public class ImportExportSettingsWindow : Window, UIData.Settings
     {
-        private const string Filter = "FS Pro settings (*.zip)|*.zip|All files (*.*)|*.*";
-        private readonly RadioButton _import = new RadioButton { Content = "Import", IsChecked = true, Margin = new Thickness(5) };
-        private readonly RadioButton _export = new RadioButton { Content = "Export", Margin = new Thickness(5) };
+        private readonly RadioButton _import = new RadioButton { Content = TranslationHelper.GetTranslation("Controls.ImportExportSettingsWindow.rdBtnImport", "Import"), IsChecked = true, Margin = new Thickness(5) };
+        private readonly RadioButton _export = new RadioButton { Content = TranslationHelper.GetTranslation("Controls.ImportExportSettingsWindow.rdBtnExport", "Export"), Margin = new Thickness(5) };
         private readonly TextBox _file = new TextBox { Width = 260, Margin = new Thickness(5) };
         private readonly List<CheckBox> _names;
 
         public ImportExportSettingsWindow()
         {
-            Title = "Import / Export Settings";
+            Title = TranslationHelper.GetTranslation("Windows.ImportExportSettingsWindow", "Import / Export Settings");
             SizeToContent = SizeToContent.WidthAndHeight;
             ResizeMode = ResizeMode.NoResize;
 
@@ -36,7 +36,7 @@ namespace TorlaRio.FSPro.UI.Dialogs
             browse.Click += (s, e) =>
             {
                 FileDialog dlg = ImportNotExport ? (FileDialog)new OpenFileDialog() : new SaveFileDialog();
-                dlg.Filter = Filter;
+                dlg.Filter = ZipHelper.GetFilters();
                 if (dlg.ShowDialog(this) == true)
                     _file.Text = dlg.FileName;
             };

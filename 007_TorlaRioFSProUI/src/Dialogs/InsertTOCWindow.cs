@@ -17,13 +17,13 @@ namespace TorlaRio.FSPro.UI.Dialogs
         private readonly int _pagesCount;
         private readonly TextBox _page = new TextBox { Text = "1", Width = 50, Margin = new Thickness(5) };
         private readonly ComboBox _location = new ComboBox { Margin = new Thickness(5) };
-        private readonly CheckBox _publicationTitle = new CheckBox { Content = "Add the publication title", IsChecked = true, Margin = new Thickness(5) };
-        private readonly CheckBox _blockLabels = new CheckBox { Content = "Include block labels", Margin = new Thickness(5) };
+        private readonly CheckBox _publicationTitle = new CheckBox { Content = TranslationHelper.GetTranslation("Controls.InsertTOCWindow.chkPublicationTitle", "Add the publication title"), IsChecked = true, Margin = new Thickness(5) };
+        private readonly CheckBox _blockLabels = new CheckBox { Content = TranslationHelper.GetTranslation("Controls.InsertTOCWindow.chkBlockLabels", "Include block labels"), Margin = new Thickness(5) };
 
         public InsertTOCWindow(int pagesCount)
         {
             _pagesCount = Math.Max(pagesCount, 1);
-            Title = "Insert Table of Contents";
+            Title = TranslationHelper.GetTranslation("Windows.InsertTOCWindow", "Insert Table of Contents");
             Width = 320;
             SizeToContent = SizeToContent.Height;
             ResizeMode = ResizeMode.NoResize;
@@ -33,7 +33,7 @@ namespace TorlaRio.FSPro.UI.Dialogs
             _location.SelectedIndex = 0;
 
             var page = new StackPanel { Orientation = Orientation.Horizontal };
-            page.Children.Add(new TextBlock { Text = "Page (1-" + _pagesCount + ")", Margin = new Thickness(5), VerticalAlignment = VerticalAlignment.Center });
+            page.Children.Add(new TextBlock { Text = TranslationHelper.GetTranslation("Controls.InsertTOCWindow.lblPage", "Page (1-XX)").Replace("XX", $"{_pagesCount}"), Margin = new Thickness(5), VerticalAlignment = VerticalAlignment.Center });
             page.Children.Add(_page);
             var panel = new StackPanel();
             panel.Children.Add(page);

@@ -2,6 +2,7 @@ using System.Diagnostics;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Documents;
+using TorlaRio.Core.I18n;
 using TorlaRio.FSPro.Publish;
 
 namespace TorlaRio.FSPro.UI.Dialogs
@@ -21,7 +22,7 @@ namespace TorlaRio.FSPro.UI.Dialogs
             Width = 420;
             SizeToContent = SizeToContent.Height;
             ResizeMode = ResizeMode.NoResize;
-            var ok = new Button { Content = "OK", IsDefault = true, IsCancel = true, MinWidth = 75, Margin = new Thickness(10), HorizontalAlignment = HorizontalAlignment.Right };
+            var ok = new Button { Content = TranslationHelper.GetTranslation("Common.Controls.btnOK", "OK"), IsDefault = true, IsCancel = true, MinWidth = 75, Margin = new Thickness(10), HorizontalAlignment = HorizontalAlignment.Right };
             ok.Click += (s, e) => DialogResult = true;
             var panel = new StackPanel();
             panel.Children.Add(_text);
@@ -40,12 +41,12 @@ namespace TorlaRio.FSPro.UI.Dialogs
                 {
                     var link = new Hyperlink(new Run(value.Result)) { NavigateUri = new System.Uri(value.Result) };
                     link.RequestNavigate += (s, e) => Process.Start(e.Uri.AbsoluteUri);
-                    _text.Inlines.Add(new Run("The document was published to "));
+                    _text.Inlines.Add(new Run(TranslationHelper.GetTranslation("Controls.PublicationResult.txtPublished", "The document was published to ")));
                     _text.Inlines.Add(link);
                 }
                 else
                 {
-                    _text.Inlines.Add(new Run("The document could not be published (" + (value == null ? "no answer" : value.ResultStatus.ToString()) + ")."));
+                    _text.Inlines.Add(new Run(TranslationHelper.GetTranslation("Controls.PublicationResult.txtNotPublished", "The document could not be published (XX).").Replace("XX", value == null ? TranslationHelper.GetTranslation("Controls.PublicationResult.txtNoAnswer", "no answer") : value.ResultStatus.ToString())));
                 }
             }
         }

@@ -16,11 +16,11 @@ namespace TorlaRio.FSPro.UI.Dialogs
     public class UpdateTSPOptionsWindow : Window, UIData.UpdateTSPOptions
     {
         private readonly ListBox _types = new ListBox { Margin = new Thickness(5) };
-        private readonly CheckBox _notAgain = new CheckBox { Content = "Don't ask again for this document", Margin = new Thickness(5) };
+        private readonly CheckBox _notAgain = new CheckBox { Content = TranslationHelper.GetTranslation("Controls.UpdateTSPOptionsWindow.chkNotAgain", "Don't ask again for this document"), Margin = new Thickness(5) };
 
         public UpdateTSPOptionsWindow(string mainTitle, bool considerPartAsMap)
         {
-            Title = "Update TSP Table";
+            Title = TranslationHelper.GetTranslation("Windows.UpdateTSPOptionsWindow", "Update TSP Table");
             Width = 320;
             SizeToContent = SizeToContent.Height;
             ResizeMode = ResizeMode.NoResize;

@@ -21,21 +21,16 @@ namespace TorlaRio.Core.UI
                     // Widths up to 2.5 points all draw as one pixel, so thin lines remain visible.
                     case FontSet.PointType.Pt1:
                     case FontSet.PointType.Pt1_1_2:
-                    case FontSet.PointType.Point_2:
-                    case FontSet.PointType.Point_2_5:
+                    case FontSet.PointType.Pt2_1_4:
                         return 1;
                     // From 3 points upward the factor is about two thirds, e.g. 6 points gives 4
-                    // pixels and 12 points gives 8.
+                    // pixels.
                     case FontSet.PointType.Pt3:
                         return 2;
                     case FontSet.PointType.Pt4_1_2:
                         return 3;
                     case FontSet.PointType.Pt6:
                         return 4;
-                    case FontSet.PointType.Point_9:
-                        return 6;
-                    case FontSet.PointType.Point_12:
-                        return 8;
                     // Unknown widths fall back to the thinnest line.
                     default:
                         return 1;
