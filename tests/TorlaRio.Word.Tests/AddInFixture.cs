@@ -5,7 +5,10 @@ using Microsoft.Office.Interop.Word;
 using Microsoft.Office.Tools.Word;
 using Microsoft.VisualStudio.Tools.Applications.Runtime;
 using Microsoft.Win32;
+using TorlaRio.Core.Store;
 using TorlaRio.FSPro.Word;
+using TorlaRio.Update.Store;
+using UpdateServer;
 using Xunit;
 
 [assembly: CollectionBehavior(DisableTestParallelization = true)]
@@ -16,7 +19,8 @@ namespace TorlaRio.Word.Tests
     /// The add-in, started once for all its tests as Word starts it: an install of its own in a
     /// temp folder (the shipped Data folder, found through the Manifest registry value; the user's
     /// folders under XDG_CONFIG_HOME there too), the stand-in Word with one document open, then
-    /// ThisAddIn's Startup, which takes the document in, and the ribbon's onLoad.
+    /// ThisAddIn's Startup, which takes the document in, and the ribbon's onLoad. The user's update
+    /// settings point at an update source on this machine, which offers nothing until a test sets it.
     /// </summary>
     public sealed class AddInFixture : IDisposable
     {
@@ -29,6 +33,7 @@ namespace TorlaRio.Word.Tests
         public Application Word { get; } = new Application();
         public Document Document { get; }
         public Fspro2020Ribbon Ribbon { get; }
+        public UpdateSource Updates { get; } = new UpdateSource();
 
         public AddInFixture()
         {
@@ -50,6 +55,8 @@ namespace TorlaRio.Word.Tests
             _addIn = new ThisAddIn(new ApplicationFactory(Word), null);
             _addIn.Initialize();
             Ribbon = (Fspro2020Ribbon)_addIn.RequestService(typeof(IRibbonExtensibility).GUID);
+            // Saved once the ribbon's making has set up the add-in's logging, before Startup
+            StoreHelper.Save(new UpdateSettings { UpdateUrl = Updates.BaseUrl });
             _addIn.FinishInitialization();
             Ribbon.Ribbon_Load(new RibbonUI());
         }
@@ -57,6 +64,7 @@ namespace TorlaRio.Word.Tests
         public void Dispose()
         {
             _addIn.OnShutdown();
+            Updates.Dispose();
             Registry.CurrentUser.DeleteSubKeyTree(AddinKey, false);
             try { Directory.Delete(Root, true); } catch (IOException) { }
         }

@@ -103,22 +103,26 @@ namespace TorlaRio.Word.Tests
         [Fact]
         public void InsertWebVideoChecksTheUrlAndFitsTheVideoToTheBlock()
         {
-            var doc = WithMap();
             using (var site = new VideoSite())
             {
                 // For the rest of the run, as no other test asks the video sites
-                WebRequest.RegisterPrefix("https://www.youtube.com/", site);
-                WebRequest.RegisterPrefix("http://img.youtube.com/", site);
-                const string url = "https://www.youtube.com/watch?v=abc123";
+                foreach (var prefix in new[] { "https://www.youtube.com/", "http://img.youtube.com/", "https://vimeo.com/", "https://vumbnail.com/" })
+                    WebRequest.RegisterPrefix(prefix, site);
 
-                // InsertWebVideoWindow accepts the URL once it answers; btnInsertVideo_Click then inserts it
-                Assert.True(UrlHelper.CheckUrl(url));
-                Video.Insert(FSTools.GetCurrentSelectionsRange(), url);
+                // A YouTube address, then a Vimeo one, which takes Video.Insert's other branch
+                foreach (var url in new[] { "https://www.youtube.com/watch?v=abc123", "https://vimeo.com/channels/staff/76979871" })
+                {
+                    var doc = WithMap();
+                    // InsertWebVideoWindow accepts the URL once it answers; btnInsertVideo_Click then inserts it
+                    Assert.True(UrlHelper.CheckUrl(url));
+                    Video.Insert(FSTools.GetCurrentSelectionsRange(), url);
 
-                var video = doc.InlineShapes.Cast<InlineShape>().Single();
-                var cell = video.Range.Cells[1];
-                Assert.Equal(cell.Width, video.ScaleWidth, 3);
-                Assert.Equal(new[] { "HEAD /www.youtube.com/watch?v=abc123", "GET /img.youtube.com/vi/abc123/0.jpg" }, site.Requests);
+                    var video = doc.InlineShapes.Cast<InlineShape>().Single();
+                    var cell = video.Range.Cells[1];
+                    Assert.Equal(cell.Width, video.ScaleWidth, 3);
+                }
+                Assert.Equal(new[] { "HEAD /www.youtube.com/watch?v=abc123", "GET /img.youtube.com/vi/abc123/0.jpg",
+                    "HEAD /vimeo.com/channels/staff/76979871", "GET /vumbnail.com/76979871.jpg" }, site.Requests);
             }
         }
 

@@ -1,6 +1,10 @@
+using System;
 using TorlaRio.Core.License;
+using TorlaRio.Core.Store;
 using TorlaRio.FSPro.Word.Domain;
+using TorlaRio.Update.Store;
 using Xunit;
+using static TorlaRio.Word.Tests.WordJobsSetup;
 
 namespace TorlaRio.Word.Tests
 {
@@ -33,6 +37,26 @@ namespace TorlaRio.Word.Tests
             Assert.False(LicenseHelper.IsValid);
             Assert.False(DocManager.Active.IsAttached);
             Assert.Equal("\r", _addIn.Document.Content.Text);
+        }
+
+        /// <summary>
+        /// Job 44: the ribbon's onLoad checks for updates (InitUpdates); the updater hands its message
+        /// to the handler's SetMessage, and the update button's label shows it.
+        /// </summary>
+        [Fact]
+        public void TheUpdateButtonTellsOfANewerUpdateOnly()
+        {
+            var button = new AddInFixture.Control("BtnUpdateNow");
+            var installed = StoreHelper.ReadOrDefault<UpdateVersion>();
+            _addIn.Updates.OfferedVersionXml = StoreHelper.ToXml(installed);
+
+            Call(Handler, "InitUpdates");
+            Assert.Equal(string.Format("Update Now (Current Version: {0} ({1}))", SharedAssemblyInfo.FSProVersion, installed.Version), _addIn.Ribbon.GetUpdateNowLabel(button));
+
+            var newer = new UpdateVersion { Version = installed.Version + 1, Date = new DateTime(2023, 1, 2) };
+            _addIn.Updates.OfferedVersionXml = StoreHelper.ToXml(newer);
+            Call(Handler, "InitUpdates");
+            Assert.Equal(string.Format("Update Now (Update {0} of {1:d} available)", newer.Version, newer.Date), _addIn.Ribbon.GetUpdateNowLabel(button));
         }
     }
 }

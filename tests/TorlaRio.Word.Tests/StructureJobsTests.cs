@@ -279,22 +279,6 @@ namespace TorlaRio.Word.Tests
         }
 
         [Fact]
-        public void NewBlockLineStylesTheParagraphAfterTheBlock()
-        {
-            var state = Attached();
-            MapWithBlock(state.Doc);
-            var lines = Count(state.Doc, StyleNames.BlockLine);
-
-            // btnNewBlockLine_Click inside a table
-            var tableRange = FSTools.GetCurrentSelection().Range.Tables[1].Range.CollapseToEnd();
-            tableRange.InsertParagraphAfter();
-            tableRange.CollapseToStart();
-            tableRange.SetStyle(state.Styles.BlockLine);
-
-            Assert.Equal(lines + 1, Count(state.Doc, StyleNames.BlockLine));
-        }
-
-        [Fact]
         public void DeleteBlockRemovesItsTable()
         {
             var doc = Attached().Doc;

@@ -26,7 +26,7 @@ namespace TorlaRio.Tests.CoreUI
                 // What NetworkSettingsWindow's OK button stores for a custom proxy with a login.
                 var settings = StoreHelper.ReadOrDefault<FSPro5Settings>();
                 settings.NetworkSettings.ProxyMode = ProxyMode.Custom;
-                settings.NetworkSettings.ProxyURL = "proxy.local:8080";
+                settings.NetworkSettings.ProxyURL = "http://proxy.local:8080";
                 settings.NetworkSettings.AuthRequired = true;
                 settings.NetworkSettings.UserName = "anna";
                 settings.NetworkSettings.Password = EncryptHelper.Protect("secret", null, DataProtectionScope.CurrentUser);

@@ -106,8 +106,11 @@ namespace TorlaRio.Tests.FSPro
         [Fact]
         public void ReadsABodyIntoTheModelAndCollectsItsErrors()
         {
+            // The map title holds tracked changes, "view" inserted and "gone" deleted; it reads as "Overview"
+            var title = P("Heading4", "Over");
+            title.Append(new InsertedRun(new Run(new Text("view"))), new DeletedRun(new Run(new DeletedText("gone"))));
             var path = Create(Path.Combine(_folder, "scan.docx"), "fspro.dotm",
-                P("Heading4", "Overview"), P("BlockLine", ""),
+                title, P("BlockLine", ""),
                 Block("Intro", P("BlockText", "Some text"), P("Odd", "Odd one")),
                 P("BlockLine", ""), P("BlockText", "Outside a block"),
                 P("Heading4", "Second map"), Block("Lonely", P("BlockText", "x")));
@@ -144,21 +147,6 @@ namespace TorlaRio.Tests.FSPro
             DocParentElement.Replace(doc, doc.RootMaps[0], new FSProDocument.Map { Content = "New" });
             doc.RemoveElement(doc.RootMaps[1]);
             Assert.Equal(new[] { "New" }, doc.RootItems.Select(m => m.Content));
-        }
-    
-        [Fact]
-        public void AcceptsTheTrackedChangesOfABody()
-        {
-            var body = new Body(
-                new Paragraph(new Run(new Text("Kept ")), new InsertedRun(new Run(new Text("added"))), new DeletedRun(new Run(new DeletedText("gone")))),
-                new Paragraph(new ParagraphProperties(new ParagraphMarkRunProperties(new Deleted())), new Run(new Text("Joined "))),
-                new Paragraph(new Run(new Text("to the next"))));
-
-            var accepted = RevisionProcessor.AcceptRevisionsForPart(body);
-
-            Assert.Equal(new[] { "Kept added", "Joined to the next" }, accepted.Elements<Paragraph>().Select(p => p.InnerText));
-            Assert.Equal(3, body.Elements<Paragraph>().Count());
-            Assert.Same(accepted, RevisionProcessor.AcceptRevisionsForPart(accepted));
         }
     }
 }
