@@ -70,6 +70,31 @@ namespace TorlaRio.Word.Tests
             title.Text = text;
         }
 
+        private sealed class TemplateChoice : UIData.Wizard
+        {
+            public WizardDoc SelectedItem { get; set; }
+        }
+
+        /// <summary>Job 6: the template chosen in the templates window goes in after the block at the cursor, which returns there.</summary>
+        [Fact]
+        public void InsertTemplatePutsItsContentAfterTheBlockAtTheCursor()
+        {
+            Docx(Path.Combine(WizardManager.CustomWizardDocsPath, "Steps.docx"), null, P("BlockText", "Template body"));
+            var doc = WithMap();
+            Answer(new TemplateChoice { SelectedItem = new WizardDoc { Name = "Steps", FileName = "Steps.docx", Translations = new List<WizardDoc.Translation> { new WizardDoc.Translation { LanguageCode = "US", Name = "Steps" } } } });
+
+            // BtnWizard_Click after the window
+            var insertionRange = Globals.Application.Selection.CollapseToEnd().Range;
+            TorlaRio.FSPro.Word.Elements.Template.Insert(Globals.UI.GetLastUserInput<UIData.Wizard>().SelectedItem);
+            insertionRange.Select();
+
+            var paragraphs = doc.Paragraphs.Cast<Paragraph>().ToList();
+            var blockEnd = paragraphs.FindIndex(x => x.GetStyleName() == StyleNames.BlockText) + 1;
+            Assert.True(paragraphs[blockEnd + 1].GetStyleName() == StyleNames.BlockLine);
+            Assert.Equal("Template body\r", paragraphs[blockEnd + 2].Range.Text);
+            Assert.Equal(insertionRange.Start, Globals.Application.Selection.Start);
+        }
+
         [Fact]
         public void InsertPictureScalesItToTheBlock()
         {
