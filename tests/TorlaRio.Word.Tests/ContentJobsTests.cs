@@ -244,6 +244,20 @@ namespace TorlaRio.Word.Tests
             }
         }
 
+        /// <summary>About: the technical-issue report's copy of the current document takes a saved document's full file name.</summary>
+        [Fact]
+        public void AboutNamesTheSavedDocumentForTheReport()
+        {
+            var doc = NewAttached(_addIn).Doc;
+            doc.SaveAs2(Path.Combine(_folder, "Report.docx"));
+
+            _addIn.Ribbon.BtnAbout_Click(new AddInFixture.Control("BtnAbout"));
+
+            var window = Globals.UI.GetLastUserInput<object>();
+            var provider = (Func<string>)window.GetType().GetField("_docPathProvider", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).GetValue(window);
+            Assert.Equal(Path.Combine(_folder, "Report.docx"), provider());
+        }
+
         [Fact]
         public void AShortcutReachesTheHandlerItsTableNames()
         {
