@@ -4,7 +4,6 @@ using System.Globalization;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Markup;
-using System.Windows.Media;
 using Xceed.Wpf.Toolkit.Primitives;
 
 [assembly: XmlnsDefinition("http://schemas.xceed.com/wpf/xaml/toolkit", "Xceed.Wpf.Toolkit")]
@@ -29,7 +28,6 @@ namespace Xceed.Wpf.Toolkit.Primitives
         protected UpDownBase()
         {
             _box.TextChanged += (s, e) => { if (TryParse(_box.Text, out var v)) SetCurrentValue(ValueProperty, v); };
-            AddVisualChild(_box);
         }
 
         public T Value { get => (T)GetValue(ValueProperty); set => SetValue(ValueProperty, value); }
@@ -43,21 +41,6 @@ namespace Xceed.Wpf.Toolkit.Primitives
         }
 
         protected abstract bool TryParse(string text, out T value);
-
-        protected override int VisualChildrenCount => 1;
-        protected override Visual GetVisualChild(int index) => _box;
-
-        protected override Size MeasureOverride(Size constraint)
-        {
-            _box.Measure(constraint);
-            return _box.DesiredSize;
-        }
-
-        protected override Size ArrangeOverride(Size arrangeBounds)
-        {
-            _box.Arrange(new Rect(arrangeBounds));
-            return arrangeBounds;
-        }
 
         private static object CoerceValue(DependencyObject d, object value)
         {

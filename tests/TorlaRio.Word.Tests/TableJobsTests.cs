@@ -105,9 +105,9 @@ namespace TorlaRio.Word.Tests
         }
 
         /// <summary>
-        /// In a step/action table: a row is added below the cursor's, a sub-header row of one
-        /// merged cell is put in, the rows are numbered past the sub-header, a deleted row renumbers
-        /// the rest, and the table is deleted.
+        /// In a step/action table: a row is added below the cursor's, each cell styled as the one
+        /// above it, a sub-header row of one merged cell is put in, the rows are numbered past the
+        /// sub-header, a deleted row renumbers the rest, and the table is deleted.
         /// </summary>
         [Fact]
         public void EditsATable()
@@ -120,6 +120,8 @@ namespace TorlaRio.Word.Tests
             Assert.True(ContentTable.CanAddRow());
             ContentTable.AddRow(false);
             Assert.Equal(3, table.Rows.Count);
+            Assert.Equal(new[] { "Table Text", "Table Text" }, table.Rows[2].Cells.Cast<Cell>().Select(c => c.Range.GetStyleName()));
+            Assert.Equal(new[] { "Table Text", "Table Text" }, table.Rows[3].Cells.Cast<Cell>().Select(c => c.Range.GetStyleName()));
 
             Select(table.Cell(2, 2));
             ContentTable.CreateTableSubHeaderRow();

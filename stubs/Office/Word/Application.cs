@@ -1,6 +1,7 @@
 // Stand-in for Word's object model (Microsoft.Office.Interop.Word): the application, its documents, windows, options and events.
 using System;
 using System.Collections.Generic;
+using System.Drawing.Text;
 using System.IO;
 using System.Linq;
 using System.Runtime.InteropServices;
@@ -225,6 +226,6 @@ namespace Microsoft.Office.Interop.Word
 
     public class FontNames : WordCollection<string>
     {
-        internal FontNames() : base(() => new[] { "Arial", "Calibri", "Cambria", "Courier New", "Georgia", "Segoe UI", "Times New Roman", "Verdana" }) { }
+        internal FontNames() : base(() => { using (var fonts = new InstalledFontCollection()) return fonts.Families.Select(f => f.Name).Distinct().ToList(); }) { }
     }
 }

@@ -64,23 +64,26 @@ namespace Microsoft.Office.Interop.Word
         internal void Changed() => Saved = false;
         internal void Select(Range r) { if (r.Story == Main) { Win.Selection.SetRange(r.Start, r.End); App.RaiseSelectionChange(Win.Selection); } }
 
+        internal List<int> PageStarts() => PageStarts(out _);
+
         /// <summary>
         /// Where pages start, by a plain rule instead of a renderer: a line is 12 points high and holds one character per
         /// 6 points of the text width, each paragraph starts a line, a page holds as many lines as its text height allows,
-        /// and page breaks and "page break before" paragraphs start a new page.
+        /// and page breaks and "page break before" paragraphs start a new page. lineCount is the number of lines so laid out.
         /// </summary>
-        internal List<int> PageStarts()
+        private List<int> PageStarts(out int lineCount)
         {
             var ps = PageSetup;
             int perPage = Math.Max(1, (int)((ps.PageHeight - ps.TopMargin - ps.BottomMargin) / 12f)), perLine = Math.Max(1, (int)((ps.PageWidth - ps.LeftMargin - ps.RightMargin) / 6f));
             var starts = new List<int> { 0 };
             int lines = 0, col = 0;
+            lineCount = 0;
             for (int i = 0; i < Main.Length; i++)
             {
                 bool paraStart = i == 0 || Main.IsMark(i - 1);
                 bool brk = i > 0 && (Main.Text[i - 1] == '\f' || paraStart && Main.Chars[i - 1].Cell == null && Main.Chars[Main.MarkAtOrAfter(i)].Para.PageBreakBefore != 0);
                 if (brk || col == 0 && lines >= perPage) { if (starts[starts.Count - 1] < i) starts.Add(i); lines = col = 0; }
-                if (Main.IsMark(i) ? Main.Chars[i].RowEnd == null : ++col >= perLine) { lines++; col = 0; }
+                if (Main.IsMark(i) ? Main.Chars[i].RowEnd == null : ++col >= perLine) { lines++; lineCount++; col = 0; }
             }
             return starts;
         }
@@ -144,7 +147,10 @@ namespace Microsoft.Office.Interop.Word
         public void set_AttachedTemplate(ref object Template) => _attached = Template as Template ?? new Template(Convert.ToString(Template));
 
         public int ComputeStatistics(WdStatistic Statistic, object IncludeFootnotesAndEndnotes = null)
-            => Statistic == WdStatistic.wdStatisticPages ? PageStarts().Count : Main.Paras(0, Main.Length).Count;
+        {
+            var starts = PageStarts(out int lines);
+            return Statistic == WdStatistic.wdStatisticPages ? starts.Count : lines;
+        }
 
         public void CopyStylesFromTemplate(string Template) => OpenXmlIO.CopyStyles(this, Template);
 

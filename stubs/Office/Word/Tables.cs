@@ -108,7 +108,11 @@ namespace Microsoft.Office.Interop.Word
             int p = before != null ? s.RowSpan(before)[0] : s.RowSpan(model)[1];
             var items = new List<KeyValuePair<char, Ch>>();
             var row = _t.AddRowChars(model.CellList.Count, s.Chars[s.RowSpan(model)[1] - 1].Para, items, before != null ? _t.RowList.IndexOf(before) : _t.RowList.Count);
-            foreach (var c in row.CellList.Zip(model.CellList, (n, m) => new { n, m })) c.n.Width = c.m.Width;
+            foreach (var c in row.CellList.Zip(model.CellList, (n, m) => new { n, m }))
+            {
+                c.n.Width = c.m.Width;
+                items.First(x => x.Value.Cell == c.n).Value.Para = s.Chars[s.CellMark(c.m)].Para.Clone();
+            }
             items.Last().Value.Cell = _t.ParentCell;
             s.InsertChars(p, items, null, null);
             return row;

@@ -1,7 +1,8 @@
 // Run-time stand-in for WPF's PresentationFramework under Mono, which has no WPF (see stubs/WpfRuntime/PresentationCore):
 // the types and members that the product's code names. No one is at the screen: a window or a file dialog closes
 // unanswered (ShowDialog answers false), a message box gets the answer that dismisses it, XAML is not loaded, so a
-// window's named parts stay unset, and controls keep what is set on them. Collection views filter their source.
+// window's named parts stay unset, controls keep what is set on them and raise no event. A collection view shows its
+// source as it is; a list's view adds to and removes from that list.
 using System.Collections;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
@@ -10,7 +11,6 @@ using System.ComponentModel;
 using System.Globalization;
 using System.Linq;
 using System.Reflection;
-using System.Runtime.CompilerServices;
 using System.Windows.Controls;
 using System.Windows.Data;
 using System.Windows.Documents;
@@ -57,26 +57,21 @@ namespace System.ComponentModel
 
 namespace System.Windows
 {
-    public enum HorizontalAlignment { Left, Center, Right, Stretch }
-    public enum VerticalAlignment { Top, Center, Bottom, Stretch }
-    public enum ResizeMode { NoResize, CanMinimize, CanResize, CanResizeWithGrip }
-    public enum WindowStartupLocation { Manual, CenterScreen, CenterOwner }
-    public enum MessageBoxButton { OK = 0, OKCancel = 1, YesNoCancel = 3, YesNo = 4 }
-    public enum MessageBoxResult { None = 0, OK = 1, Cancel = 2, Yes = 6, No = 7 }
-    public enum MessageBoxImage { None = 0, Hand = 16, Stop = 16, Error = 16, Question = 32, Exclamation = 48, Warning = 48, Asterisk = 64, Information = 64 }
+    public enum HorizontalAlignment { Right = 2 }
+    public enum VerticalAlignment { Center = 1 }
+    public enum ResizeMode { NoResize }
+    public enum WindowStartupLocation { CenterScreen = 1, CenterOwner = 2 }
+    public enum MessageBoxButton { OK = 0, YesNo = 4 }
+    public enum MessageBoxResult { OK = 1, Cancel = 2, Yes = 6, No = 7 }
+    public enum MessageBoxImage { Error = 16, Question = 32, Exclamation = 48, Warning = 48, Information = 64 }
 
     [Flags]
-    public enum FrameworkPropertyMetadataOptions { None = 0, AffectsMeasure = 1, AffectsArrange = 2, AffectsParentMeasure = 4, AffectsParentArrange = 8, AffectsRender = 16, Inherits = 32, OverridesInheritanceBehavior = 64, NotDataBindable = 128, BindsTwoWayByDefault = 256, Journal = 1024, SubPropertiesDoNotAffectRender = 2048 }
+    public enum FrameworkPropertyMetadataOptions { BindsTwoWayByDefault = 256 }
 
     public struct Thickness
     {
-        public Thickness(double uniformLength) { Left = Top = Right = Bottom = uniformLength; }
-        public Thickness(double left, double top, double right, double bottom) { Left = left; Top = top; Right = right; Bottom = bottom; }
-
-        public double Left { get; set; }
-        public double Top { get; set; }
-        public double Right { get; set; }
-        public double Bottom { get; set; }
+        public Thickness(double uniformLength) { }
+        public Thickness(double left, double top, double right, double bottom) { }
     }
 
     public static class Application
@@ -95,12 +90,12 @@ namespace System.Windows
             => Show(messageBoxText, caption, button, icon);
 
         public static MessageBoxResult Show(Window owner, string messageBoxText, string caption, MessageBoxButton button)
-            => Show(messageBoxText, caption, button, MessageBoxImage.None);
+            => Show(messageBoxText, caption, button, default);
     }
 
     public static class SystemColors
     {
-        public static Color ControlColor => Color.FromRgb(0xF0, 0xF0, 0xF0);
+        public static Color ControlColor => Color.FromArgb(255, 0xF0, 0xF0, 0xF0);
     }
 
     public static class SystemParameters
@@ -113,20 +108,15 @@ namespace System.Windows
     {
         public FrameworkPropertyMetadata(object defaultValue) : base(defaultValue) { }
         public FrameworkPropertyMetadata(object defaultValue, PropertyChangedCallback propertyChangedCallback) : base(defaultValue, propertyChangedCallback) { }
-        public FrameworkPropertyMetadata(object defaultValue, FrameworkPropertyMetadataOptions flags) : base(defaultValue) { Options = flags; }
-        public FrameworkPropertyMetadata(object defaultValue, FrameworkPropertyMetadataOptions flags, PropertyChangedCallback propertyChangedCallback) : base(defaultValue, propertyChangedCallback) { Options = flags; }
-        public FrameworkPropertyMetadata(object defaultValue, FrameworkPropertyMetadataOptions flags, PropertyChangedCallback propertyChangedCallback, CoerceValueCallback coerceValueCallback) : base(defaultValue, propertyChangedCallback, coerceValueCallback) { Options = flags; }
-
-        internal FrameworkPropertyMetadataOptions Options { get; }
+        public FrameworkPropertyMetadata(object defaultValue, FrameworkPropertyMetadataOptions flags) : base(defaultValue) { }
+        public FrameworkPropertyMetadata(object defaultValue, FrameworkPropertyMetadataOptions flags, PropertyChangedCallback propertyChangedCallback) : base(defaultValue, propertyChangedCallback) { }
+        public FrameworkPropertyMetadata(object defaultValue, FrameworkPropertyMetadataOptions flags, PropertyChangedCallback propertyChangedCallback, CoerceValueCallback coerceValueCallback) : base(defaultValue, propertyChangedCallback, coerceValueCallback) { }
     }
 
-    public class ResourceDictionary : Dictionary<object, object>
+    /// <summary>Resources come from XAML, which is not loaded here.</summary>
+    public class ResourceDictionary
     {
-        public new object this[object key]
-        {
-            get => TryGetValue(key, out var value) ? value : null;
-            set => base[key] = value;
-        }
+        public object this[object key] => null;
     }
 
     public class FrameworkElement : UIElement
@@ -142,8 +132,8 @@ namespace System.Windows
         public object ToolTip { get; set; }
         public object DataContext { get; set; }
         public Thickness Margin { get; set; }
-        public HorizontalAlignment HorizontalAlignment { get; set; } = HorizontalAlignment.Stretch;
-        public VerticalAlignment VerticalAlignment { get; set; } = VerticalAlignment.Stretch;
+        public HorizontalAlignment HorizontalAlignment { get; set; }
+        public VerticalAlignment VerticalAlignment { get; set; }
         public ContextMenu ContextMenu { get; set; }
         public DependencyObject TemplatedParent => null;
         public ResourceDictionary Resources { get; set; } = new ResourceDictionary();
@@ -177,10 +167,7 @@ namespace System.Windows
 
     public class Setter : SetterBase
     {
-        public Setter(DependencyProperty property, object value) { Property = property; Value = value; }
-
-        public DependencyProperty Property { get; }
-        public object Value { get; }
+        public Setter(DependencyProperty property, object value) { }
     }
 
     public class EventSetter : SetterBase
@@ -193,22 +180,14 @@ namespace System.Windows
 
     public class Style
     {
-        public Style(Type targetType) { TargetType = targetType; }
+        public Style(Type targetType) { }
 
-        public Type TargetType { get; }
         public SetterBaseCollection Setters { get; } = new SetterBaseCollection();
     }
 
     public class RoutedPropertyChangedEventArgs<T> : RoutedEventArgs
     {
-        public RoutedPropertyChangedEventArgs(T oldValue, T newValue, RoutedEvent routedEvent) : base(routedEvent)
-        {
-            OldValue = oldValue;
-            NewValue = newValue;
-        }
-
-        public T OldValue { get; }
-        public T NewValue { get; }
+        public RoutedPropertyChangedEventArgs(T oldValue, T newValue, RoutedEvent routedEvent) : base(routedEvent) { }
     }
 
     public delegate void RoutedPropertyChangedEventHandler<T>(object sender, RoutedPropertyChangedEventArgs<T> e);
@@ -218,7 +197,7 @@ namespace System.Windows
         public string Title { get; set; }
         public bool? DialogResult { get; set; }
         public Window Owner { get; set; }
-        public ResizeMode ResizeMode { get; set; } = ResizeMode.CanResize;
+        public ResizeMode ResizeMode { get; set; }
         public bool ShowInTaskbar { get; set; } = true;
         public SizeToContent SizeToContent { get; set; }
         public bool Topmost { get; set; }
@@ -234,7 +213,7 @@ namespace System.Windows
 
         public void Close() { }
 
-        protected virtual void OnClosing(CancelEventArgs e) => Closing?.Invoke(this, e);
+        protected virtual void OnClosing(CancelEventArgs e) { }
     }
 }
 
@@ -262,7 +241,7 @@ namespace System.Windows.Navigation
 {
     public class RequestNavigateEventArgs : RoutedEventArgs
     {
-        public Uri Uri { get; set; }
+        public Uri Uri { get; }
     }
 
     public delegate void RequestNavigateEventHandler(object sender, RequestNavigateEventArgs e);
@@ -320,7 +299,7 @@ namespace System.Windows.Documents
 
 namespace System.Windows.Data
 {
-    public enum BindingMode { TwoWay, OneWay, OneTime, OneWayToSource, Default }
+    public enum BindingMode { TwoWay }
 
     public interface IValueConverter
     {
@@ -334,63 +313,39 @@ namespace System.Windows.Data
     {
         public static readonly object DoNothing = new object();
 
-        public Binding(string path) { Path = path; }
+        public Binding(string path) { }
 
-        public string Path { get; }
         public BindingMode Mode { get; set; }
         public object Source { get; set; }
     }
 
-    /// <summary>No binding engine runs here: an expression only remembers what it binds.</summary>
     public abstract class BindingExpressionBase
     {
         public void UpdateTarget() { }
     }
 
-    public sealed class BindingExpression : BindingExpressionBase
-    {
-        internal BindingExpression(DependencyObject target, DependencyProperty property, BindingBase binding)
-        {
-            Target = target;
-            Property = property;
-            Binding = binding;
-        }
+    public sealed class BindingExpression : BindingExpressionBase { }
 
-        internal DependencyObject Target { get; }
-        internal DependencyProperty Property { get; }
-        internal BindingBase Binding { get; }
-    }
-
+    /// <summary>No binding engine runs here: nothing is bound.</summary>
     public static class BindingOperations
     {
-        public static BindingExpressionBase SetBinding(DependencyObject target, DependencyProperty dp, BindingBase binding) => new BindingExpression(target, dp, binding);
+        public static BindingExpressionBase SetBinding(DependencyObject target, DependencyProperty dp, BindingBase binding) => null;
     }
 
     public class DataTransferEventArgs : RoutedEventArgs { }
 
-    /// <summary>A view over a collection: its items, less those that <see cref="Filter"/> refuses.</summary>
+    /// <summary>A view over a collection: its items as they are, none of them current.</summary>
     public class CollectionView : ICollectionView
     {
-        private Predicate<object> _filter;
-
-        public CollectionView(IEnumerable collection)
-        {
-            SourceCollection = collection;
-            if (collection is INotifyCollectionChanged changing)
-                changing.CollectionChanged += (s, e) => Refresh();
-        }
+        public CollectionView(IEnumerable collection) { SourceCollection = collection; }
 
         public IEnumerable SourceCollection { get; }
 
-        public int Count => Items.Count();
+        public int Count => SourceCollection.Cast<object>().Count();
 
-        public bool IsEmpty => !Items.Any();
+        public bool IsEmpty => Count == 0;
 
-        public Predicate<object> Filter
-        {
-            get => _filter;
-            set { _filter = value; Refresh(); }
-        }
+        public Predicate<object> Filter { get; set; }
 
         public bool CanFilter => true;
         public bool CanGroup => false;
@@ -399,46 +354,29 @@ namespace System.Windows.Data
         public ObservableCollection<GroupDescription> GroupDescriptions => null;
         public ReadOnlyObservableCollection<object> Groups => null;
         public SortDescriptionCollection SortDescriptions => SortDescriptionCollection.Empty;
-        public object CurrentItem => Items.ElementAtOrDefault(CurrentPosition);
-        public int CurrentPosition { get; private set; }
-        public bool IsCurrentAfterLast => CurrentPosition >= Count;
-        public bool IsCurrentBeforeFirst => CurrentPosition < 0;
+        public object CurrentItem => null;
+        public int CurrentPosition => -1;
+        public bool IsCurrentAfterLast => false;
+        public bool IsCurrentBeforeFirst => true;
 
         public event NotifyCollectionChangedEventHandler CollectionChanged;
         public event EventHandler CurrentChanged;
         public event CurrentChangingEventHandler CurrentChanging;
 
-        private IEnumerable<object> Items => SourceCollection.Cast<object>().Where(item => _filter == null || _filter(item));
+        public IEnumerator GetEnumerator() => SourceCollection.GetEnumerator();
 
-        public IEnumerator GetEnumerator() => Items.GetEnumerator();
+        public bool Contains(object item) => SourceCollection.Cast<object>().Contains(item);
 
-        public bool Contains(object item) => Items.Contains(item);
+        public void Refresh() { }
 
-        public void Refresh() => CollectionChanged?.Invoke(this, new NotifyCollectionChangedEventArgs(NotifyCollectionChangedAction.Reset));
+        public IDisposable DeferRefresh() => null;
 
-        public IDisposable DeferRefresh() => new Deferral(this);
-
-        public bool MoveCurrentTo(object item) => MoveCurrentToPosition(Items.ToList().IndexOf(item));
-        public bool MoveCurrentToFirst() => MoveCurrentToPosition(0);
-        public bool MoveCurrentToLast() => MoveCurrentToPosition(Count - 1);
-        public bool MoveCurrentToNext() => MoveCurrentToPosition(CurrentPosition + 1);
-        public bool MoveCurrentToPrevious() => MoveCurrentToPosition(CurrentPosition - 1);
-
-        public bool MoveCurrentToPosition(int position)
-        {
-            CurrentPosition = position;
-            CurrentChanged?.Invoke(this, EventArgs.Empty);
-            return position >= 0 && position < Count;
-        }
-
-        private sealed class Deferral : IDisposable
-        {
-            private readonly CollectionView _view;
-
-            public Deferral(CollectionView view) { _view = view; }
-
-            public void Dispose() => _view.Refresh();
-        }
+        public bool MoveCurrentTo(object item) => false;
+        public bool MoveCurrentToFirst() => false;
+        public bool MoveCurrentToLast() => false;
+        public bool MoveCurrentToNext() => false;
+        public bool MoveCurrentToPrevious() => false;
+        public bool MoveCurrentToPosition(int position) => false;
     }
 
     /// <summary>A view over a list, which adds to and removes from that list.</summary>
@@ -461,10 +399,7 @@ namespace System.Windows.Data
 
     public static class CollectionViewSource
     {
-        private static readonly ConditionalWeakTable<object, ICollectionView> Views = new ConditionalWeakTable<object, ICollectionView>();
-
-        public static ICollectionView GetDefaultView(object source)
-            => source == null ? null : Views.GetValue(source, s => s is IList list ? new ListCollectionView(list) : new CollectionView((IEnumerable)s));
+        public static ICollectionView GetDefaultView(object source) => source == null ? null : new CollectionView((IEnumerable)source);
     }
 }
 
@@ -472,8 +407,8 @@ namespace System.Windows.Controls
 {
     public enum Orientation { Horizontal, Vertical }
     public enum SelectionMode { Single, Multiple, Extended }
-    public enum DataGridLengthUnitType { Auto, Pixel, SizeToCells, SizeToHeader, Star }
-    public enum DataGridGridLinesVisibility { All, Horizontal, None, Vertical }
+    public enum DataGridLengthUnitType { Star = 4 }
+    public enum DataGridGridLinesVisibility { All, None = 2 }
 
     public class Control : FrameworkElement
     {
@@ -484,11 +419,7 @@ namespace System.Windows.Controls
         public FontFamily FontFamily { get; set; }
         public Thickness Padding { get; set; }
 
-        public event MouseButtonEventHandler MouseDoubleClick
-        {
-            add => AddHandler(MouseDoubleClickEvent, value);
-            remove => RemoveHandler(MouseDoubleClickEvent, value);
-        }
+        public event MouseButtonEventHandler MouseDoubleClick;
     }
 
     public class ControlTemplate : FrameworkTemplate { }
@@ -520,7 +451,7 @@ namespace System.Windows.Controls
 
     public class TabItem : HeaderedContentControl
     {
-        public bool IsSelected { get; set; }
+        public bool IsSelected { get; }
     }
 
     public class Button : Primitives.ButtonBase
@@ -577,7 +508,7 @@ namespace System.Windows.Controls
         public string Text { get; set; } = string.Empty;
         public InlineCollection Inlines { get; } = new InlineCollection();
         public Brush Foreground { get; set; }
-        public TextWrapping TextWrapping { get; set; } = TextWrapping.NoWrap;
+        public TextWrapping TextWrapping { get; set; }
 
         public FontWeight FontWeight
         {
@@ -600,8 +531,8 @@ namespace System.Windows.Controls
             set => SetValue(TextProperty, value ?? string.Empty);
         }
 
-        public int SelectionStart { get; set; }
-        public int SelectionLength { get; set; }
+        public int SelectionStart { get; }
+        public int SelectionLength { get; }
     }
 
     public sealed class PasswordBox : Control
@@ -621,33 +552,18 @@ namespace System.Windows.Controls
         public Uri Source { get; set; }
     }
 
-    public class SelectionChangedEventArgs : RoutedEventArgs
-    {
-        public SelectionChangedEventArgs(RoutedEvent id, IList removedItems, IList addedItems) : base(id)
-        {
-            RemovedItems = removedItems;
-            AddedItems = addedItems;
-        }
-
-        public IList RemovedItems { get; }
-        public IList AddedItems { get; }
-    }
+    public class SelectionChangedEventArgs : RoutedEventArgs { }
 
     public delegate void SelectionChangedEventHandler(object sender, SelectionChangedEventArgs e);
 
-    /// <summary>The items of an <see cref="ItemsControl"/>: its own, or those of its items source.</summary>
+    /// <summary>The items added to an <see cref="ItemsControl"/>.</summary>
     public sealed class ItemCollection : IEnumerable
     {
         private readonly List<object> _items = new List<object>();
-        private readonly ItemsControl _owner;
 
-        internal ItemCollection(ItemsControl owner) { _owner = owner; }
+        internal ItemCollection() { }
 
-        private IList<object> Items => _owner.ItemsSource == null ? (IList<object>)_items : _owner.ItemsSource.Cast<object>().ToList();
-
-        public int Count => Items.Count;
-
-        public object this[int index] => Items[index];
+        public object this[int index] => _items[index];
 
         public int Add(object newItem)
         {
@@ -659,9 +575,7 @@ namespace System.Windows.Controls
 
         public void Clear() => _items.Clear();
 
-        public int IndexOf(object item) => Items.IndexOf(item);
-
-        public IEnumerator GetEnumerator() => Items.GetEnumerator();
+        public IEnumerator GetEnumerator() => _items.GetEnumerator();
     }
 
     /// <summary>Containers are made by layout, which doesn't run here.</summary>
@@ -672,13 +586,10 @@ namespace System.Windows.Controls
 
     public class ItemsControl : Control
     {
-        public ItemsControl() { Items = new ItemCollection(this); }
-
-        public ItemCollection Items { get; }
+        public ItemCollection Items { get; } = new ItemCollection();
         public IEnumerable ItemsSource { get; set; }
         public ItemContainerGenerator ItemContainerGenerator { get; } = new ItemContainerGenerator();
         public string DisplayMemberPath { get; set; }
-        public bool IsTextSearchEnabled { get; set; }
     }
 
     public class HeaderedItemsControl : ItemsControl
@@ -703,16 +614,12 @@ namespace System.Windows.Controls
     {
         public static readonly RoutedEvent ClickEvent = EventManager.RegisterRoutedEvent("Click", RoutingStrategy.Bubble, typeof(RoutedEventHandler), typeof(MenuItem));
 
-        public event RoutedEventHandler Click
-        {
-            add => AddHandler(ClickEvent, value);
-            remove => RemoveHandler(ClickEvent, value);
-        }
+        public event RoutedEventHandler Click;
     }
 
     public class TreeView : ItemsControl
     {
-        public object SelectedItem { get; internal set; }
+        public object SelectedItem { get; }
 
         public event RoutedPropertyChangedEventHandler<object> SelectedItemChanged;
     }
@@ -721,7 +628,7 @@ namespace System.Windows.Controls
     {
         public static readonly RoutedEvent ExpandedEvent = EventManager.RegisterRoutedEvent("Expanded", RoutingStrategy.Bubble, typeof(RoutedEventHandler), typeof(TreeViewItem));
 
-        public bool IsSelected { get; set; }
+        public bool IsSelected { get; }
         public bool IsExpanded { get; set; }
     }
 
@@ -747,8 +654,6 @@ namespace System.Windows.Controls
     public class ComboBox : Primitives.Selector
     {
         public string Text { get; set; } = string.Empty;
-        public bool IsEditable { get; set; }
-        public bool IsReadOnly { get; set; }
 
         public event EventHandler DropDownOpened;
         public event EventHandler DropDownClosed;
@@ -756,11 +661,8 @@ namespace System.Windows.Controls
 
     public struct DataGridLength
     {
-        public DataGridLength(double pixels) : this(pixels, DataGridLengthUnitType.Pixel) { }
-        public DataGridLength(double value, DataGridLengthUnitType type) { Value = value; UnitType = type; }
-
-        public double Value { get; }
-        public DataGridLengthUnitType UnitType { get; }
+        public DataGridLength(double pixels) { }
+        public DataGridLength(double value, DataGridLengthUnitType type) { }
     }
 
     public class DataGridCellEditEndingEventArgs : EventArgs { }
@@ -804,15 +706,9 @@ namespace System.Windows.Controls.Primitives
 {
     public abstract class ButtonBase : ContentControl
     {
-        public static readonly RoutedEvent ClickEvent = EventManager.RegisterRoutedEvent("Click", RoutingStrategy.Bubble, typeof(RoutedEventHandler), typeof(ButtonBase));
+        public object CommandParameter { get; }
 
-        public object CommandParameter { get; set; }
-
-        public event RoutedEventHandler Click
-        {
-            add => AddHandler(ClickEvent, value);
-            remove => RemoveHandler(ClickEvent, value);
-        }
+        public event RoutedEventHandler Click;
     }
 
     public class ToggleButton : ButtonBase
@@ -843,39 +739,18 @@ namespace System.Windows.Controls.Primitives
     public class Selector : ItemsControl
     {
         public static readonly DependencyProperty SelectedIndexProperty = DependencyProperty.Register("SelectedIndex", typeof(int), typeof(Selector), new PropertyMetadata(-1));
-        public static readonly RoutedEvent SelectionChangedEvent = EventManager.RegisterRoutedEvent("SelectionChanged", RoutingStrategy.Bubble, typeof(SelectionChangedEventHandler), typeof(Selector));
-
-        private object _selectedItem;
 
         public int SelectedIndex
         {
             get => (int)GetValue(SelectedIndexProperty);
-            set => Select(value >= 0 && value < Items.Count ? Items[value] : null);
+            set => SetValue(SelectedIndexProperty, value);
         }
 
-        public object SelectedItem
-        {
-            get => _selectedItem;
-            set => Select(value);
-        }
+        public object SelectedItem { get; set; }
 
-        public event SelectionChangedEventHandler SelectionChanged
-        {
-            add => AddHandler(SelectionChangedEvent, value);
-            remove => RemoveHandler(SelectionChangedEvent, value);
-        }
+        public event SelectionChangedEventHandler SelectionChanged;
 
-        private void Select(object item)
-        {
-            var index = item == null ? -1 : Items.IndexOf(item);
-            var old = _selectedItem;
-            _selectedItem = index < 0 ? null : item;
-            SetValue(SelectedIndexProperty, index);
-            if (!Equals(old, _selectedItem))
-                OnSelectionChanged(new SelectionChangedEventArgs(SelectionChangedEvent, old == null ? new object[0] : new[] { old }, _selectedItem == null ? new object[0] : new[] { _selectedItem }));
-        }
-
-        protected virtual void OnSelectionChanged(SelectionChangedEventArgs e) => RaiseEvent(e);
+        protected virtual void OnSelectionChanged(SelectionChangedEventArgs e) { }
     }
 
     public class Popup : FrameworkElement
