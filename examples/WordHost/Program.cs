@@ -151,20 +151,5 @@ namespace WordHost
                 return default(T);
             }
         }
-
-        private sealed class RibbonControl : IRibbonControl
-        {
-            public RibbonControl(string id, string tag) { Id = id; Tag = tag; }
-            public string Id { get; }
-            public string Tag { get; }
-        }
-
-        /// <summary>The ribbon as the add-in sees it; this host draws nothing, so there is nothing to refresh.</summary>
-        private sealed class RibbonUI : IRibbonUI
-        {
-            public void Invalidate() { }
-            public void InvalidateControl(string ControlID) { }
-            public void ActivateTabMso(string ControlID) { }
-        }
     }
 }

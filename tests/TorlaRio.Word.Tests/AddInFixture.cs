@@ -70,22 +70,6 @@ namespace TorlaRio.Word.Tests
             Registry.CurrentUser.DeleteSubKeyTree(AddinKey, false);
             try { Directory.Delete(Root, true); } catch (IOException) { }
         }
-
-        /// <summary>A ribbon control as Word hands it to a callback.</summary>
-        public sealed class Control : IRibbonControl
-        {
-            public Control(string id, string tag = null) { Id = id; Tag = tag; }
-            public string Id { get; }
-            public string Tag { get; }
-        }
-
-        /// <summary>The ribbon as the add-in sees it; nothing is drawn, so there is nothing to refresh.</summary>
-        private sealed class RibbonUI : IRibbonUI
-        {
-            public void Invalidate() { }
-            public void InvalidateControl(string ControlID) { }
-            public void ActivateTabMso(string ControlID) { }
-        }
     }
 
     [CollectionDefinition("Word")]

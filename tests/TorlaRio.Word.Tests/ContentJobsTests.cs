@@ -230,11 +230,11 @@ namespace TorlaRio.Word.Tests
             var before = TranslationHelper.Current;
             try
             {
-                _addIn.Ribbon.OnLanguageChangeClicked(new AddInFixture.Control("nl"));
+                _addIn.Ribbon.OnLanguageChangeClicked(new RibbonControl("nl"));
 
                 Assert.Equal("nl", TranslationHelper.Current.Code);
                 Assert.Equal("nl", StoreHelper.Read<FSPro5Settings>().Language);
-                Assert.Equal("Kaart", _addIn.Ribbon.GetTranslatedLabel(new AddInFixture.Control("BtnMap__btn")));
+                Assert.Equal("Kaart", _addIn.Ribbon.GetTranslatedLabel(new RibbonControl("BtnMap__btn")));
             }
             finally
             {
@@ -251,7 +251,7 @@ namespace TorlaRio.Word.Tests
             var doc = NewAttached(_addIn).Doc;
             doc.SaveAs2(Path.Combine(_folder, "Report.docx"));
 
-            _addIn.Ribbon.BtnAbout_Click(new AddInFixture.Control("BtnAbout"));
+            _addIn.Ribbon.BtnAbout_Click(new RibbonControl("BtnAbout"));
 
             var window = Globals.UI.GetLastUserInput<object>();
             var provider = (Func<string>)window.GetType().GetField("_docPathProvider", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).GetValue(window);

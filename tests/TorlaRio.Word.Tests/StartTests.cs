@@ -1,4 +1,5 @@
 using System;
+using Microsoft.Office.Core;
 using TorlaRio.Core.License;
 using TorlaRio.Core.Store;
 using TorlaRio.Licenses.LicProtector;
@@ -28,7 +29,7 @@ namespace TorlaRio.Word.Tests
         [Fact]
         public void TheAddInStartsAndAPressedControlStopsAtTheRefusedLicence()
         {
-            var map = new AddInFixture.Control("BtnMap__btn");
+            var map = new RibbonControl("BtnMap__btn");
             Assert.Same(_addIn.Document, DocManager.Active.Doc);
             Assert.Equal("Map", _addIn.Ribbon.GetTranslatedLabel(map));
             Assert.True(_addIn.Ribbon.GetEnable(map));
@@ -49,11 +50,11 @@ namespace TorlaRio.Word.Tests
         {
             StoreHelper.Save(new CloudSession { UserName = "bob@example.com", Password = "pw" }, "CloudSession");
 
-            _addIn.Ribbon.BtnLicense_Click(new AddInFixture.Control("BtnLicense"));
+            _addIn.Ribbon.BtnLicense_Click(new RibbonControl("BtnLicense"));
 
             Assert.Null(StoreHelper.Read<CloudSession>("CloudSession"));
             Assert.False(LicenseHelper.IsValid);
-            _addIn.Ribbon.BtnActivate_Click(new AddInFixture.Control("BtnActivate"));
+            _addIn.Ribbon.BtnActivate_Click(new RibbonControl("BtnActivate"));
             Assert.False(LicenseHelper.IsValid);
         }
 
@@ -64,7 +65,7 @@ namespace TorlaRio.Word.Tests
         [Fact]
         public void TheUpdateButtonTellsOfANewerUpdateOnly()
         {
-            var button = new AddInFixture.Control("BtnUpdateNow");
+            var button = new RibbonControl("BtnUpdateNow");
             var installed = StoreHelper.ReadOrDefault<UpdateVersion>();
             _addIn.Updates.OfferedVersionXml = StoreHelper.ToXml(installed);
 

@@ -19,7 +19,7 @@ using TorlaRio.Core.Store;
 using TorlaRio.Core.UI;
 using Xunit;
 using static TorlaRio.Word.Tests.WordJobsSetup;
-using Control = TorlaRio.Word.Tests.AddInFixture.Control;
+using Control = Microsoft.Office.Core.RibbonControl;
 
 namespace TorlaRio.Word.Tests
 {

@@ -1,4 +1,5 @@
-// Stand-in for Office core (Microsoft.Office.Core): the ribbon interfaces; a host plays Office's part by implementing IRibbonUI and IRibbonControl.
+// Stand-in for Office core (Microsoft.Office.Core): the ribbon interfaces, and the plain RibbonControl and RibbonUI with which a host
+// (WordHost, the Word tests) plays Office's part: a control as Office hands it to a callback, and a ribbon that draws nothing.
 using System.Runtime.InteropServices;
 
 namespace Microsoft.Office.Core
@@ -23,6 +24,21 @@ namespace Microsoft.Office.Core
     {
         string Id { get; }
         string Tag { get; }
+    }
+
+    public sealed class RibbonControl : IRibbonControl
+    {
+        public RibbonControl(string id, string tag = null) { Id = id; Tag = tag; }
+        public string Id { get; }
+        public string Tag { get; }
+    }
+
+    /// <summary>The ribbon as the add-in sees it; nothing is drawn, so there is nothing to refresh.</summary>
+    public sealed class RibbonUI : IRibbonUI
+    {
+        public void Invalidate() { }
+        public void InvalidateControl(string ControlID) { }
+        public void ActivateTabMso(string ControlID) { }
     }
 
     public enum MsoCTPDockPosition { msoCTPDockPositionLeft = 0, msoCTPDockPositionRight = 2 }
