@@ -278,7 +278,7 @@ namespace TorlaRio.FSPro.Legacy {
                     tmpEl = tmpEl2;
                 }
             } else
-                tmpEl = (XmlElement)Xf.SelectSingleNode("FSOPTIONS/fontsets/fontset[@name='" + fontsetname + "']");
+                tmpEl = Xf.SelectNodes("FSOPTIONS/fontsets/fontset").Cast<XmlElement>().FirstOrDefault(e => e.GetAttribute("name") == fontsetname);
             return tmpEl.Attributes["filename"].InnerText;
         }
 
@@ -526,6 +526,10 @@ namespace TorlaRio.FSPro.Legacy {
             xDoc.Load(filePath);
 
 
+            XmlElement newfmcurrent = Xf.SelectNodes("//fontset").Cast<XmlElement>().FirstOrDefault(e => e.GetAttribute("name") == FontSetname);
+            if (newfmcurrent == null)
+                return;
+
             // XmlAttributeCollection.Append replaces an existing attribute of the same name, so
             // this flips the value rather than adding a duplicate.
             XmlElement oldfmcurrent = (XmlElement)Xf.SelectSingleNode("FSOPTIONS/fontsets/fontset[@fmcurrent='true']");
@@ -542,7 +546,6 @@ namespace TorlaRio.FSPro.Legacy {
             }
 
             //find the new one node and update it... 
-            XmlElement newfmcurrent = (XmlElement)Xf.SelectSingleNode("//fontset[@name='" + FontSetname + "']");
             XmlAttribute att1 = Xf.CreateAttribute("fmcurrent");
             att1.Value = "true";
             newfmcurrent.Attributes.Append(att1);

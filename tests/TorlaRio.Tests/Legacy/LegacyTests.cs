@@ -85,6 +85,11 @@ namespace TorlaRio.Tests.Legacy
 
                 new FSConfig().FontSentDelete("CALIBRI");
                 Assert.Equal(new[] { "Arial", "Standard" }, new FSConfig().FontSetList);
+
+                // A name with an apostrophe is found too.
+                new FSConfig().FontSetSaveNew("Children's", "children.xml", ref success);
+                new FSConfig().FontSetUpdateFMCurr("Children's");
+                Assert.Equal("children.xml", new FSConfig().StyleLocalInfoFileName_FMCurrent);
             }
         }
 
