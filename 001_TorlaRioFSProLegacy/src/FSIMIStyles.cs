@@ -551,8 +551,8 @@ namespace TorlaRio.FSPro.Legacy
 
         /// <summary>
         /// Removes the first style whose name matches the trimmed argument (case-sensitive). The
-        /// whole document is then saved to IMIStyles.xml under local application data, even when no
-        /// node was removed.
+        /// whole document is then saved to the configured style file under local application data,
+        /// even when no node was removed.
         /// </summary>
         internal void DeleteStyle(string Stylename)
         {
@@ -567,8 +567,9 @@ namespace TorlaRio.FSPro.Legacy
             string path2 = Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData);
             if (Operators.CompareString(Strings.Right(path2, 1), Conversions.ToString(Path.DirectorySeparatorChar), false) != 0)
                 path2 += Conversions.ToString(Path.DirectorySeparatorChar);
-            // The fixed file name here can differ from the name that InsertStyle saves under.
-            SaveXMLStyleInfoFile(path2 + FSTree, "IMIStyles.xml", path2);
+            // Uses the same file name that LoadIMIStylesXMLInfoFile loaded the styles from.
+            FSConfig fsConfig = new FSConfig();
+            SaveXMLStyleInfoFile(path2 + FSTree, fsConfig.get_StyleLocalInfoFileName(LegacyConstants.frmDefineFontsIsOpen, ""), path2);
         }
 
 
@@ -688,9 +689,9 @@ namespace TorlaRio.FSPro.Legacy
                     if (Operators.CompareString(Strings.Right(path2, 1), Conversions.ToString(Path.DirectorySeparatorChar), false) != 0)
                         path2 += Conversions.ToString(Path.DirectorySeparatorChar);
                     FSConfig fsConfig = new FSConfig();
-                    // Saves under local application data, using the file name that config returns
-                    // for the current font set.
-                    SaveXMLStyleInfoFile(path2 + TorlaRioFolder + Conversions.ToString(Path.DirectorySeparatorChar) + FSProFolder + Conversions.ToString(Path.DirectorySeparatorChar), fsConfig.get_StyleLocalInfoFileName(true, LegacyConstants.frmDefineFontsSetName), path2);
+                    // Saves under local application data, using the file name that
+                    // LoadIMIStylesXMLInfoFile loaded the styles from.
+                    SaveXMLStyleInfoFile(path2 + TorlaRioFolder + Conversions.ToString(Path.DirectorySeparatorChar) + FSProFolder + Conversions.ToString(Path.DirectorySeparatorChar), fsConfig.get_StyleLocalInfoFileName(LegacyConstants.frmDefineFontsIsOpen, ""), path2);
                 }
             }
         }
