@@ -15,13 +15,13 @@ namespace TorlaRio.FSPro.Legacy
         /// entities.
         /// </summary>
         private XmlDocument xTransFile = new XmlDocument { XmlResolver = null };
-        public FSConfig FSCO = new FSConfig();
+        public FSConfig FSCO;
         internal string FSConfigPathName;
 
         public FSLanguage_41()
         {
-            // A failed settings load only shows a message; FSCO then keeps the instance made by
-            // its field initializer.
+            // A failed settings load only shows a message; FSCO then stays null, as no settings
+            // instance could be made.
             try
             {
                 FSCO = new FSConfig();
