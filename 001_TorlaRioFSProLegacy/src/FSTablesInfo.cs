@@ -544,9 +544,8 @@ namespace TorlaRio.FSPro.Legacy
                 return str;
             }
             // This updates the matching literal node. When no node exists at that position, it
-            // takes the first literal node of the table and sets its colpos to 3, and throws if
-            // the table has none. It always saves LocalTF to the local path, even after a remote
-            // edit.
+            // adds one at that position to the table's columns node. It always saves LocalTF to
+            // the local path, even after a remote edit.
             set
             {
                 XmlElement newChild = null;
@@ -575,26 +574,33 @@ namespace TorlaRio.FSPro.Legacy
                 }
                 else
                 {
+                    XmlElement columns = null;
                     if (isRemoteTable)
                     {
                         if (isCustomTable)
                         {
-                            newChild = (XmlElement)this.RemoteTF.SelectSingleNode("Tables/customtables/customtable[@functionname = '" + TableName + "']/customcolumns/customliteraltext");
+                            columns = (XmlElement)this.RemoteTF.SelectSingleNode("Tables/customtables/customtable[@functionname = '" + TableName + "']/customcolumns");
                         }
                         else
                         {
-                            newChild = (XmlElement)this.RemoteTF.SelectSingleNode("Tables/standardtables/table[@functionname = '" + TableName + "']/columns/literaltext");
+                            columns = (XmlElement)this.RemoteTF.SelectSingleNode("Tables/standardtables/table[@functionname = '" + TableName + "']/columns");
                         }
                     }
                     else if (isCustomTable)
                     {
-                        newChild = (XmlElement)this.LocalTF.SelectSingleNode("Tables/customtables/customtable[@functionname = '" + TableName + "']/customcolumns/customliteraltext");
+                        columns = (XmlElement)this.LocalTF.SelectSingleNode("Tables/customtables/customtable[@functionname = '" + TableName + "']/customcolumns");
                     }
                     else
                     {
-                        newChild = (XmlElement)this.LocalTF.SelectSingleNode("Tables/standardtables/table[@functionname = '" + TableName + "']/columns/literaltext");
+                        columns = (XmlElement)this.LocalTF.SelectSingleNode("Tables/standardtables/table[@functionname = '" + TableName + "']/columns");
                     }
-                    newChild.SetAttribute("colpos", "3");
+                    if (columns != null)
+                    {
+                        newChild = columns.OwnerDocument.CreateElement(isCustomTable ? "customliteraltext" : "literaltext");
+                        newChild.SetAttribute("colpos", Conversions.ToString(colnumber));
+                        newChild.InnerText = value;
+                        columns.AppendChild(newChild);
+                    }
                 }
                 string path = this.alltables.FSCO.TableLocalInfoFilePath;
                 string TableLocalInfoFileName = this.alltables.FSCO.TableLocalInfoFileName;
@@ -1086,13 +1092,12 @@ namespace TorlaRio.FSPro.Legacy
                 return "left";
             }
             string str = Strings.LCase(node.Attributes.GetNamedItem("colAlignment").Value);
-            // The stored value is lowercased but the translated text is not, so a localised name
-            // with capitals never matches.
-            if ((Operators.CompareString(str, this.alltables.FSLO.Languagetext("dgrdcolumns_alignment_item2", this.alltables.FSLO.LanguageCode()), false) == 0) || (Operators.CompareString(str, "center", false) == 0))
+            // The stored value and the translated text are both lowercased before the comparison.
+            if ((Operators.CompareString(str, Strings.LCase(this.alltables.FSLO.Languagetext("dgrdcolumns_alignment_item2", this.alltables.FSLO.LanguageCode())), false) == 0) || (Operators.CompareString(str, "center", false) == 0))
             {
                 return "center";
             }
-            if ((Operators.CompareString(str, this.alltables.FSLO.Languagetext("dgrdcolumns_alignment_item3", this.alltables.FSLO.LanguageCode()), false) == 0) || (Operators.CompareString(str, "right", false) == 0))
+            if ((Operators.CompareString(str, Strings.LCase(this.alltables.FSLO.Languagetext("dgrdcolumns_alignment_item3", this.alltables.FSLO.LanguageCode())), false) == 0) || (Operators.CompareString(str, "right", false) == 0))
             {
                 return "right";
             }
@@ -1104,8 +1109,8 @@ namespace TorlaRio.FSPro.Legacy
         }
 
         /// <summary>
-        /// Turns a localised display name back into left/center/right. The name is lowercased
-        /// before the comparison, so translations with capitals fall through to "left".
+        /// Turns a localised display name back into left/center/right. The name and the
+        /// translations are both lowercased before the comparison.
         /// </summary>
         public string get_ConvertColumnAlignmentName(string colalignmentName)
         {
@@ -1114,11 +1119,11 @@ namespace TorlaRio.FSPro.Legacy
             {
                 return "left";
             }
-            if (Operators.CompareString(name = Strings.LCase(Strings.Trim(colalignmentName)), this.alltables.FSLO.Languagetext("dgrdcolumns_alignment_item2", this.alltables.FSLO.LanguageCode()), false) == 0)
+            if (Operators.CompareString(name = Strings.LCase(Strings.Trim(colalignmentName)), Strings.LCase(this.alltables.FSLO.Languagetext("dgrdcolumns_alignment_item2", this.alltables.FSLO.LanguageCode())), false) == 0)
             {
                 return "center";
             }
-            if (Operators.CompareString(name, this.alltables.FSLO.Languagetext("dgrdcolumns_alignment_item3", this.alltables.FSLO.LanguageCode()), false) == 0)
+            if (Operators.CompareString(name, Strings.LCase(this.alltables.FSLO.Languagetext("dgrdcolumns_alignment_item3", this.alltables.FSLO.LanguageCode())), false) == 0)
             {
                 return "right";
             }

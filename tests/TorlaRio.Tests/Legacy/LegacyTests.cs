@@ -129,6 +129,10 @@ namespace TorlaRio.Tests.Legacy
                 Assert.Equal(1, tables.NewLocalTablesCount);
                 // A local table named like a remote one is told apart by a translated suffix.
                 Assert.Equal("Mine - local", tables.LocalTablesInfo[0, 2]);
+
+                // A header for a column that has none yet is added at that column.
+                tables[2, "shared", true] = "Outcome";
+                Assert.Equal("Outcome", new FSTablesInfo()[2, "shared", true]);
             }
         }
 
