@@ -64,6 +64,8 @@ namespace TorlaRio.Core.Helpers
 
 		static ILog MyLogger;
 		static ExtraInfo ErrorInfo;
+		static TextWriter RedirectedOut;
+		static TextWriter OriginalOut;
 
 		#region Constructor & Preparation
 
@@ -89,8 +91,14 @@ namespace TorlaRio.Core.Helpers
 			MyLogger = null;
 
 			DebugLog4Net = Verbose = false;
-			// Closes whatever writer MakeLogger redirected the console to in debug mode.
-			Console.Out.Close();
+			// Closes the writer MakeLogger redirected the console to in debug mode, if any,
+			// and restores the original console writer.
+			if (RedirectedOut != null)
+			{
+				Console.SetOut(OriginalOut);
+				RedirectedOut.Close();
+				RedirectedOut = null;
+			}
 		}
 
 		public static void EnableDebugging()
@@ -249,7 +257,9 @@ namespace TorlaRio.Core.Helpers
 				{
 					log4net.Util.LogLog.InternalDebugging = true;
 					var tw = logfile.CreateText();
+					OriginalOut = Console.Out;
 					Console.SetOut(tw);
+					RedirectedOut = tw;
 				}
 			}
 
