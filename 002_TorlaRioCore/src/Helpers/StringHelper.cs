@@ -125,7 +125,8 @@ namespace TorlaRio.Core.Helpers
 			//BANK_v7_02/VR_v7, we also need the vr parth
 			if (string.IsNullOrEmpty(key2)) return sub;
 			idx = sub.LastIndexOf(key2, StringComparison.Ordinal);
-			sub = str.Substring(idx + key2.Length);
+			if (idx == -1) return string.Empty;
+			sub = sub.Substring(idx + key2.Length);
 			return sub;
 		}
 	}
