@@ -21,8 +21,9 @@ namespace TorlaRio.Core.Helpers
 				var webRequest = WebRequest.Create(url) as HttpWebRequest;
 				webRequest.Method = "HEAD";
 				var webResponse = webRequest.GetResponse() as HttpWebResponse;
+				var isOk = webResponse.StatusCode == HttpStatusCode.OK;
 				webResponse.Close();
-				return webResponse.StatusCode == HttpStatusCode.OK;
+				return isOk;
 			}
 			catch
 			{
