@@ -23,9 +23,8 @@ namespace TorlaRio.Core.Helpers
 		{
 			if (url.Contains(@"www.youtube.com"))
 			{
-				// The id is everything after the last "?v=", so any later query parameters stay in
-				// it.
-				var txt = url.GetSubStringAfterLastKey(@"?v=");
+				// The id is everything after the last "?v=", up to the next query parameter.
+				var txt = url.GetSubStringAfterLastKey(@"?v=").Split('&')[0];
 				return txt;
 			}
 			if (url.Contains("youtu.be"))
