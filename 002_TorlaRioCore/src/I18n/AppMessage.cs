@@ -28,12 +28,14 @@ namespace TorlaRio.Core.I18n
 
         public static bool operator ==(AppMessage one, AppMessage other)
         {
-            return one.key.GetHashCode() == other.key.GetHashCode();
+            if (one is null)
+                return other is null;
+            return one.Equals(other);
         }
 
         public static bool operator !=(AppMessage one, AppMessage other)
         {
-            return !(one.key == other.key);
+            return !(one == other);
         }
 
         public override bool Equals(object obj)
