@@ -35,6 +35,8 @@ namespace TorlaRio.Core.I18n
         /// </summary>
         private static Dictionary<string, ITranslatable> Constants = new Dictionary<string, ITranslatable>();
 
+        private static Dictionary<string, string> ConstantDefaults = new Dictionary<string, string>();
+
         public static Language Current { get; private set; }
 
         public static string CurrentLanguage { get; private set; }
@@ -52,6 +54,7 @@ namespace TorlaRio.Core.I18n
             where T : ITranslatable
         {
             Constants.Add(item.Key, item);
+            ConstantDefaults.Add(item.Key, item.Text);
 
             item.Text = GetTranslation(item.Key, item.Text);
             return item;
@@ -160,13 +163,10 @@ namespace TorlaRio.Core.I18n
                 return;
             }
 
-            foreach (var item in Items)
+            foreach (var item in Constants)
             {
-                ITranslatable translatable;
-                if (Constants.TryGetValue(item.Key, out translatable))
-                {
-                    translatable.Text = item.Value;
-                }
+                string text;
+                item.Value.Text = Items.TryGetValue(item.Key, out text) ? text : ConstantDefaults[item.Key];
             }
         }
 
@@ -191,13 +191,10 @@ namespace TorlaRio.Core.I18n
                 return;
             }
 
-            foreach (var item in Items)
+            foreach (var item in Constants)
             {
-                ITranslatable translatable;
-                if (Constants.TryGetValue(item.Key, out translatable))
-                {
-                    translatable.Text = item.Value;
-                }
+                string text;
+                item.Value.Text = Items.TryGetValue(item.Key, out text) ? text : ConstantDefaults[item.Key];
             }
         }
 
