@@ -115,8 +115,10 @@ namespace TorlaRio.Core
                 HttpWebResponse errorResponse = errResp as HttpWebResponse;
                 string text = null;
                 if (errorResponse != null) {
-                    StreamReader esr = new StreamReader(errorResponse.GetResponseStream());
-                    text = esr.ReadToEnd();
+                    using (errorResponse)
+                    using (StreamReader esr = new StreamReader(errorResponse.GetResponseStream())) {
+                        text = esr.ReadToEnd();
+                    }
                 }
                 LogHelper.Error(we.Message);
                 LogHelper.Error("Create Ticket Response: " + text);
@@ -183,8 +185,10 @@ namespace TorlaRio.Core
                 HttpWebResponse errorResponse = errResp as HttpWebResponse;
                 string text = null;
                 if (errorResponse != null) {
-                    StreamReader esr = new StreamReader(errorResponse.GetResponseStream());
-                    text = esr.ReadToEnd();
+                    using (errorResponse)
+                    using (StreamReader esr = new StreamReader(errorResponse.GetResponseStream())) {
+                        text = esr.ReadToEnd();
+                    }
                 }
                 LogHelper.Error(we.Message);
                 LogHelper.Error("Update Ticket Response: " + text);
