@@ -394,7 +394,9 @@ namespace TorlaRio.Core
                     var localDataPath =
                         StoreRegistry.FolderOf(StoreLocation.Local);
  
-                    var ldFiles = Directory.GetFiles(localDataPath, "*", SearchOption.AllDirectories);
+                    var reportsPrefix = Path.GetFullPath(ReportsFolder).TrimEnd(Path.DirectorySeparatorChar) + Path.DirectorySeparatorChar;
+                    var ldFiles = Directory.GetFiles(localDataPath, "*", SearchOption.AllDirectories)
+                        .Where(p => !Path.GetFullPath(p).StartsWith(reportsPrefix, StringComparison.OrdinalIgnoreCase));
                     foreach (var file in ldFiles)
                     {
                         files.Add(file);
@@ -410,7 +412,8 @@ namespace TorlaRio.Core
                         File.AppendAllText(reportFile, sb.ToString() + Environment.NewLine);
 
                         CopyDirHelper.Copy(localDataPath, localDataDir, null,
-                            di => di.Name != "Log" && !di.Name.Contains("Temp"));
+                            di => di.Name != "Log" && !di.Name.Contains("Temp")
+                                && !string.Equals(di.FullName.TrimEnd(Path.DirectorySeparatorChar) + Path.DirectorySeparatorChar, reportsPrefix, StringComparison.OrdinalIgnoreCase));
                     }
                 }
 
@@ -474,11 +477,14 @@ namespace TorlaRio.Core
 
                 if (settings.CopyCurrentFile && CurrentDocumentPathProvider != null)
                 {
-                    // The current path is counted even when it is null or empty.
+                    // A null or empty current path is skipped.
                     var current = CurrentDocumentPathProvider();
-                    CopyFilesWrapper(new []{current}, dir);
-                    sizeCounter.Add(current);
-                    files.Add(current);
+                    if (!string.IsNullOrEmpty(current))
+                    {
+                        CopyFilesWrapper(new []{current}, dir);
+                        sizeCounter.Add(current);
+                        files.Add(current);
+                    }
                 }
 
                 // Only one log option applies, in this order of precedence: today's logs, then the

@@ -70,6 +70,10 @@ namespace TorlaRio.Tests.Core
             }
             // A second report on the same day gets the next free name.
             Assert.EndsWith(DateTime.Now.ToString("ddMMyyyy") + "_1.zip", reporter.MakeReport(settings).ZipPath);
+
+            // Without a saved document, the report goes on without it.
+            reporter.CurrentDocumentPathProvider = () => null;
+            Assert.Equal(report.FilesCount - 1, reporter.MakeReport(settings).FilesCount);
         }
 
         [Fact]
