@@ -41,7 +41,7 @@ namespace TorlaRio.Core
 
         void FullObservableCollectionCollectionChanged(object sender, NotifyCollectionChangedEventArgs e)
         {
-            // A Reset from Clear carries no OldItems, so cleared items keep this handler attached.
+            // A Reset from Clear carries no OldItems, so ClearItems detaches cleared items itself.
             if (e.NewItems != null)
             {
                 foreach (T item in e.NewItems)
@@ -52,6 +52,13 @@ namespace TorlaRio.Core
                 foreach (T item in e.OldItems)
                     (item).PropertyChanged -= ItemPropertyChanged;
             }
+        }
+
+        protected override void ClearItems()
+        {
+            foreach (T item in this)
+                (item).PropertyChanged -= ItemPropertyChanged;
+            base.ClearItems();
         }
 
         /// <summary>
