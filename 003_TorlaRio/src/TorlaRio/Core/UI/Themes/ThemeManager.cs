@@ -61,9 +61,9 @@ namespace TorlaRio.Core.UI.Themes
 
         public static void ApplyToWindow(Window window)
         {
-            // Leaves image backgrounds from ApplyBgd in place; otherwise sets BackColor, which
-            // stays null until a colour is set.
-            if (window.Background is ImageBrush)
+            // Leaves image backgrounds from ApplyBgd in place, and the window's own colour until
+            // a colour is set; otherwise sets BackColor.
+            if (window.Background is ImageBrush || BackColor == null)
                 return;
             window.Background = BackColor;
         }
