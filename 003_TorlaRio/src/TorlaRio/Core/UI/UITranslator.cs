@@ -129,7 +129,7 @@ namespace TorlaRio.Core.UI
             // not been shown yet are still reached.
             if (parent is TabControl)
             {
-                foreach (TabItem item in ((TabControl)parent).Items)
+                foreach (DependencyObject item in ((TabControl)parent).Items.OfType<DependencyObject>())
                 {
                     Recurse(item, prefix);
                 }
@@ -240,10 +240,9 @@ namespace TorlaRio.Core.UI
             if (ctl.ToolTip == null)
                 return;
 
-            // A non-string tooltip throws instead of being skipped, so tooltips built from
-            // elements stop the whole translation.
+            // A non-string tooltip is skipped, since only string tooltips can be translated.
             if (!(ctl.ToolTip is string))
-                throw new NotSupportedException("Tooltip must only be string in order to translate it");
+                return;
 
             var str = (string)ctl.ToolTip;
             var key = prefix + ctl.Name + ".Tooltip";
