@@ -208,7 +208,7 @@ namespace TorlaRio.FSPro.Converters
 
             // When the document has a continued map title style, continued runs are given that
             // style's size minus 8 half-points. Example: 28 gives 20, that is 14pt to 10pt. If the
-            // style has no size, nothing is applied.
+            // style has no size, the runs keep their size.
             if (state.Parameters.RevertedMap.TryGetValue(StyleNames.MapTitleContinued.InvariantName, out continuedMapHeaderId))
             {
                 var continuedStyle = state.Parameters.StyleIndex[continuedMapHeaderId];
@@ -217,7 +217,7 @@ namespace TorlaRio.FSPro.Converters
                 if (continuedStyle.StyleRunProperties != null && continuedStyle.StyleRunProperties.FontSize != null && continuedStyle.StyleRunProperties.FontSize.Val != null)
                     continuedMapFontSize = (int.Parse(continuedStyle.StyleRunProperties.FontSize.Val) - 8).ToString();
                 else
-                    return false;
+                    appliedFont = false;
             }
 
             var bodyElements = doc.MainDocumentPart.Document.Body.Elements<Paragraph>();
@@ -336,7 +336,7 @@ namespace TorlaRio.FSPro.Converters
                 }
             }
 
-            var blockLabel = fontSet.Styles.SingleOrDefault(s => s.Name == StyleNames.BlockLabel.AliasName);
+            var blockLabel = fontSet?.Styles.SingleOrDefault(s => s.Name == StyleNames.BlockLabel.AliasName);
             if (blockLabel != null)
             {
                 // The font set stores widths in points; multiplying by 20 gives twips. Example:
