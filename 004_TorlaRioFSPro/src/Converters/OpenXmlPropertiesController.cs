@@ -46,7 +46,7 @@ namespace TorlaRio.FSPro.Converters
             // Returns null for an unknown name; only the string value is read.
             if (!_customPropertyMap.ContainsKey(propertyName)) return null;
             var existProperty = _customPropertyMap[propertyName];
-            return existProperty.VTLPWSTR.Text;
+            return existProperty.VTLPWSTR == null ? null : existProperty.VTLPWSTR.Text;
         }
 
         public void SetPropertyValue(string propertyName, string propertyValue)
@@ -54,6 +54,11 @@ namespace TorlaRio.FSPro.Converters
             if (_customPropertyMap.ContainsKey(propertyName))
             {
                 var existProperty = _customPropertyMap[propertyName];
+                if (existProperty.VTLPWSTR == null)
+                {
+                    existProperty.RemoveAllChildren();
+                    existProperty.VTLPWSTR = new VTLPWSTR();
+                }
                 existProperty.VTLPWSTR.Text = propertyValue;
             }
             else
