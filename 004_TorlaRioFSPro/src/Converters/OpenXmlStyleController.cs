@@ -186,6 +186,12 @@ namespace TorlaRio.FSPro.Converters
             var style = GetStyleByName(styleName) ?? CreateStyle(styleName, false);
             // Custom styles keep only their own name. Any aliases on an existing style are
             // cleared.
+            if (style.Aliases != null)
+            {
+                string[] oldAliases = style.Aliases.Val.ToString().Split(CultureInfo.CurrentCulture.TextInfo.ListSeparator[0]);
+                foreach (string oldAlias in oldAliases)
+                    RemoveAliasFromMap(oldAlias, style);
+            }
             style.Aliases = null;
             return style;
         }
@@ -311,7 +317,7 @@ namespace TorlaRio.FSPro.Converters
             {
                 LevelIndex = i,
                 StartNumberingValue = new StartNumberingValue() { Val = 1 },
-                NumberingFormat = new NumberingFormat() { Val = NumberFormatValues.Decimal },
+                NumberingFormat = new NumberingFormat() { Val = numberingProvider.GetNumberFormat(i) },
                 LevelSuffix = new LevelSuffix() { Val = LevelSuffixValues.Space },
                 LevelText = new LevelText() { Val = numberingProvider.GetLevelText(i) },
                 LevelJustification = new LevelJustification() { Val = LevelJustificationValues.Left },
@@ -386,6 +392,8 @@ namespace TorlaRio.FSPro.Converters
             if (styleToIndex.StyleName.Val.ToString() == name)
             {
                 styleToIndex.StyleName.Val = newName;
+                _baseStyleMap.Remove(name);
+                _baseStyleMap[newName] = styleToIndex;
             }
             else
             {
@@ -461,6 +469,8 @@ namespace TorlaRio.FSPro.Converters
                     CustomStyle = new DocumentFormat.OpenXml.OnOffValue(!builtIn),
                     Type = StyleValues.Paragraph
                 };
+                if (characterStyleId == null)
+                    paragraphStyle.LinkedStyle = null;
                 _stylePart.Styles.AppendChild(paragraphStyle);
                 _idStyleMap.Add(paragraphStyleId, paragraphStyle);
                 _baseStyleMap.Add(paragraphStyleName, paragraphStyle);
