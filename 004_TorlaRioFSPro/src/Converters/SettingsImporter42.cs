@@ -149,7 +149,12 @@ namespace TorlaRio.FSPro.Converters
                 if (z == null) continue;
 
                 var f = Extract(z);
-                System.IO.File.Move(f, subFolder + System.IO.Path.GetFileName(doc.FileName));
+                var target = subFolder + System.IO.Path.GetFileName(doc.FileName);
+                if (System.IO.File.Exists(target))
+                {
+                    System.IO.File.Delete(target);
+                }
+                System.IO.File.Move(f, target);
             }
             var destination = destFolder + StoreRegistry.GetName<List<WizardDoc>>(null);
             StoreHelper.SaveTo(all, destination);
