@@ -334,11 +334,12 @@ namespace TorlaRio.FSPro.Domain
 
         /// <summary>
         /// Adds styles and table styles that are missing by name; existing styles are kept, except
-        /// that null table borders take the built-in values. The added styles are the same objects
-        /// as those in the built-in set.
+        /// that null table borders take the built-in values. The added styles are copies of those
+        /// in the built-in set.
         /// </summary>
         private static void UpdateToCurrentVersion(FontSet custom, FontSet standard, string fontsetpath)
         {
+            standard = IOHelper.Clone(standard);
             foreach (var style in standard.Styles)
             {
                 if (custom.Styles.FindIndex(x => x.Name == style.Name) < 0)
