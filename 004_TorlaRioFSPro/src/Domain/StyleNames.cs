@@ -344,7 +344,7 @@ namespace TorlaRio.FSPro.Domain
         /// <summary>
         /// For each heading, the higher-ranked styles that end its scope. Example: a SectionTitle
         /// section runs until the next ChapterTitle, PartTitle or PublicationTitle. BlockLabel
-        /// stops at MapTitle but not at PublicationTitle. PublicationTitle has no entry, so
+        /// stops at MapTitle and at PublicationTitle. PublicationTitle has no entry, so
         /// LimitsFor throws KeyNotFoundException for it.
         /// </summary>
         private static readonly Dictionary<Headings, StyleName[]> ScopeLimits
@@ -353,7 +353,8 @@ namespace TorlaRio.FSPro.Domain
                 MapTitle,
                 SectionTitle,
                 ChapterTitle,
-                PartTitle)
+                PartTitle,
+                PublicationTitle)
             .Append(Headings.MapTitle,
                 SectionTitle,
                 ChapterTitle,
