@@ -388,7 +388,7 @@ namespace TorlaRio.FSPro.Domain
         }
 
         /// <summary>
-        /// A list id with no matching target yields null in the result.
+        /// A list id with no matching target is left out of the result.
         /// </summary>
         public Store.Targets GetUsedTargets()
         {
@@ -396,6 +396,7 @@ namespace TorlaRio.FSPro.Domain
                 .SelectMany(l => l)
                 .Distinct()
                 .Select(g => this.Targets.Where(t => t.Id == g).FirstOrDefault())
+                .Where(t => t != null)
                 .OrderBy(t => t.Name));
 
             return targets;
@@ -476,24 +477,28 @@ namespace TorlaRio.FSPro.Domain
                 targetsToStore.SaveXmlToFile(path, TargetSerializationDestination.Local);
                 
 
-                // Document variables are cleared first so deleted lists and unused targets do not
-                // remain in the document.
-                ClearVars();
-
+                var varsToSet = new List<KeyValuePair<string, string>>();
                 var targetsUsedInLists = GetUsedTargets();
                 foreach (var target in targetsUsedInLists)
                 {
                     var varName = this.GetTargetVarName(target.Id);
                     string value = target.GetXml(TargetSerializationDestination.Document);
-                    _variables.SetVariableValue(varName, value);
+                    varsToSet.Add(new KeyValuePair<string, string>(varName, value));
                 }
 
                 foreach (var kvp in TargetsListsDictionary)
                 {
                     var varName = GetTargetListIdVarName(kvp.Key);
                     string value = TorlaRio.Core.Store.StoreHelper.ToXml(kvp.Value);
-                    _variables.SetVariableValue(varName, value);
+                    varsToSet.Add(new KeyValuePair<string, string>(varName, value));
                 }
+
+                // Document variables are cleared before writing so deleted lists and unused targets
+                // do not remain in the document.
+                ClearVars();
+
+                foreach (var item in varsToSet)
+                    _variables.SetVariableValue(item.Key, item.Value);
             }
             catch (Exception ex)
             {

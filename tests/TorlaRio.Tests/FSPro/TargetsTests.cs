@@ -37,6 +37,8 @@ namespace TorlaRio.Tests.FSPro
             manager.AddTargetToList("elementA", web.Id);
             manager.AddTargetToList("elementA", print.Id);
             manager.AddTargetToList("elementB", print.Id);
+            // A list may name a target that is gone.
+            manager.AddTargetToList("elementC", Guid.NewGuid());
             manager.Save();
             doc.SaveAs2(path);
 
