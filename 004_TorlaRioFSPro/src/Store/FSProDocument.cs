@@ -41,10 +41,8 @@ namespace TorlaRio.FSPro.Store
       public override int ElementLevel => 0;
 
       /// <summary>
-      /// XmlIgnore takes precedence over XmlElement, so XmlSerializer neither writes nor reads
-      /// Parts.
+      /// XmlSerializer writes and reads Parts as Part elements.
       /// </summary>
-      [XmlIgnore]
       [XmlElement("Part")]
       public ObservableCollection<Part> Parts
       {
@@ -59,6 +57,7 @@ namespace TorlaRio.FSPro.Store
       {
         // The base class writes this element's own output first. The Parts are then written after
         // it, in collection order.
+        if (!ToPublish) return;
         base.WriteToXml(xmlWriter, referencedMapInfo);
         if (Parts != null)
         {
@@ -93,6 +92,7 @@ namespace TorlaRio.FSPro.Store
       public override void WriteToXml(XmlWriter xmlWriter, Dictionary<string, string> referencedMapInfo)
       {
         // Chapter output comes after everything the base class writes.
+        if (!ToPublish) return;
         base.WriteToXml(xmlWriter, referencedMapInfo);
         if (Chapters != null)
         {
@@ -127,6 +127,7 @@ namespace TorlaRio.FSPro.Store
       public override void WriteToXml(XmlWriter xmlWriter, Dictionary<string, string> referencedMapInfo)
       {
         // Section output comes after everything the base class writes.
+        if (!ToPublish) return;
         base.WriteToXml(xmlWriter, referencedMapInfo);
         if (Sections != null)
         {
@@ -536,9 +537,10 @@ namespace TorlaRio.FSPro.Store
       public int Level { set; get; }
 
       /// <summary>
-      /// The owning list is a serialized property, so a back-reference to a List containing this
+      /// The owning list is not serialized, since a back-reference to a List containing this
       /// item would form a cycle for XmlSerializer.
       /// </summary>
+      [XmlIgnore]
       public List List { set; get; }
 
     }
@@ -767,9 +769,11 @@ namespace TorlaRio.FSPro.Store
     {
       var result = new FSProDocument();
       // Dispatch uses the runtime array type. Because arrays are covariant, a Publication[] also
-      // matches Part[] and lands in RootParts. Arrays of any other element type give an empty
+      // matches Part[], so it is tested first. Arrays of any other element type give an empty
       // document.
-      if (items is Part[])
+      if (items is Publication[])
+        result.RootPublications = new ObservableCollection<Publication>(items as Publication[]);
+      else if (items is Part[])
         result.RootParts = new ObservableCollection<Part>(items as Part[]);
       else if (items is Chapter[])
         result.RootChapters = new ObservableCollection<Chapter>(items as Chapter[]);
