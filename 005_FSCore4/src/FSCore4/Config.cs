@@ -198,10 +198,10 @@ namespace FSCore4
             //CHeck the parent
             DirectoryInfo di1 = Config.GetAssemblyStartupPath();
             string path2 = "";
-            // path2 ends up as the assembly's full file path, because the parent name is
-            // overwritten on the next line.
+            // path2 ends up as the assembly's folder, because the parent name is overwritten on
+            // the next line.
             path2 = di1.Parent.Name.ToString();
-            path2 = di1.ToString();
+            path2 = di1.Parent.FullName;
             string findpath3 = Path.Combine(path2, tmpf);
             if (File.Exists(findpath3))
             {
@@ -251,7 +251,7 @@ namespace FSCore4
             }
 
             //Look  up (for testing)
-            string path1 = GetAssemblyStartupPath().ToString();
+            string path1 = GetAssemblyStartupPath().Parent.FullName;
             if (!path1.EndsWith(Path.DirectorySeparatorChar.ToString()))
             {
                 path1 = path1 + Path.DirectorySeparatorChar.ToString();
@@ -274,7 +274,7 @@ namespace FSCore4
             DirectoryInfo di1 = Config.GetAssemblyStartupPath();
             string path2 = "";
             path2 = di1.Parent.Name.ToString();
-            path2 = di1.ToString();
+            path2 = di1.Parent.FullName;
             if (!path2.EndsWith(Path.DirectorySeparatorChar.ToString()))
             {
                 path2 = path2 + Path.DirectorySeparatorChar.ToString();
@@ -468,10 +468,10 @@ namespace FSCore4
         {
             Config tmpstr = new Config();
             string tmpFSConfigfilepath = FindXMLConfigFile(true);
-            // FindXMLConfigFile(true) returns a folder with no trailing separator, so this
-            // concatenation checks a name glued onto the last folder segment. When that check
-            // fails, the result becomes a Program Files folder.
-            if (!System.IO.File.Exists(tmpFSConfigfilepath + strFSConfigSettingsFileName))
+            // FindXMLConfigFile(true) returns a folder with no trailing separator, so one is
+            // added before the file name. When that check fails, the result becomes a Program
+            // Files folder.
+            if (!System.IO.File.Exists(tmpFSConfigfilepath + Path.DirectorySeparatorChar.ToString() + strFSConfigSettingsFileName))
             {
                 // PROCESSOR_ARCHITEW6432 is set only for a 32-bit process on 64-bit Windows. There
                 // the 32-bit Program Files folder is chosen.
@@ -770,6 +770,10 @@ namespace FSCore4
             string xmlHeader = "";
             string tmperr = "";
             string configfilepathold = Config.FindXMLConfigFile(false);
+            if (!File.Exists(configfilepathold))
+            {
+                configfilepathold = System.IO.Path.Combine(Config.FSProFolderTree(false, false), inFilename);
+            }
             // If the requested file is not the main settings file, it is looked for in the same
             // folder as the main settings file.
             if (System.IO.Path.GetFileName(configfilepathold).ToLower() != inFilename.ToLower())
