@@ -78,13 +78,12 @@ namespace FSCore4
         /// <returns></returns>
         public static Array ResizeArray(Array oldArray, int newSize1, int newSize2)
         {
-            // oldArray.Length counts all elements across both dimensions, not the rows alone.
             int oldSize = oldArray.Length;
             int OldArrayRank = oldArray.Rank;
             Logging tmplg;
-            // The second size is compared with the rank, which is 2 for a two-dimensional array.
+            // The second size is compared with the current length of the second dimension.
             // Any other value is logged and the original array is returned unchanged.
-            if (newSize2 != OldArrayRank)
+            if (newSize2 != oldArray.GetLength(1))
             {
                 tmplg = new Logging();
                 tmplg.Logline("Cannot change size of 2nd demension in array", "FSCore4.FSCore");
@@ -92,10 +91,9 @@ namespace FSCore4
             }
             Type elementType = oldArray.GetType().GetElementType();
             Array newArray = Array.CreateInstance(elementType, newSize1, newSize2);
-            int preserveLength = Math.Min(oldSize, newSize1);
+            int preserveLength = Math.Min(oldArray.GetLength(0), newSize1) * newSize2;
             // Array.Copy treats both arrays as flat sequences in row-major order. preserveLength
-            // is min(total elements, newSize1), so for a 3x2 array resized to 5x2 only 5 elements
-            // are copied.
+            // is the number of kept rows times the row length, so whole rows are copied.
             if (preserveLength > 0) Array.Copy(oldArray, newArray, preserveLength);
             return newArray;
         }
