@@ -39,9 +39,9 @@ namespace FSCore4
                     FileStream outstream = File.Open(sFileName, FileMode.OpenOrCreate, FileAccess.ReadWrite);
                     StreamWriter sw = new StreamWriter(sFileName2, false, enc);
 
-                    // The reader uses the same encoding as the writer. If the input has a byte
+                    // The reader uses the system code page. If the input has a byte
                     // order mark, the reader follows the mark instead.
-                    using (StreamReader sr = new StreamReader(outstream, enc))
+                    using (StreamReader sr = new StreamReader(outstream, Encoding.Default, true))
                     {
                         string line;
                         // Read and display lines from the file until the end of 
