@@ -210,9 +210,9 @@ namespace TorlaRio.FSPro.UI.Admin
 			var tocMain = styles.Values.FirstOrDefault(g => g.Group == FontSet.TypeGroup.TOC)?.Styles;
 			var folCont = styles.Values.FirstOrDefault(g => g.Group == FontSet.TypeGroup.Table)?.Styles;
 			// The Table styles are appended to the Toc group while the Table group is kept, so the
-			// same StyleDetail objects are listed twice. The ?. guards only a missing Toc group;
-			// when Toc exists, a missing Table group makes AddRange throw.
-			tocMain?.AddRange(folCont);
+			// same StyleDetail objects are listed twice. When either group is missing, nothing is
+			// appended.
+			if (folCont != null) tocMain?.AddRange(folCont);
 
 			// Moves the first Blockline style whose name contains "Continued" to the end of its
 			// group.
@@ -426,7 +426,6 @@ namespace TorlaRio.FSPro.UI.Admin
 					newStyle.Name = isStyleNameValid;
 					SelectedItem.FontSet.CustomStyles.Add(newStyle as FontSet.Style);
 					FontSet.Sort(SelectedItem.FontSet.CustomStyles);
-					SelectedItem.FontSet.CustomStyles.Add(newStyle);
 					SetStyleGroups();
 
 					DependencyObject item = listBox2.ItemContainerGenerator.ContainerFromItem(StyleGroups[3]);
