@@ -131,6 +131,7 @@ namespace TorlaRio.FSPro.UI.Admin {
 
 			if (!Rename(item)) return;
 			Items.Add(item);
+			this.Set(x => x.IsDirty, false);
 			SelectedItem = item;
 			Save();
 		}
@@ -139,6 +140,7 @@ namespace TorlaRio.FSPro.UI.Admin {
 			var ix = Items.IndexOf(SelectedItem);
 			Items.Remove(SelectedItem);
 			// This selects whatever item now sits at the removed item's position.
+			this.Set(x => x.IsDirty, false);
 			SelectedItem = Items.IndexOrDefault(ix);
 			Save();
 		}
@@ -148,6 +150,8 @@ namespace TorlaRio.FSPro.UI.Admin {
 			// the edit is added as a named copy instead.
 			if (mySelection.IsUserDefined) {
 				Items[Items.IndexOf(mySelection)] = EditableItem;
+				this.Set(x => x.IsDirty, false);
+				SelectedItem = EditableItem;
 			} else {
 				EditableItem.Name = Translations.CopyOf.Text + " " + EnumTranslator.GetEnumText(mySelection.Type);
 				EditableItem.Description = Translations.TableDescriptionNew.Text;
