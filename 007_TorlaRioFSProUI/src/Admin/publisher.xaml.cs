@@ -479,6 +479,7 @@ namespace TorlaRio.FSPro.UI.Admin
           return;
         }
 
+        Item.SelectedTargets.Clear();
         if (tabHtml.IsSelected)
         {
           if (!ValidatePublishFolder(txtFolderHtml.Text))
