@@ -61,8 +61,9 @@ namespace TorlaRio.FSPro.UI.Controls.BasicControls
             // stored width is therefore a whole pixel count.
             var value = (int)converter.Convert(point, null, null, null);
             SelectedStyle.TopBorder.Width = (float)value;
-            // Only the top border is written here and flagged as set.
+            // The top border is written and flagged as set, then copied to the other borders.
             SelectedStyle.TopBorder.IsSet = true;
+            CopyToAllBordersForTocLine(SelectedStyle.TopBorder);
         }
 
         private void CopyToAllBordersForTocLine(BorderInfo topBorder)
