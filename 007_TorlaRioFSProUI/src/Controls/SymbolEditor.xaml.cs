@@ -60,6 +60,7 @@ namespace TorlaRio.FSPro.UI.Controls {
 			if (UIMgr.Inst.ShowDialog(win)) {
 				DataItem.Symbol = win.SelectedSymbol;
 				UpdateUI();
+				if (SymbolChanged != null) SymbolChanged(this, null);
 			}
 		}
 
