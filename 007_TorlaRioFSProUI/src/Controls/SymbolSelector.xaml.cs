@@ -20,10 +20,15 @@ namespace TorlaRio.FSPro.UI.Controls
         public SymbolSelector()
         {
             InitializeComponent();
-            // Subscribed before the early return, so silent and design-mode instances also react
-            // to CharacterCode. The event is static, so every instance's handler runs for any
-            // instance's change.
-            CharacterCodeChanged += OnCharacterCodeChanged;
+            // Subscribed only while loaded; the handlers are registered before the early return.
+            // The event is static, so every loaded instance's handler runs for any instance's
+            // change.
+            Loaded += (sender, args) =>
+            {
+                CharacterCodeChanged -= OnCharacterCodeChanged;
+                CharacterCodeChanged += OnCharacterCodeChanged;
+            };
+            Unloaded += (sender, args) => CharacterCodeChanged -= OnCharacterCodeChanged;
             
             // Silent and design modes skip the file and font loading, leaving the lists unbound.
             if (UIMgr.IsSilent || DesignerProperties.GetIsInDesignMode(this))
@@ -61,7 +66,7 @@ namespace TorlaRio.FSPro.UI.Controls
         {
             // A null or non-numeric value parses to 0, and 0 is still raised.
             int.TryParse(eventArgs.NewValue as string, out var charCode);
-            CharacterCodeChanged.Invoke(charCode);
+            CharacterCodeChanged?.Invoke(charCode);
         }
 
         public static readonly DependencyProperty CharacterCodeProperty =
@@ -184,9 +189,12 @@ namespace TorlaRio.FSPro.UI.Controls
 
         private void OnSymbolChanged(Symbol s)
         {
-            // The recent list is drawn in the font of the last chosen symbol. s.Font must not be
-            // null, because the FontFamily constructor rejects null.
-            RecentlyUsedSymbols.FontFamily = new System.Windows.Media.FontFamily(s.Font);
+            // The recent list is drawn in the font of the last chosen symbol. A null s.Font keeps
+            // the current font, because the FontFamily constructor rejects null.
+            if (s.Font != null)
+            {
+                RecentlyUsedSymbols.FontFamily = new System.Windows.Media.FontFamily(s.Font);
+            }
             SymbolChanged?.Invoke(s);
         }
 
