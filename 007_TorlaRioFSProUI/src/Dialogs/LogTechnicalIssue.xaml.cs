@@ -342,11 +342,14 @@ namespace TorlaRio.FSPro.UI.Dialogs
 				return;
 			}
 			
-			var zipSent = new GeneratedTechReportWindow(reportURL, true);
-			zipSent.Owner = this;
-			// The ZIP is deleted only after a send that did not fail and after this dialog closes.
-			// If deleting fails, the error is ignored and the file stays.
-			zipSent.ShowDialog();
+			if (!string.IsNullOrEmpty(reportURL))
+			{
+				var zipSent = new GeneratedTechReportWindow(reportURL, true);
+				zipSent.Owner = this;
+				// The ZIP is deleted only after a send that did not fail and after this dialog closes.
+				// If deleting fails, the error is ignored and the file stays.
+				zipSent.ShowDialog();
+			}
 
 			//remove the report
 			try
