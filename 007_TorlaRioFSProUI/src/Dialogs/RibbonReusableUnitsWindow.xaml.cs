@@ -173,7 +173,8 @@ namespace TorlaRio.FSPro.UI.Dialogs
               if (_deleteReusableUnit(reusableUnit.ReusableItem))
               {
                 _model.ReusableUnitsList.Remove(reusableUnit);
-                _model.SelectedUnits.Remove(reusableUnit);
+                foreach (var selectedUnit in _model.SelectedUnits.Where(u => u.ReusableItem == reusableUnit.ReusableItem).ToList())
+                  _model.SelectedUnits.Remove(selectedUnit);
               }
             }
             catch (Exception ex)
