@@ -194,6 +194,8 @@ namespace TorlaRio.Word.Tests
             var end = doc.Content;
             end.CollapseToEnd();
             doc.Fields.Add(end, WdFieldType.wdFieldDocProperty, "Client");
+            // A paragraph of quote marks only is no field and is passed over.
+            doc.Content.InsertAfter("\r\"\"");
             var controller = new CustomPropertyController();
             var used = controller.GetUsedFields(doc);
 

@@ -246,10 +246,10 @@ namespace TorlaRio.FSPro.Word.Domain
                         wdFieldType = typeMap[documentProperty.Name.ToUpper()];
                 }
 
-                // The field code uses the name with spaces removed; a dedicated field type takes
+                // The field code uses the name in quotes; a dedicated field type takes
                 // no code text.
                 if (wdFieldType == WdFieldType.wdFieldDocProperty)
-                    range.Fields.Add(range, wdFieldType, documentProperty.Name.Replace(" ", string.Empty), true);
+                    range.Fields.Add(range, wdFieldType, "\"" + documentProperty.Name + "\"", true);
                 else
                     range.Fields.Add(range, wdFieldType, System.Type.Missing, true);
 
@@ -520,7 +520,7 @@ namespace TorlaRio.FSPro.Word.Domain
                 // with spaces stays one token. Example: DOCPROPERTY "Project Name" \* MERGEFORMAT
                 // gives [DOCPROPERTY, Project Name, \* MERGEFORMAT]. Without quotes the trimmed
                 // text is split on spaces only.
-                var splitNameAndFormatting = (splitProperties.Length == 1 ? property.Trim().Split(' ') : splitProperties[0].Split(' ').Where(s => !string.IsNullOrWhiteSpace(s)).Concat(new List<string>() { (splitProperties[1]) }))
+                var splitNameAndFormatting = (splitProperties.Length <= 1 ? property.Trim().Split(' ') : splitProperties[0].Split(' ').Where(s => !string.IsNullOrWhiteSpace(s)).Concat(new List<string>() { (splitProperties[1]) }))
                     .Where(s => !string.IsNullOrWhiteSpace(s))
                     .ToArray(); // Delete empty strings
 
