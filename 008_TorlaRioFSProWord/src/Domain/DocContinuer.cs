@@ -22,8 +22,8 @@ namespace TorlaRio.FSPro.Word.Domain {
 
                 // Get page count
                 int pageCnt = getPageCount();
-                // The starting page count is kept apart because pageCnt is incremented below as
-                // the loop guard and no longer matches the document.
+                // The starting page count is kept apart because pageCnt is read again below as
+                // continuation lines add pages.
                 int pageCount = pageCnt;
             Range doc = Globals.Application.ActiveDocument.Paragraphs[1].Range;
              var selectedRange = doc;
@@ -106,10 +106,11 @@ namespace TorlaRio.FSPro.Word.Domain {
                         SplitTables(firstCellOfLastRow, tblRowCount, pageRange, paraRange, p, prevrng);
                         wkiRow = 1;
                     }
-                    // The loop bound grows by one per page, so this stops the pass once it has run
-                    // about three times the starting page count, since inserting continuation
-                    // lines can add pages while the loop runs.
-                    if (pageCnt++ > pageCount * 3) {
+                    // The loop bound is read again, since inserting continuation lines can add
+                    // pages while the loop runs; the pass stops once it has run about three times
+                    // the starting page count.
+                    pageCnt = getPageCount();
+                    if (p > pageCount * 3) {
                         break;
                     }
                     Globals.Application.ScreenRefresh();
@@ -477,6 +478,9 @@ namespace TorlaRio.FSPro.Word.Domain {
             // they are left visible.
             Globals.GetActiveDocument().Bookmarks.ShowHidden = true;
             foreach (Microsoft.Office.Interop.Word.Bookmark bookmark in Globals.GetActiveDocument().Bookmarks) {
+                if (!bookmark.Name.StartsWith(DocTagger.BookmarkPrefix)) {
+                    continue;
+                }
                 var currTag = bookmark.Name.Substring(DocTagger.BookmarkPrefix.Length);
                 if (currTag.Equals(origTag)) {
                     continue;
@@ -508,6 +512,9 @@ namespace TorlaRio.FSPro.Word.Domain {
 
             Globals.GetActiveDocument().Bookmarks.ShowHidden = true;
             foreach (Microsoft.Office.Interop.Word.Bookmark bookmark in Globals.GetActiveDocument().Bookmarks) {
+                if (!bookmark.Name.StartsWith(DocTagger.BookmarkPrefix)) {
+                    continue;
+                }
                 var currTag = bookmark.Name.Substring(DocTagger.BookmarkPrefix.Length);
                 if (currTag.StartsWith(preText)) {
                     tbls.Add(bookmark.Range.Tables[1]);
@@ -1097,6 +1104,7 @@ namespace TorlaRio.FSPro.Word.Domain {
         private static Table Merge(Table tbl, Table with, bool deleteOtherTable = false) {
             bool wasDeleteNeeded = false;
             List<Row> copiedRowsLasts = new List<Row>();
+            List<Row> rowsToDelete = new List<Row>();
             foreach (Row row in with.Rows) {
                 if (row.Index == 1)
                 {
@@ -1122,7 +1130,7 @@ namespace TorlaRio.FSPro.Word.Domain {
                 }
                 if (wasDeleteNeeded) {
 
-                    row.Delete();
+                    rowsToDelete.Add(row);
                     wasDeleteNeeded = false;
                 } else {
                     Row copiedRow = tbl.Rows.CopyInto(row);
@@ -1131,6 +1139,9 @@ namespace TorlaRio.FSPro.Word.Domain {
                         copiedRowsLasts.Add(copiedRow);
                     }
                 }
+            }
+            foreach (Row deletedRow in rowsToDelete) {
+                deletedRow.Delete();
             }
             // Subheader rows copied over are merged to one cell and shaded again with the set
             // color.
