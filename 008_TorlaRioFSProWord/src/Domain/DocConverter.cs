@@ -766,7 +766,7 @@ namespace TorlaRio.FSPro.Word.Domain
                         paragraphMapper.GetInteropParagraph(para).Alignment = WdParagraphAlignment.wdAlignParagraphLeft;
                         break;
                     case DocumentFormat.OpenXml.Wordprocessing.JustificationValues.Right:
-                        paragraphMapper.GetInteropParagraph(para).Alignment = WdParagraphAlignment.wdAlignParagraphLeft;
+                        paragraphMapper.GetInteropParagraph(para).Alignment = WdParagraphAlignment.wdAlignParagraphRight;
                         break;
                     case DocumentFormat.OpenXml.Wordprocessing.JustificationValues.Center:
                         paragraphMapper.GetInteropParagraph(para).Alignment = WdParagraphAlignment.wdAlignParagraphCenter;
