@@ -391,7 +391,7 @@ namespace TorlaRio.FSPro.Word.Domain
                     map.Add(key, new Queue<Paragraph>());
                     afterPubTitle = false;
                 }
-                else if (style == StyleNames.MapTitle.InvariantName)
+                if (style == StyleNames.MapTitle.InvariantName)
                 {
                     if (groupCreated)
                     {
