@@ -222,7 +222,9 @@ namespace TorlaRio.Word.Tests
 
             settings.SaveAsXml = true;
             Assert.True(DocPublisher.Publish(settings));
-            Assert.Contains("<label>Overview</label>", File.ReadAllText(Path.Combine(_folder, "Manual.xml")));
+            var xml = File.ReadAllText(Path.Combine(_folder, "Manual.xml"));
+            Assert.Contains("<label>Overview</label>", xml);
+            Assert.Contains("<?xml-stylesheet href=", xml);
             Assert.True(File.Exists(Path.Combine(_folder, "Manual_files", "default.xsl")));
         }
 

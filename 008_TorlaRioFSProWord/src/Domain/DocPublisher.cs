@@ -143,8 +143,7 @@ namespace TorlaRio.FSPro.Word.Domain
                 var linkType = string.Format("href=\"{0}\" type=\"text/xsl\"", Path.Combine(info.ResourceFolder, info.Xsl.FileName));
                 var xslDoc = new XProcessingInstruction("xml-stylesheet", linkType);
 
-                // The xml-stylesheet instruction here is built but not passed on. TransformXmlUnit
-                // does not write it.
+                // TransformXmlUnit writes the xml-stylesheet instruction built here.
                 TransformXmlUnit(doc, xslDoc, filesToSave, info);
             }
 
@@ -549,12 +548,12 @@ namespace TorlaRio.FSPro.Word.Domain
         }
         /// <summary>
         /// For scripts the source is the parent folder of the file. For stylesheets FromPath itself
-        /// is treated as a folder. Only files named in ResourceList are added.
+        /// is treated as a folder unless it names a file. Only files named in ResourceList are added.
         /// </summary>
         private static void CopyStyleSheetToZip(PublisherSettings info, ZipFile zip, SaveUnit entry, bool isJS)
         {
             string subFolder = isJS ? ResourceCategory.JS : ResourceCategory.CSS;
-            string fromPath = isJS ? Path.GetDirectoryName(entry.FromPath) : entry.FromPath;
+            string fromPath = isJS || File.Exists(entry.FromPath) ? Path.GetDirectoryName(entry.FromPath) : entry.FromPath;
             DirectoryInfo directory = new DirectoryInfo(fromPath);
             FileInfo[] resourceFiles =
                 directory.GetFiles()
@@ -608,7 +607,7 @@ namespace TorlaRio.FSPro.Word.Domain
 
                 foreach (SaveUnit file in group)
                 {
-                    if (info.Output.Zip) // Ignore zip
+                    if (info.Output.AsSeperateMap && info.Output.Zip) // Ignore zip
                         continue;
                     else // Single Map without Zipping
                     {
@@ -792,6 +791,7 @@ namespace TorlaRio.FSPro.Word.Domain
 
             var writer = XmlWriter.Create(xmlOutput, settings);
             writer.WriteStartDocument();
+            writer.WriteProcessingInstruction(xsl.Target, xsl.Data);
             writer.WriteStartElement("fsprodocument");
             if (!info.Output.AsSeperateMap)
             {
