@@ -80,12 +80,7 @@ namespace TorlaRio.FSPro.Word.Domain
             if (map == null) return false;
             Paragraph item = (Paragraph)map.Tag;
 
-            // This walks back to the first paragraph of the document. The test below then compares
-            // the selection against the document start, not against the map's own paragraph.
-            while (item.Previous() != null)
-                item = item.Previous();
-
-            // The selection counts as after the map when it is at or past the first paragraph. It
+            // The selection counts as after the map when it is at or past the map's paragraph. It
             // is not counted when both the selection and that paragraph sit at position 0 and the
             // paragraph spans no more than one character, which is an empty document start.
             return (Globals.Application.Selection.Start != item.Range.Start || item.Range.End > 1 || Globals.Application.Selection.Start != 0) && Globals.Application.Selection.Start >= item.Range.Start;
