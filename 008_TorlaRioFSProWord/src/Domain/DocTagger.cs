@@ -248,7 +248,7 @@ namespace TorlaRio.FSPro.Word.Domain
 
     private static List<Table> GetContinuedTables(List<Bookmark> bookmarks, Table tbl)
     {
-      var tag = Id(tbl).Split('_');
+      var tag = IdIsNull(tbl) ? null : Id(tbl).Split('_');
       List<Table> continuedTables = new List<Table>();
       foreach (var item in bookmarks)
       {
@@ -512,7 +512,7 @@ namespace TorlaRio.FSPro.Word.Domain
     public static void RemoveVisibleFSBookMarks()
     {
       var bookmarks = Globals.GetActiveDocument().Bookmarks;
-      foreach (Bookmark bookmark in bookmarks)
+      foreach (Bookmark bookmark in bookmarks.Cast<Bookmark>().ToList())
       {
         // Matches the visible prefix only, so hidden "_fs_" tags are kept.
         if (bookmark.Name.StartsWith("fs"))
