@@ -536,6 +536,8 @@ namespace TorlaRio.FSPro.Word.Domain
                     {
                         IExtraInfoItem item = lii.First();
                         ISizedItem sized = (item as ISizedItem);
+                        if (sized == null || !sized.Width.HasValue || !sized.Height.HasValue)
+                            continue;
                         string outputFile = SaveEmbeddedMetafile(doc, ip, tempFolder, (int)sized.Width.Value, (int)sized.Height.Value);
                         string imagefileName = string.Format("{0}/{1}", relativePath, Path.GetFileName(outputFile));
                         item.ExtraInfo = imagefileName;
