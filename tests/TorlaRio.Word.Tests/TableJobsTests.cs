@@ -175,6 +175,13 @@ namespace TorlaRio.Word.Tests
             end.set_Style(StyleNames.MapTitle.Name);
             _addIn.Ribbon.UpdateAllTSPTables();
             Assert.Equal(new[] { "Topic|See Page", "Beta|1", "Gamma|1", "Delta|2" }, RowTexts(doc.Tables[1].Tables[1]));
+
+            // Titles above the table are listed in document order.
+            Select(doc.Tables[3].Cell(1, 2));
+            var below = TableManager.TableCreate(new TopicSeePage(), null);
+            Select(below.Cell(2, 1));
+            TSPTable.Update(TitleType.MapTitle);
+            Assert.Equal(new[] { "Topic|See Page", "Alpha|1", "Beta|1", "Delta|2" }, RowTexts(below));
         }
 
         private class TocInput : UIData.InsertTOC

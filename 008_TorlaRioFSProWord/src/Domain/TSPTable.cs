@@ -100,11 +100,12 @@ namespace TorlaRio.FSPro.Word.Domain
         public static List<TitleInfo> GetItemInfobyTitle(TitleType type, Word.Range sel) {
 
             // Titles above the table are collected walking upward, so they arrive in reverse
-            // document order before the titles below are appended.
+            // document order and are put back in document order before the titles below are appended.
             List<TitleInfo> titles = GetInfoFromCurrentSel(true, sel, type);
 
             //remove the title of this tsp table itself
             if (titles.Count > 0) titles.RemoveAt(0);
+            titles.Reverse();
 
             titles.AddRange(GetInfoFromCurrentSel(false, sel, type));
 
@@ -136,7 +137,8 @@ namespace TorlaRio.FSPro.Word.Domain
         /// row. Every row below it is deleted.
         /// </summary>
         private static void DeleteAllRowsAndKeepOneRowEmpty(Word.Table tbl) {
-            foreach (Word.Row row in tbl.Rows) {
+            for (int i = tbl.Rows.Count; i >= 1; i--) {
+                Word.Row row = tbl.Rows[i];
                 if (row.Index == 1) continue;
 
                 if (row.Index == 2) {
@@ -182,6 +184,11 @@ namespace TorlaRio.FSPro.Word.Domain
             // The name is built from the current time plus the title type, so each row links to
             // its own bookmark on the title's range.
             string linkName = CreateBookMarkName() + "_" + item.Title.ToString();
+            string baseName = linkName;
+            int suffix = 1;
+            while (range.Document.Bookmarks.Exists(linkName)) {
+                linkName = baseName + "_" + suffix++;
+            }
 
             // ShowHidden is turned on only while the bookmark is added, and turned off again
             // afterwards.

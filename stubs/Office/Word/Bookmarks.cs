@@ -34,6 +34,7 @@ namespace Microsoft.Office.Interop.Word
 
         public bool ShowHidden { get => _s.Doc.ShowHiddenBookmarks; set => _s.Doc.ShowHiddenBookmarks = value; }
         public Bookmark this[int Index] => At(Index);
+        public bool Exists(string Name) => _s.Marks.Any(b => b.Name.Equals(Name, StringComparison.OrdinalIgnoreCase));
 
         public Bookmark Add(string Name, ref object Range) => Add(Name, Range);
         public Bookmark Add(string Name, object Range = null)
