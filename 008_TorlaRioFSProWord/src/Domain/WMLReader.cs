@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using System.Security;
 using System.Text;
 using System.Xml;
 using System.Xml.Linq;
@@ -57,12 +58,12 @@ namespace TorlaRio.FSPro.Word.Domain
         {
           Element("EMPH")
             .Attribute("TYPE", typeStr)
-            .Append(range.Text)
+            .Append(SecurityElement.Escape(range.Text))
             .End();
         }
         else
         {
-          Append(range.Text);
+          Append(SecurityElement.Escape(range.Text));
         }
         return this;
       }
@@ -154,7 +155,7 @@ namespace TorlaRio.FSPro.Word.Domain
             foreach (var r in item.Descendants("r"))
             {
               XElement x = r as XElement;
-              xLines += x.Element("t").Value;
+              xLines += (string)x.Element("t");
             }
             // Only the first paragraph whose joined run text equals paraText is emitted, because
             // of the break below.
@@ -167,7 +168,7 @@ namespace TorlaRio.FSPro.Word.Domain
                 var hasUnderline = x.Descendants("u").Count() > 0;
                 var hasItalic = x.Descendants("i").Count() > 0;
 
-                var text = prefix + x.Element("t").Value;
+                var text = prefix + SecurityElement.Escape((string)x.Element("t") ?? string.Empty);
                 if (x.FirstNode.ToString().Contains("<rStyle val=\"Hyperlink\" />"))
                 {
                   string url = "";
@@ -189,9 +190,9 @@ namespace TorlaRio.FSPro.Word.Domain
                       reader.ReadToFollowing("w:t");
                       string hLinkText = reader.ReadElementContentAsString();
 
-                      if (hLinkText.Equals(text))
+                      if (SecurityElement.Escape(hLinkText).Equals(text))
                       {
-                        text = "<FSHYPERLINK><url>" + url + "</url><name>" + text + "</name></FSHYPERLINK>";
+                        text = "<FSHYPERLINK><url>" + SecurityElement.Escape(url) + "</url><name>" + text + "</name></FSHYPERLINK>";
                         break;
                       }
                     }
