@@ -203,7 +203,7 @@ namespace TorlaRio.FSPro.Word.Elements
 				// before enumerating and turned off afterwards.
 				table.Range.Bookmarks.ShowHidden = true;
 				bookmarks = table.Range.Bookmarks;
-				foreach (Bookmark oBook in bookmarks)
+				foreach (Bookmark oBook in bookmarks.Cast<Bookmark>().ToList())
 				{
 					// Only bookmarks that lie wholly inside the copied range are deleted.
 					// Bookmarks that only overlap it are kept.
@@ -409,11 +409,11 @@ namespace TorlaRio.FSPro.Word.Elements
 			{
 				// When block lines are not showing the actual block range is the containing table.
 				WordTable curTable = rng.Tables[1];
-				// The loop descends until a table at nesting level 1 is reached, and that table's
+				// The loop climbs outward until a table at nesting level 1 is reached, and that table's
 				// range is returned.
 				while (curTable.NestingLevel > 1)
 				{
-					curTable = curTable.Tables[1];
+					curTable = curTable.GetOuterTable();
 				}
 				return curTable.Range;
 			}
@@ -467,6 +467,7 @@ namespace TorlaRio.FSPro.Word.Elements
 			}
 			
 			var rightBlockLine = pBlkLabel.FindNearest(false, false, true, null, StyleNames.BlockLine, StyleNames.BlockLineContinued);
+			if (rightBlockLine == null) return null;
 			// The range is collapsed so that later style checks and the final range use the end of
 			// the right-hand line.
 			rightBlockLine.CollapseToEnd();
@@ -499,6 +500,7 @@ namespace TorlaRio.FSPro.Word.Elements
 					break;
 				}
 				rightBlockLine = pBlkLine.FindNearest(false, false, true, null, StyleNames.BlockLine, StyleNames.BlockLineContinued);
+				if (rightBlockLine == null) return null;
 				rightBlockLine.CollapseToEnd();
 			}
 
@@ -511,7 +513,7 @@ namespace TorlaRio.FSPro.Word.Elements
 				// Without block lines, the deletion range is the whole outermost table.
 				var block = selectedRng.Tables[1];
 				while (block.NestingLevel > 1)
-					block = block.Tables[1];
+					block = block.GetOuterTable();
 				return block.Range;
 			}
 		}
@@ -753,6 +755,8 @@ namespace TorlaRio.FSPro.Word.Elements
 						nextBlockLine = FindNextBlockLine(nextBlockLine);
 						// If the search returns to the same line, there has been no progress, so
 						// the loop stops there.
+						if (nextBlockLine == null)
+							return null;
 						if (nextBlockLine.Start == previousBlockLine.Start)
 						{
 							break;
