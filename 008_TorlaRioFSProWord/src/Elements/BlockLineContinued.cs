@@ -48,7 +48,7 @@ namespace TorlaRio.FSPro.Word.Elements
                     // Takes the paragraph three paragraphs after the block's range; only that one
                     // position is checked, so a marker placed elsewhere is never found.
                     Range nextparrng = rng.Next(WdUnits.wdParagraph, 3);
-                    if (nextparrng.GetInvariantStyleName() != StyleNames.BlockLineContinued) continue;
+                    if (nextparrng == null || nextparrng.GetInvariantStyleName() != StyleNames.BlockLineContinued) continue;
 
                     ranges.Add(nextparrng);
                 }
