@@ -80,10 +80,10 @@ namespace TorlaRio.FSPro.Word.Elements
                         break;
                     }
                     // The block style is found by its display name, not its id. SingleOrDefault
-                    // throws if more than one style has that name, and a missing style makes the
-                    // next line throw.
-                    Style mapBlock = wordDocument.MainDocumentPart.StyleDefinitionsPart.Styles.OfType<Style>().SingleOrDefault(s => s.StyleName.Val == "Block Line");
-                    if (paragraphStyleId == mapBlock.StyleId)
+                    // throws if more than one style has that name, and a missing style is
+                    // skipped.
+                    Style mapBlock = wordDocument.MainDocumentPart.StyleDefinitionsPart?.Styles?.OfType<Style>().SingleOrDefault(s => s.StyleName?.Val == "Block Line");
+                    if (mapBlock != null && paragraphStyleId == mapBlock.StyleId)
                     {
                         // The lookup only succeeds when the Block Line style id is also a
                         // _styleMap key, so an unmapped id throws KeyNotFoundException.
