@@ -59,7 +59,7 @@ namespace TorlaRio.FSPro.Word
                     // overwriting the selected content.
                     cursel.CollapseToStart();
                 }
-                cursel.TypeText("Inserting before a text block. ");
+                cursel.TypeText(insertText.ToString());
                 cursel.TypeParagraph();
             }
 
@@ -475,7 +475,7 @@ namespace TorlaRio.FSPro.Word
             while (rng.End <= range.End)
             {
                 if (rng.GetStyleName() == style) return true;
-                rng.Move(WdUnits.wdParagraph, 1);
+                if (rng.Move(WdUnits.wdParagraph, 1) == 0) break;
             }
             return false;
         }
