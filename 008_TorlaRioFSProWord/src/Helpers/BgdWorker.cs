@@ -77,7 +77,7 @@ namespace TorlaRio.FSPro.Word.Helpers
         
         void tmr_Tick(object sender, EventArgs e)
         {
-            if (WaitingToCallback && sw.IsRunning && sw.ElapsedMilliseconds >= Delay)
+            if (WaitingToCallback && sw.IsRunning && sw.ElapsedMilliseconds >= Delay && !worker.IsBusy)
             {
                 // Clearing the flag first keeps later ticks from starting the work twice.
                 WaitingToCallback = false;
