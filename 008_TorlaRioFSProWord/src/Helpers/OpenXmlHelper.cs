@@ -93,9 +93,9 @@ namespace TorlaRio.FSPro.Word.Helpers
                 var _dummyRange = doc.Content; //must be a bug, but it seems to help rebuild the text pane?  if not, the exported xml may block code in the doc
                 var scanFileExists = true;
                 var docPhysicalPath = Path.Combine(doc.Path, doc.Name);
-                // A saved file on disk is copied as a whole, which is faster than exporting, but
-                // the copy then holds the whole document rather than just the range.
-                if (File.Exists(docPhysicalPath) && doc.Saved)
+                // When the caller opts in, a saved file on disk is copied as a whole, which is
+                // faster than exporting, but the copy then holds the whole document rather than just the range.
+                if (useSavedDocument && File.Exists(docPhysicalPath) && doc.Saved)
                 {
                     File.Copy(docPhysicalPath, tempPath);
                 }
