@@ -897,11 +897,11 @@ namespace TorlaRio.FSPro.Word
         {
             if (range.IsOfStyle(StyleNames.BlockLine))
             {
-                // When there is more than one paragraph, the first paragraph of the range is
-                // deleted, not the last.
+                // When there is more than one paragraph, the last paragraph of the range is
+                // deleted.
                 if (range.Paragraphs.Count > 1)
                 {
-                    range.Paragraphs[1].Range.Delete();
+                    range.Paragraphs.Last.Range.Delete();
                 }
             }
             range.UnHide();
