@@ -426,7 +426,7 @@ namespace SharePoint.Integration.Lib
                                 rowResult.Path = WebUtility.UrlDecode(relative.ToString());
                                 rowResult.Author = row["Author"].ToString();
 
-                                int? size = (int?)row["Size"];
+                                long? size = (long?)row["Size"];
                                 if (size.HasValue)
                                 {
                                     // Size is converted from bytes to KB, rounded to three
@@ -503,12 +503,15 @@ namespace SharePoint.Integration.Lib
 
                     var url = Microsoft.SharePoint.Client.File.OpenBinaryDirect(context, sharepointPath.AbsolutePath);
 
-                    context.ExecuteWithProxy();
-
-                    // File.Create replaces any existing file at destination.
-                    using (var fileStream = System.IO.File.Create(destination))
+                    using (var responseStream = url.Stream)
                     {
-                        url.Stream.CopyTo(fileStream);
+                        context.ExecuteWithProxy();
+
+                        // File.Create replaces any existing file at destination.
+                        using (var fileStream = System.IO.File.Create(destination))
+                        {
+                            responseStream.CopyTo(fileStream);
+                        }
                     }
 
                 }

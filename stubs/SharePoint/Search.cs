@@ -44,7 +44,7 @@ namespace Microsoft.SharePoint.Client.Search.Query
                         { "Title", Title(f) },
                         { "Path", PathOf(site, f) },
                         { "Author", f.Author },
-                        { "Size", f.Content.Length },
+                        { "Size", (long)f.Content.Length },
                         { "Rank", (double)(rows.Count - i) },
                         { "LastModifiedTime", f.Modified },
                     }).ToList()
