@@ -120,6 +120,7 @@ namespace TorlaRio.Core
                 var response = webEx.Response as HttpWebResponse;
                 TextReader tr = response != null ? new StreamReader(response.GetResponseStream()) : null;
                 var tErr = tr != null ? tr.ReadToEnd() : null;
+                response?.Close();
                 LogHelper.Error(string.Format("Error from server during upload Url:{0}; FileName:{1}; HttpCode: {2}; Returned Error:{3}", url, file, webEx.Status,tErr));
                 if (wresp != null)
                 {
