@@ -52,7 +52,7 @@ namespace TorlaRio.Core.UI.Dialogs
 
             if (parent is TabControl)
             {
-                foreach (TabItem item in ((TabControl)parent).Items)
+                foreach (DependencyObject item in ((TabControl)parent).Items.OfType<DependencyObject>())
                 {
                     MakeReadonly(item);
                 }
