@@ -400,7 +400,7 @@ namespace TorlaRio.FSPro.Word.Domain
 
             // Tables inside the range are deleted before the range itself.
             if (range.Tables != null)
-                foreach (Table childTable in range.Tables)
+                foreach (Table childTable in range.Tables.Cast<Table>().ToList())
                     childTable.Delete();
 
             range.TryDeleteRange();
