@@ -40,8 +40,8 @@ namespace TorlaRio.FSPro.UI.Admin
                     // Do not display 'backup' style
                     continue;
 				}
-                var turd = new DataItem(fontSet);
-                fontSets.Add(turd);
+                var dataItem = new DataItem(fontSet);
+                fontSets.Add(dataItem);
             }
             DataModel = new ObservableCollection<DataItem>(fontSets);
             Sort(DataModel, dataItem => dataItem.Title);
@@ -137,18 +137,18 @@ namespace TorlaRio.FSPro.UI.Admin
 
         private void Window_Loaded(object sender, RoutedEventArgs e)
         {
-            DataItem previousTurd = null;
+            DataItem previousItem = null;
             if (FontSetHolder != null && FontSetHolder.IsAttached)
             {
-				foreach (var turd in DataModel)
+				foreach (var item in DataModel)
 				{
-					bool betterBoolThanItsTwin = turd.FontSet.Location == FontSetHolder.FontSet.Location && turd.FontSet.Name == (FontSetHolder.FontSet.Name ?? "Default");
-					if (previousTurd != null)
+					bool isCurrent = item.FontSet.Location == FontSetHolder.FontSet.Location && item.FontSet.Name == (FontSetHolder.FontSet.Name ?? "Default");
+					if (previousItem != null)
                     {
-                        previousTurd.IsNextCurrent = betterBoolThanItsTwin;
+                        previousItem.IsNextCurrent = isCurrent;
                     }
-                    turd.IsCurrent = betterBoolThanItsTwin;
-                    previousTurd = turd;
+                    item.IsCurrent = isCurrent;
+                    previousItem = item;
                 }
                 CanActivate = true;
             }
@@ -184,11 +184,11 @@ namespace TorlaRio.FSPro.UI.Admin
 				}
 				foreach (var item in intersect)
 				{
-					string defaultFilePath = Path.Combine(iCPFolder, item);
-					string iCPFilePath = Path.Combine(oldStyleFolder, item);
-					if (File.Exists(iCPFilePath)) File.Delete(iCPFilePath);
-					File.Move(defaultFilePath, iCPFilePath);
-					LogHelper.Info("Duplicate style moved to [" + iCPFilePath + "]");
+					string duplicatePath = Path.Combine(iCPFolder, item);
+					string backupPath = Path.Combine(oldStyleFolder, item);
+					if (File.Exists(backupPath)) File.Delete(backupPath);
+					File.Move(duplicatePath, backupPath);
+					LogHelper.Info("Duplicate style moved to [" + backupPath + "]");
 				}
 				intersect = intersect.Select(d => d.Split('.')[1]).ToArray();
 				return intersect;
@@ -207,16 +207,16 @@ namespace TorlaRio.FSPro.UI.Admin
                 FontSetHolder.ApplyFontSetByNamedItem(dataItem.FontSet.Name == "Default" ? null : dataItem.FontSet);
             _shouldReapply = false;
 			
-			DataItem previousTurd = null;
+			DataItem previousItem = null;
 			if (FontSetHolder != null && FontSetHolder.FontSet != null)
 			{
-				foreach (var turd in DataModel)
+				foreach (var item in DataModel)
 				{
-					bool betterBoolThanItsTwin = turd.FontSet.Location == FontSetHolder.FontSet.Location && turd.FontSet.Name == (FontSetHolder.FontSet.Name ?? "Default");
-					if (previousTurd != null)
-						previousTurd.IsNextCurrent = betterBoolThanItsTwin;
-					turd.IsCurrent = betterBoolThanItsTwin;
-					previousTurd = turd;
+					bool isCurrent = item.FontSet.Location == FontSetHolder.FontSet.Location && item.FontSet.Name == (FontSetHolder.FontSet.Name ?? "Default");
+					if (previousItem != null)
+						previousItem.IsNextCurrent = isCurrent;
+					item.IsCurrent = isCurrent;
+					previousItem = item;
 				}
 			}
 			Close();
@@ -290,13 +290,13 @@ namespace TorlaRio.FSPro.UI.Admin
                     ((IItemBase)newFontSet).Location = "Local";   //New Style uses user store
 				((IItemBase)newFontSet).NameSuffix = string.Empty;
 				newFontSet.IsDefault = false;
-                var turd = new DataItem(newFontSet);
-                DataModel.Add(turd);
+                var newItem = new DataItem(newFontSet);
+                DataModel.Add(newItem);
 
 				newFontSet.ReplaceContinued();
 				FontSetManager.Save(newFontSet);
 				Sort(DataModel, dataItem => dataItem.Title);
-				lstMain.ScrollIntoView(turd);
+				lstMain.ScrollIntoView(newItem);
 				if (FontSetHolder != null)
 					FontSetHolder.RefreshStyleSets();
 			}
