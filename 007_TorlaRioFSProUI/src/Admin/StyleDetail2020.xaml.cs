@@ -639,7 +639,7 @@ namespace TorlaRio.FSPro.UI.Admin
                 }
             }
             // The continued block line passes its font, color and horizontal alignment on to the
-            // Layoutz block line and memo line. Borders are not passed on.
+            // block line and memo line. Borders are not passed on.
             if (tStyle.Name == StyleNames.BlockLineContinued)
             {
                 int tIndex = list.FindIndex(el => el.Name == StyleNames.BlockLine && el.Group == TypeGroup.Lines);

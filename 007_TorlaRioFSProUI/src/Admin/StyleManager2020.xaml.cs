@@ -83,7 +83,7 @@ namespace TorlaRio.FSPro.UI.Admin
             {
                 newName = newNameDialog.NewName;
             }
-            else return; // Fuk it, if you hit ESC or X, we is done! 
+            else return; // Cancelled (Esc or close): nothing to do.
 
             string selectedFontSetPath = Path.Combine(location, "FontSet." + dataItem.FontSet.FileName + ".dat");
 			XmlDocument doc = new XmlDocument();

@@ -411,7 +411,7 @@ namespace TorlaRio.FSPro.UI.Admin
             if (SelectedTableItem != null)
             {
                 var w = SelectedTableItem.Clone();
-                // The clone is always given type A, whatever type the source had.
+                // The clone is always given type UserDefined, whatever type the source had.
                 w.Type = FSProTable.TableType.UserDefined;
                 EditableItem = w;
             }
