@@ -227,9 +227,9 @@ namespace TorlaRio.FSPro.Legacy
                     attributes = standardTables[i].SelectSingleNode("columns");
                     this.RemoteTablesInfo[i, 9] = attributes.Attributes.GetNamedItem("numbcols").Value;
                     this.RemoteTablesInfo[i, 10] = attributes.Attributes.GetNamedItem("optional3rd").Value;
-                    XmlNode itemNoAttr = standardTables[i].SelectSingleNode("rows");
-                    this.RemoteTablesInfo[i, 11] = itemNoAttr.Attributes.GetNamedItem("numbrows").Value;
-                    this.RemoteTablesInfo[i, 12] = itemNoAttr.Attributes.GetNamedItem("rowheight").Value;
+                    XmlNode rowsNode = standardTables[i].SelectSingleNode("rows");
+                    this.RemoteTablesInfo[i, 11] = rowsNode.Attributes.GetNamedItem("numbrows").Value;
+                    this.RemoteTablesInfo[i, 12] = rowsNode.Attributes.GetNamedItem("rowheight").Value;
                 }
             }
             if (customTables.Count > 0)
@@ -249,12 +249,12 @@ namespace TorlaRio.FSPro.Legacy
                     this.RemoteTablesInfo[this.StandardTablesCount + i, 6] = "";
                     this.RemoteTablesInfo[this.StandardTablesCount + i, 7] = customTables[i].Attributes.GetNamedItem("descriptionliteraltext").Value;
                     this.RemoteTablesInfo[this.StandardTablesCount + i, 8] = customTables[i].Attributes.GetNamedItem("showtableborders").Value;
-                    XmlNode hawk = customTables[i].SelectSingleNode("customcolumns");
-                    this.RemoteTablesInfo[this.StandardTablesCount + i, 9] = hawk.Attributes.GetNamedItem("numbcols").Value;
+                    XmlNode customColumnsNode = customTables[i].SelectSingleNode("customcolumns");
+                    this.RemoteTablesInfo[this.StandardTablesCount + i, 9] = customColumnsNode.Attributes.GetNamedItem("numbcols").Value;
                     this.RemoteTablesInfo[this.StandardTablesCount + i, 10] = "";
-                    XmlNode itemNoAttr = customTables[i].SelectSingleNode("customrows");
-                    this.RemoteTablesInfo[this.StandardTablesCount + i, 11] = itemNoAttr.Attributes.GetNamedItem("numbrows").Value;
-                    this.RemoteTablesInfo[this.StandardTablesCount + i, 12] = itemNoAttr.Attributes.GetNamedItem("rowheight").Value;
+                    XmlNode rowsNode = customTables[i].SelectSingleNode("customrows");
+                    this.RemoteTablesInfo[this.StandardTablesCount + i, 11] = rowsNode.Attributes.GetNamedItem("numbrows").Value;
+                    this.RemoteTablesInfo[this.StandardTablesCount + i, 12] = rowsNode.Attributes.GetNamedItem("rowheight").Value;
                     this.RemoteTablesInfo[this.StandardTablesCount + i, 13] = customTables[i].Attributes.GetNamedItem("defaultcustomtable").Value;
                 }
             }
@@ -308,9 +308,9 @@ namespace TorlaRio.FSPro.Legacy
                     attributes = customTables[i].SelectSingleNode("customcolumns");
                     this.LocalTablesInfo[num, 9] = attributes.Attributes.GetNamedItem("numbcols").Value;
                     this.LocalTablesInfo[num, 10] = "";
-                    XmlNode itemNoAttr = customTables[i].SelectSingleNode("customrows");
-                    this.LocalTablesInfo[num, 11] = itemNoAttr.Attributes.GetNamedItem("numbrows").Value;
-                    this.LocalTablesInfo[num, 12] = itemNoAttr.Attributes.GetNamedItem("rowheight").Value;
+                    XmlNode rowsNode = customTables[i].SelectSingleNode("customrows");
+                    this.LocalTablesInfo[num, 11] = rowsNode.Attributes.GetNamedItem("numbrows").Value;
+                    this.LocalTablesInfo[num, 12] = rowsNode.Attributes.GetNamedItem("rowheight").Value;
                     this.LocalTablesInfo[num, 13] = customTables[i].Attributes.GetNamedItem("defaultcustomtable").Value;
                     num++;
                 }
@@ -485,32 +485,32 @@ namespace TorlaRio.FSPro.Legacy
                 string str = "";
                 string targetLanguageCode = this.alltables.FSCO.get_TemplateLanguageShortName(AllTables_41.ThisDocument.LanguageID);
                 str = "";
-                XmlElement itemNoAttr = null;
+                XmlElement captionNode = null;
                 if (isRemoteTable)
                 {
                     if (isCustomTable)
                     {
-                        itemNoAttr = (XmlElement)this.RemoteTF.SelectSingleNode("Tables/customtables/customtable[@functionname = '" + TableName + "']/customcolumns/customliteraltext[@colpos = '" + Conversions.ToString(colnumber) + "']");
+                        captionNode = (XmlElement)this.RemoteTF.SelectSingleNode("Tables/customtables/customtable[@functionname = '" + TableName + "']/customcolumns/customliteraltext[@colpos = '" + Conversions.ToString(colnumber) + "']");
                     }
                     else
                     {
-                        itemNoAttr = (XmlElement)this.RemoteTF.SelectSingleNode("Tables/standardtables/table[@functionname = '" + TableName + "']/columns/literaltext[@colpos = '" + Conversions.ToString(colnumber) + "']");
+                        captionNode = (XmlElement)this.RemoteTF.SelectSingleNode("Tables/standardtables/table[@functionname = '" + TableName + "']/columns/literaltext[@colpos = '" + Conversions.ToString(colnumber) + "']");
                     }
                 }
                 else if (isCustomTable)
                 {
-                    itemNoAttr = (XmlElement)this.LocalTF.SelectSingleNode("Tables/customtables/customtable[@functionname = '" + TableName + "']/customcolumns/customliteraltext[@colpos = '" + Conversions.ToString(colnumber) + "']");
+                    captionNode = (XmlElement)this.LocalTF.SelectSingleNode("Tables/customtables/customtable[@functionname = '" + TableName + "']/customcolumns/customliteraltext[@colpos = '" + Conversions.ToString(colnumber) + "']");
                 }
                 else
                 {
-                    itemNoAttr = (XmlElement)this.LocalTF.SelectSingleNode("Tables/standardtables/table[@functionname = '" + TableName + "']/columns/literaltext[@colpos = '" + Conversions.ToString(colnumber) + "']");
+                    captionNode = (XmlElement)this.LocalTF.SelectSingleNode("Tables/standardtables/table[@functionname = '" + TableName + "']/columns/literaltext[@colpos = '" + Conversions.ToString(colnumber) + "']");
                 }
                 // Single-character or empty literals fall through to the translation lookup.
-                if (itemNoAttr != null)
+                if (captionNode != null)
                 {
-                    if (Strings.Len(Strings.Trim(itemNoAttr.InnerText)) > 1)
+                    if (Strings.Len(Strings.Trim(captionNode.InnerText)) > 1)
                     {
-                        return Strings.Trim(itemNoAttr.InnerText);
+                        return Strings.Trim(captionNode.InnerText);
                     }
                 }
                 str = "";
@@ -518,24 +518,24 @@ namespace TorlaRio.FSPro.Legacy
                 {
                     if (isCustomTable)
                     {
-                        itemNoAttr = (XmlElement)this.RemoteTF.SelectSingleNode("Tables/customtables/customtable[@functionname = '" + TableName + "']/customcolumns/customtranslationitem[@colpos = '" + Conversions.ToString(colnumber) + "']");
+                        captionNode = (XmlElement)this.RemoteTF.SelectSingleNode("Tables/customtables/customtable[@functionname = '" + TableName + "']/customcolumns/customtranslationitem[@colpos = '" + Conversions.ToString(colnumber) + "']");
                     }
                     else
                     {
-                        itemNoAttr = (XmlElement)this.RemoteTF.SelectSingleNode("Tables/standardtables/table[@functionname = '" + TableName + "']/columns/translationitem[@colpos = '" + Conversions.ToString(colnumber) + "']");
+                        captionNode = (XmlElement)this.RemoteTF.SelectSingleNode("Tables/standardtables/table[@functionname = '" + TableName + "']/columns/translationitem[@colpos = '" + Conversions.ToString(colnumber) + "']");
                     }
                 }
                 else if (isCustomTable)
                 {
-                    itemNoAttr = (XmlElement)this.LocalTF.SelectSingleNode("Tables/customtables/customtable[@functionname = '" + TableName + "']/customcolumns/customtranslationitem[@colpos = '" + Conversions.ToString(colnumber) + "']");
+                    captionNode = (XmlElement)this.LocalTF.SelectSingleNode("Tables/customtables/customtable[@functionname = '" + TableName + "']/customcolumns/customtranslationitem[@colpos = '" + Conversions.ToString(colnumber) + "']");
                 }
                 else
                 {
-                    itemNoAttr = (XmlElement)this.LocalTF.SelectSingleNode("Tables/standardtables/table[@functionname = '" + TableName + "']/columns/translationitem[@colpos = '" + Conversions.ToString(colnumber) + "']");
+                    captionNode = (XmlElement)this.LocalTF.SelectSingleNode("Tables/standardtables/table[@functionname = '" + TableName + "']/columns/translationitem[@colpos = '" + Conversions.ToString(colnumber) + "']");
                 }
-                if (itemNoAttr != null)
+                if (captionNode != null)
                 {
-                    str = this.alltables.FSLO[itemNoAttr.InnerText, targetLanguageCode];
+                    str = this.alltables.FSLO[captionNode.InnerText, targetLanguageCode];
                 }
                 else
                 {
