@@ -47,7 +47,7 @@ namespace TorlaRio.Core.UI
             var ctl = (FrameworkElement)sender;
             
             ctl.Focus();
-            var fcsd = ctl.IsFocused;
+            var isFocused = ctl.IsFocused;
         }
 
         static void window_Loaded(object sender, RoutedEventArgs e)
