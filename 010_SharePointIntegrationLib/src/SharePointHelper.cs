@@ -501,9 +501,9 @@ namespace SharePoint.Integration.Lib
                     // part, is passed to OpenBinaryDirect.
                     var sharepointPath = new Uri(path);
 
-                    var url = Microsoft.SharePoint.Client.File.OpenBinaryDirect(context, sharepointPath.AbsolutePath);
+                    var fileInfo = Microsoft.SharePoint.Client.File.OpenBinaryDirect(context, sharepointPath.AbsolutePath);
 
-                    using (var responseStream = url.Stream)
+                    using (var responseStream = fileInfo.Stream)
                     {
                         context.ExecuteWithProxy();
 
