@@ -701,17 +701,17 @@ namespace FSCore4
                 arrfs[i, 1] = node.Attributes["filename"].Value.ToString();
                 i++;
             }
-            string[] bbb = new string[arrfs.GetLength(0)];
+            string[] fontSetNames = new string[arrfs.GetLength(0)];
 
             // The loop stops before GetUpperBound(0), so the last row's name is not copied into
-            // bbb. The sorted bbb is also not returned; fontsetlist keeps the rows in document
-            // order.
+            // fontSetNames. The sorted fontSetNames is also not returned; fontsetlist keeps the
+            // rows in document order.
             for (i = 0; i < arrfs.GetUpperBound(0); i++)
             {
-                bbb[i] = arrfs[i, 0];
+                fontSetNames[i] = arrfs[i, 0];
             }
 
-            System.Array.Sort(bbb);
+            System.Array.Sort(fontSetNames);
             fontsetlist = arrfs;
         }
 

@@ -16,8 +16,8 @@ namespace FSCore4
         {
             // The version comes from this library's assembly, not from the calling application.
             Assembly asm = System.Reflection.Assembly.GetExecutingAssembly();
-            AssemblyName ssmblname = asm.GetName();
-            string ver = ssmblname.Version.ToString();
+            AssemblyName assemblyName = asm.GetName();
+            string ver = assemblyName.Version.ToString();
             return ver;
 
         }
@@ -29,8 +29,8 @@ namespace FSCore4
         public static string ReturnAssmVer()
         {
             Assembly asm = System.Reflection.Assembly.GetExecutingAssembly();
-            AssemblyName ssmblname = asm.GetName();
-            string ver = ssmblname.Version.ToString();
+            AssemblyName assemblyName = asm.GetName();
+            string ver = assemblyName.Version.ToString();
             return ver;
         }
 
@@ -80,13 +80,13 @@ namespace FSCore4
         {
             int oldSize = oldArray.Length;
             int OldArrayRank = oldArray.Rank;
-            Logging tmplg;
+            Logging log;
             // The second size is compared with the current length of the second dimension.
             // Any other value is logged and the original array is returned unchanged.
             if (newSize2 != oldArray.GetLength(1))
             {
-                tmplg = new Logging();
-                tmplg.Logline("Cannot change size of 2nd demension in array", "FSCore4.FSCore");
+                log = new Logging();
+                log.Logline("Cannot change size of 2nd demension in array", "FSCore4.FSCore");
                 return oldArray;
             }
             Type elementType = oldArray.GetType().GetElementType();
@@ -117,7 +117,7 @@ namespace FSCore4
         public static bool CheckDebugMode()
         {
             bool retbool = false;
-            string tmpv = "0";
+            string debugModeValue = "0";
             try
             {
                 // The value is read from HKEY_CURRENT_USER, so the switch applies per user.
@@ -133,11 +133,11 @@ namespace FSCore4
                         {
                             // A missing DebugMode value counts as "0". Only the exact string "1"
                             // enables debug mode.
-                            tmpv = tmpkey3.GetValue("DebugMode", "0").ToString();
+                            debugModeValue = tmpkey3.GetValue("DebugMode", "0").ToString();
                         }
                     }
                 }
-                if (tmpv == "1")
+                if (debugModeValue == "1")
                 {
                     retbool = true;
                 }
