@@ -138,11 +138,11 @@ namespace TorlaRio.Core.Store
 			if (!File.Exists(fileName))
 			{
 				//copy from DataRoot and return
-				var spl = StoreRegistry.GetPath<T>(null, StoreLocation.ProgFilesData);
+				var defaultPath = StoreRegistry.GetPath<T>(null, StoreLocation.ProgFilesData);
 				// The program-files default must exist; the check runs before the copy so the
 				// failure gets a clear message.
-				Helpers.IOHelper.CheckFileExists(spl, string.Format("Default for {0}", Path.GetFileNameWithoutExtension(fileName)));
-				File.Copy(spl, fileName);
+				Helpers.IOHelper.CheckFileExists(defaultPath, string.Format("Default for {0}", Path.GetFileNameWithoutExtension(fileName)));
+				File.Copy(defaultPath, fileName);
 			}
 			return fileName;
 		}
