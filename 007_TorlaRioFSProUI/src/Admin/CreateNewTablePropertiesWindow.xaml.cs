@@ -21,8 +21,8 @@ namespace TorlaRio.FSPro.UI.Admin
             lblTitle.Text = TranslationHelper.GetTranslation("CreateNewTablePropertiesWindow.lblTitle", lblTitle.Text);
             WindowsHelper.SetWordOwner(this);
         }
-        TblMangerViewModel _model;
-        public TblMangerViewModel DataModel
+        TblManagerViewModel _model;
+        public TblManagerViewModel DataModel
         { 
             get {return _model;}
             set 

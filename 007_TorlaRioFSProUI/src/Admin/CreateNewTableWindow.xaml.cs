@@ -26,7 +26,7 @@ namespace TorlaRio.FSPro.UI.Admin
         /// The caller assigns this before showing the window. The properties dialog edits the same
         /// model.
         /// </summary>
-        public TblMangerViewModel DataModel { get; internal set; }
+        public TblManagerViewModel DataModel { get; internal set; }
 
 
         private void btnContinue_Click(object sender, RoutedEventArgs e)

@@ -23,7 +23,7 @@ namespace TorlaRio.FSPro.UI.Admin
         /// Created in the constructor only when the UI is not silent; in silent mode it stays null
         /// and every handler that reads it assumes it was set.
         /// </summary>
-        private TblMangerViewModel _data;
+        private TblManagerViewModel _data;
 
         static TblManager()
         {
@@ -38,8 +38,8 @@ namespace TorlaRio.FSPro.UI.Admin
             // Silent mode skips the view model, so the window has no DataContext and the preview
             // never fills.
             if (UIMgr.IsSilent) return;
-            _data = new TblMangerViewModel();
-            _data.Callback += new TblMangerViewModel.CallbackEventHandler(_data_Callback);
+            _data = new TblManagerViewModel();
+            _data.Callback += new TblManagerViewModel.CallbackEventHandler(_data_Callback);
             DataContext = _data;
 
             colAlign.ItemsSource = _data.AlignmentSource;
@@ -265,11 +265,11 @@ namespace TorlaRio.FSPro.UI.Admin
 
     }
 
-    public class TblMangerViewModel : NPCBase
+    public class TblManagerViewModel : NPCBase
     {
         public delegate void CallbackEventHandler();
 
-        public TblMangerViewModel()
+        public TblManagerViewModel()
         {
             Items = new ObservableCollection<FSProTable>(SettingsManager.GetTables());
             // Selects the first template, or the default for an empty list. The setter builds

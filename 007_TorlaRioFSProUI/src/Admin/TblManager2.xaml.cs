@@ -23,7 +23,7 @@ namespace TorlaRio.FSPro.UI.Admin
     /// </summary>
     public partial class TblManager2 : Window, Table
     {
-        private TblMangerViewModel _data;
+        private TblManagerViewModel _data;
         static TblManager2()
         {
             // The static constructor registers the converter entry once per type, before any
@@ -38,8 +38,8 @@ namespace TorlaRio.FSPro.UI.Admin
             // never set.
             if (TorlaRio.Core.UI.UIMgr.IsSilent)
                 return;
-            _data = new TblMangerViewModel();
-            _data.Callback += new TblMangerViewModel.CallbackEventHandler(_data_Callback);
+            _data = new TblManagerViewModel();
+            _data.Callback += new TblManagerViewModel.CallbackEventHandler(_data_Callback);
             this.DataContext = _data;
 
             lblTitle.Text = TranslationHelper.GetTranslation("TableManager.lblTitle", lblTitle.Text);
