@@ -420,7 +420,7 @@ namespace TorlaRio.FSPro.UI.Admin
     
     public class TblSettings : NPCBase
     {
-        private FSPro5Settings _frproSettings;
+        private FSPro5Settings _fsProSettings;
         private FSProDocumentSettings _documentSettings;
         private MeasureSize _blockLabelWidth;
         public TblSettings()
@@ -436,13 +436,13 @@ namespace TorlaRio.FSPro.UI.Admin
         {
             get
             {
-                return _frproSettings;
+                return _fsProSettings;
             }
             set
             {
-                if (value != _frproSettings)
+                if (value != _fsProSettings)
                 {
-                    _frproSettings = value;
+                    _fsProSettings = value;
                     this.OnPropertyChanged("FSProSettings");
                 }
             }
