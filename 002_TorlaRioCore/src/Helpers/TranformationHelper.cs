@@ -15,7 +15,7 @@ namespace TorlaRio.Core.Helpers
 		/// </summary>
 		/// <param name="xml">Xml stream.</param>
 		/// <param name="xsl">Path of an xsl file.</param>
-		/// <param name="args">XStransform arguments.</param>
+		/// <param name="args">XSLT arguments.</param>
 		public static Stream TransformToStream(Stream xml, string xsl, XsltArgumentList args = null)
 		{
 			XmlReader xslr = null;
