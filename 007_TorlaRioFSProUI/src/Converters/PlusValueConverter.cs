@@ -21,9 +21,8 @@ namespace TorlaRio.FSPro.UI.Converters
                 // The parameter text is parsed with the current thread culture, not the binding
                 // culture.
                 var amount = double.Parse(parameter.ToString());
-                var calc = result + amount;
 
-                return calc;
+                return result + amount;
             }
             catch
             {

@@ -18,16 +18,14 @@ namespace Core.UI
                 // System.Drawing and WPF colours are distinct types, so the channels are copied
                 // one by one, alpha included.
                 Color color = Color.FromArgb(colorValue.A, colorValue.R, colorValue.G, colorValue.B);
-                SolidColorBrush scb = new SolidColorBrush(color);
 
-                return scb;
+                return new SolidColorBrush(color);
             }
             else if (value is Color)
             {
                 Color color = (Color)value;
-                SolidColorBrush scb = new SolidColorBrush(color);
 
-                return scb;
+                return new SolidColorBrush(color);
             }
 
             // Null lets the binding fall back instead of showing a wrong colour.
