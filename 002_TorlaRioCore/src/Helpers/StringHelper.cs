@@ -72,8 +72,7 @@ namespace TorlaRio.Core.Helpers
 			{
 				what = what.Replace(replace.Key, replace.Value);
 			}
-			var sub = what.StartsWith(" ") ? what.Substring(1) : what;
-			return sub;
+			return what.StartsWith(" ") ? what.Substring(1) : what;
 		}
 
 
@@ -114,8 +113,7 @@ namespace TorlaRio.Core.Helpers
 		{
 			var idx = str.LastIndexOf(key, StringComparison.Ordinal);
 			if (idx == -1) return string.Empty;
-			var sub = str.Substring(idx + key.Length);
-			return sub;
+			return str.Substring(idx + key.Length);
 		}
 		public static string GetSubStringBeforeLastKey(this string str, string key, string key2 = "")
 		{

@@ -74,8 +74,7 @@ namespace TorlaRio.Core.I18n
                 typeName = enumType.DeclaringType.Name + "." + typeName;
             }
 
-            string prefix = "Enums." + typeName + ".{0}";
-            return prefix;
+            return "Enums." + typeName + ".{0}";
         }
 
         //This function must be called if you done know which items the enumeration list will contain
@@ -116,8 +115,7 @@ namespace TorlaRio.Core.I18n
             // longer match.
             if (!Texts.ContainsKey(enumType)) { throw new InvalidOperationException("GetEnumTexts must have been called on " + enumType.Name + " since the last change in language"); }
 
-            List<T> convertedValue = values.Select(x => (T)ConvertBack(x, enumType)).ToList();
-            return convertedValue;
+            return values.Select(x => (T)ConvertBack(x, enumType)).ToList();
 
         }
 
