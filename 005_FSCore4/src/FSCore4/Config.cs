@@ -754,8 +754,7 @@ namespace FSCore4
         /// <returns></returns>
         public string FSConfigSettingsFileName()
         {
-            string tmpstr = Config.strFSConfigSettingsFileName;
-            return tmpstr;
+            return Config.strFSConfigSettingsFileName;
         }
 
         /// <summary>
@@ -833,8 +832,7 @@ namespace FSCore4
         /// <returns></returns>
         public string strTempPath()
         {
-            string tmppath = System.IO.Path.GetTempPath();
-            return tmppath;
+            return System.IO.Path.GetTempPath();
         }
         
         /// <summary>

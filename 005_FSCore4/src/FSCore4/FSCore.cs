@@ -17,8 +17,7 @@ namespace FSCore4
             // The version comes from this library's assembly, not from the calling application.
             Assembly asm = System.Reflection.Assembly.GetExecutingAssembly();
             AssemblyName assemblyName = asm.GetName();
-            string ver = assemblyName.Version.ToString();
-            return ver;
+            return assemblyName.Version.ToString();
 
         }
 
@@ -30,8 +29,7 @@ namespace FSCore4
         {
             Assembly asm = System.Reflection.Assembly.GetExecutingAssembly();
             AssemblyName assemblyName = asm.GetName();
-            string ver = assemblyName.Version.ToString();
-            return ver;
+            return assemblyName.Version.ToString();
         }
 
         /// <summary>
@@ -106,8 +104,7 @@ namespace FSCore4
         public static string GetTempPath()
         {
             // Path.GetTempPath already returns a path ending in a separator.
-            string path = System.IO.Path.GetTempPath();
-            return path;
+            return System.IO.Path.GetTempPath();
         }
 
         /// <summary>
