@@ -391,9 +391,7 @@ namespace TorlaRio.FSPro.UI.Admin
 				return FontSet.TypeGroup.NotSet;
 			}
 
-			var t = styles.ElementAt(0).StyleBase.Group;
-
-			return t;
+			return styles.ElementAt(0).StyleBase.Group;
 		}
 
 		private void CreateNewStyle(FontSet.StyleBase sourceStyle)
