@@ -301,8 +301,8 @@ namespace TorlaRio.FSPro.UI.Admin
                     IsSaveable = false;
                     _selectedTableItem = value;
                     this.OnPropertyChanged("SelectedTableItem");
-                    // The header checkbox is enabled only for templates whose Group is not 0.
-                    RemoveHeaderCheckBoxEnabled = SelectedTableItem != null && SelectedTableItem.Group != 0;
+                    // The header checkbox is enabled only for templates whose Group is not PredefinedHeaders.
+                    RemoveHeaderCheckBoxEnabled = SelectedTableItem != null && SelectedTableItem.Group != FSProTable.TypeGroup.PredefinedHeaders;
                     IsDeletable = SelectedTableItem != null && SelectedTableItem.IsUserDefined;
                     // Edits always go to a clone, so the stored template changes only on save.
                     CloneEditableItems();
