@@ -760,7 +760,7 @@ namespace TorlaRio.FSPro.Word.Domain
             // gave them.
             if (para.ParagraphProperties != null && para.ParagraphProperties.Justification != null &&
                 para.ParagraphProperties.Justification.Val.HasValue) {
-                // ECM233 Paragraph alignment not retained during Open XMl conversion - need to manually convert it...
+                // Paragraph alignment not retained during Open XMl conversion - need to manually convert it...
                 switch (para.ParagraphProperties.Justification.Val.Value) {
                     case DocumentFormat.OpenXml.Wordprocessing.JustificationValues.Left:
                         paragraphMapper.GetInteropParagraph(para).Alignment = WdParagraphAlignment.wdAlignParagraphLeft;

@@ -409,7 +409,7 @@ namespace TorlaRio.FSPro.Word.Domain
         void DeleteBlock(FSProDocument.Block block)
         {
             var range = block.GetAssociatedRange();
-            // Update Bug 730: Block content can be wider than the Block Range and we just
+            // Block content can be wider than the Block Range and we just
             // want to delete the Block Range, so we remove the white column here
             // and delete the range outside of it here.
             range = TorlaRio.FSPro.Word.Elements.Block.GetBlockRange(range);

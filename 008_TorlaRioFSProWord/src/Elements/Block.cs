@@ -919,14 +919,14 @@ namespace TorlaRio.FSPro.Word.Elements
 				foreach (WordTable tbl in firstParagraphRange.Tables)
 					if (tbl.NestingLevel == 1) SetBlockTableProperties(tbl);
 
-				//Block Lines inserting first paragraph triggers bug IR-193
+				//Block Lines: inserting the first paragraph triggers a block line bug
 				toTake = insertedParagraph.Range;
 				// Removes the placeholder paragraph added before the import.
 				toTake.Delete();
 				
 				if (addBlockLine)
 				{
-					// The line above was added to fix the bug IR:193, but unfortunetly adds a bad block line.
+					// The line above was added to fix that bug, but unfortunately adds a bad block line.
 					// This way we guarantee the block line before.
 					toTake.Delete();
 				}
