@@ -22,8 +22,8 @@ using static TorlaRio.Word.Tests.WordJobsSetup;
 namespace TorlaRio.Word.Tests
 {
     /// <summary>
-    /// The content, unit, publishing, language and shortcut jobs of the ribbon (notes/jobs-word.md
-    /// §3), each from where its handler's work begins behind the licence check, and after the
+    /// The content, unit, publishing, language and shortcut jobs of the ribbon,
+    /// each from where its handler's work begins behind the licence check, and after the
     /// window it opens, with what that window hands over, on a stand-in document.
     /// </summary>
     [Collection("Word")]
@@ -75,7 +75,7 @@ namespace TorlaRio.Word.Tests
             public WizardDoc SelectedItem { get; set; }
         }
 
-        /// <summary>Job 6: the template chosen in the templates window goes in after the block at the cursor, which returns there.</summary>
+        /// <summary>The template chosen in the templates window goes in after the block at the cursor, which returns there.</summary>
         [Fact]
         public void InsertTemplatePutsItsContentAfterTheBlockAtTheCursor()
         {

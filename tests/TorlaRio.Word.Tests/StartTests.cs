@@ -59,7 +59,7 @@ namespace TorlaRio.Word.Tests
         }
 
         /// <summary>
-        /// Job 44: the ribbon's onLoad checks for updates (InitUpdates); the updater hands its message
+        /// The ribbon's onLoad checks for updates (InitUpdates); the updater hands its message
         /// to the handler's SetMessage, and the update button's label shows it.
         /// </summary>
         [Fact]

@@ -24,7 +24,7 @@ using Control = Microsoft.Office.Core.RibbonControl;
 namespace TorlaRio.Word.Tests
 {
     /// <summary>
-    /// The document structure jobs of the ribbon (notes/jobs-word.md §3), each from where its
+    /// The document structure jobs of the ribbon, each from where its
     /// handler's work begins behind the licence check, on a stand-in document.
     /// </summary>
     [Collection("Word")]

@@ -17,7 +17,7 @@ using TableType = TorlaRio.FSPro.Enums.TableType;
 namespace TorlaRio.Word.Tests
 {
     /// <summary>
-    /// The table jobs (jobs-word.md §3, 22 to 28) from the work that follows the ribbon handler's
+    /// The table jobs from the work that follows the ribbon handler's
     /// guard, on documents of FS Pro maps and blocks.
     /// </summary>
     [Collection("Word")]
