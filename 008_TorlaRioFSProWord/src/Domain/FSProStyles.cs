@@ -255,7 +255,7 @@ namespace TorlaRio.FSPro.Word.Domain
                         // Revision tracking is switched off so the bulk replacement is not
                         // recorded as tracked changes. It is switched back on afterwards only if
                         // it was on here.
-                        var newFixTrackingToggleFixV9 = range.Document.TrackRevisions;
+                        var wasTrackingRevisions = range.Document.TrackRevisions;
                         range.Document.TrackRevisions = false;
                         TorlaRio.FSPro.Word.Helpers.OpenXmlHelper.ReplaceDocumentContent(range, rdStream.ToArray());
                         if (sectionProps != null)
@@ -324,7 +324,7 @@ namespace TorlaRio.FSPro.Word.Domain
                         }
                         // The flag is only ever set back to true here, so a document that had
                         // tracking off keeps it off.
-                        if (newFixTrackingToggleFixV9) range.Document.TrackRevisions = true;
+                        if (wasTrackingRevisions) range.Document.TrackRevisions = true;
                     }
                 }
             }
@@ -759,10 +759,10 @@ namespace TorlaRio.FSPro.Word.Domain
                     SetBuiltinStyles(tmpDoc.Styles);
                     // The temporary template is closed without saving, so it is never changed on
                     // disk.
-                    object saveHack = Microsoft.Office.Interop.Word.WdSaveOptions.wdDoNotSaveChanges;
+                    object saveChanges = Microsoft.Office.Interop.Word.WdSaveOptions.wdDoNotSaveChanges;
                     object originalFormat = Type.Missing;
                     object routeDocument = Type.Missing;
-                    ((_Document)tmpDoc).Close(ref saveHack, ref originalFormat, ref routeDocument);
+                    ((_Document)tmpDoc).Close(ref saveChanges, ref originalFormat, ref routeDocument);
                 }
                 localNamesChecked = true;
             }
