@@ -2270,8 +2270,8 @@ namespace TorlaRio.FSPro.Word
             // The selection bounds are captured before anything moves, and restored at the end
             // once the styles are rewritten, so the user's selection survives the style set
             // change.
-            int fnsStart = Globals.Application.Selection.Range.Start;
-            int fnsEnd = Globals.Application.Selection.Range.End;
+            int selectionStart = Globals.Application.Selection.Range.Start;
+            int selectionEnd = Globals.Application.Selection.Range.End;
 
             // When the cursor sits on a title or label paragraph, it moves one paragraph down
             // first. Style names are compared through NameLocal against invariant names, so under
@@ -2351,8 +2351,8 @@ namespace TorlaRio.FSPro.Word
             #endregion
 
             Range rng = Globals.Application.Selection.Range;
-            rng.Start = fnsStart;
-            rng.End = fnsEnd;
+            rng.Start = selectionStart;
+            rng.End = selectionEnd;
             rng.Select();
             // The outline is rebuilt last, after the selection has been restored.
             DocManager.Active.UpdateOutline(false, true);
@@ -2590,16 +2590,16 @@ namespace TorlaRio.FSPro.Word
         {
            
             bool openXml = true;
-            string legDir = builtIn ? Path.Combine(WizardManager.WizardDocsPath, TranslationHelper.Current.LegacyCode) : WizardManager.CustomWizardDocsPath;
-            var name = Path.Combine(legDir, id) + ".docx";
+            string templateFolder = builtIn ? Path.Combine(WizardManager.WizardDocsPath, TranslationHelper.Current.LegacyCode) : WizardManager.CustomWizardDocsPath;
+            var name = Path.Combine(templateFolder, id) + ".docx";
             if (!File.Exists(name))
             {
-                name = Path.Combine(legDir, id) + ".doc";
+                name = Path.Combine(templateFolder, id) + ".doc";
                 openXml = false;
             }
             if(!File.Exists(name))
             {
-                name = Path.Combine(legDir, id) + ".dotx";
+                name = Path.Combine(templateFolder, id) + ".dotx";
             }
             if (!File.Exists(name)) return;
 
@@ -3417,15 +3417,15 @@ namespace TorlaRio.FSPro.Word
         /// </summary>
         internal void MnuReusableItems_Retrieve_FromTheFSProRibbon_Click(IRibbonControl ctrl)
         {
-            var memGreed = new List<ReusableItem>();
+            var reusableUnits = new List<ReusableItem>();
 
-            memGreed.AddRange(CurrentState.CustomBlocks);
-            memGreed.AddRange(CurrentState.CustomMaps);
-            memGreed.AddRange(CurrentState.CustomSections);
-            memGreed.AddRange(CurrentState.CustomChapters);
-            memGreed.AddRange(CurrentState.CustomParts);
+            reusableUnits.AddRange(CurrentState.CustomBlocks);
+            reusableUnits.AddRange(CurrentState.CustomMaps);
+            reusableUnits.AddRange(CurrentState.CustomSections);
+            reusableUnits.AddRange(CurrentState.CustomChapters);
+            reusableUnits.AddRange(CurrentState.CustomParts);
 
-            var wnd = new RibbonReusableUnitsWindow(memGreed, DeleteReusableUnitFromRibbon);
+            var wnd = new RibbonReusableUnitsWindow(reusableUnits, DeleteReusableUnitFromRibbon);
             ThemeManager.ApplyToWindow(wnd);
 
             ReusableItem reusableUnit = null;
