@@ -149,10 +149,10 @@ namespace TorlaRio.FSPro.Word.Domain {
                     if (lastParaOfPage.Range.Text == firstParaOfPage.Range.Text && firstPage < lastPage) {
                         isEnd = true;
                     }
-                    var npra = mapStartRange.GoTo(WdGoToItem.wdGoToPage, WdGoToDirection.wdGoToFirst, nextPage++);
-                    npra.Paragraphs[1].Range.Select();
+                    var nextPageStart = mapStartRange.GoTo(WdGoToItem.wdGoToPage, WdGoToDirection.wdGoToFirst, nextPage++);
+                    nextPageStart.Paragraphs[1].Range.Select();
 
-                    var npara = npra.Paragraphs[1].Range;
+                    var npara = nextPageStart.Paragraphs[1].Range;
                     if (isEnd) {
                         npara = npara.Next(WdUnits.wdParagraph);
                     }
@@ -169,18 +169,18 @@ namespace TorlaRio.FSPro.Word.Domain {
                         break;
                     }
 
-                    firstPage = GetPageNumberOfRange(npra);
-                    prvRange = npra.Previous(WdUnits.wdParagraph);
+                    firstPage = GetPageNumberOfRange(nextPageStart);
+                    prvRange = nextPageStart.Previous(WdUnits.wdParagraph);
 
                     lastPage = GetPageNumberOfRange(prvRange);
                     // Steps back until the paragraph lies on an earlier page than the next page
                     // start, giving the last paragraph before the break.
                     while (firstPage == lastPage) {
-                        prvRange = npra.Previous(WdUnits.wdParagraph);
-                        npra = prvRange;
+                        prvRange = nextPageStart.Previous(WdUnits.wdParagraph);
+                        nextPageStart = prvRange;
                         lastPage = GetPageNumberOfRange(prvRange);
                     }
-                    prvRange = npra.Previous(WdUnits.wdParagraph);
+                    prvRange = nextPageStart.Previous(WdUnits.wdParagraph);
                     Context context = DocReader.GetContext(prvRange);
                     // Looks back at most three paragraphs for a split point: whole nested rows are
                     // skipped, an inline picture is kept with what follows, and a paragraph of
@@ -659,7 +659,7 @@ namespace TorlaRio.FSPro.Word.Domain {
             }
             bool isForContent = FSTools.IsInContentTable();
           
-                int wkiorow = range.Rows[1].Index;
+                int rowIndex = range.Rows[1].Index;
                 var title = range.Tables[1].Cell(1, 1).Range.Text;
                 // An empty label cell ("\r\a" is the cell end mark) is given the default block
                 // label so the continued label has text.
@@ -669,12 +669,12 @@ namespace TorlaRio.FSPro.Word.Domain {
                 range.Tables[1].Cell(1, 1).Range.Text = Translations.BlockLabel.Text;
                 }
                 range.Select();
-                Table outertb = range.Tables[1];
+                Table blockTable = range.Tables[1];
                 int startOfRow = range.Paragraphs[1].Range.Start;
-                Range clonors = range.Paragraphs[1].Range.Duplicate;
-                Range selstrenrge = range.Paragraphs[1].Range.Duplicate;
-                clonors.SetRange(startOfRow, startOfRow);
-                selstrenrge.SetRange(startOfRow, startOfRow);
+                Range rowStart = range.Paragraphs[1].Range.Duplicate;
+                Range moveRange = range.Paragraphs[1].Range.Duplicate;
+                rowStart.SetRange(startOfRow, startOfRow);
+                moveRange.SetRange(startOfRow, startOfRow);
                 Range cloned = FSTools.GetCurrentSelectionsRange(); //Save location first
                 Table newSplitTable = Block.CreateContinuationBlock(range, title);
                 bool isTableAltered = false;
@@ -682,17 +682,17 @@ namespace TorlaRio.FSPro.Word.Domain {
                 // The position against row 2 decides the mode: after row 2 start rows are copied
                 // into oversized cells, before it the rest of the row goes to cell 2, otherwise
                 // only up to the end of the cell.
-                if (clonors.Tables.First().Rows.Count > 1 && clonors.Start > clonors.Tables.First().Rows[2].Range.Start)
+                if (rowStart.Tables.First().Rows.Count > 1 && rowStart.Start > rowStart.Tables.First().Rows[2].Range.Start)
                 {
                     isTableAltered = true;
 
-                } else if (clonors.Tables.First().Rows.Count > 1 && clonors.Start < clonors.Tables.First().Rows[2].Range.Start)
+                } else if (rowStart.Tables.First().Rows.Count > 1 && rowStart.Start < rowStart.Tables.First().Rows[2].Range.Start)
                 {
                     isTableAlteredforOver = true;
                 }
                 else
                 {
-                    selstrenrge = Elements.Table.SelectToEndOfCell(clonors, selstrenrge, startOfRow);
+                    moveRange = Elements.Table.SelectToEndOfCell(rowStart, moveRange, startOfRow);
                 }
             
                 range.CollapseToStart();
@@ -704,43 +704,43 @@ namespace TorlaRio.FSPro.Word.Domain {
                 }
                 range.CollapseToStart();
                 range.Select();
-                selstrenrge.MoveEnd(WdUnits.wdCharacter, -1);
+                moveRange.MoveEnd(WdUnits.wdCharacter, -1);
                 Range newRange = newSplitTable.Cell(1, 1).Range.Paragraphs.First.Range;
                 SetContinuedBlockLabel(newRange, FSProStyles.Current, ignoreNumbering);
 
-                int cnt = outertb.Rows.Count;
+                int cnt = blockTable.Rows.Count;
                 int localcnt = 1;
                 // Each row from the split row to the last of the original table is moved into the
                 // new block.
-                while (wkiorow <= cnt) {
+                while (rowIndex <= cnt) {
                     if (isTableAltered) {
                         int rowvalue = 0;
                         if (localcnt == 1){
-                            selstrenrge.Start = startOfRow;
-                            selstrenrge.End = clonors.Tables.First().Cell(wkiorow, 1).Range.End - 1;
+                            moveRange.Start = startOfRow;
+                            moveRange.End = rowStart.Tables.First().Cell(rowIndex, 1).Range.End - 1;
                         } else {
-                            selstrenrge.Start = clonors.Tables.First().Cell(wkiorow, 1).Range.Start;
-                            selstrenrge.End = clonors.Tables.First().Cell(wkiorow, 1).Range.End - 1;
+                            moveRange.Start = rowStart.Tables.First().Cell(rowIndex, 1).Range.Start;
+                            moveRange.End = rowStart.Tables.First().Cell(rowIndex, 1).Range.End - 1;
                         } 
 
                         Elements.Table.CreateOversizedCell(newSplitTable.Range, newSplitTable, out rowvalue);
-                        Block.AddTextToBlock(newSplitTable.Cell(rowvalue, 1), selstrenrge, isForContent);
+                        Block.AddTextToBlock(newSplitTable.Cell(rowvalue, 1), moveRange, isForContent);
                         if (isTableAlteredforOver)
                         {
-                            clonors.Tables.First().Cell(wkiorow,1).Delete();
+                            rowStart.Tables.First().Cell(rowIndex,1).Delete();
                         }
                         else
                         {
                             isTableAlteredforOver = true;
                         }
                     } else if (isTableAlteredforOver && localcnt == 1) {
-                        selstrenrge.Start = startOfRow;
-                        selstrenrge.End = clonors.Tables.First().Cell(wkiorow, 2).Range.End - 1;
-                        Block.AddTextToBlock(newSplitTable.Cell(1, 2), selstrenrge, isForContent);
+                        moveRange.Start = startOfRow;
+                        moveRange.End = rowStart.Tables.First().Cell(rowIndex, 2).Range.End - 1;
+                        Block.AddTextToBlock(newSplitTable.Cell(1, 2), moveRange, isForContent);
                         isTableAltered = true;
                     } else {
                        
-                        Block.AddTextToBlock(newSplitTable.Cell(1, 2), selstrenrge, isForContent);    
+                        Block.AddTextToBlock(newSplitTable.Cell(1, 2), moveRange, isForContent);    
                         if (newSplitTable.Tables.Count > 0) {
                             // A paragraph mark just before a nested table in the new block is
                             // deleted so the table starts right at the cell text.
@@ -750,13 +750,13 @@ namespace TorlaRio.FSPro.Word.Domain {
                             }
                         }
                     }
-                    wkiorow++;
+                    rowIndex++;
                     localcnt++;
                 }
                 // The original table takes the new table's padding so both parts line up.
-                outertb.LeftPadding = newSplitTable.LeftPadding;
-                outertb.RightPadding = newSplitTable.RightPadding;
-                range = outertb.Cell(1, 2).Range.Paragraphs.Last.Range;
+                blockTable.LeftPadding = newSplitTable.LeftPadding;
+                blockTable.RightPadding = newSplitTable.RightPadding;
+                range = blockTable.Cell(1, 2).Range.Paragraphs.Last.Range;
 
                 newSplitTable.Cell(1, 2).Range.Paragraphs.Last.Range.SetStyle(styles.BlockText);
            
@@ -1062,13 +1062,13 @@ namespace TorlaRio.FSPro.Word.Domain {
             } else {
                 // Without pairs, two tables are merged only if their GUIDs match.
                 if (tables.Count == 2) {
-                    var compareTable1rdnew = from f in tables.OfType<Table>() group f by DocTagger.GetGuid(f) into x select x;
-                    Table tblO = compareTable1rdnew.First().ElementAt(0);
+                    var groupsByGuid = from f in tables.OfType<Table>() group f by DocTagger.GetGuid(f) into x select x;
+                    Table firstTable = groupsByGuid.First().ElementAt(0);
                     var compareTable1rdnew1 = from f in tables.OfType<Table>() group f by DocTagger.GetGuid(f) into x select x;
-                    Table tblY = compareTable1rdnew1.Last().ElementAt(0);
-                    if (DocTagger.GetGuid(tblO) == DocTagger.GetGuid(tblY)) {
-                        Merge(tblO, tblY, true);
-                        DocTagger.UpdateTableIndex(tblO, 0);
+                    Table lastTable = compareTable1rdnew1.Last().ElementAt(0);
+                    if (DocTagger.GetGuid(firstTable) == DocTagger.GetGuid(lastTable)) {
+                        Merge(firstTable, lastTable, true);
+                        DocTagger.UpdateTableIndex(firstTable, 0);
                     }
                 }
             }
@@ -1149,10 +1149,10 @@ namespace TorlaRio.FSPro.Word.Domain {
                 object firstCellStyle = copiedRow.Cells[1].Range.get_Style();
                 copiedRow.Cells.Merge();
                 copiedRow.Range.set_Style(ref firstCellStyle);
-                WdColor pshadCr = (WdColor)(DocManager.Active.Styles.TableSubHeaderColor.HasValue ? DocManager.Active.Styles.TableSubHeaderColor.Value.ToHexInt() : (int)WdColor.wdColorAutomatic);
+                WdColor subHeaderShading = (WdColor)(DocManager.Active.Styles.TableSubHeaderColor.HasValue ? DocManager.Active.Styles.TableSubHeaderColor.Value.ToHexInt() : (int)WdColor.wdColorAutomatic);
                 Paragraph para = copiedRow.Range.Paragraphs[1];
                 if (para.Range.IsOfStyle(StyleNames.TableSubHeader)) {
-                    copiedRow.Cells[1].Shading.BackgroundPatternColor = pshadCr;
+                    copiedRow.Cells[1].Shading.BackgroundPatternColor = subHeaderShading;
                 }
             }
             if (deleteOtherTable) {
@@ -1183,12 +1183,12 @@ namespace TorlaRio.FSPro.Word.Domain {
         }
 
         private static void SplitCell(Range cellrng) {
-            var clonors = cellrng;
+            var textToMove = cellrng;
             var startpara = cellrng.Start;
             Elements.Table.AddRow(false);
-            Elements.Table.SelectToEndOfCell(cellrng, clonors, startpara);
-            if (!clonors.IsEmpty()) {
-                clonors.Cut();
+            Elements.Table.SelectToEndOfCell(cellrng, textToMove, startpara);
+            if (!textToMove.IsEmpty()) {
+                textToMove.Cut();
                 cellrng.Cells[1].Row.Next.Cells[2].Range.Paste();
             }
             Table nestedTable = TableManager.TableManager.SplitTable(cellrng.Cells[1].Row.Next.Cells[2].Range);
