@@ -1064,8 +1064,7 @@ namespace TorlaRio.FSPro.Word.Domain {
                 if (tables.Count == 2) {
                     var groupsByGuid = from f in tables.OfType<Table>() group f by DocTagger.GetGuid(f) into x select x;
                     Table firstTable = groupsByGuid.First().ElementAt(0);
-                    var compareTable1rdnew1 = from f in tables.OfType<Table>() group f by DocTagger.GetGuid(f) into x select x;
-                    Table lastTable = compareTable1rdnew1.Last().ElementAt(0);
+                    Table lastTable = groupsByGuid.Last().ElementAt(0);
                     if (DocTagger.GetGuid(firstTable) == DocTagger.GetGuid(lastTable)) {
                         Merge(firstTable, lastTable, true);
                         DocTagger.UpdateTableIndex(firstTable, 0);
