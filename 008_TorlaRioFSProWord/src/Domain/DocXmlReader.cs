@@ -666,16 +666,16 @@ namespace TorlaRio.FSPro.Word.Domain
                         height = Math.Max(height, sized.Height.Value);
                 }
 
-            // Despite its name, bigger is true when both requested extents are smaller than
+            // scaleDown is true when both requested extents are smaller than
             // native. Only then is the image redrawn at the reduced size. Otherwise it is saved as
             // it is.
-            bool bigger = (width < nativeWidth && height < nativeHeight);
+            bool scaleDown = (width < nativeWidth && height < nativeHeight);
             string outputFileName = Path.Combine(tempFolder, leafName);
             leafNames.Add(leafName);
             string relativeFileName = string.Format("{0}/{1}", relativePath, leafName);
             int finalWidth = 0;
             int finalHeight = 0;
-            if (bigger)
+            if (scaleDown)
             {
                 // The larger of the two ratios is used, so neither dimension falls below what was
                 // asked for. Example: native 200x100 px with ratios 0.5 and 0.4 gives scale 0.5,
