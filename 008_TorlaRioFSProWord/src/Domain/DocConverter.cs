@@ -311,12 +311,12 @@ namespace TorlaRio.FSPro.Word.Domain
                     // The mapped paragraph may no longer be inside a table in the live document;
                     // such paragraphs are skipped.
                     if (paragraphInteropObject.Range.Tables.Count == 0) continue;
-                    var intropObjTable = paragraphInteropObject.Range.Tables.First();
-                    if (intropObjTable.Rows.Count > 0) {
+                    var interopTable = paragraphInteropObject.Range.Tables.First();
+                    if (interopTable.Rows.Count > 0) {
                         // Walking Next over the cells stops once the row index leaves row 1. This
                         // covers every cell of the header row, even when rows have different cell
                         // counts.
-                        for (var firstCell = intropObjTable.Cell(1, 1);
+                        for (var firstCell = interopTable.Cell(1, 1);
                             firstCell != null && firstCell.RowIndex == 1;
                             firstCell = firstCell.Next) {
                                 firstCell.Range.SetStyle(conv.Styles.TableHeaderText);
@@ -324,9 +324,9 @@ namespace TorlaRio.FSPro.Word.Domain
 
 
                         // Second Row or Bottom Rows have Table Text style
-                        if (intropObjTable.Rows.Count > 1) {
+                        if (interopTable.Rows.Count > 1) {
                             // From row 2, every remaining cell in the table is visited to the end.
-                            for (var firstCell = intropObjTable.Cell(2, 1); firstCell != null; firstCell = firstCell.Next) {
+                            for (var firstCell = interopTable.Cell(2, 1); firstCell != null; firstCell = firstCell.Next) {
                                 foreach (Microsoft.Office.Interop.Word.Paragraph paragraph in firstCell.Range.Paragraphs) {
                                     // Only paragraphs whose style already carries the table-text
                                     // name are reset to the current table text style.
@@ -338,12 +338,12 @@ namespace TorlaRio.FSPro.Word.Domain
 
                             // Nested tables are converted only when the outer table has more than
                             // one row.
-                            if (intropObjTable.HasNestedTables()) {
-                                ConvertNestedTables(intropObjTable.Tables, conv);
+                            if (interopTable.HasNestedTables()) {
+                                ConvertNestedTables(interopTable.Tables, conv);
                             }
                         }
 
-                        DocTagger.CheckAndSetType(intropObjTable, InfoType.Tce, info.TableType);
+                        DocTagger.CheckAndSetType(interopTable, InfoType.Tce, info.TableType);
                     }
                 }
             }

@@ -475,9 +475,9 @@ namespace TorlaRio.FSPro.Word.Domain
             {
                 string[] urlparts = imagePart.Uri.ToString().Split('/');
                 string imgFileName = urlparts[urlparts.Length - 1];
-                string outputMetailFileName = Path.Combine(tempImageFolder, imgFileName);
-                fileNames.Add(outputMetailFileName);
-                using (var fileMetaStream = new FileStream(outputMetailFileName, FileMode.Create))
+                string metafilePath = Path.Combine(tempImageFolder, imgFileName);
+                fileNames.Add(metafilePath);
+                using (var fileMetaStream = new FileStream(metafilePath, FileMode.Create))
                 {
                     System.IO.Stream stream = imagePart.GetStream();
                     stream.Position = 0;
@@ -485,9 +485,9 @@ namespace TorlaRio.FSPro.Word.Domain
                 }
                 // The PNG sits next to the metafile under the same base name. Example:
                 // "image3.emf" gives "image3.png".
-                string pngFileName = Path.ChangeExtension(outputMetailFileName, "png");
+                string pngFileName = Path.ChangeExtension(metafilePath, "png");
                 int colorDepth = 3;
-                ImgHelper.RenderEnhancedMetaFile(outputMetailFileName, pngFileName, ImageFormat.Png, colorDepth, width, height);
+                ImgHelper.RenderEnhancedMetaFile(metafilePath, pngFileName, ImageFormat.Png, colorDepth, width, height);
                 return pngFileName;
             }
             finally
