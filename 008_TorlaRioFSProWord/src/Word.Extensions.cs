@@ -495,7 +495,7 @@ namespace TorlaRio.FSPro.Word
 
             string wordXmlBefore = sel.Range.WordOpenXML;
             sel.Paste();
-            string xmlxml = sel.Range.WordOpenXML;
+            string wordXmlAfter = sel.Range.WordOpenXML;
 
             if (moveEnd != 0)
             {
@@ -511,14 +511,14 @@ namespace TorlaRio.FSPro.Word
         public static bool HasCharacters(this Document doc)
         {
             var c = doc.Characters;
-            bool business = false;
+            bool hasAny = false;
             // ReSharper disable once UnusedVariable
             foreach (var el in c)
             {
-                business = true;
+                hasAny = true;
                 break;
             }
-            return business;
+            return hasAny;
         }
 
         public static Table HasTable(this Cell c)
@@ -563,11 +563,11 @@ namespace TorlaRio.FSPro.Word
                 var origRange = row.Cells[i].Range;
                 var newRange = resultRow.Cells[i].Range;
 
-                object WdLess1 = WdUnits.wdCharacter;
+                object unit = WdUnits.wdCharacter;
                 object minus1 = -1;
                 // The end-of-cell mark is dropped from the source range so copying the formatted
                 // text does not insert another cell mark.
-                origRange.MoveEnd(ref WdLess1, ref minus1);
+                origRange.MoveEnd(ref unit, ref minus1);
 
                 var style = origRange.FormattedText.get_Style();
                 newRange.FormattedText = origRange.FormattedText;
