@@ -234,7 +234,7 @@ namespace TorlaRio.FSPro.TargetManagerOutline {
 		}
 
 		private void btnManageTargets_Click(object sender, RoutedEventArgs e) {
-			var settings = _targetManagerController.GeTargetManagerSettings();
+			var settings = _targetManagerController.GetTargetManagerSettings();
 			// The welcome note shows whenever the manager is disabled, or on first use; once
 			// enabled, the setting is turned off so it is skipped next time.
 			if(!TargetManager.Enabled || settings.ShowTargetManagerPopup) {
@@ -243,7 +243,7 @@ namespace TorlaRio.FSPro.TargetManagerOutline {
 				popup.ShowDialog();
 				if(TargetManager.Enabled) {
 					settings.ShowTargetManagerPopup = false;
-					_targetManagerController.SeTargetManagerSettings(settings);
+					_targetManagerController.SetTargetManagerSettings(settings);
 				}
 			}
 			// Enabled is read again after the note closes, so the manager window opens only if it

@@ -2683,7 +2683,7 @@ namespace TorlaRio.FSPro.Word
         public void BtnTargetManager_Click(IRibbonControl ctr)
         {
             var targetManagerEnabled = DocManager.Active?.TargetManager?.Enabled;
-            var settings = _targetManagerController.GeTargetManagerSettings();
+            var settings = _targetManagerController.GetTargetManagerSettings();
 
             // The welcome popup shows when the target manager is off or its popup has not been
             // turned off yet. Once the manager is on, the popup is marked as seen.
@@ -2698,7 +2698,7 @@ namespace TorlaRio.FSPro.Word
                 if (targetManagerEnabled == true)
                 {
                     settings.ShowTargetManagerPopup = false;
-                    _targetManagerController.SeTargetManagerSettings(settings);
+                    _targetManagerController.SetTargetManagerSettings(settings);
                 }
             }
 

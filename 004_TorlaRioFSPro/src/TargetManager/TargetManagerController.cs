@@ -9,7 +9,7 @@ namespace TorlaRio.FSPro.TargetManager
     /// <summary>
     /// Any read or parse failure yields default settings, so a corrupt file shows the popup again.
     /// </summary>
-    public TargetManagerSettings GeTargetManagerSettings()
+    public TargetManagerSettings GetTargetManagerSettings()
     {
       try
       {
@@ -26,7 +26,7 @@ namespace TorlaRio.FSPro.TargetManager
       }
     }
 
-    public void SeTargetManagerSettings(TargetManagerSettings targetManagerSettings)
+    public void SetTargetManagerSettings(TargetManagerSettings targetManagerSettings)
     {
       string settingsPath = this.TargetManagerSettingsPath;
       XmlSerializer xmlSerializer = new XmlSerializer(typeof (TargetManagerSettings));

@@ -76,10 +76,10 @@ namespace TorlaRio.Tests.FSPro
             {
                 env.Dir("TorlaRio", "FS Pro 6");
                 var controller = new TargetManagerController();
-                Assert.True(controller.GeTargetManagerSettings().ShowTargetManagerPopup);
+                Assert.True(controller.GetTargetManagerSettings().ShowTargetManagerPopup);
 
-                controller.SeTargetManagerSettings(new TargetManagerSettings { ShowTargetManagerPopup = false });
-                Assert.False(controller.GeTargetManagerSettings().ShowTargetManagerPopup);
+                controller.SetTargetManagerSettings(new TargetManagerSettings { ShowTargetManagerPopup = false });
+                Assert.False(controller.GetTargetManagerSettings().ShowTargetManagerPopup);
             }
         }
 
