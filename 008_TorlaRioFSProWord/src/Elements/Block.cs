@@ -69,11 +69,11 @@ namespace TorlaRio.FSPro.Word.Elements
 		/// <summary>
 		/// Create and insert block, not including the block title
 		/// </summary>
-		public static WordTable CreateNew(bool NewMap = false, Range InsRange1 = null, InfoType IT = InfoType.Undefined, string BlockLabelText = "", ReusableItem reusableItem = null)
+		public static WordTable CreateNew(bool NewMap = false, Range insertRange = null, InfoType infoType = InfoType.Undefined, string BlockLabelText = "", ReusableItem reusableItem = null)
 		{
 			// A reusable item is turned into a file path here. With no item the path is null and
 			// an empty default block is created.
-			var table = CreateNewFromPath(NewMap, InsRange1, IT, BlockLabelText, reusableItem == null ? null : SettingsManager.GetReusablePath(reusableItem));
+			var table = CreateNewFromPath(NewMap, insertRange, infoType, BlockLabelText, reusableItem == null ? null : SettingsManager.GetReusablePath(reusableItem));
 			var docReader = new DocReader();
 			// The new table is registered in the active outline. CreateNewFromPath alone does not
 			// do this.
@@ -82,7 +82,7 @@ namespace TorlaRio.FSPro.Word.Elements
 			return table;
 		}
 
-		public static WordTable CreateNewFromPath(bool NewMap = false, Range InsRange1 = null, InfoType IT = InfoType.Undefined, string BlockLabelText = "", string copyFromPath = null)
+		public static WordTable CreateNewFromPath(bool NewMap = false, Range insertRange = null, InfoType infoType = InfoType.Undefined, string BlockLabelText = "", string copyFromPath = null)
 		{
 			// No block can be created while staging. The caller then gets null, the same as after
 			// a bad reusable block.
@@ -97,7 +97,7 @@ namespace TorlaRio.FSPro.Word.Elements
 				var blockCreator = new BlockCreator();
 				// NewMap is inverted to give locateInsertPoint, so a new map uses the cursor
 				// position as it is.
-				newTable = blockCreator.CreateBlock(InsRange1, BlockLabelText, !NewMap, copyFromPath);
+				newTable = blockCreator.CreateBlock(insertRange, BlockLabelText, !NewMap, copyFromPath);
 			}
 			catch (BadReusableBlockException)
 			{
@@ -142,12 +142,12 @@ namespace TorlaRio.FSPro.Word.Elements
 		/// </summary>
 		/// <param name="tabl">Table reference</param>
 		/// <param name="styles">Styles to be used in the document</param>
-		/// <param name="InsRange1">Insert Block range</param>
-		public static void SetBlockTableProperties(WordTable tabl, FSProStyles styles, Range InsRange1)
+		/// <param name="insertRange">Insert Block range</param>
+		public static void SetBlockTableProperties(WordTable tabl, FSProStyles styles, Range insertRange)
 		{
 			// The full table width, including the 7 point allowance that GetBlockTableWidth adds
 			// past the margins.
-			float blockTableWidth = GetBlockTableWidth(InsRange1);
+			float blockTableWidth = GetBlockTableWidth(insertRange);
 
 			tabl.AutoFitBehavior(WdAutoFitBehavior.wdAutoFitFixed);
 			tabl.Columns[1].PreferredWidthType = WdPreferredWidthType.wdPreferredWidthPoints;
