@@ -189,7 +189,7 @@ namespace TorlaRio.FSPro.Converters
         private static FontSet ReadStyles(int count, object[,] data)
         {
             var set = new FontSet();
-            var numbserVariants = new List<FontSet.Style>();
+            var numberedVariants = new List<FontSet.Style>();
             for (int i = 0; i < count; i++)
             {
                 var name = StringOf(data, i, 0);
@@ -291,7 +291,7 @@ namespace TorlaRio.FSPro.Converters
                     listStyle.IsOrdered = listStyle.Symbol == null;
 
                     var num1 = IOHelper.Clone(style);
-                    numbserVariants.Add(num1);   
+                    numberedVariants.Add(num1);   
                     num1.Name = "Numbered List " + level.ToString();
                     num1.ListStyle = new FontSet.ListStyle
                     {
@@ -314,7 +314,7 @@ namespace TorlaRio.FSPro.Converters
                     set.Styles.Add(style);
                 }
             }
-            foreach (var num1 in numbserVariants)
+            foreach (var num1 in numberedVariants)
             {
                 set.Styles.Add(num1);
             }
