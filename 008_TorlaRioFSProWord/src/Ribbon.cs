@@ -1288,10 +1288,10 @@ namespace TorlaRio.FSPro.Word
             ExecuteGuardedAction("Set Bullet or Numbering", () =>
                 {
                     Word.Range rng = FSTools.GetCurrentSelectionsRange();
-                    // The name isUnordered is true for the numbered-list button. In QA mode only,
+                    // isOrdered is true for the numbered-list button. In QA mode only,
                     // and only when the style was not just reverted, the list template is then
                     // applied again to the whole list.
-                    var isUnordered = bullet != StyleNames.BulletText1;
+                    var isOrdered = bullet != StyleNames.BulletText1;
                     var reverted = false;
                     object applyTo = Word.WdListApplyTo.wdListApplyToWholeList;
 
@@ -1318,7 +1318,7 @@ namespace TorlaRio.FSPro.Word
 
                     if ( TorlaRio.Core.Constants.InQAMode)
                     {
-                        if (isUnordered && !reverted)
+                        if (isOrdered && !reverted)
                         {
                             object cont = false;
                             rng.ListFormat.ApplyListTemplate(rng.ListFormat.ListTemplate, ref cont, ref applyTo);
