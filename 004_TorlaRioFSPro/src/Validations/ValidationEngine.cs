@@ -30,14 +30,14 @@ namespace TorlaRio.FSPro.Validations
         StyleName[] styles = GetStyles(context);
         if (str1 == null || styles == null || styles.Count<StyleName>() == 0)
           return false;
-        return ((IEnumerable<string>) styles.Select<StyleName, string>((Func<StyleName, string>) (s => s.InvariantName))).Contains<string>(str1.InvariantName);
+        return styles.Select(s => s.InvariantName).Contains(str1.InvariantName);
       }
       StyleName style = StyleNames.GetStyle(context.StyleName);
       StyleName[] styles1 = GetStyles(context);
       // A null or empty allowed list rejects every style.
       if (styles1 == null || styles1.Count<StyleName>() == 0)
         return false;
-      return ((IEnumerable<StyleName>) styles1).Contains<StyleName>(style);
+      return styles1.Contains(style);
     }
 
     public static void SetValid(Context context)
@@ -80,12 +80,12 @@ namespace TorlaRio.FSPro.Validations
       this StyleName[] basic,
       params StyleName[] extra)
     {
-      return ((IEnumerable<StyleName>) basic).Union<StyleName>((IEnumerable<StyleName>) extra).ToArray<StyleName>();
+      return basic.Union(extra).ToArray();
     }
 
     public static void ScanDocument(FSProDocument doc)
     {
-      Scan((DocParentElement) doc , doc.Children);
+      Scan(doc , doc.Children);
     }
 
     private static void Scan(DocParentElement par, IEnumerable<DocElement> els)
@@ -106,7 +106,7 @@ namespace TorlaRio.FSPro.Validations
         return;
       Scan(par , par.Children);
       // Misplaced elements are checked after the children, so errors on children are added first.
-      Misplaced(par , (IEnumerable<DocElement>) par.MisplacedElements);
+      Misplaced(par , par.MisplacedElements);
     }
 
     private static void Misplaced(DocElement par , IEnumerable<DocElement> els)
@@ -116,7 +116,7 @@ namespace TorlaRio.FSPro.Validations
       foreach (DocElement e in els)
       {
         string name = e.Name;
-        DocElement existingstyle = (DocElement) null;
+        DocElement existingstyle = null;
         // The last child with the same name wins, and its location is reported in the message.
         foreach (DocElement docElement in par.Children)
         {
@@ -124,7 +124,7 @@ namespace TorlaRio.FSPro.Validations
             existingstyle = docElement;
         }
         // If no child shares the name, existingstyle stays null and this call throws.
-        e.AddError(Messages.AftStyleMisplaced , Translation.Literal(name) ,(Arg.Render) Arg.Literal(existingstyle.ScanLocationName()));
+        e.AddError(Messages.AftStyleMisplaced , Translation.Literal(name) ,Arg.Literal(existingstyle.ScanLocationName()));
       }
     }
   }
