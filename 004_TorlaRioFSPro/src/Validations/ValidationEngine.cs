@@ -54,11 +54,9 @@ namespace TorlaRio.FSPro.Validations
       StyleName style = StyleNames.GetStyle(context.StyleName);
       if (!context.InBlock)
         return StyleGroups.OutsideBlock.Include(StyleNames.BlockLine, StyleNames.Normal, StyleNames.BlockLineContinued);
-      int? tableLevel = context.TableLevel;
-      int num = 1;
       // This holds only when TableLevel has a value and it equals 1; a null level falls through to
       // the row checks below.
-      if ((tableLevel.GetValueOrDefault() == num) & (tableLevel.HasValue))
+      if (context.TableLevel == 1)
       {
         // Column 1 of row 2 gets the bare table list, without the fontset's custom styles.
         if (context.TableColumn == 1 && context.TableRow == 2)
