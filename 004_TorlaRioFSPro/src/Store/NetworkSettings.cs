@@ -28,7 +28,7 @@ namespace TorlaRio.FSPro.Store
         return new WebClient().Proxy;
       // An empty URL means no proxy even in manual mode.
       if (string.IsNullOrEmpty(this.ProxyURL) || this.ProxyMode == ProxyMode.NoProxy)
-        return (IWebProxy) null;
+        return null;
       WebProxy webProxy = new WebProxy();
       UriBuilder uriBuilder = new UriBuilder();
       uriBuilder.Scheme = "http";
@@ -43,11 +43,11 @@ namespace TorlaRio.FSPro.Store
       {
         string password = string.Empty;
         if (!string.IsNullOrEmpty(this.Password))
-          password = EncryptHelper.Unprotect(this.Password , (string) null , DataProtectionScope.CurrentUser);
+          password = EncryptHelper.Unprotect(this.Password , null , DataProtectionScope.CurrentUser);
         // Domain is passed only when set, so the two-argument credential is used otherwise.
-        webProxy.Credentials = !string.IsNullOrEmpty(this.Domain) ? (ICredentials) new NetworkCredential(this.UserName , password , this.Domain) : (ICredentials) new NetworkCredential(this.UserName , password);
+        webProxy.Credentials = !string.IsNullOrEmpty(this.Domain) ? new NetworkCredential(this.UserName , password , this.Domain) : new NetworkCredential(this.UserName , password);
       }
-      return (IWebProxy) webProxy;
+      return webProxy;
     }
   }
 }

@@ -17,13 +17,13 @@ namespace TorlaRio.FSPro.Store
       if (string.IsNullOrEmpty(password))
         this.Password = string.Empty;
       else
-        this.Password = EncryptHelper.Protect(password , (string) null , DataProtectionScope.CurrentUser);
+        this.Password = EncryptHelper.Protect(password , null , DataProtectionScope.CurrentUser);
     }
 
     public string GetUnprotectedPassword()
     {
       // Reverses SetAndProtectPassword; this works only for the same Windows user.
-      return string.IsNullOrEmpty(this.Password) ? string.Empty : EncryptHelper.Unprotect(this.Password , (string) null , DataProtectionScope.CurrentUser);
+      return string.IsNullOrEmpty(this.Password) ? string.Empty : EncryptHelper.Unprotect(this.Password , null , DataProtectionScope.CurrentUser);
     }
 
     public bool SavePassword { get; set; }

@@ -18,7 +18,7 @@ namespace TorlaRio.FSPro.TargetManager
           return new TargetManagerSettings();
         XmlSerializer xmlSerializer = new XmlSerializer(typeof (TargetManagerSettings));
         using (FileStream fileStream = new FileStream(settingsPath , FileMode.Open))
-          return (TargetManagerSettings) xmlSerializer.Deserialize((Stream) fileStream);
+          return (TargetManagerSettings) xmlSerializer.Deserialize(fileStream);
       }
       catch
       {
@@ -33,7 +33,7 @@ namespace TorlaRio.FSPro.TargetManager
       // OpenOrCreate does not truncate, so if the new XML is shorter than the old file, bytes from
       // the old file remain at the end.
       using (FileStream fileStream = new FileStream(settingsPath , FileMode.OpenOrCreate))
-        xmlSerializer.Serialize((Stream) fileStream , (object) targetManagerSettings);
+        xmlSerializer.Serialize(fileStream , targetManagerSettings);
     }
 
     private string TargetManagerSettingsPath
