@@ -32,8 +32,7 @@ namespace TorlaRio.FSPro.Store
       WebProxy webProxy = new WebProxy();
       UriBuilder uriBuilder = new UriBuilder();
       uriBuilder.Scheme = "http";
-      string str = this.ProxyURL;
-      string[] strArray = str.ToLower().Replace("http://" , string.Empty).Split(':') ;
+      string[] strArray = this.ProxyURL.ToLower().Replace("http://" , string.Empty).Split(':') ;
       string host = strArray[0];
       if (strArray.Length > 1)
         uriBuilder.Port = int.Parse(strArray[1]);

@@ -43,8 +43,7 @@ namespace TorlaRio.FSPro.TargetManager
         string folderPath = System.Environment.GetFolderPath(System.Environment.SpecialFolder.LocalApplicationData);
         // The folder is not created here; saving fails if it does not exist.
         string path2 = Path.Combine(folderPath , "TorlaRio" , "FS Pro 6");
-        var path = Path.Combine(path2 , Constants.TargetManagerSettingsName);
-        return path;
+        return Path.Combine(path2 , Constants.TargetManagerSettingsName);
       }
     }
   }
