@@ -888,8 +888,8 @@ namespace TorlaRio.FSPro.Word
 
             if (source is Store.FSProDocument.Block)
             {
-                var sourceGuid = ((Store.DocParentElement)(source as Store.DocParentElement)).Guid;
-                var targetGuid = ((Store.DocParentElement)(target as Store.DocParentElement)).Guid;
+                var sourceGuid = (source as Store.DocParentElement).Guid;
+                var targetGuid = (target as Store.DocParentElement).Guid;
 
                 // Moving a block onto itself does nothing.
                 if (sourceGuid == targetGuid) return;
@@ -993,7 +993,7 @@ namespace TorlaRio.FSPro.Word
                 sourceRange.End = (endRange == null) ? Globals.Application.ActiveDocument.Range(ref objMissing, ref objMissing).End : endRange.Start;
                 sourceRange.Select();
 
-                string guid = ((Store.DocParentElement)(target as Store.DocParentElement)).Guid;
+                string guid = (target as Store.DocParentElement).Guid;
                 targetRange = target.GetAssociatedRange();
 
                 if (targetRange == null) return;
