@@ -645,7 +645,7 @@ namespace TorlaRio.FSPro.Word
         {
             ExecuteGuardedAction("Overview Map", () =>
             {
-                if (!UI.LaunchUI((PopupName)PopupName.OverviewMap)) return;
+                if (!UI.LaunchUI(PopupName.OverviewMap)) return;
                 NewOverviewMap overUI = UI.GetLastUserInput<NewOverviewMap>();
                 Elements.OverviewMap.InsertOverviewMap(overUI);
             });
@@ -722,7 +722,7 @@ namespace TorlaRio.FSPro.Word
         {
             ExecuteGuardedAction("Insert Picture: ", () =>
             {
-                if (!UI.LaunchUI((PopupName)PopupName.Picture)) return;
+                if (!UI.LaunchUI(PopupName.Picture)) return;
 
                 TorlaRio.FSPro.Store.UIData.Picture pic = UI.GetLastUserInput<TorlaRio.FSPro.Store.UIData.Picture>();
                 Word.Range loc = FSTools.GetCurrentSelectionsRange();
@@ -1120,7 +1120,7 @@ namespace TorlaRio.FSPro.Word
                     // type stays SameAsMap. The setting is saved only when it changes.
                     if (!StoreInfo.GetDocSettings().TSPNotAgain)
                     {
-                        if (!UI.LaunchUI((PopupName)PopupName.UpdateTSP)) return;
+                        if (!UI.LaunchUI(PopupName.UpdateTSP)) return;
 
                         var uiData = UI.GetLastUserInput<UpdateTSPOptions>();
 
@@ -1270,7 +1270,7 @@ namespace TorlaRio.FSPro.Word
             ExecuteGuardedAction("Title Numbering", () =>
            {
                Word.Range loc = null;
-               if (UI.LaunchUI((PopupName)PopupName.NumberingTile))
+               if (UI.LaunchUI(PopupName.NumberingTile))
                {
                    SectionTitle ui = UI.GetLastUserInput<SectionTitle>();
                    loc = ui.Location;
@@ -1453,7 +1453,7 @@ namespace TorlaRio.FSPro.Word
         {
             ExecuteGuardedAction("Insert TOC", () =>
             {
-                if (!UI.LaunchUI((PopupName)PopupName.TOC)) return;
+                if (!UI.LaunchUI(PopupName.TOC)) return;
                 InsertTOC ui = UI.GetLastUserInput<InsertTOC>();
                 (new TableOfContentsManager()).CreateTocAtLocation(ui);
                 FSTools.setSpellingLanguage();
@@ -1549,7 +1549,7 @@ namespace TorlaRio.FSPro.Word
             {
 
                 LicenseHelper.CheckLicense();
-                UI.LaunchUI((PopupName)PopupName.License);
+                UI.LaunchUI(PopupName.License);
             }
             catch (Exception ex) { Globals.HandleError("License View", ex); }
         }
