@@ -139,15 +139,13 @@ namespace TorlaRio.FSPro.Word.Domain
     {
       if (bookmarkName == null) return InfoType.Undefined;
       var bits = bookmarkName.Split('_');
-      var t = bits != null && bits.Length > 1 ? ParseInfoType(bits[1]) : InfoType.Undefined;
-      return t;
+      return bits != null && bits.Length > 1 ? ParseInfoType(bits[1]) : InfoType.Undefined;
     }
 
     public static InfoType GetInfoType(this Table table)
     {
       var bits = IdIsNull(table) ? null : Id(table).Split('_');
-      var t = bits != null && bits.Length > 1 ? ParseInfoType(bits[1]) : InfoType.Undefined;
-      return t;
+      return bits != null && bits.Length > 1 ? ParseInfoType(bits[1]) : InfoType.Undefined;
     }
 
     public static TableType GetTableType(this Table table)

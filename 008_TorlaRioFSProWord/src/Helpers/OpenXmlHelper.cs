@@ -108,8 +108,7 @@ namespace TorlaRio.FSPro.Word.Helpers
                         rng = doc.Range(rng.Start, rng.Start + 1);
                     rng.ExportFragment(tempPath, WdSaveFormat.wdFormatXMLDocument);
                 }
-                var retVal = WordprocessingDocument.Open(tempPath, editable);
-                return retVal;
+                return WordprocessingDocument.Open(tempPath, editable);
             }
             finally
             {
