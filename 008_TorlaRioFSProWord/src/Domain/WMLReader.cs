@@ -148,7 +148,6 @@ namespace TorlaRio.FSPro.Word.Domain
         {
           // Carriage return and char 7 end the paragraph text in a Word table cell, so they are
           // trimmed before comparing.
-          char[] ch = new char[] { Convert.ToChar(13), Convert.ToChar(7) };
           foreach (var item in xdoc.Descendants("p"))
           {
             var xLines = string.Empty;
@@ -159,7 +158,7 @@ namespace TorlaRio.FSPro.Word.Domain
             }
             // Only the first paragraph whose joined run text equals paraText is emitted, because
             // of the break below.
-            if (paraText.TrimAndRemoveEndingChars(ch).Equals(xLines.Trim()))
+            if (paraText.TrimAndRemoveEndingChars(DocReader.EndingChars).Equals(xLines.Trim()))
             {
               foreach (var r in item.Descendants("r"))
               {
