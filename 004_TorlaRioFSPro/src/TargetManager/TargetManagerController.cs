@@ -9,7 +9,7 @@ namespace TorlaRio.FSPro.TargetManager
     /// <summary>
     /// Any read or parse failure yields default settings, so a corrupt file shows the popup again.
     /// </summary>
-    public TargetManagerSettings GeTargetManagerSettings()
+    public TargetManagerSettings GetTargetManagerSettings()
     {
       try
       {
@@ -18,7 +18,7 @@ namespace TorlaRio.FSPro.TargetManager
           return new TargetManagerSettings();
         XmlSerializer xmlSerializer = new XmlSerializer(typeof (TargetManagerSettings));
         using (FileStream fileStream = new FileStream(settingsPath , FileMode.Open))
-          return (TargetManagerSettings) xmlSerializer.Deserialize((Stream) fileStream);
+          return (TargetManagerSettings) xmlSerializer.Deserialize(fileStream);
       }
       catch
       {
@@ -26,14 +26,14 @@ namespace TorlaRio.FSPro.TargetManager
       }
     }
 
-    public void SeTargetManagerSettings(TargetManagerSettings targetManagerSettings)
+    public void SetTargetManagerSettings(TargetManagerSettings targetManagerSettings)
     {
       string settingsPath = this.TargetManagerSettingsPath;
       XmlSerializer xmlSerializer = new XmlSerializer(typeof (TargetManagerSettings));
       // OpenOrCreate does not truncate, so if the new XML is shorter than the old file, bytes from
       // the old file remain at the end.
       using (FileStream fileStream = new FileStream(settingsPath , FileMode.OpenOrCreate))
-        xmlSerializer.Serialize((Stream) fileStream , (object) targetManagerSettings);
+        xmlSerializer.Serialize(fileStream , targetManagerSettings);
     }
 
     private string TargetManagerSettingsPath
@@ -43,8 +43,7 @@ namespace TorlaRio.FSPro.TargetManager
         string folderPath = System.Environment.GetFolderPath(System.Environment.SpecialFolder.LocalApplicationData);
         // The folder is not created here; saving fails if it does not exist.
         string path2 = Path.Combine(folderPath , "TorlaRio" , "FS Pro 6");
-        var path = Path.Combine(path2 , Constants.TargetManagerSettingsName);
-        return path;
+        return Path.Combine(path2 , Constants.TargetManagerSettingsName);
       }
     }
   }

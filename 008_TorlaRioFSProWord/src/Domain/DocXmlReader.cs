@@ -475,9 +475,9 @@ namespace TorlaRio.FSPro.Word.Domain
             {
                 string[] urlparts = imagePart.Uri.ToString().Split('/');
                 string imgFileName = urlparts[urlparts.Length - 1];
-                string outputMetailFileName = Path.Combine(tempImageFolder, imgFileName);
-                fileNames.Add(outputMetailFileName);
-                using (var fileMetaStream = new FileStream(outputMetailFileName, FileMode.Create))
+                string metafilePath = Path.Combine(tempImageFolder, imgFileName);
+                fileNames.Add(metafilePath);
+                using (var fileMetaStream = new FileStream(metafilePath, FileMode.Create))
                 {
                     System.IO.Stream stream = imagePart.GetStream();
                     stream.Position = 0;
@@ -485,9 +485,9 @@ namespace TorlaRio.FSPro.Word.Domain
                 }
                 // The PNG sits next to the metafile under the same base name. Example:
                 // "image3.emf" gives "image3.png".
-                string pngFileName = Path.ChangeExtension(outputMetailFileName, "png");
+                string pngFileName = Path.ChangeExtension(metafilePath, "png");
                 int colorDepth = 3;
-                ImgHelper.RenderEnhancedMetaFile(outputMetailFileName, pngFileName, ImageFormat.Png, colorDepth, width, height);
+                ImgHelper.RenderEnhancedMetaFile(metafilePath, pngFileName, ImageFormat.Png, colorDepth, width, height);
                 return pngFileName;
             }
             finally
@@ -666,16 +666,16 @@ namespace TorlaRio.FSPro.Word.Domain
                         height = Math.Max(height, sized.Height.Value);
                 }
 
-            // Despite its name, bigger is true when both requested extents are smaller than
+            // scaleDown is true when both requested extents are smaller than
             // native. Only then is the image redrawn at the reduced size. Otherwise it is saved as
             // it is.
-            bool bigger = (width < nativeWidth && height < nativeHeight);
+            bool scaleDown = (width < nativeWidth && height < nativeHeight);
             string outputFileName = Path.Combine(tempFolder, leafName);
             leafNames.Add(leafName);
             string relativeFileName = string.Format("{0}/{1}", relativePath, leafName);
             int finalWidth = 0;
             int finalHeight = 0;
-            if (bigger)
+            if (scaleDown)
             {
                 // The larger of the two ratios is used, so neither dimension falls below what was
                 // asked for. Example: native 200x100 px with ratios 0.5 and 0.4 gives scale 0.5,
