@@ -22,12 +22,11 @@ namespace TorlaRio.Core
             // body early.
             var boundary = "------------------------" + DateTime.Now.Ticks.ToString("x");
             client.Headers.Add("Content-Type", "multipart/form-data; boundary=" + boundary);
-            // The file bytes go through the client's text encoding and back, so a byte sequence
-            // that encoding cannot represent is not sent unchanged.
-            var fileData = client.Encoding.GetString(file);
-            var package = string.Format("--{0}\r\nContent-Disposition: form-data; name=\"file\"; filename=\"{1}\"\r\nContent-Type: {2}\r\n\r\n{3}\r\n--{0}--\r\n", boundary, filename, contentType, fileData);
+            // Only the part headers go through the client's text encoding; the file bytes are sent
+            // unchanged between them.
+            var package = string.Format("--{0}\r\nContent-Disposition: form-data; name=\"file\"; filename=\"{1}\"\r\nContent-Type: {2}\r\n\r\n", boundary, filename, contentType);
 
-            var nfile = client.Encoding.GetBytes(package);
+            var nfile = client.Encoding.GetBytes(package).Concat(file).Concat(client.Encoding.GetBytes(string.Format("\r\n--{0}--\r\n", boundary))).ToArray();
 
             // The server reply is not read or returned; a failing status surfaces only as a
             // WebException thrown to the caller.

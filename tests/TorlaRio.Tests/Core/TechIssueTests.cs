@@ -105,6 +105,9 @@ namespace TorlaRio.Tests.Core
                     Assert.Equal("fspro_issuereport_01022024.zip", file.PartFileName);
                     Assert.Equal("application/zip", file.ContentType);
                     Assert.Equal(bytes, file.Content);
+                    // A file posted on its own reaches the server byte for byte.
+                    Uploader.UploadMultipart(bytes, "raw.bin", "application/octet-stream", server.BaseUrl + "users/tickets/" + created.id + "/attachFile?file_name=raw.bin&access_token=" + key);
+                    Assert.Equal(bytes, ticket.Attachments.Last().Content);
 
                     // An unknown ticket (404) and a missing token (401) both come back as null.
                     Assert.Null(api.UpdateTicket(key, "999", "FS Pro", "lost"));
