@@ -107,6 +107,7 @@ namespace TorlaRio.Core
                 Stream stream2 = wresp.GetResponseStream();
                 StreamReader reader2 = new StreamReader(stream2);
                 string responseData = reader2.ReadToEnd();
+                wresp.Close();
 
                 // A reply that is not valid JSON for T throws here and ends up in the general
                 // catch below, which returns "UnkownError".
