@@ -21,7 +21,7 @@ namespace TorlaRio.Core
             }
         }
 
-        public void AttachFile(string ticketId, string path, string accessToken, IWebProxy proxy)
+        public bool AttachFile(string ticketId, string path, string accessToken, IWebProxy proxy)
         {
             // SecurityProtocol is process-wide. It is saved here and restored in finally, so it is
             // reset even when the upload throws. While the call runs, every other connection in
@@ -49,6 +49,7 @@ namespace TorlaRio.Core
                                                                 proxy /* any proxy, local, hosted*/, 
                                                                 "POST",
                                                                 null);
+                return response.ErrorContent == null;
             }
             finally {
                 ServicePointManager.SecurityProtocol = currentProtocol;

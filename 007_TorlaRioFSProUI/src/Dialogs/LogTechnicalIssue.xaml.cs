@@ -331,8 +331,7 @@ namespace TorlaRio.FSPro.UI.Dialogs
 				if (!string.IsNullOrEmpty(ticketId))
 				{
 					var client = new TechIssueAPI();
-					client.AttachFile(ticketId, zipFile, LicenseHelper.GetLicenseSessionKey(), ProxyHelper.GetProxy());
-					sentToSupport = true;
+					sentToSupport = client.AttachFile(ticketId, zipFile, LicenseHelper.GetLicenseSessionKey(), ProxyHelper.GetProxy());
 				}
 			}
 

@@ -92,7 +92,7 @@ namespace TorlaRio.Tests.Core
 
                     var created = api.CreateTicket(key, "FS Pro 7.0.0", "Word hangs");
                     var updated = api.UpdateTicket(key, created.id.ToString(), "FS Pro 7.0.0 - ann", "Again today");
-                    api.AttachFile(created.id.ToString(), zipPath, key, null);
+                    Assert.True(api.AttachFile(created.id.ToString(), zipPath, key, null));
 
                     Assert.Equal(created.url, updated.url);
                     var ticket = server.Tickets[created.id];
@@ -112,6 +112,10 @@ namespace TorlaRio.Tests.Core
                     // An unknown ticket (404) and a missing token (401) both come back as null.
                     Assert.Null(api.UpdateTicket(key, "999", "FS Pro", "lost"));
                     Assert.Null(api.CreateTicket(null, "FS Pro", "no token"));
+                    // Each upload frees its connection, so later ones go through, and one to an
+                    // unknown ticket reports the failure.
+                    Assert.True(api.AttachFile(created.id.ToString(), zipPath, key, null));
+                    Assert.False(api.AttachFile("999", zipPath, key, null));
                 }
                 finally
                 {
