@@ -78,6 +78,7 @@ namespace TorlaRio.FSPro.Legacy
                 string r;
                 XmlNode xNode;
                 string langFileName = GetLangTransFilePath(sname);
+                if (langFileName == "Error") return "";
 
                 // Every lookup reloads the translation file from disk, replacing the previous
                 // document.
@@ -128,8 +129,8 @@ namespace TorlaRio.FSPro.Legacy
             }
             else
             {
-                // When no entry matches, "Error" is returned as the path and the later Load fails
-                // on it.
+                // When no entry matches, "Error" is returned as the path; the indexer then gives
+                // an empty string.
                 return "Error";
             }
         }

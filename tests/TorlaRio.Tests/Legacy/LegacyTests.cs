@@ -147,6 +147,8 @@ namespace TorlaRio.Tests.Legacy
                 Assert.Equal("US", language.LanguageCode());
                 Assert.Equal("Two columns", language.Languagetext("TBL_DESC"));
                 Assert.Equal("", language.Languagetext("unknown"));
+                // A language that the language file doesn't list has no phrases either.
+                Assert.Equal("", language.Languagetext("TBL_DESC", "FR"));
             }
         }
     }
