@@ -118,7 +118,8 @@ namespace TorlaRio.FSPro.UI.Admin
         {
             DialogResult = true;
             Headings = DocumentSettings.ApplyTitleNumberingTo;
-            NumberType = DocumentSettings.NumberType = (FontSet.NumberType)((NumberTypeItem)cboOrderedType.SelectedItem).Id;
+            // With no type selected, the stored type is kept.
+            NumberType = DocumentSettings.NumberType = cboOrderedType.SelectedItem is NumberTypeItem item ? (FontSet.NumberType)item.Id : DocumentSettings.NumberType;
             AutoNumberFirstMap = DocumentSettings.AutoNumberFirstMap = chkAutoNumber.IsChecked.GetValueOrDefault();
             // An empty box falls back to 1.
             StartAtNumbering = DocumentSettings.StartAtNumbering = intStartAtNumbering.Value ?? 1;
