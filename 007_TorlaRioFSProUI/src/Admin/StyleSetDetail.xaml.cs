@@ -407,6 +407,7 @@ namespace TorlaRio.FSPro.UI.Admin
 				var newStyle = FontSet.StyleBase.Clone(sourceStyle, ($"{Translations.CustomStyle.Text} {SelectedItem.FontSet.CustomStyles.Count + 1}"));
 
 				Input dlg = new Input(InputPurpose.NewStyle, newStyle.Name);
+				if (dlg.ShowDialog() != true) return;
 
 				var isStyleNameValid = dlg.InputText;
 
