@@ -219,7 +219,7 @@ namespace TorlaRio.FSPro.UI.Admin
         private void btnSetDefaultBlockLabelWidth_Click(object sender, RoutedEventArgs e)
         {
             // Value is 1.2 inches at 72 points per inch: 1.2 * 72 = 86.4.
-            _data.Settings.BlockLabelWidth = new MeasureSize { Unit = MeasureUnit.Inches, UnitValue = 1.2f, Value = 86.4f };
+            _data.Settings.DocumentSettings.BlockLabelWidth = _data.Settings.BlockLabelWidth = new MeasureSize { Unit = MeasureUnit.Inches, UnitValue = 1.2f, Value = 86.4f };
         }
 
         private void btnOk_Click(object sender, RoutedEventArgs e)
@@ -429,6 +429,7 @@ namespace TorlaRio.FSPro.UI.Admin
             // Works on a clone of the document settings, so closing without OK leaves the stored
             // settings unchanged.
             DocumentSettings = StoreInfo.GetDocSettings().Clone();
+            BlockLabelWidth = DocumentSettings.BlockLabelWidth;
         }
 
         
