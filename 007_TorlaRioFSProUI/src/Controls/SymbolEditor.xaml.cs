@@ -52,8 +52,9 @@ namespace TorlaRio.FSPro.UI.Controls {
 		private void BtnPicker_OnClick(object sender, RoutedEventArgs e) {
 			
 			var win = new SymbolSelectorWindow();
-			// Assumes SetDataItem has run; DataItem is dereferenced without a null check.
-			win.ctlSelector.SetSelection(DataItem.Symbol);
+			// Assumes SetDataItem has run; DataItem is dereferenced without a null check. A style
+			// with no symbol yet opens with nothing selected.
+			if (DataItem.Symbol != null) win.ctlSelector.SetSelection(DataItem.Symbol);
 
 			// Cancelling the dialog leaves the symbol untouched and no SymbolChanged is raised
 			// here.
