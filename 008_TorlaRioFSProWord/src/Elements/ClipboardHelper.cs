@@ -45,7 +45,7 @@ namespace TorlaRio.FSPro.Word.Elements
         /// <summary>
         /// Reads the saved clipboard document and returns the first recognised element: a table
         /// gives (null, false), Heading4 gives (null, true), a mapped heading gives (level, true),
-        /// and a Block Line paragraph gives (level, false). The result is null when nothing
+        /// and a Block Line paragraph gives (null, false). The result is null when nothing
         /// matches.
         /// </summary>
         private static Tuple<TitleLevel?, bool> GetElementType(string path)
@@ -85,9 +85,7 @@ namespace TorlaRio.FSPro.Word.Elements
                     Style mapBlock = wordDocument.MainDocumentPart.StyleDefinitionsPart?.Styles?.OfType<Style>().SingleOrDefault(s => s.StyleName?.Val == "Block Line");
                     if (mapBlock != null && paragraphStyleId == mapBlock.StyleId)
                     {
-                        // The lookup only succeeds when the Block Line style id is also a
-                        // _styleMap key, so an unmapped id throws KeyNotFoundException.
-                        titleLevel = new Tuple<TitleLevel?, bool>(_styleMap[paragraphStyleId], false);
+                        titleLevel = new Tuple<TitleLevel?, bool>(null, false);
                         break;
                     }
                 }
