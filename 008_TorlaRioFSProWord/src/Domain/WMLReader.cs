@@ -216,8 +216,9 @@ namespace TorlaRio.FSPro.Word.Domain
           }
         }
       }
-      catch (Exception)
+      catch (Exception ex)
       {
+        LogHelper.Error("Cannot read the styled text of a paragraph", ex);
       }
       return output.ToString();
     }
