@@ -92,7 +92,7 @@ namespace TorlaRio.Tests.Core
 
                     var created = api.CreateTicket(key, "FS Pro 7.0.0", "Word hangs");
                     var updated = api.UpdateTicket(key, created.id.ToString(), "FS Pro 7.0.0 - ann", "Again today");
-                    api.AttachFile(created.id.ToString(), zipPath, key, null);
+                    Assert.True(api.AttachFile(created.id.ToString(), zipPath, key, null));
 
                     Assert.Equal(created.url, updated.url);
                     var ticket = server.Tickets[created.id];
@@ -105,10 +105,17 @@ namespace TorlaRio.Tests.Core
                     Assert.Equal("fspro_issuereport_01022024.zip", file.PartFileName);
                     Assert.Equal("application/zip", file.ContentType);
                     Assert.Equal(bytes, file.Content);
+                    // A file posted on its own reaches the server byte for byte.
+                    Uploader.UploadMultipart(bytes, "raw.bin", "application/octet-stream", server.BaseUrl + "users/tickets/" + created.id + "/attachFile?file_name=raw.bin&access_token=" + key);
+                    Assert.Equal(bytes, ticket.Attachments.Last().Content);
 
                     // An unknown ticket (404) and a missing token (401) both come back as null.
                     Assert.Null(api.UpdateTicket(key, "999", "FS Pro", "lost"));
                     Assert.Null(api.CreateTicket(null, "FS Pro", "no token"));
+                    // Each upload frees its connection, so later ones go through, and one to an
+                    // unknown ticket reports the failure.
+                    Assert.True(api.AttachFile(created.id.ToString(), zipPath, key, null));
+                    Assert.False(api.AttachFile("999", zipPath, key, null));
                 }
                 finally
                 {
