@@ -242,6 +242,12 @@ namespace TorlaRio.Word.Tests
             Select(table.Cell(1, 1));
             _addIn.Ribbon.TabPressed(null, ref cancel);
             Assert.Equal(table.Cell(1, 2).Range.Start, selection.Start);
+
+            // An oversized block's wide row ends in a Block Text row mark; Tab from its text still leaves the table.
+            Block.CreateOversizedBlock(doc.Tables[1].Range);
+            Select(doc.Tables[1].Cell(1, 2));
+            _addIn.Ribbon.TabPressed(null, ref cancel);
+            Assert.Equal(doc.Tables[2].Cell(1, 1).Range.Start, selection.Start);
         }
     }
 }

@@ -202,7 +202,7 @@ namespace TorlaRio.FSPro.Word.Domain
                 else
                 {
                     Range onlyStyleBlockTable = sel.Tables.First().Range;
-                    Paragraph last = onlyStyleBlockTable.Paragraphs[onlyStyleBlockTable.Paragraphs.Count - 1];
+                    Paragraph last = onlyStyleBlockTable.Paragraphs.Last;
                     Paragraph p = last.Next();
                     while (p.Range.IsOneOfStyles(StyleNames.BlockLine, StyleNames.Normal))
                     {
