@@ -356,6 +356,14 @@ namespace TorlaRio.Word.Tests
             Assert.Equal("Block Label, continued\r\a", state.Doc.Tables[2].Cell(1, 1).Range.Text);
             Assert.StartsWith("Line 2", state.Doc.Tables[2].Cell(1, 2).Range.Text);
 
+            // Into the block at its text, to its label, edit it, back to the text: the continued label follows.
+            At(state.Doc, StyleNames.MapTitle);
+            Select(state.Doc.Tables[1].Cell(1, 2));
+            Select(state.Doc.Tables[1].Cell(1, 1));
+            state.Doc.Tables[1].Cell(1, 1).Range.Characters.Last.InsertBefore(" A");
+            Select(state.Doc.Tables[1].Cell(1, 2));
+            Assert.Equal("Block Label A, continued\r\a", state.Doc.Tables[2].Cell(1, 1).Range.Text);
+
             // BtnContinuesContinueRemoveContinue_Click, on the page before
             At(state.Doc, StyleNames.MapTitle);
             DocContinuer.RemoveContinue();

@@ -65,6 +65,14 @@ namespace TorlaRio.FSPro.Validations
 			}
 		}
 
+		/// <summary>
+		/// A shallow copy, so the copy can be changed while the original keeps its values.
+		/// </summary>
+		public Context Copy()
+		{
+			return (Context)MemberwiseClone();
+		}
+
 		#endregion
 
 		#region Comparers

@@ -461,12 +461,13 @@ namespace TorlaRio.FSPro.Word.Domain
 
             void CreateContext()
             {
-                // Within the same table, the previous Context object is reused and changed in
-                // place. Only the row and column are refreshed, so LastContext and _currentContext
-                // are the same instance after this point.
+                // Within the same table, a copy of the previous Context is reused. Only the style,
+                // row and column are refreshed, and LastContext keeps the style and title it had,
+                // for the continued-title check in SetSelectedContext.
                 if (_isSameTable && WordHandler.LastContext != null)
                 {
-                    _currentContext = WordHandler.LastContext;
+                    _currentContext = WordHandler.LastContext.Copy();
+                    _currentContext.StyleName = _styleName;
                     if (_currentContext.InBlock)
                     {
                         // For reuse, the block label is taken as the first cell of the outermost
