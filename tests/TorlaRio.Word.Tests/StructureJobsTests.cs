@@ -302,6 +302,17 @@ namespace TorlaRio.Word.Tests
             DocTagger.CheckAndSetType(Block.GetParentBlock(FSTools.GetCurrentSelectionsRange().GetFirstParagraph().Range), InfoType.Concept);
 
             Assert.Equal(InfoType.Concept, DocTagger.GetInfoType(doc.Tables[1]));
+
+            // In a section, with the outline pane shown: UpdateOutline(Headings.BlockLabel) reads the map again in its place
+            var state = Attached();
+            OverviewMap.InsertOverviewMap(new UIData.OverviewMapInfo { TitleOfMap = "Overview", TitleOfBlock = "Intro", InsertMap = true, InsertBlock = true, TitleLevel = TitleLevel.Section });
+            state.UpdateOutline(false, true);
+            At(state.Doc, StyleNames.BlockText);
+            DocTagger.CheckAndSetType(Block.GetParentBlock(FSTools.GetCurrentSelectionsRange().GetFirstParagraph().Range), InfoType.Concept);
+
+            Assert.True(DocReader.UpdateScope(Headings.BlockLabel));
+            var section = Assert.IsType<FSProDocument.Section>(Assert.Single(state.Outline.Children));
+            Assert.Equal(InfoType.Concept, section.Maps.Single().Blocks.Single().InfoType);
         }
 
         [Fact]

@@ -246,7 +246,7 @@ namespace TorlaRio.FSPro.Word.Domain
             var subrange = range.Duplicate;
             int moved = 0;
             // The range is read in chunks so that docXmlReader never receives more than roughly
-            // one section-aligned slice at a time. All chunks feed the same doc.
+            // one section-aligned slice at a time. All chunks feed the same doc, under where if given.
             do
             {
                 // Each pass reads at most _MaxScanCharacters from the current start, clipped to
@@ -268,7 +268,7 @@ namespace TorlaRio.FSPro.Word.Domain
                 }
                 subrange.End = end;
 
-                docXmlReader.Scan(subrange, doc, includeBlockContent);
+                docXmlReader.Scan(subrange, doc, includeBlockContent, where);
                 subrange.CollapseToEnd();
                 // Moving by one paragraph rather than one character means a map title sitting on
                 // the last character cannot pin the loop in place. When the move returns 0 at the

@@ -147,9 +147,10 @@ namespace TorlaRio.FSPro.Word.Domain
         /// matters. Content is processed first, which fills _elementParagraphs. Tagging then binds
         /// paragraphs and tags. When block content is parsed, bookmark mapping and reference
         /// resolution come next, and images last. Image saving needs the ExternalItems and
-        /// BlockImageMap collections that parsing fills.
+        /// BlockImageMap collections that parsing fills. Given where, the elements of the range go
+        /// under it instead of under doc.
         /// </summary>
-        public void Scan(Range rng, FSProDocument doc, bool parseBlockContent)
+        public void Scan(Range rng, FSProDocument doc, bool parseBlockContent, DocParentElement where = null)
         {
             LogTiming("DocXmlReader Start Scanning");
             _elementParagraphs = new List<ElementParagraph>();
@@ -211,6 +212,8 @@ namespace TorlaRio.FSPro.Word.Domain
 
                 Stack<DocParentElement> parents = new Stack<DocParentElement>();
                 parents.Push(doc);
+                if (where != null)
+                    parents.Push(where);
                 _paragraphMapper = OpenXmlHelper.CreateParagraphMapper(rng, body);
 
                 ProcessDocument(body, parents, parseBlockContent);
