@@ -359,7 +359,13 @@ namespace TorlaRio.Word.Tests
 
             // BtnContinues_Click
             DocContinuer.ContinueOnNextPage(FSTools.GetCurrentSelectionsRange(), null);
+            // The marker below the block, in other words, is translated when the outline is read
+            var marker = state.Doc.Paragraphs.Cast<Paragraph>().First(p => p.GetStyleName() == StyleNames.BlockLineContinued).Range;
+            marker.MoveEnd(WdUnits.wdCharacter, -1);
+            marker.Text = "Suite page suivante";
             state.UpdateOutline(false, true);
+
+            Assert.Equal("Continued on next page\r", state.Doc.Paragraphs.Cast<Paragraph>().First(p => p.GetStyleName() == StyleNames.BlockLineContinued).Range.Text);
 
             Assert.Equal(new[] { "Map Title, Continued" }, state.Doc.Paragraphs.Cast<Paragraph>()
                 .Where(p => p.GetStyleName() == StyleNames.MapTitleContinued).Select(p => p.Range.Text.TrimEnd('\r')));

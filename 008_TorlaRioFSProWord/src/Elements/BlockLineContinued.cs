@@ -45,9 +45,9 @@ namespace TorlaRio.FSPro.Word.Elements
                 foreach(var block in map.Blocks)
                 {   
                     Range rng = block.GetAssociatedRange();
-                    // Takes the paragraph three paragraphs after the block's range; only that one
-                    // position is checked, so a marker placed elsewhere is never found.
-                    Range nextparrng = rng.Next(WdUnits.wdParagraph, 3);
+                    // The range is the label paragraph in the block table's first cell; only the
+                    // paragraph right after the block table is checked for the marker.
+                    Range nextparrng = rng.Tables[1].Range.Next(WdUnits.wdParagraph, 1);
                     if (nextparrng == null || nextparrng.GetInvariantStyleName() != StyleNames.BlockLineContinued) continue;
 
                     ranges.Add(nextparrng);
