@@ -763,12 +763,13 @@ namespace TorlaRio.FSPro.Word
                 // nothing to export.
                 range.ExportFragment(doc_path, WdSaveFormat.wdFormatXML);
 
-                // Table bookmarks in the source are re-tagged before the cut so the imported copy
-                // does not carry the same identifiers as the removed original.
+                // Table bookmarks in the source are re-tagged before the import so the imported copy
+                // does not carry the same identifiers as the original, which is cut only once the
+                // import has succeeded.
                 ReTagTableBookmarks(source);
-                source.Cut();
 
                 destination.ImportFragment(doc_path);
+                source.Cut();
 
                 OpenXmlHelper.CleanTemporaryXmlFolder();
 
@@ -783,8 +784,8 @@ namespace TorlaRio.FSPro.Word
                 ClearClipboard();
             }
 
-            // Returns false when any step throws; the source may then already be cut without the
-            // fragment having been imported.
+            // Returns false when any step throws; the source is then left in place, or is still
+            // in place beside the imported copy when only the cut failed.
             return success;
         }
 
