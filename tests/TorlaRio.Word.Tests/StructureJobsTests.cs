@@ -303,7 +303,7 @@ namespace TorlaRio.Word.Tests
 
             Assert.Equal(InfoType.Concept, DocTagger.GetInfoType(doc.Tables[1]));
 
-            // In a section, with the outline pane shown: UpdateOutline(Headings.BlockLabel) reads the map again in its place
+            // In a section, UpdateScope(Headings.BlockLabel) reads the map again in its place
             var state = Attached();
             OverviewMap.InsertOverviewMap(new UIData.OverviewMapInfo { TitleOfMap = "Overview", TitleOfBlock = "Intro", InsertMap = true, InsertBlock = true, TitleLevel = TitleLevel.Section });
             state.UpdateOutline(false, true);
@@ -359,7 +359,7 @@ namespace TorlaRio.Word.Tests
 
             // BtnContinues_Click
             DocContinuer.ContinueOnNextPage(FSTools.GetCurrentSelectionsRange(), null);
-            // The marker below the block, in other words, is translated when the outline is read
+            // The marker below the block, whatever its text, is translated when the outline is read
             var marker = state.Doc.Paragraphs.Cast<Paragraph>().First(p => p.GetStyleName() == StyleNames.BlockLineContinued).Range;
             marker.MoveEnd(WdUnits.wdCharacter, -1);
             marker.Text = "Suite page suivante";
